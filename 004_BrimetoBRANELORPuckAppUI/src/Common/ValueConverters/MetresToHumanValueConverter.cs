@@ -1,0 +1,29 @@
+using MvvmCross;
+using MvvmCross.Converters;
+using System;
+using System.Globalization;
+using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
+using Brimeto.BRANELOR.PuckApp.UI.Common.Utilities;
+using static Brimeto.BRANELOR.PuckApp.Core.Common.Settings.UserSettingsValues;
+
+namespace Brimeto.BRANELOR.PuckApp.UI.Common.ValueConverters
+{
+    /// <summary>
+    /// Provides support for displaying a distance value in metres in a localized way.
+    /// </summary>   
+    public class MetresToHumanValueConverter : MvxValueConverter<double, string>
+    {
+        private IAppSettingsManager _settingsManager;
+
+        /// <summary>
+        /// Uses International units only when the user prefers them; any other choice falls back to
+        /// US. An unknown value shows the unknown-value symbol.
+        /// </summary>
+        protected override string Convert(double value, Type targetType, object parameter, CultureInfo culture)
+        {
+            IAppSettingsManager settingsManager = _settingsManager ?? (_settingsManager = Mvx.Resolve<IAppSettingsManager>());
+            var unitIsMetric = settingsManager.UserPreferences.UnitSystem == UnitSystemType.International;
+            return DistanceConverter.Format(value, unitIsMetric ? UnitSystem.International : UnitSystem.US, 2, true, false, VernacularSymbols.UnknownValueSymbol);
+        }
+    }
+}

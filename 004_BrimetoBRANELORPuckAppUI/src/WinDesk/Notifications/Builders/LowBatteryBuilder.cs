@@ -1,0 +1,15 @@
+namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Builders
+{
+  using System.Windows;
+  using Brimeto.BRANELOR.PuckApp.UI.Common.Notifications.Models;
+
+  public class LowBatteryBuilder : LocalBuilder<BatteryLowModel>
+  {
+    /// <summary>
+    /// wpfView is ignored; building is inherited from LocalBuilder.
+    /// </summary>
+    public LowBatteryBuilder(MvxWpfViewEx wpfView)
+    {
+    }
+  }
+}

@@ -1,0 +1,17 @@
+namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Builders
+{
+  using MvvmCross.Core.Views;
+  using MvvmCross.Wpf.Views;
+  using System.Windows;
+  using Brimeto.BRANELOR.PuckApp.UI.Common.Notifications.Models;
+
+  public class PositionAugmentationChangeBuilder : LocalBuilder<PositionAugmentationChangeModel>
+  {
+    /// <summary>
+    /// wpfView is ignored; building comes entirely from LocalBuilder.
+    /// </summary>
+    public PositionAugmentationChangeBuilder(MvxWpfViewEx wpfView)
+    {
+    }
+  }
+}

@@ -1,0 +1,79 @@
+using Brimeto.PacificBay.Core.Framing;
+using Brimeto.Logging;
+using System;
+
+/// <summary>
+/// Builds a record holding a one-byte kind followed by three values.
+/// </summary>
+internal sealed class ByteDoubleFrame : ReceivedFrame
+{
+    public struct ByteDoubleData
+    {
+        private byte m_bKind;
+        private double m_dFirstValue;
+        private double m_dSecondValue;
+        private double m_dThirdValue;
+        public byte Kind
+        {
+           get { return m_bKind; }
+           set { m_bKind = value; }
+        }
+        public double FirstValue
+        {
+           get { return m_dFirstValue; }
+           set { m_dFirstValue = value; }
+        }
+        public double SecondValue
+        {
+           get { return m_dSecondValue; }
+           set { m_dSecondValue = value; }
+        }
+        public double ThirdValue
+        {
+           get { return m_dThirdValue; }
+           set { m_dThirdValue = value; }
+        }
+    }
+
+    private ByteDoubleData m_oData;
+    /// <summary>
+    ///Structure which stores the frame content 
+    /// </summary>
+    public ByteDoubleData Data
+    {
+        get
+        {
+            return m_oData;
+        }
+        private set
+        {
+            m_oData = value;
+        }
+    }
+
+    public ByteDoubleFrame(IFrameBuilder2 frame) :
+          base(frame, ReceiverCapability.ByteDouble)
+    {
+        // A read failure is logged and swallowed, leaving Data at its default.
+        try
+        {
+            ByteDoubleData data = new ByteDoubleData();
+
+            // The kind byte comes first in the payload and has to be read before the three values.
+            data.Kind = FrameAccessor.GetValue(frame);
+            data.FirstValue = FrameAccessor.GetSingleValue(frame);
+            data.SecondValue = FrameAccessor.GetSingleValue(frame);
+            data.ThirdValue = FrameAccessor.GetSingleValue(frame);
+
+            Data = data;
+            SetTimestamp(frame.Timestamp);
+
+            // Only the first and third values are logged.
+            Log.Instance<ByteDoubleFrame>(this).DebugFormat(ResourceText.GetString(29894), data.FirstValue, data.ThirdValue);
+        }
+        catch (Exception ex)
+        {
+            Log.Instance<ByteDoubleFrame>(this).Error(ex.Message, ex);
+        }
+    }
+}

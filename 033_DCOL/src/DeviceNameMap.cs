@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+internal static class DeviceNameMap
+{
+    /// <summary>
+    /// Returns the first known name that occurs anywhere within the given name, so list order
+    /// decides which of several matches wins. The name must not be null.
+    /// </summary>
+    internal static bool TryFindKnownName(string name, out string knownName) {
+        knownName = null;
+        foreach (string str in knownNames) {
+            if (name.Contains(str)) {
+                knownName = str;
+                return true;
+            }
+        }
+        return false;
+    }
+    internal static bool TryResolveAlias(string name, out string alias) {
+        alias = null;
+        // A marker is taken from the first to the last '#', both included; for example "ab#9801#c"
+        // yields "#9801#".
+        int num = name.IndexOf('#');
+        int num2 = name.LastIndexOf('#');
+        if (num >= 0) {
+            string key = name.Substring(num, (num2 - num) + 1);
+            if (aliases.TryGetValue(key, out alias)) {
+                return true;
+            }
+        }
+        // If there is no marker, or the marker is not in the table, fall back to matching known
+        // names within the text.
+        string str2 = null;
+        if (!TryFindKnownName(name, out str2)) {
+            return false;
+        }
+        return aliases.TryGetValue(str2, out alias);
+    }
+
+    public static ReadOnlyCollection<string> ValidNames
+    {
+        get
+        {
+            return validNames;
+        }
+    }
+    public static ReadOnlyDictionary<string, string> NameMap
+    {
+        get
+        {
+            return nameMap;
+        }
+    }
+    /// <summary>
+    /// The known names must also be keys in the alias table, or the fallback lookup returns false.
+    /// </summary>
+    private static string[] knownNames = {
+        ResourceText.Get(17298),
+        ResourceText.Get(17289)
+    };
+    private static Dictionary<string, string> aliases = new Dictionary<string, string>() {
+        {
+            ResourceText.Get(17284),
+            ResourceText.Get(17341)
+        },
+        {
+            ResourceText.Get(17336),
+            ResourceText.Get(17329)
+        },
+        {
+            ResourceText.Get(17324),
+            ResourceText.Get(17317)
+        },
+        {
+            ResourceText.Get(17241),
+            ResourceText.Get(17238)
+        },
+        {
+            ResourceText.Get(17228),
+            ResourceText.Get(17238)
+        },
+        {
+            ResourceText.Get(17221),
+            ResourceText.Get(17218)
+        },
+        {
+            ResourceText.Get(17268),
+            ResourceText.Get(17261)
+        },
+        {
+            ResourceText.Get(17249),
+            ResourceText.Get(17261)
+        },
+        {
+            ResourceText.Get(17298),
+            ResourceText.Get(17182)
+        },
+        {
+            ResourceText.Get(17289),
+            ResourceText.Get(17170)
+        }
+    };
+    /// <summary>
+    /// These views are built from the fields above, so they must stay declared after them for
+    /// static initialisation to see non-null values.
+    /// </summary>
+    private static ReadOnlyCollection<string> validNames = new ReadOnlyCollection<string>(knownNames);
+    private static ReadOnlyDictionary<string, string> nameMap = new ReadOnlyDictionary<string, string>(aliases);
+
+    public static class ProtocolCodes
+    {
+        public const string GswCode = "GSW3";
+        public const string GsdCode = "GSD4";
+    }
+    public static class MarkerTokens
+    {
+        public const string Token8762 = "#8762#";
+        public const string Token8763 = "#8763#";
+        public const string Token8766 = "#8766#";
+        public const string Token9801 = "#9801#";
+        public const string Token9802 = "#9802#";
+        public const string Token9803 = "#9803#";
+        public const string Token9804 = "#9804#";
+        public const string Token9805 = "#9805#";
+    }
+}

@@ -1,0 +1,83 @@
+using Brimeto.PacificBay.Core.Framing;
+using Brimeto.Logging;
+using System;
+
+/// <summary>
+/// Builds a record of four values read in sequence from one received frame.
+/// </summary>
+internal sealed class SingleValueQuadFrame : ReceivedFrame
+{
+    public struct SingleValueQuad
+    {
+        private double m_dFirstValue;
+        private double m_dSecondValue;
+        private double m_dThirdValue;
+        private double m_dFourthValue;
+        public double FirstValue
+        {
+           get { return m_dFirstValue; }
+           set { m_dFirstValue = value; }
+        }
+        public double SecondValue
+        {
+           get { return m_dSecondValue; }
+           set { m_dSecondValue = value; }
+        }
+        public double ThirdValue
+        {
+           get { return m_dThirdValue; }
+           set { m_dThirdValue = value; }
+        }
+        public double FourthValue
+        {
+           get { return m_dFourthValue; }
+           set { m_dFourthValue = value; }
+        }
+    }
+
+    private SingleValueQuad m_oData;
+    /// <summary>
+    ///Structure which stores the frame content 
+    /// </summary>
+    public SingleValueQuad Data
+    {
+        get
+        {
+            return m_oData;
+        }
+        private set
+        {
+            m_oData = value;
+        }
+    }
+
+    public SingleValueQuadFrame(IFrameBuilder2 frame) :
+          base(frame, ReceiverCapability.SingleValueQuad)
+    {
+        // Any read failure is logged and swallowed, so Data keeps whatever was assigned before the
+        // throw, or its default of all zeros.
+        try
+        {
+            SingleValueQuad data = new SingleValueQuad();
+
+            // Each call advances the frame's read position, so these four lines must stay in this
+            // order to match the payload layout.
+            data.FirstValue = FrameAccessor.GetSingleValue(frame);
+            data.SecondValue = FrameAccessor.GetSingleValue(frame);
+            data.ThirdValue = FrameAccessor.GetSingleValue(frame);
+            data.FourthValue = FrameAccessor.GetSingleValue(frame);
+
+            // Data is assigned only after every field is read, so a failed read leaves Data at its
+            // default.
+            Data = data;
+            SetTimestamp(frame.Timestamp);
+
+            // Only the first value is passed to the log format.
+            Log.Instance<SingleValueQuadFrame>(this).DebugFormat(ResourceText.GetString(19407), data.FirstValue);
+        }
+        catch (Exception ex)
+        {
+            Log.Instance<SingleValueQuadFrame>(this).Error(ex.Message, ex);
+        }
+    }
+}

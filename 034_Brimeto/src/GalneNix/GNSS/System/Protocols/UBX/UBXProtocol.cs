@@ -1,0 +1,43 @@
+using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.Core.CorrectionEngine;
+using Brimeto.GalneNix.GNSS.System.DeviceDetection;
+using Brimeto.GalneNix.GNSS.System.GNSS.Device;
+
+namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+{
+  /// <summary>
+  /// Provide support for the UBX protocol.
+  /// </summary>
+  public sealed class UBXProtocol : IGNSSProtocol
+  {
+    #region Properties
+
+    /// <summary>
+    /// Identifies this protocol; the value is fixed for every instance.
+    /// </summary>
+    public string ID { get { return "UBX"; } }
+
+    #endregion
+
+    #region IGNSSProtocol implementation
+
+    /// <summary>
+    /// Each call returns a new recogniser, so no detection state is shared between callers.
+    /// </summary>
+    public IDeviceRecogniser CreateRecogniser()
+    {
+      return new UBXRecogniser();
+    }
+
+    /// <summary>
+    /// Each receiver keeps the given correction engine and passes it to its output builder when
+    /// opened.
+    /// </summary>
+    public IGNSSReceiver CreateReceiver(ICorrectionEngine correctionEngine)
+    {
+      return new UBXReceiver(correctionEngine);
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,16 @@
+namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types
+{
+    /// <summary>
+    /// None is the default value, meaning no subscription is active.
+    /// </summary>
+    public enum RTXSubscriptionType
+    {
+        None,
+        CenterPointFastInit,
+        CenterPoint,
+        xFill,
+        RangePoint,
+        FieldPoint,
+        ViewPoint
+    }
+}
