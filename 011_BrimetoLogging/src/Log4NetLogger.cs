@@ -107,7 +107,9 @@ namespace Brimeto.Logging
 
 			// The Android line carries only the message and the exception's Message text. log4net
 			// receives the whole exception object.
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Debug(message, exception);
         }
 
@@ -124,7 +126,9 @@ namespace Brimeto.Logging
 
 			// Convert.ToString turns a non-string message into the text the Android log needs.
 			// log4net receives the original object.
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Debug(message);
         }
 
@@ -137,7 +141,9 @@ namespace Brimeto.Logging
 
 			// The Android log is always written before log4net for the same call, so the system
 			// log shows the entry first.
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.DebugFormat(provider, format, args);
         }
 
@@ -148,7 +154,9 @@ namespace Brimeto.Logging
         {
             if (!IsDebugEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.DebugFormat(format, arg0, arg1, arg2);
         }
 
@@ -159,7 +167,9 @@ namespace Brimeto.Logging
         {
             if (!IsDebugEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.DebugFormat(format, arg0, arg1);
         }
 
@@ -170,7 +180,9 @@ namespace Brimeto.Logging
         {
             if (!IsDebugEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.DebugFormat(format, arg0);
         }
 
@@ -181,7 +193,9 @@ namespace Brimeto.Logging
         {
             if (!IsDebugEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Debug(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.DebugFormat(format, args);
         }
 
@@ -194,7 +208,9 @@ namespace Brimeto.Logging
 
 			// Error maps to the Android Error priority. The tag comes from GetCallingAssembly, so
 			// it names the assembly that called this method.
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Error(message, exception);
         }
 
@@ -205,7 +221,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Error(message);
         }
 
@@ -216,7 +234,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.ErrorFormat(provider, format, args);
         }
 
@@ -227,7 +247,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.ErrorFormat(format, arg0, arg1, arg2);
         }
 
@@ -238,7 +260,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.ErrorFormat(format, arg0, arg1);
         }
 
@@ -249,7 +273,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.ErrorFormat(format, arg0);
         }
 
@@ -260,7 +286,9 @@ namespace Brimeto.Logging
         {
             if (!IsErrorEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Error(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.ErrorFormat(format, args);
         }
 
@@ -272,7 +300,9 @@ namespace Brimeto.Logging
             if (!IsFatalEnabled) return;
 
 			// Fatal has no Android level of its own, so it is written with Wtf.
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Fatal(message, exception);
         }
 
@@ -284,7 +314,9 @@ namespace Brimeto.Logging
             if (!IsFatalEnabled) return;
 
 			// Fatal maps to Wtf in every overload, and log4net still receives Fatal.
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Fatal(message);
         }
 
@@ -295,7 +327,9 @@ namespace Brimeto.Logging
         {
             if (!IsFatalEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.FatalFormat(provider, format, args);
         }
 
@@ -306,7 +340,9 @@ namespace Brimeto.Logging
         {
             if (!IsFatalEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.FatalFormat(format, arg0, arg1, arg2);
         }
 
@@ -317,7 +353,9 @@ namespace Brimeto.Logging
         {
             if (!IsFatalEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.FatalFormat(format, arg0, arg1);
         }
 
@@ -328,7 +366,9 @@ namespace Brimeto.Logging
         {
             if (!IsFatalEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.FatalFormat(format, arg0);
         }
 
@@ -339,7 +379,9 @@ namespace Brimeto.Logging
         {
             if (!IsFatalEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Wtf(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.FatalFormat(format, args);
         }
 
@@ -352,7 +394,9 @@ namespace Brimeto.Logging
 
 			// Info maps to the Android Info priority. The text is the message followed by the
 			// exception's Message text.
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Info(message, exception);
         }
 
@@ -363,7 +407,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Info(message);
         }
 
@@ -374,7 +420,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.InfoFormat(provider, format, args);
         }
 
@@ -385,7 +433,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.InfoFormat(format, arg0, arg1, arg2);
         }
 
@@ -396,7 +446,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.InfoFormat(format, arg0, arg1);
         }
 
@@ -407,7 +459,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.InfoFormat(format, arg0);
         }
 
@@ -418,7 +472,9 @@ namespace Brimeto.Logging
         {
             if (!IsInfoEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Info(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.InfoFormat(format, args);
         }
 
@@ -431,7 +487,9 @@ namespace Brimeto.Logging
 
 			// Warn maps to the Android Warn priority. The pattern and order match the other
 			// levels: Android first, then log4net.
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Warn(message, exception);
         }
 
@@ -442,7 +500,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Warn(message);
         }
 
@@ -453,7 +513,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.WarnFormat(provider, format, args);
         }
 
@@ -464,7 +526,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.WarnFormat(format, arg0, arg1, arg2);
         }
 
@@ -475,7 +539,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.WarnFormat(format, arg0, arg1);
         }
 
@@ -486,7 +552,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.WarnFormat(format, arg0);
         }
 
@@ -497,7 +565,9 @@ namespace Brimeto.Logging
         {
             if (!IsWarnEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Warn(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.WarnFormat(format, args);
         }
 
@@ -509,7 +579,9 @@ namespace Brimeto.Logging
             if (!IsTraceEnabled) return;
 
 			// Trace has no Android level of its own, so it is written with Verbose.
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, "{0}: {1}", message, exception.Message);
+#endif
             Logger.Trace(message, exception);
         }
 
@@ -520,7 +592,9 @@ namespace Brimeto.Logging
         {
             if (!IsTraceEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, Convert.ToString(message));
+#endif
             Logger.Trace(message);
         }
 
@@ -533,7 +607,9 @@ namespace Brimeto.Logging
 
 			// The format string and arguments are passed unchanged to both sinks, so each one does
 			// its own formatting.
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, format, arg0);
+#endif
             Logger.TraceFormat(format, arg0);
         }
 
@@ -544,7 +620,9 @@ namespace Brimeto.Logging
         {
             if (!IsTraceEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.TraceFormat(format, args);
         }
 
@@ -555,7 +633,9 @@ namespace Brimeto.Logging
         {
             if (!IsTraceEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, format, args);
+#endif
             Logger.TraceFormat(provider, format, args);
         }
 
@@ -566,7 +646,9 @@ namespace Brimeto.Logging
         {
             if (!IsTraceEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1);
+#endif
             Logger.TraceFormat(format, arg0, arg1);
         }
 
@@ -577,7 +659,9 @@ namespace Brimeto.Logging
         {
             if (!IsTraceEnabled) return;
 
+#if __ANDROID__
 			Android.Util.Log.Verbose(Assembly.GetCallingAssembly().GetName().Name, format, arg0, arg1, arg2);
+#endif
             Logger.TraceFormat(format, arg0, arg1, arg2);
         }
     }

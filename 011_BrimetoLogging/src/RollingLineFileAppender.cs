@@ -350,20 +350,25 @@ namespace Brimeto.Logging
         }
         private void StartTask()
         {
-            StopTimer();
-            var task = _logQueueTask;
-            // If a write is still running, no second one is started. Lines queued meanwhile wait
-            // for the next timer or the size threshold.
-            if (task != null && !task.IsCompleted) return;
-            if (task != null)
+            // The task is started under the append lock, so an append that finds no running task
+            // never writes at the same time as one started here.
+            lock (_logQueueWriteSync)
             {
-                task.Dispose();
-                _logQueueTask = null;
+                StopTimer();
+                var task = _logQueueTask;
+                // If a write is still running, no second one is started. Lines queued meanwhile wait
+                // for the next timer or the size threshold.
+                if (task != null && !task.IsCompleted) return;
+                if (task != null)
+                {
+                    task.Dispose();
+                    _logQueueTask = null;
+                }
+                // Writing runs on a task, so the timer callback returns at once.
+                task = new Task(() => OnRewriteLog());
+                task.Start();
+                _logQueueTask = task;
             }
-            // Writing runs on a task, so the timer callback returns at once.
-            task = new Task(() => OnRewriteLog());
-            task.Start();
-            _logQueueTask = task;
         }
 
     }

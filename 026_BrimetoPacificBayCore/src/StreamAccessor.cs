@@ -11,7 +11,7 @@ namespace Brimeto.PacificBay.Core
 	/// </summary>
 	public static class StreamAccessor
 	{
-		public static byte[] GetBytes(Stream stream, int length)
+		public static byte[] GetBytes(this Stream stream, int length)
 		{
 			byte[] value;
 			
@@ -23,7 +23,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static char GetChar(Stream stream)
+		public static char GetChar(this Stream stream)
 		{
 			char value;
 			
@@ -33,7 +33,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static bool GetBool(Stream stream)
+		public static bool GetBool(this Stream stream)
 		{
 			bool value;
 			
@@ -43,7 +43,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static byte GetByte(Stream stream)
+		public static byte GetByte(this Stream stream)
 		{
 			byte value;
 			
@@ -53,7 +53,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static sbyte GetInt8(Stream stream)
+		public static sbyte GetInt8(this Stream stream)
 		{
 			sbyte value;
 			
@@ -63,12 +63,12 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static byte GetUInt8(Stream stream)
+		public static byte GetUInt8(this Stream stream)
 		{
 			return GetByte(stream);
 		}
 
-		public static short GetInt16(Stream stream)
+		public static short GetInt16(this Stream stream)
 		{
 			short value;
 			
@@ -78,7 +78,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static ushort GetUInt16(Stream stream)
+		public static ushort GetUInt16(this Stream stream)
 		{
 			ushort value;
 			
@@ -88,7 +88,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 		
-		public static int GetInt32(Stream stream)
+		public static int GetInt32(this Stream stream)
 		{
 			int value;
 			
@@ -98,7 +98,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 		
-		public static uint GetUInt32(Stream stream)
+		public static uint GetUInt32(this Stream stream)
 		{
 			uint value;
 			
@@ -108,7 +108,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 		
-		public static long GetInt64(Stream stream)
+		public static long GetInt64(this Stream stream)
 		{
 			long value;
 			
@@ -118,7 +118,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 		
-		public static ulong GetUInt64(Stream stream)
+		public static ulong GetUInt64(this Stream stream)
 		{
 			ulong value;
 			
@@ -128,7 +128,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static float GetFloat(Stream stream)
+		public static float GetFloat(this Stream stream)
 		{
 			float value;
 			
@@ -138,7 +138,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static double GetDouble(Stream stream)
+		public static double GetDouble(this Stream stream)
 		{
 			double value;
 			
@@ -148,7 +148,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static string GetStringOneByteCount(Stream stream)
+		public static string GetStringOneByteCount(this Stream stream)
 		{
 			string value;
 			
@@ -158,7 +158,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static string GetStringTwoByteCount(Stream stream)
+		public static string GetStringTwoByteCount(this Stream stream)
 		{
 			string value;
 
@@ -168,7 +168,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 		
-		public static string GetStringFull(Stream stream)
+		public static string GetStringFull(this Stream stream)
 		{
 			string value;
 			
@@ -178,7 +178,7 @@ namespace Brimeto.PacificBay.Core
 			return value;
 		}
 
-		public static Guid GetGuid(Stream stream)
+		public static Guid GetGuid(this Stream stream)
 		{
 			Guid value;
 			
@@ -189,7 +189,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static DateTime GetDateTime(Stream stream)
+		public static DateTime GetDateTime(this Stream stream)
 		{
 			DateTime value;
 			
@@ -200,7 +200,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out byte[] value, int length)
+		public static bool Get(this Stream stream, out byte[] value, int length)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -220,7 +220,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 
-		public static bool Get(Stream stream, out char value)
+		public static bool Get(this Stream stream, out char value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -237,7 +237,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool Get(Stream stream, out bool value)
+		public static bool Get(this Stream stream, out bool value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -259,7 +259,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out sbyte value)
+		public static bool Get(this Stream stream, out sbyte value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -274,7 +274,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out byte value)
+		public static bool Get(this Stream stream, out byte value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -289,7 +289,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out short value)
+		public static bool Get(this Stream stream, out short value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -310,7 +310,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out ushort value)
+		public static bool Get(this Stream stream, out ushort value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -330,7 +330,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool Get(Stream stream, out int value)
+		public static bool Get(this Stream stream, out int value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -350,7 +350,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool Get(Stream stream, out uint value)
+		public static bool Get(this Stream stream, out uint value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -370,7 +370,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 		
-		public static bool Get(Stream stream, out long value)
+		public static bool Get(this Stream stream, out long value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -390,7 +390,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool Get(Stream stream, out ulong value)
+		public static bool Get(this Stream stream, out ulong value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -411,7 +411,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static bool Get(Stream stream, out float value)
+		public static bool Get(this Stream stream, out float value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -431,7 +431,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool Get(Stream stream, out double value)
+		public static bool Get(this Stream stream, out double value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -451,7 +451,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool GetOneByteCount(Stream stream, out string value)
+		public static bool GetOneByteCount(this Stream stream, out string value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -482,7 +482,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool GetTwoByteCount(Stream stream, out string value)
+		public static bool GetTwoByteCount(this Stream stream, out string value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -509,7 +509,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 
-		public static bool GetFull(Stream stream, out string value)
+		public static bool GetFull(this Stream stream, out string value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -563,7 +563,7 @@ namespace Brimeto.PacificBay.Core
 			}
 		}
 		
-		public static bool Get(Stream stream, out Guid value)
+		public static bool Get(this Stream stream, out Guid value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -584,7 +584,7 @@ namespace Brimeto.PacificBay.Core
 			return true;
 		}
 		
-		public static bool Get(Stream stream, out DateTime value)
+		public static bool Get(this Stream stream, out DateTime value)
 		{
 			if (stream == null)
 				throw new NullReferenceException();
@@ -604,7 +604,7 @@ namespace Brimeto.PacificBay.Core
 		/// Unlike the readers, the writers silently do nothing on a null stream rather than
 		/// throwing.
 		/// </summary>
-		public static void Write(Stream stream, byte[] data)
+		public static void Write(this Stream stream, byte[] data)
 		{
 			if(stream == null)
 				return;
@@ -620,7 +620,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(data, 0, data.Length);
 		}
 
-		public static void Write(Stream stream, char data)
+		public static void Write(this Stream stream, char data)
 		{
 			if(stream == null)
 				return;
@@ -629,7 +629,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 	
-		public static void Write(Stream stream, bool data)
+		public static void Write(this Stream stream, bool data)
 		{
 			if(stream == null)
 				return;
@@ -639,7 +639,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static void Write(Stream stream, byte data)
+		public static void Write(this Stream stream, byte data)
 		{
 			if(stream == null)
 				return;
@@ -649,7 +649,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 
-		public static void Write(Stream stream, sbyte data)
+		public static void Write(this Stream stream, sbyte data)
 		{
 			if(stream == null)
 				return;
@@ -659,7 +659,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 
-		public static void Write(Stream stream, short data)
+		public static void Write(this Stream stream, short data)
 		{
 			if(stream == null)
 				return;
@@ -670,7 +670,7 @@ namespace Brimeto.PacificBay.Core
 		
 	
 		
-		public static void Write(Stream stream, ushort data)
+		public static void Write(this Stream stream, ushort data)
 		{
 			if(stream == null)
 				return;
@@ -679,7 +679,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 		
-		public static void Write(Stream stream, int data)
+		public static void Write(this Stream stream, int data)
 		{
 			if(stream == null)
 				return;
@@ -689,7 +689,7 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 		
-		public static void Write(Stream stream, uint data)
+		public static void Write(this Stream stream, uint data)
 		{
 			if(stream == null)
 				return;
@@ -698,17 +698,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 		
-		public static void Write(Stream stream, long data)
-		{
-			if(stream == null)
-				return;
-			
-			byte[] dataBytes = BitConverter.GetBytes(data);
-			stream.Write(dataBytes, 0 , dataBytes.Length);
-		}
-		
-
-		public static void Write(Stream stream, ulong data)
+		public static void Write(this Stream stream, long data)
 		{
 			if(stream == null)
 				return;
@@ -718,7 +708,17 @@ namespace Brimeto.PacificBay.Core
 		}
 		
 
-		public static void Write(Stream stream, float data)
+		public static void Write(this Stream stream, ulong data)
+		{
+			if(stream == null)
+				return;
+			
+			byte[] dataBytes = BitConverter.GetBytes(data);
+			stream.Write(dataBytes, 0 , dataBytes.Length);
+		}
+		
+
+		public static void Write(this Stream stream, float data)
 		{
 			if(stream == null)
 				return;
@@ -728,7 +728,7 @@ namespace Brimeto.PacificBay.Core
 		}
 
 
-		public static void Write(Stream stream, double data)
+		public static void Write(this Stream stream, double data)
 		{
 			if(stream == null)
 				return;
@@ -737,7 +737,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0 , dataBytes.Length);
 		}
 
-		public static void WriteOneByteCount(Stream stream, string data)
+		public static void WriteOneByteCount(this Stream stream, string data)
 		{
 			if(stream == null)
 				return;
@@ -760,7 +760,7 @@ namespace Brimeto.PacificBay.Core
 			}
 		}
 
-		public static void WriteTwoByteCount(Stream stream, string data)
+		public static void WriteTwoByteCount(this Stream stream, string data)
 		{
 			if(stream == null)
 				return;
@@ -784,7 +784,7 @@ namespace Brimeto.PacificBay.Core
 			}
 		}
 
-		public static void WriteFull(Stream stream, string data)
+		public static void WriteFull(this Stream stream, string data)
 		{
 			if(stream == null)
 				return;
@@ -806,7 +806,7 @@ namespace Brimeto.PacificBay.Core
 			}
 		}
 
-		public static void Write(Stream stream, Guid data)
+		public static void Write(this Stream stream, Guid data)
 		{
 			if(stream == null)
 				return;
@@ -815,7 +815,7 @@ namespace Brimeto.PacificBay.Core
 			stream.Write(dataBytes, 0, dataBytes.Length);
 		}
 
-		public static void Write(Stream stream, DateTime data)
+		public static void Write(this Stream stream, DateTime data)
 		{
 			if(stream == null)
 				return;

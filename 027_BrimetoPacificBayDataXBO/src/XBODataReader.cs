@@ -117,7 +117,7 @@ namespace Brimeto.PacificBay.Data.XBO
             try
             {
                 // Running out of bytes before a start token is a normal finish, not an error.
-                if (Get(stream, out valueToken) == false)
+                if (stream.Get(out valueToken) == false)
                 {
                     return ResultType.EndOfStream;
                 }
@@ -135,7 +135,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 }
 
                 ushort valueIndex = 0;
-                if (Get(stream, out valueIndex) == false)
+                if (stream.Get(out valueIndex) == false)
                 {
                     return ResultType.Error;
                 }
@@ -176,8 +176,8 @@ namespace Brimeto.PacificBay.Data.XBO
 
                     values.Add(new XBODataValue
                     (
-                        name: valueName,
-                        valueObject: valueObject
+                        valueName: valueName,
+                        values: valueObject
                     ));
                 }
                 else
@@ -193,7 +193,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 // consumed by the nested read.
                 if (actionResult != ResultType.EndOfValue)
                 {
-                    if (Get(stream, out valueToken) == false)
+                    if (stream.Get(out valueToken) == false)
                     {
                         return ResultType.Error;
                     }
@@ -232,7 +232,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.BoolValue:
                     {
                         bool value = false;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -248,7 +248,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.Int8Value:
                     {
                         sbyte value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -264,7 +264,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.UInt8Value:
                     {
                         byte value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -280,7 +280,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.Int16Value:
                     {
                         short value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -296,7 +296,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.UInt16Value:
                     {
                         ushort value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -312,7 +312,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.Int32Value:
                     {
                         int value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -328,7 +328,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.UInt32Value:
                     {
                         uint value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -344,7 +344,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.Int64Value:
                     {
                         long value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -360,7 +360,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.UInt64Value:
                     {
                         ulong value = 0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -376,7 +376,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.FloatValue:
                     {
                         float value = 0.0f;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -392,7 +392,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.DoubleValue:
                     {
                         double value = 0.0;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -410,7 +410,7 @@ namespace Brimeto.PacificBay.Data.XBO
                         string value = string.Empty;
                         // Strings carry a one-byte length prefix, which limits their encoded
                         // length accordingly.
-                        if (GetOneByteCount(stream, out value) == false)
+                        if (stream.GetOneByteCount(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -426,7 +426,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.DateTimeValue:
                     {
                         DateTime value = DateTime.MinValue;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }
@@ -442,7 +442,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 case XBOSchema.ValueType.UUIDValue:
                     {
                         Guid value = Guid.Empty;
-                        if (Get(stream, out value) == false)
+                        if (stream.Get(out value) == false)
                         {
                             return ResultType.Error;
                         }

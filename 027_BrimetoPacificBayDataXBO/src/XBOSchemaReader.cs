@@ -113,7 +113,7 @@ namespace Brimeto.PacificBay.Data.XBO
 
             try
             {
-                if (Get(stream, out valueToken) == false)
+                if (stream.Get(out valueToken) == false)
                 {
                     return ResultType.EndOfStream;
                 }
@@ -135,17 +135,17 @@ namespace Brimeto.PacificBay.Data.XBO
                 ushort valueType = 0;
                 ushort arrayType = 0;
 
-                if (Get(stream, out valueIndex) == false)
+                if (stream.Get(out valueIndex) == false)
                 {
                     return ResultType.Error;
                 }
 
-                if (GetOneByteCount(stream, out valueName) == false)
+                if (stream.GetOneByteCount(out valueName) == false)
                 {
                     return ResultType.Error;
                 }
 
-                if (Get(stream, out valueType) == false)
+                if (stream.Get(out valueType) == false)
                 {
                     return ResultType.Error;
                 }
@@ -154,7 +154,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 // order of reads must match the writer.
                 if (valueType == (ushort)ValueType.ArrayValue)
                 {
-                    if (Get(stream, out arrayType) == false)
+                    if (stream.Get(out arrayType) == false)
                     {
                         return ResultType.Error;
                     }
@@ -195,7 +195,7 @@ namespace Brimeto.PacificBay.Data.XBO
                 // Only non-object entries carry their own end token at this point.
                 if (actionResult != ResultType.EndOfValue)
                 {
-                    if (Get(stream, out valueToken) == false)
+                    if (stream.Get(out valueToken) == false)
                     {
                         return ResultType.Error;
                     }

@@ -262,23 +262,18 @@ namespace Brimeto.PacificBay.Data.XBO
             return ResultType.Success;
         }
 
-        /// <summary>
-        /// char.TryParse accepts exactly one character, not a number, and
-        /// BitConverter.GetBytes(char) gives two bytes. So "7" is stored as the UTF-16 code of the
-        /// character '7', not as the number 7.
-        /// </summary>
         private ResultType WriteInt8Value(Stream stream, XBOSchemaValue schemaValue, string value)
         {
             // Parse value as Int8
-            char charVal = '\0';
-            bool bRet = char.TryParse(value, out charVal);
+            sbyte sbyteVal = 0;
+            bool bRet = sbyte.TryParse(value, out sbyteVal);
             if (bRet == false)
             {
                 return ResultType.ValueFormatError;
             }
 
             // Write value
-            byte[] byteData = BitConverter.GetBytes(charVal);
+            byte[] byteData = { (byte)sbyteVal };
             WriteValueData(stream, schemaValue.Index, byteData);
             return ResultType.Success;
         }
@@ -512,12 +507,12 @@ namespace Brimeto.PacificBay.Data.XBO
         }
 
         /// <summary>
-        /// Unlike WriteValueData, this writes no index, only the start token, the counted string
-        /// and the end token.
+        /// Like WriteValueData, with the payload written as a string with a one-byte count.
         /// </summary>
         private void WriteValueDataString(Stream stream, ushort valueIndex, string valueData)
         {
             StreamAccessor.Write(stream, (byte)TokenType.valueStart);
+            StreamAccessor.Write(stream, (ushort)valueIndex);
             StreamAccessor.WriteOneByteCount(stream, valueData);
             StreamAccessor.Write(stream, (byte)TokenType.valueEnd);
         }

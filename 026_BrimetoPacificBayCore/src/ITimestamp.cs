@@ -1,0 +1,7 @@
+namespace Brimeto.PacificBay.Core
+{
+	public interface ITimestamp
+	{
+		long Value { get; }
+	}
+}

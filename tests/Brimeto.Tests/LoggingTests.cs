@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using Brimeto.Logging;
+using log4net;
+using Level = log4net.Core.Level;
+using log4net.Layout;
+using log4net.Repository.Hierarchy;
+using Xunit;
+
+namespace Brimeto.Tests
+{
+	public class LoggingTests
+	{
+		private class LoggedThroughRollingFile { }
+		private class RolledOverLimit { }
+
+		private static RollingLineFileAppender AttachAppender(Type loggerType, string file)
+		{
+			var appender = new RollingLineFileAppender
+			{
+				File = file,
+				MaximumFileSizeMB = 1,
+				Layout = new PatternLayout("%level %message%newline"),
+			};
+			appender.ActivateOptions();
+			var hierarchy = (Hierarchy)LogManager.GetRepository(typeof(Log).Assembly);
+			var logger = (Logger)hierarchy.GetLogger(loggerType.FullName);
+			logger.Additivity = false;
+			logger.Level = Level.All;
+			logger.AddAppender(appender);
+			hierarchy.Configured = true;
+			return appender;
+		}
+
+		[Fact]
+		public void LogInstanceWritesEveryLevelThroughLog4Net()
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "log.txt");
+			var appender = AttachAppender(typeof(LoggedThroughRollingFile), file);
+
+			ILogger log = Log.Instance(typeof(LoggedThroughRollingFile));
+			log.Info("info line");
+			log.TraceFormat("trace {0}", 7);
+			log.ErrorFormat("error {0} {1}", "a", "b");
+			appender.Close();
+
+			string[] lines = File.ReadAllLines(file);
+			Assert.Equal(new[] { "INFO info line", "TRACE trace 7", "ERROR error a b" }, lines);
+		}
+
+		[Fact]
+		public void RollingFileDropsOldestLinesToStayUnderLimit()
+		{
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "log.txt");
+			var appender = AttachAppender(typeof(RolledOverLimit), file);
+
+			ILogger log = Log.Instance<RolledOverLimit>();
+			string padding = new string('x', 90);
+			for (int i = 0; i < 15000; i++)
+				log.InfoFormat("{0:D6} {1}", i, padding);
+			appender.Close();
+
+			var info = new FileInfo(file);
+			Assert.True(info.Length <= 1024 * 1024, $"file is {info.Length} bytes");
+			string[] lines = File.ReadAllLines(file);
+			Assert.StartsWith("INFO 014999 ", lines.Last());
+			Assert.DoesNotContain(lines, l => l.StartsWith("INFO 000000 "));
+			// Whole lines only: the oldest were cut at a line boundary.
+			Assert.All(lines, l => Assert.Matches(@"^INFO \d{6} x{90}$", l));
+		}
+	}
+}
