@@ -16,7 +16,6 @@ using log4net;
 using log4net.Layout;
 
 using Brimeto.Logging;
-using Brimeto.GNSSDirectUserInterface;
 using Vernacular;
 
 #endregion Using Directives
