@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using InTheHand.Net;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
@@ -50,7 +51,14 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
         /// </summary>
         BluetoothClient ConstructBluetoothClient()
         {
-            var radio = BluetoothRadio.PrimaryRadio;
+            BluetoothRadio radio = null;
+            try
+            {
+                // Where no Bluetooth stack answers, the radio lookup throws; that is no radio too.
+                radio = BluetoothRadio.Default;
+            }
+            catch (Exception)
+            { }
             if (null == radio)
             {
                 // This returns null rather than throwing. Callers turn null into
@@ -58,7 +66,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
                 Log.Instance(this).Fatal("No Bluetooth radio found!");
                 return null;
             }
-            return radio.StackFactory.CreateBluetoothClient();
+            return new BluetoothClient();
         }
 
         #region IDiscovery
@@ -126,7 +134,10 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
             lock (_discoveryStateLock)
             {
                 _cancelling = false;
-                _discovering = _client.BeginDiscoverDevices(MAX_DEVICES, true, true, true, true, OnDiscoveredDevices, null);
+                var client = _client;
+                var discovery = Task.Run(() => client.DiscoverDevices(MAX_DEVICES));
+                discovery.ContinueWith(OnDiscoveredDevices);
+                _discovering = discovery;
                 if (null != DiscoveryStarted)
                 {
                     DiscoveryStarted.Publish();
@@ -139,7 +150,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
             lock (_discoveryStateLock)
             {
                 // DiscoveryComplete is published here only when ending the scan returns a result.
-                if (null != _client.EndDiscoverDevices(_discovering))
+                if (null != EndDiscoverDevices(_discovering))
                 {
                     _cancelling = false;
                     _discovering = null;
@@ -167,6 +178,14 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
             }
         }
 
+        /// <summary>
+        /// Waits for a scan started in BeginDiscovery and returns the devices it found.
+        /// </summary>
+        static BluetoothDeviceInfo[] EndDiscoverDevices(IAsyncResult ar)
+        {
+            return ((Task<IReadOnlyCollection<BluetoothDeviceInfo>>)ar).Result.ToArray();
+        }
+
         void OnDiscoveredDevices(IAsyncResult ar)
         {
             BluetoothDeviceInfo[] devices;
@@ -174,7 +193,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
             {
                 // If ending the scan fails, the error is logged and the client, the cache and the
                 // completion event are left as they were.
-                devices = _client.EndDiscoverDevices(ar);
+                devices = EndDiscoverDevices(ar);
             }
             catch (Exception ex)
             {
@@ -216,7 +235,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
                     BluetoothAddress.TryParse(brimetoDevice.Identifier, out address);
                     // This lookup queries each unnamed device on its own and is slow, so it runs
                     // after every named device has been published.
-                    string name = _client.GetRemoteMachineName(address);
+                    string name = new BluetoothDeviceInfo(address).DeviceName;
                     // A name equal to the identifier once its colons are stripped counts as not
                     // found, for example "00:11:22:33:44:55" against "001122334455". Such devices
                     // stay out of the cache and are never announced.
@@ -296,7 +315,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
                     // Only authenticated and remembered devices are listed, with no inquiry for
                     // unknown ones.
                     return client
-                        .DiscoverDevices(MAX_DEVICES, true, true, false, false)
+                        .PairedDevices
                         .Select(d => new Device(d, _metadata))
                         .Cast<ISupportedDevice>()
                         .ToDictionary(d => d.Identifier);

@@ -12,6 +12,10 @@ namespace Brimeto.PacificBay.Connections.Core
 		Bluetooth,
 		Internal,
 		Module,
-		Catalyst
+		Catalyst,
+		Network,
+		General,
+		ExternalGNSS,
+		EmpController
 	}
 }

@@ -18,6 +18,11 @@ namespace Brimeto.PacificBay.Connections.Core
         /// <summary>
         /// The connection is not idle.
         /// </summary>
-        NotIdle = 2
+        NotIdle = 2,
+
+        /// <summary>
+        /// The connection has been closed.
+        /// </summary>
+        Closed = 3
     }
 }

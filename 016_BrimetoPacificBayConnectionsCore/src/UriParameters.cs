@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Brimeto.PacificBay.Core;
 
 namespace Brimeto.PacificBay.Connections.Core
 {

@@ -441,7 +441,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
                 // The identifier holds the serial number, which lets the connection factory find
                 // the same module later even if it moves bays.
                 Uri moduleIdentifier = new Uri("module:///serialid:" + moduleSerialNumber);
-                ConnectionInfo gnssReceiverInfo = new ConnectionInfo(ConnectionType.GNSS, moduleName, moduleIdentifier);
+                ConnectionInfo gnssReceiverInfo = new ConnectionInfo(ConnectionType.Module, moduleName, moduleIdentifier);
                 
                 PublishGNSSReceivedChanged(connectedGNSSReceivers, moduleBayIndex, gnssReceiverInfo);
             }

@@ -73,7 +73,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
             }
 
             // Create the connection - ensure to wait for the internal GNSS module to power up. 
-            return new NetworkConnection(uri, checkModuleManagerStatus: true, schemeUri: "ModuleManagerConnectionFactory", postPowerUpTimeSeconds: _moduleBayGNSSPowerUpTimeSecs);
+            return new NetworkConnection(uri, false, "ModuleManagerConnectionFactory", _moduleBayGNSSPowerUpTimeSecs);
         }
 
         /// <summary>

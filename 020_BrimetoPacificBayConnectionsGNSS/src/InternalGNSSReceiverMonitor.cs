@@ -8,10 +8,6 @@ using Brimeto.PacificBay.Core;
 
 namespace Brimeto.PacificBay.Connections.GNSS.Internal
 {
-    public interface IInternalGNSSReceiverMonitor : IGNSSReceiverMonitor
-    {
-    }
-
     public class InternalGNSSReceiverMonitor : IInternalGNSSReceiverMonitor
     {
         #region Delegates and Events

@@ -57,7 +57,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
                 // Every entry gets an equal-looking ConnectionInfo; adding more than one only
                 // works if ConnectionInfo does not compare these as equal keys, otherwise Add
                 // throws on the second port.
-                finalResults.Add(new ConnectionInfo(ConnectionType.InternalGNSSReceiver, "Internal GNSS", new Uri("internal:///")), uri);
+                finalResults.Add(new ConnectionInfo(ConnectionType.Internal, "Internal GNSS", new Uri("internal:///")), uri);
             }
 
             return finalResults == null ? null : new ReadOnlyDictionary<ConnectionInfo, Uri>(finalResults);

@@ -10,6 +10,6 @@ namespace Brimeto.PacificBay.Connections.Network
         /// Narrows the base factory method so that it returns a network connection;
         /// immediateConnect asks for the connection to start at once.
         /// </summary>
-        new INetworkConnection CreateSpecific(Uri connectionUri, Boolean immediateConnect);
+        new INetworkConnection CreateSpecific(Uri connectionUri, Boolean immediateConnect = false);
     }
 }

@@ -18,7 +18,7 @@ namespace Brimeto.PacificBay.Connections.Core.Schemes
 		public ConnectionScheme()
 		{ }
 
-		public ConnectionScheme(string[] schemes)
+		public ConnectionScheme(params string[] schemes)
 		{
 			if (schemes == null)
 				throw new ArgumentNullException();

@@ -105,18 +105,20 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
         }
 
         /// <summary>
-        /// Returns false while sending is allowed and no error is set, meaning an empty read is
-        /// just idle; otherwise marks the end of the connection.
+        /// Returns false while sending is allowed, no error is set and the body has not ended,
+        /// meaning an empty read is just idle; otherwise marks the end of the connection, stops
+        /// the read loop and publishes the end (unexpected only after an error).
         /// </summary>
         protected virtual Boolean HandleEOS()
         {
-            if (CanSendData && ConnectionStatus.ErrorStatus == ErrorStatus.None)
+            if (CanSendData && ConnectionStatus.ErrorStatus == ErrorStatus.None && !IsEndOfConnection)
             {
                 return false;
             }
 
             IsEndOfConnection = true;
-            PublishEndOfConnection(true);
+            IsInterrupted = true;
+            PublishEndOfConnection(ConnectionStatus.ErrorStatus != ErrorStatus.None);
 
             return true;
         }
@@ -164,7 +166,9 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
 
             if (actualByteCount == 0)
             {
+                // The reader blocks until data arrives, so an empty read is the end of the body.
                 connectionData = null;
+                IsEndOfConnection = true;
                 return false;
             }
 
@@ -321,15 +325,12 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
                 {
                     this.Instance().Error(exception.Message, exception);
                 }
-                finally
-                {
-                    // Runs after every loop iteration, so the loop ends after one pass when Close
-                    // ends the connection.
-                    waitEvent = Helpers.Dispose(waitEvent);
-
-                    Close();
-                }
             }
+
+            // Runs once the loop has ended, at the end of the body or after an error.
+            waitEvent = Helpers.Dispose(waitEvent);
+
+            Close();
         }
 
         /// <summary>

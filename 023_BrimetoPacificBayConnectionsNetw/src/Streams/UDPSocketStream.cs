@@ -8,8 +8,8 @@ using Brimeto.PacificBay.Core;
 namespace Brimeto.PacificBay.Connections.Network.Streams
 {
     /// <summary>
-    /// Stream over a UdpClient that never binds or connects the socket; receives run through
-    /// BeginReceive and buffer into a MemoryStream that Read drains.
+    /// Stream over a UdpClient bound to a local end point and sending to one remote end point;
+    /// receives run through BeginReceive and buffer into a MemoryStream that Read drains.
     /// </summary>
     public class UDPSocketStream : Stream
     {
@@ -225,8 +225,8 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
         }
 
         /// <summary>
-        /// The local end point is only recorded; the socket is neither bound nor connected, so the
-        /// first send binds it implicitly.
+        /// The socket is bound to any local address and a free port, so receiving can start before
+        /// the first send; it is not connected, and sends go to the remote end point.
         /// </summary>
         protected virtual void Connect(IPAddress address, int port)
         {
@@ -234,6 +234,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
             IPEndPoint remoteEndPoint = new IPEndPoint(address, port);
 
             UdpClient client = new UdpClient();
+            client.Client.Bind(localEndPoint);
             Socket = client.Client;
 
             _udpClient = client;
