@@ -1,5 +1,4 @@
 using System;
-using Brimeto.Extensions;
 
 namespace Brimeto.GNSSDirect
 {

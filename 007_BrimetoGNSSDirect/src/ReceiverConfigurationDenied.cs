@@ -1,4 +1,3 @@
-using Brimeto.Extensions;
 
 namespace Brimeto.GNSSDirect
 {

@@ -1,4 +1,3 @@
-using Brimeto.Extensions;
 using System.ComponentModel;
 using System;
 using System.Linq.Expressions;

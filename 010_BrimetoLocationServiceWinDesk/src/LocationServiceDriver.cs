@@ -509,8 +509,8 @@ namespace Brimeto.LocationService.WinDesk
 						// [0] starts unsignaled and [1] signaled, so the session starts closed
 						// unless [0] is already set. If a named event already exists, it is opened
 						// and the initial state is ignored.
-						m_DriverEvent[0] = new EventWaitHandle(false, EventResetMode.ManualReset, (string)cDriverData.ServiceEventName, out newWaitEventCreated, eventSecurity);
-						m_DriverEvent[1] = new EventWaitHandle(true, EventResetMode.ManualReset, (string)cDriverData.SessionEventName, out newWaitEventCreated, eventSecurity);
+						m_DriverEvent[0] = EventWaitHandleAcl.Create(false, EventResetMode.ManualReset, (string)cDriverData.ServiceEventName, out newWaitEventCreated, eventSecurity);
+						m_DriverEvent[1] = EventWaitHandleAcl.Create(true, EventResetMode.ManualReset, (string)cDriverData.SessionEventName, out newWaitEventCreated, eventSecurity);
 						// Unnamed and auto-reset, so one Set wakes the worker once.
 						m_DriverEvent[2] = new EventWaitHandle(false, EventResetMode.AutoReset);
 					} catch(Exception){
@@ -576,10 +576,11 @@ namespace Brimeto.LocationService.WinDesk
 					if (m_cDriverWorkerThread.IsAlive && null != m_cDriverWorkerThread)
 					{
 						// Wakes the worker through index 0 of its wait, then waits up to 5 seconds
-						// before aborting it.
+						// before waiting on until it ends (Thread.Abort is not supported on .NET;
+						// the worker leaves at its next wait, as the exit event stays set).
 						this.m_DriverEvent[2].Set();
 						if(!m_cDriverWorkerThread.Join(5000)) {
-							m_cDriverWorkerThread.Abort();
+							m_cDriverWorkerThread.Join();
 						}
 					}
 				}

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using Brimeto.GNSSDirect.Droid;
 using Brimeto.GNSSDirect.Internal;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Connections.Core;
@@ -10,7 +9,7 @@ using Brimeto.PacificBay.Core;
 
 namespace Brimeto.GNSSDirect.Internal
 {
-    internal class NetworkGNSSEngine : IGNSSEngineInternal
+    internal class NetworkGNSSEngine : IGNSSEngineInternal, IGNSSEnginePublish, IGNSSEngineConnection
     {
         private const long _idleTimerInterval = 10000L;
         private const long _pingResponseTimerInterval = 10000L;
@@ -187,7 +186,7 @@ namespace Brimeto.GNSSDirect.Internal
                 Log.Instance<NetworkGNSSEngine>(this).Debug("Powering down the receiver...");
                 if (this._serviceConnection == null)
                     throw new InvalidOperationException("Not connected");
-                this._serviceConnection.SendData(PacketConverter.ToPacket(GNSSPacketID.PowerDown));
+                this._serviceConnection.SendData(PacketConverter.ToPacket(GNSSPacketID.PowerDownRequest));
             }
             catch (Exception ex)
             {
@@ -900,7 +899,7 @@ namespace Brimeto.GNSSDirect.Internal
                 }
                 else
                 {
-                    serviceConnection.SendData(PacketConverter.ToPacket(GNSSPacketID.ConfigurationChangingResponse));
+                    serviceConnection.SendData(PacketConverter.ToPacket(GNSSPacketID.ConfigurationChangingReceivedAck));
                     Log.Instance<NetworkGNSSEngine>(this).Debug("[OnConfigurationChanging] Acked.");
                 }
             }
@@ -918,7 +917,7 @@ namespace Brimeto.GNSSDirect.Internal
             try
             {
                 this.OnOperationOccurring(new ReceiverOperationOccurring(operationOccurring.Operation, operationOccurring.IsOriginator));
-                this._serviceConnection?.SendData(PacketConverter.ToPacket(GNSSPacketID.OperationOccurringResponse));
+                this._serviceConnection?.SendData(PacketConverter.ToPacket(GNSSPacketID.OperationOccurringAck));
             }
             catch (Exception ex)
             {
@@ -1125,7 +1124,7 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         private void OnStatusChanged(ConnectionStatus status)
         {
-            if (status.IdleStatus == IdleStatus.Active)
+            if (status.IdleStatus == IdleStatus.NotIdle)
             {
                 this.StopPingResponseTimer();
                 this.StopIdleTimer();

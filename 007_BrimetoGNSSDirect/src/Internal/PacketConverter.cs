@@ -47,7 +47,7 @@ namespace Brimeto.GNSSDirect.Internal
                     PacketFramer.Write(stream, dataObject.AuthorizationInfo.AppName);
                     PacketFramer.Write(stream, dataObject.AuthorizationInfo.AuthorizationKey);
 
-                    return ToPacket(Brimeto.GNSSDirect.Internal.SystemPacketID.AuthorizationRequest, stream.ToArray());
+                    return ToPacket(Brimeto.GNSSDirect.Internal.SystemPacketID.RequestAuthorization, stream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -70,7 +70,7 @@ namespace Brimeto.GNSSDirect.Internal
                 {
                     PacketFramer.Write(stream, dataObject.ConnectionUri.ToString());
 
-                    return ToPacket(GNSSPacketID.ConnectReceiver, stream.ToArray());
+                    return ToPacket(GNSSPacketID.ConnectRequest, stream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -139,7 +139,7 @@ namespace Brimeto.GNSSDirect.Internal
                             PacketFramer.Write(stream, (Byte)streamRealtimeSettings.Length);
                             PacketFramer.Write(stream, streamRealtimeSettings.ToArray());
 
-                            return ToPacket(GNSSPacketID.ApplyConfiguration, stream.ToArray());
+                            return ToPacket(GNSSPacketID.ConfigurationChangeRequest, stream.ToArray());
                         }
                     }
                 }
@@ -165,7 +165,7 @@ namespace Brimeto.GNSSDirect.Internal
                 {
                     PacketFramer.Write(stream, dataObject.OptionKey);
 
-                    return ToPacket(GNSSPacketID.SetInstallOption, stream.ToArray());
+                    return ToPacket(GNSSPacketID.InstallOptionRequest, stream.ToArray());
                 }
             }
             catch (Exception ex)
@@ -201,7 +201,7 @@ namespace Brimeto.GNSSDirect.Internal
                         PacketFramer.Write(stream, item.Interval);
                     }
 
-                    return ToPacket(GNSSPacketID.ApplyNMEAOutputSettings, stream.ToArray());
+                    return ToPacket(GNSSPacketID.ApplyNMEAOutputSettingsRequest, stream.ToArray());
                 }
             }
             catch (Exception ex)

@@ -22,6 +22,9 @@ namespace Brimeto.GNSSDirect.Internal
         [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject")]
         public static extern UInt32 WaitForSingleObject(IntPtr hHandle, Int32 wait);
 
+        // WaitForSingleObject result when the object is signaled.
+        public const UInt32 WAIT_OBJECT_0 = 0x00000000;
+
         // https://docs.microsoft.com/en-us/windows/win32/api/synchapi/nf-synchapi-createmutexa
         [DllImport("kernel32.dll", EntryPoint = "CreateMutex", SetLastError = true)]
         public static extern IntPtr CreateMutex(IntPtr lpMutexAttributes, bool InitialOwner, string MutexName);
