@@ -9,7 +9,7 @@ using Brimeto.PacificBay.Connections.Core;
 using Brimeto.PacificBay.Connections.Network;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Core.CorrectionEngine;
-using Brimeto.PacificBay.GNSS.Core.Data.Augmentation;
+using Brimeto.PacificBay.GNSS.Core.Data;
 using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
 using Brimeto.Logging;
 
@@ -122,7 +122,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
         private IPositionSolution _positionSolution = null;
         private IPositionSolution _ntripPositionSolution = null;        
         bool _waitingForPositionToConnect = false;
-        System.Threading.EventWaitHandle _waitingForConnection; // used to wait for connection within connecting threads
+        global::System.Threading.EventWaitHandle _waitingForConnection; // used to wait for connection within connecting threads
         Timer _reconnectTimer;
         bool _errorRequiresReconfigure = false;
         bool _publishedWaitForPositions;
@@ -228,11 +228,11 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 return;
             }
 
-            // Only autonomous and RTK mobile fixes count as a new position. Any other mode falls
-            // back to the last good position, if there is one, so the caster keeps getting a
+            // Only fixes with a current 3D or 2D position count as a new position. Any other mode
+            // falls back to the last good position, if there is one, so the caster keeps getting a
             // position while the fix is degraded.
-            bool hasPosition = positionSolution.SolutionMode == PositionSolutionModeType.AutonomousGPS ||
-                               positionSolution.SolutionMode == PositionSolutionModeType.RTKCarrierPhaseMobileStation;
+            bool hasPosition = positionSolution.SolutionMode == PositionSolutionModeType.LatLonAlt ||
+                               positionSolution.SolutionMode == PositionSolutionModeType.LatLon;
 
             if (!hasPosition)
             {
@@ -309,7 +309,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                     if (_sendPositionTimer != null) _sendPositionTimer.Stop();
                     _sendPositionTimer = null;
                 }
-                if (positionSolution.Augmentation.Solution != SolutionType.None)
+                if (positionSolution.Augmentation.Solution != Augmentation.SolutionType.Uncorrected)
                 {
                     if (_sendPositionTimer == null)
                     {

@@ -318,7 +318,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
         {
             Log.Instance(this).TraceFormat("[NTRIPRequest] ParseErrorResponse entered. response: {0}", response);
 
-            if (string.IsNullOrEmpty(response.Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture)))
+            if (string.IsNullOrEmpty(response.Trim().ToLower(global::System.Globalization.CultureInfo.InvariantCulture)))
             {
                 RequestCompleted.Publish(NTRIPRequestResponse.NoResponse, "");
                 return;
@@ -340,7 +340,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 {
                     // A missing or non-numeric code falls back to 500. For example, "HTTP/1.1 404
                     // Not Found" gives 404.
-                    httpStatusCode = (HttpStatusCode)(int.Parse(values[1].Trim().ToLower(), System.Globalization.CultureInfo.InvariantCulture));
+                    httpStatusCode = (HttpStatusCode)(int.Parse(values[1].Trim().ToLower(), global::System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception exception)
                 {
@@ -363,7 +363,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
 
             bool result = false;
 
-            string response = line.Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture);
+            string response = line.Trim().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
             // Only this exact line, with case and outer spaces ignored, counts as acceptance, so
             // "ICY 200 OK" with anything extra after it is treated as an error.
             if (response == "icy 200 ok")

@@ -202,15 +202,15 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                    entry.NavigationSystems + ";" +
                    entry.Network + ";" +
                    entry.Country + ";" +
-                   entry.Latitude.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + ";" +
-                   entry.Longitude.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + ";" +
+                   entry.Latitude.ToString("F2", global::System.Globalization.CultureInfo.InvariantCulture) + ";" +
+                   entry.Longitude.ToString("F2", global::System.Globalization.CultureInfo.InvariantCulture) + ";" +
                    (entry.RequiresPosition ? "1" : "0") + ";" +
                    (entry.NetworkedSolutions ? "1" : "0") + ";" +
                    entry.Generator + ";" +
                    entry.CompressionAlgorithm + ";" +
                    authentication + ";" +
                    (entry.UsageFee ? "1" : "0") + ";" +
-                   entry.BitRate.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" +
+                   entry.BitRate.ToString(global::System.Globalization.CultureInfo.InvariantCulture) + ";" +
                    entry.Misc + ";";
 
         }
@@ -288,7 +288,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 catch (Exception) { }
                 // Any integer is cast into the enum unchecked, so a value such as 5 is stored as
                 // it is.
-                try { entry.CarrierPhase = (CarrierPhaseType)int.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture); }
+                try { entry.CarrierPhase = (CarrierPhaseType)int.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception) { }
                 try { entry.NavigationSystems = fields[++index]; }
                 catch (Exception) { }
@@ -297,13 +297,13 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 try { entry.Country = fields[++index]; }
                 catch (Exception) { }
                 // Parsed as float, so the stored degrees carry only float precision.
-                try { entry.Latitude = float.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture); }
+                try { entry.Latitude = float.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception) { }
-                try { entry.Longitude = float.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture); }
+                try { entry.Longitude = float.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception) { }
-                try { entry.RequiresPosition = (int.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
+                try { entry.RequiresPosition = (int.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
                 catch (Exception) { }
-                try { entry.NetworkedSolutions = (int.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
+                try { entry.NetworkedSolutions = (int.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
                 catch (Exception) { }
                 try { entry.Generator = fields[++index]; }
                 catch (Exception) { }
@@ -312,7 +312,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 try
                 {
                     // An unknown letter leaves authentication as None.
-                    string authentication = fields[++index].Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture);
+                    string authentication = fields[++index].Trim().ToLower(global::System.Globalization.CultureInfo.InvariantCulture);
                     switch (authentication)
                     {
                         case "n":
@@ -330,9 +330,9 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 }
                 catch (Exception) { }
 
-                try { entry.UsageFee = (int.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
+                try { entry.UsageFee = (int.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture) == 1 ? true : false); }
                 catch (Exception) { }
-                try { entry.BitRate = int.Parse(fields[++index], System.Globalization.CultureInfo.InvariantCulture); }
+                try { entry.BitRate = int.Parse(fields[++index], global::System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception) { }
                 try { entry.Misc = fields[++index]; }
                 catch (Exception) { }

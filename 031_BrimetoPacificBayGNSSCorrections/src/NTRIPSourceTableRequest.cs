@@ -266,7 +266,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 CloseConnection();
 
                 /* SetSession */
-                connection.Settings.IdleTimeout = (uint)5000;
+                connection.Settings.IdleTimeout = 5000;
 
                 // Handlers are attached before Connect and Open, so no early data or status change
                 // is missed.
@@ -431,7 +431,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
             sb += "Connection: Keep-Alive\r\n";
             sb += "\r\n";
 
-            var requestData = System.Text.Encoding.ASCII.GetBytes(sb);
+            var requestData = global::System.Text.Encoding.ASCII.GetBytes(sb);
             connection.SendData(requestData);
         }
 

@@ -150,15 +150,15 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
         }
 
         /// <summary>
-        /// Timeout is published only on the transition into Timeout; repeated Timeout reports are
-        /// ignored until the status leaves Timeout.
+        /// Timeout is published only on the transition into Idle; repeated Idle reports are
+        /// ignored until the status leaves Idle.
         /// </summary>
         protected virtual void OnConnectionStatusChanged(ConnectionStatus status)
         {
             // Idle means the connection was open and no data was received;
             // the transition makes the idle-timeout.
             if (status.IdleStatus != _lastIdleStatus &&
-                status.IdleStatus == IdleStatus.Timeout)
+                status.IdleStatus == IdleStatus.Idle)
             {
                 // Notify our observers the timeout condition
                 PublishDeviceTimeout();

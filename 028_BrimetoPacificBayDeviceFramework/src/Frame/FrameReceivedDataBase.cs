@@ -181,10 +181,10 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
 
 			Array.Copy(Store, base.Index, value, 0, length);
 
-			// The bytes are reversed when the frame's order equals the system order. On a
-			// little-endian host with a little-endian frame, Store bytes 01 02 become 02 01 before
-			// BitConverter reads them.
-			if (ByteOrdering.SystemOrder == ByteOrder)
+			// The bytes are reversed when the frame's order differs from the system order, so
+			// BitConverter reads them in the system order. On a little-endian host with a
+			// big-endian frame, Store bytes 01 02 become 02 01.
+			if (ByteOrdering.SystemOrder != ByteOrder)
 				Array.Reverse(value);
 
 			// Index moves on by length, so each call reads the next field. Reading a 4-byte value

@@ -45,6 +45,18 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
         /// <summary>
         /// Missing terminator
         /// </summary>
-        MissingTerminator
+        MissingTerminator,
+
+        /// <summary>
+        /// Names the frame builders also use for the states above.
+        /// </summary>
+        InProgress = ValidData,
+        OutputNeeded = ValidData,
+        Invalid = InvalidData,
+        SyncNeeded = InvalidData,
+        Discarded = InvalidData,
+        ChecksumError = ChecksumMismatch,
+        Corrupted = ChecksumMismatch,
+        TrailerError = MissingTerminator
     }
 }

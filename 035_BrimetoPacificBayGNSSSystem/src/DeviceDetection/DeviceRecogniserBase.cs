@@ -1,20 +1,15 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;
-using Brimeto.PacificBay.Connections.Base;
 using Brimeto.PacificBay.Connections.Core;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.Device.Framework.Basic;
 using Brimeto.PacificBay.Device.Framework.Frame;
-using Brimeto.PacificBay.Protocols.PacificBayFrame;
 using Brimeto.Logging;
-using Brimeto.PacificBay.GNSS.Core.Log;
 using Brimeto.PacificBay.GNSS.System.Core;
-using Brimeto.PacificBay.GNSS.System.Core.Log;
 using Brimeto.PacificBay.GNSS.System.GNSS.Device;
 using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
 using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
-using Brimeto.PacificBay.Timing;
 
 namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
 {

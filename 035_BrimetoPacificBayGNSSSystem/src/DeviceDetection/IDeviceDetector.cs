@@ -15,7 +15,8 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
         NotDetected,
         NotSupported,
         FirmwareCheckFailed,
-        Aborted
+        Aborted,
+        Recognised = Detected
     }
 
     public interface IDeviceDetector

@@ -2,11 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Core.Data;
-using Brimeto.PacificBay.GNSS.Core.Log;
-using Brimeto.PacificBay.GNSS.Core.BrimetoV2.Data;
-using Brimeto.PacificBay.GNSS.Core.BrimetoV2.Log;
 using Brimeto.PacificBay.GNSS.System.Core;
-using Brimeto.PacificBay.GNSS.System.Core.Log;
 
 namespace Brimeto.PacificBay.GNSS.System.GNSS.Data
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brimeto.PacificBay.Connections.Core;
 using Brimeto.PacificBay.Device.Framework.Basic;
-using Brimeto.PacificBay.Device.Framework.Default;
 using Brimeto.PacificBay.Device.Framework.Frame;
 using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;

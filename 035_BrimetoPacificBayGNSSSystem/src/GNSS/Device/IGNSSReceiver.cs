@@ -8,7 +8,6 @@ using Brimeto.PacificBay.GNSS.System.Core;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
 using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
-using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.PacificBay.GNSS.System.GNSS.SendData;

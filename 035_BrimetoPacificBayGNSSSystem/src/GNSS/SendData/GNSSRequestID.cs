@@ -7,6 +7,9 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
     {
         None,
         ResetReceiver,
-        PowerDown
+        PowerDown,
+        SoftwareVersionRequest,
+        UserOptionsRequest,
+        Reset = ResetReceiver
     }
 }

@@ -3,7 +3,6 @@ using System;
 namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
 {
     using Brimeto.PacificBay.GNSS.System.GNSS.RTC.SendData;
-    using Brimeto.PacificBay.GNSS.System.Services.Property;
 
     /// <summary>
     /// Flags can combine; Equal is zero, so test against Equal rather than with HasFlag.

@@ -3,7 +3,6 @@ using System;
 namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
 {
     using Brimeto.PacificBay.GNSS.System.GNSS.SendData.Types;
-    using Brimeto.PacificBay.GNSS.System.Services.Property;
 
     /// <summary>
     /// Equality drives the ReceiverSettings flag of ReceiverConfigurationDifference.

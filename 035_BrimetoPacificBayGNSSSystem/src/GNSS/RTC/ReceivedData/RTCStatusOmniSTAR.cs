@@ -77,7 +77,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData
             // compare equal because Equals checks every one of these properties.
             Service = OmniSTARServiceType.Off;
             Status = OmniSTARStatusType.None;
-            SVID = OmniSTARSatelliteType.None;
+            SVID = OmniSTARSatelliteType.AutoSelect;
             FrequencyHz = 0;
             DataRate = 0;
             // ErrorRate starts at -1 rather than 0, so a fresh instance is not equal to one that

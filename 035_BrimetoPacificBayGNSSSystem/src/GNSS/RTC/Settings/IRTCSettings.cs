@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Brimeto.PacificBay.Device.Framework.Basic;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
-using Brimeto.PacificBay.Protocols.BrimetoV2.RTC.UserConfig;
 
 namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings
 {

@@ -74,7 +74,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings
             // A default instance has no Uri and no NTRIP settings. ToString shows both as
             // "(null)".
             Server = InternetServerType.None;
-            SourceBase = SourceBaseType.None;
+            SourceBase = SourceBaseType.Auto;
             Uri = null;
             NTRIPSettings = null;
         }
@@ -92,10 +92,10 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings
         public RTCSettingsInternet(
             string mountPoint)
         {
-            // This overload sets Server to RTXIP but still builds NTRIPSettings from the mount
-            // point. Only the overload taking ntripSettings sets Server to Ntrip.
-            Server = InternetServerType.RTXIP;
-            SourceBase = SourceBaseType.None;
+            // This overload sets Server to RTX but still builds NTRIPSettings from the mount
+            // point. Only the overload taking ntripSettings sets Server to NTRIP.
+            Server = InternetServerType.RTX;
+            SourceBase = SourceBaseType.Auto;
             Uri = null;
             NTRIPSettings = new SettingsNTRIP(
                 new NTRIPSourceTableEntry(mountPoint), null, null);
@@ -160,7 +160,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings
         {
             // ntripSettings is stored as passed, not cloned, so the caller and this instance share
             // it. A null value is accepted.
-            Server = InternetServerType.Ntrip;
+            Server = InternetServerType.NTRIP;
             SourceBase = sourceBase;
             Uri = uri;
             NTRIPSettings = ntripSettings;

@@ -53,7 +53,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings
             // A fresh instance is off with no satellite, and its numeric fields start at 0. Two
             // fresh instances compare equal.
             Service = OmniSTARServiceType.Off;
-            Satellite = OmniSTARSatelliteType.None;
+            Satellite = OmniSTARSatelliteType.AutoSelect;
             FrequencyHz = 0;
             DataRate = 0;
         }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
+namespace Brimeto.PacificBay.GNSS.System.GNSS.Data
 {
     /// <summary>
     /// Abstract class for a receiver port
@@ -26,7 +26,18 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
             /// <summary>
             /// NMEA output
             /// </summary>
-            NMEAOutput = 2 //NMEA output
+            NMEAOutput = 2, //NMEA output
+
+            /// <summary>
+            /// corrections output
+            /// </summary>
+            CorrectionsOutput = 4,
+
+            /// <summary>
+            /// other names for NMEA output
+            /// </summary>
+            NMEAMessages = NMEAOutput,
+            InBoundReceiverPort = NMEAOutput
         }
 
         /// <summary>

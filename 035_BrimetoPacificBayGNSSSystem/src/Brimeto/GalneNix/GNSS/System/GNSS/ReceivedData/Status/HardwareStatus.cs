@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Brimeto.GalneNix.GNSS.System.GNSS.Data;
+using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 
-namespace Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status
+namespace Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status
 {
     /// <summary>
     /// Status of hardware
