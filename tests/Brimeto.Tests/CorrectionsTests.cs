@@ -105,9 +105,7 @@ namespace Brimeto.Tests
 				{
 					string header = ReadUntil(stream, "\r\n\r\n");
 					Write(stream, "SOURCETABLE 200 OK\r\nContent-Type: text/plain\r\n\r\nCAS;caster;2101\r\n" + Far + "\r\n" + Near + "\r\nENDSOURCETABLE\r\n");
-					// The caster closes once the table is out, after a pause: the network link
-					// misses a close that arrives together with the data.
-					Thread.Sleep(200);
+					// The caster closes as soon as the table is out.
 					return header;
 				});
 				var tables = new BlockingCollection<NTRIPSourceTable>();

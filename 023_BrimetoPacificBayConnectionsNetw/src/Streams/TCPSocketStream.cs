@@ -204,8 +204,10 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 
 			// Only the first Read with an empty buffer starts receiving. OnReceiveCompleted then
 			// re-arms itself, so _asyncReadResult stays set and later Reads only drain the buffer.
-			// Read never blocks; 0 here means nothing has arrived yet, not end of stream.
-			if (dataStream.Length == 0 && _asyncReadResult == null)
+			// Read never blocks; 0 here means nothing has arrived yet, not end of stream. A closed
+			// socket ends the stream even if a re-armed receive that completed at once (the peer
+			// sent and closed together) left _asyncReadResult set after CloseSocket cleared it.
+			if (dataStream.Length == 0 && (_asyncReadResult == null || Socket == null))
 			{
 				// Reset position if all data was read
 				_dataStreamPosition = 0;
