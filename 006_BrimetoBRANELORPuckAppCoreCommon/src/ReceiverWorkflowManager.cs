@@ -88,7 +88,7 @@ internal class ReceiverWorkflowManager : IReceiverWorkflowManagerContext, IDispo
 
         // The initial state is added after the others, so it replaces any entry of the same type
         // passed in allStates.
-        _stateTransitions = new Dictionary<Type, ReceiverWorkflowManagerStateBase>(allStates.ToDictionary(s => s.GetType()))
+        _stateTransitions = new Dictionary<Type, ReceiverWorkflowManagerStateBase>(allStates.Where(s => s != null).ToDictionary(s => s.GetType()))
         {
             { initialState.GetType(), initialState }
         };
@@ -404,7 +404,7 @@ internal class ReceiverWorkflowManager : IReceiverWorkflowManagerContext, IDispo
         Log.Instance<ReceiverWorkflowManager>(this).Trace("Engine: Disconnected");
         lock (_engineEventLock)
         {
-            _state?.OnReceiverDisconnected(obj);
+            _state?.HandleReceiverDisconnect(obj);
         }
     }
 

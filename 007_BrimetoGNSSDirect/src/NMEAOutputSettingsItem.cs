@@ -67,7 +67,22 @@ namespace Brimeto.GNSSDirect
 			/// <summary>
 			/// GLL NMEA type
 			/// </summary>
-			GLL = 10
+			GLL = 10,
+
+			/// <summary>
+			/// GBS NMEA type
+			/// </summary>
+			GBS = 11,
+
+			/// <summary>
+			/// GST NMEA type with extra error statistics
+			/// </summary>
+			GST_PLUS = 12,
+
+			/// <summary>
+			/// PTNL,PJK NMEA type
+			/// </summary>
+			PTNL_PJK = 13
 		}
 
 		#region Public Properties

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Brimeto.Tests
 {
+	[Collection("LocationService")]
 	public class GNSSDirectClientTests
 	{
 		private static AuthorizationInfo Authorization()

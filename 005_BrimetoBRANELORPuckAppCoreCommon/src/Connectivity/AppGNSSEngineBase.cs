@@ -774,7 +774,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
                 // process known operations
                 switch(operationOccurring.Operation.Type)
                 {
-                    case ReceiverOperationType.InstallOptionWithOptionKey:
+                    case ReceiverOperationType.InstallOption:
                         this.LastOptionKeyRequest = new OptionKeyState(this.LastOptionKeyRequest.OptionKey, OptionKeyState.State.Installing);
                         break;
                     default:
@@ -800,7 +800,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
                 // process known operations
                 switch(operationOccurred.Operation.Type)
                 {
-                    case ReceiverOperationType.InstallOptionWithOptionKey:
+                    case ReceiverOperationType.InstallOption:
                         this.LastOptionKeyRequest = new OptionKeyState(this.LastOptionKeyRequest.OptionKey, OptionKeyState.State.Installed);
                         break;
                     default:

@@ -27,16 +27,19 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.NMEA
       NMEAOutputSettingsItem.NMEAOutputType[] outputs = new[]
       {
         NMEAOutputSettingsItem.NMEAOutputType.RMC,
+        NMEAOutputSettingsItem.NMEAOutputType.GLL,
         NMEAOutputSettingsItem.NMEAOutputType.GGK,
         NMEAOutputSettingsItem.NMEAOutputType.GBS, // should be close to GGA
         NMEAOutputSettingsItem.NMEAOutputType.GGA, // GGA is very close to GBS as it also shows quality
+        NMEAOutputSettingsItem.NMEAOutputType.GNS,
         NMEAOutputSettingsItem.NMEAOutputType.GST,
         NMEAOutputSettingsItem.NMEAOutputType.GST_PLUS, // GST_PLUS is very close to GST
         NMEAOutputSettingsItem.NMEAOutputType.VTG,
         NMEAOutputSettingsItem.NMEAOutputType.GSA,
+        NMEAOutputSettingsItem.NMEAOutputType.GSV,
         NMEAOutputSettingsItem.NMEAOutputType.PTNL_PJK,
         NMEAOutputSettingsItem.NMEAOutputType.ZDA,
-        NMEAOutputSettingsItem.NMEAOutputType.Unknown
+        NMEAOutputSettingsItem.NMEAOutputType.None
       };
 
       ORDERING_INDEXES = new int[outputs.Length];
@@ -237,6 +240,18 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.NMEA
       ApplyState = NMEAState.None;
     }
 
+    /// <summary>
+    /// Name of a receiver port by its kind and index, e.g. "Serial 1"; the NMEA output port is
+    /// stored and found again under this name.
+    /// </summary>
+    public static string GetPortName (ReceiverPort port)
+    {
+      string kind = port is SerialReceiverPort ? "Serial" : port is USBReceiverPort ? "USB"
+        : port is NetworkSocketReceiverPort ? "Network" : port is BluetoothReceiverPort ? "Bluetooth"
+        : port is IAP2ReceiverPort ? "IAP2" : "Port";
+      return string.Format ("{0} {1}", kind, port.PortIndex);
+    }
+
     private class ApplyStateUpdater : IDisposable
     {
       private NMEAConfigurator _configurator;
@@ -265,7 +280,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.NMEA
       private void OnOperationOccurred (ReceiverOperationOccurred operationOccurred)
       {
         // Only the NMEA-output operation counts as success; other operations are ignored.
-        if (operationOccurred.Operation.Type == ReceiverOperationType.Get_ApplyNMEAOutputSettings)
+        if (operationOccurred.Operation.Type == ReceiverOperationType.NMEAOutputApplied)
           _configurator.ApplyState = NMEAState.Applied;
       }
 

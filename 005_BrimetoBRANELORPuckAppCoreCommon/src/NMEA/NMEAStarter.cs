@@ -58,7 +58,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.NMEA
           {
             string name = NMEAConfigurator.GetPortName (port);
             // The port must match by name and also support NMEA output.
-            if ((port.PortCapabilities & PortCapabilities.NMEAOutput) == PortCapabilities.NMEAOutput &&
+            if ((port.PortCapabilities & ReceiverPort.PortCapabilitiesType.NMEAOutput) == ReceiverPort.PortCapabilitiesType.NMEAOutput &&
                 name == portName)
             {
               var messages = _settingsManager.UserPreferences.NMEAOutputMessages

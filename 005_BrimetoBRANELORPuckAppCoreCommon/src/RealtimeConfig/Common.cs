@@ -2,6 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using Brimeto.GNSSDirect;
 using Brimeto.PacificBay.Core;
+using Brimeto.Logging;
 
 namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
 {
@@ -287,14 +288,14 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
         public void UpdateSatelliteSource(RTCSettingsOmniSTAR settings)
         {
             // When they differ, the passed object itself becomes the working section, and its
-            // Service is then forced to Custom, which also changes the caller's object.
+            // Service is then forced to RTX, which also changes the caller's object.
             if (object.Equals(Settings.OmniSTARSettings, settings))
             {
                 return;
             }
 
             Settings.OmniSTARSettings = settings;
-            Settings.OmniSTARSettings.Service = OmniSTARServiceType.Custom;
+            Settings.OmniSTARSettings.Service = OmniSTARServiceType.RTX;
             if (ConfigurationChanged != null)
                 ConfigurationChanged();
         }

@@ -16,5 +16,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
         SocketConnectionTimeOut,
         BluetoothAcquisitionFailed,
         InvalidAuthorizationToShareableAPI,
+        General,
+        NotSupportedOnPlatform,
     }
 }

@@ -237,7 +237,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
 				case UserSettingsValues.StartUpConnectionType.LocationServices:
 					connectionInfo = GetDefaultConnectionInfo();
 					break;
-				case UserSettingsValues.StartUpConnectionType.LastConnected:
+				case UserSettingsValues.StartUpConnectionType.LastUsed:
 					ConnectionInfo mostRecentConnectionInfo = null;
 					// RecentConnections is read with the newest entry at index 0. A missing or
 					// empty list falls back to location services.

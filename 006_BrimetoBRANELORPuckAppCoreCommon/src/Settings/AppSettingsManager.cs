@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Threading;
 using Brimeto.GNSSDirect;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Vehicle;
-using Brimeto.BRANELOR.PuckApp.Core.Common.VehicleConfig.Data;
 using Brimeto.PacificBay.Core;
 #endregion
 
@@ -152,7 +150,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             // app settings must be loaded first.
             string settingsName = AppSettingsStore.GetSettings().UserSettingsName;
 
-            UserSettingsStore = new UserSettingsStore(appPaths.UserSettingsPath, settingsName, "AppSettingsManager");
+            UserSettingsStore = new UserSettingsStore(appPaths.UserSettingsPath, settingsName, ApplicationDefaults.UserSettingsExtension);
 
             this.UserSettings = UserSettingsStore.GetSettings();
             var userPreferences = this.UserSettings.UserPreferences;

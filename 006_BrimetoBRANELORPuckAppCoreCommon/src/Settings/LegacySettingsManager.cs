@@ -379,7 +379,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             this.Defaults.Add(SettingKeys.RTXServiceType, this.RealtimeSettings.OmniSTARSettings.Service);
             this.Defaults.Add(SettingKeys.PositionDisplayFormat, default(UserSettingsValues.PositionDisplayFormatType));
             this.Defaults.Add(SettingKeys.FirstRun, true);
-            this.Defaults.Add(SettingKeys.SatelliteSelectionMethod, UserSettingsValues.SatelliteSelectionMethodType.AutomaticSelect);
+            this.Defaults.Add(SettingKeys.SatelliteSelectionMethod, UserSettingsValues.SatelliteSelectionMethodType.Auto);
             this.Defaults.Add(SettingKeys.RTXSatelliteSVID, this.RealtimeSettings.OmniSTARSettings.Satellite);
             // The data rate default is stored as a string because it is read back through
             // GetStringValue as the custom data-rate text.
@@ -412,10 +412,10 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             foreach (string knownBluetoothDevice in knownBluetoothDevicesAppSettings)
             {
-                // Each entry is expected in address|name form. An entry without a '|' throws
+                // Each entry is expected in address=name form. An entry without a '=' throws
                 // IndexOutOfRangeException, and a repeated address makes Add throw, which stops
                 // construction.
-                string[] device = knownBluetoothDevice.Split('|');
+                string[] device = knownBluetoothDevice.Split('=');
 
                 knownBluetoothDevices.Add(device[0], device[1]);
             }
@@ -509,7 +509,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                     // Custom satellite is enabled but no valid data was provided, set defaults
                     // and save it to receiver and user settings
                     realtimeSettings.OmniSTARSettings.Satellite = OmniSTARSatelliteType.AutoSelect;
-                    userSettingsPreferences.RTXSatelliteSettings.SelectionMethod = UserSettingsValues.SatelliteSelectionMethodType.AutomaticSelect;
+                    userSettingsPreferences.RTXSatelliteSettings.SelectionMethod = UserSettingsValues.SatelliteSelectionMethodType.Auto;
                     userSettingsPreferences.RTXSatelliteSettings.CustomFrequency = string.Empty;
                     userSettingsPreferences.RTXSatelliteSettings.CustomDataRate = string.Empty;
                     realtimeSettings.OmniSTARSettings.Satellite = OmniSTARSatelliteType.AutoSelect;

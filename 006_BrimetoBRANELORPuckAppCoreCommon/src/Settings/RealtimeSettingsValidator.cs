@@ -23,7 +23,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             // A source of Receiver is always reset and reported invalid.
             switch (realtimeSettings.RTCSettings.Source)
             {
-                case RTCSourceType.Receiver:
+                case RTCSourceType.Unknown:
                     ResetRtcSourceSettings(ref validatedSettings);
                     areSettingsValid = false;
                     break;
@@ -50,7 +50,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                         areSettingsValid = false;
                     }
                     break;
-                case RTCSourceType.CorrectedPosition:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     // CorrectedPosition needs both a filled OmniSTAR block and an internet server
                     // of type VBS.
                     if (IsOmnistarSettingsMissing(realtimeSettings))
@@ -110,7 +110,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             // && binds tighter than ||, so the block counts as missing only when null or when
             // satellite, data rate and frequency are all unset; any one set value passes.
             return realtimeSettings.OmniSTARSettings == null
-                || realtimeSettings.OmniSTARSettings.Satellite == OmniSTARSatelliteType.None
+                || realtimeSettings.OmniSTARSettings.Satellite == OmniSTARSatelliteType.AutoSelect
                 && realtimeSettings.OmniSTARSettings.DataRate == 0
                 && realtimeSettings.OmniSTARSettings.FrequencyHz == 0;
         }
@@ -118,7 +118,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         private static bool CheckForMissingOmniSTARSettings(RealtimeSettings realtimeSettings)
         {
             return realtimeSettings.InternetSettings == null
-                || realtimeSettings.InternetSettings.Server != InternetServerType.VBS;
+                || realtimeSettings.InternetSettings.Server != InternetServerType.Direct;
         }
 
         /// <summary>

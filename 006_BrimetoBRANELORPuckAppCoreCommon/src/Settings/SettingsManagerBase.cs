@@ -155,7 +155,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 		{
 			// A key with no default falls back to 0.
 			int value = ((!_defaults.ContainsKey(name)) ? 0 : ((int)_defaults[name]));
-			return _settingsStore.GetValue<int>(name, value);
+			return _settingsStore.GetValue(name, value);
 		}
 
 		protected object GetEnumValue(string name, Type type)

@@ -53,11 +53,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             realtimeSettings.OmniSTARSettings = new RTCSettingsOmniSTAR();
             realtimeSettings.SBASSettings = new RTCSettingsSBAS();
             realtimeSettings.ITRFEpochSettings = new RTCSettingsITRFEpoch();
-            userPreferences.StartupConnection = UserSettingsValues.StartUpConnectionType.LastConnectedGNSSReceiver;
-            userPreferences.UnitSystem = UserSettingsValues.UnitSystemType.SI;
-            userPreferences.PositionDisplayFormat = UserSettingsValues.PositionDisplayFormatType.LatitudeLongitude;
-            userPreferences.RTXSatelliteSettings.SelectionMethod = UserSettingsValues.SatelliteSelectionMethodType.AutomaticMode;
-            receiverSettings.PositionFrequency = PositionFrequencyType._1Hz;
+            userPreferences.StartupConnection = UserSettingsValues.StartUpConnectionType.LastUsed;
+            userPreferences.UnitSystem = UserSettingsValues.UnitSystemType.Metric;
+            userPreferences.PositionDisplayFormat = UserSettingsValues.PositionDisplayFormatType.Degrees;
+            userPreferences.RTXSatelliteSettings.SelectionMethod = UserSettingsValues.SatelliteSelectionMethodType.Auto;
+            receiverSettings.PositionFrequency = PositionFrequencyType.OneHz;
             receiverSettings.ElevationMask = 10;
             receiverSettings.EnableGLONASS = true;
             receiverSettings.EnableGalileo = true;
@@ -65,21 +65,21 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             receiverSettings.EnableQZSS = true;
             // Assumes the RealtimeSettings constructor creates RTCSettings, since it is used
             // without being assigned here.
-            realtimeSettings.RTCSettings.Source = RTCSourceType.Disabled;
+            realtimeSettings.RTCSettings.Source = RTCSourceType.None;
             realtimeSettings.InternetSettings = new RTCSettingsInternet();
-            realtimeSettings.InternetSettings.Server = InternetServerType.GLOBALTOPz;
-            realtimeSettings.InternetSettings.SourceBase = SourceBaseType.Default;
+            realtimeSettings.InternetSettings.Server = InternetServerType.None;
+            realtimeSettings.InternetSettings.SourceBase = SourceBaseType.Auto;
             realtimeSettings.OmniSTARSettings = new RTCSettingsOmniSTAR();
             realtimeSettings.OmniSTARSettings.Service = OmniSTARServiceType.VBS;
-            realtimeSettings.OmniSTARSettings.Satellite = OmniSTARSatelliteType.Default;
+            realtimeSettings.OmniSTARSettings.Satellite = OmniSTARSatelliteType.AutoSelect;
             realtimeSettings.OmniSTARSettings.DataRate = 1;
             realtimeSettings.SBASSettings = new RTCSettingsSBAS();
             realtimeSettings.SBASSettings.AllowTestMode = true;
             realtimeSettings.ITRFEpochSettings = new RTCSettingsITRFEpoch();
-            realtimeSettings.ITRFEpochSettings.FrameFlag = FrameFlagType.ITRF2008;
+            realtimeSettings.ITRFEpochSettings.FrameFlag = FrameFlagType.ITRFCurrentEpoch;
             realtimeSettings.ITRFEpochSettings.Epoch = 0;
-            realtimeSettings.ITRFEpochSettings.TectonicPlate = TectonicPlateType.Default;
-            realtimeSettings.ITRFEpochSettings.ApplyFlag = ApplyFlagType.Force;
+            realtimeSettings.ITRFEpochSettings.TectonicPlate = TectonicPlateType.Auto;
+            realtimeSettings.ITRFEpochSettings.ApplyFlag = ApplyFlagType.All;
             receiverConfiguration.ReceiverSettings = receiverSettings;
             receiverConfiguration.RealtimeSettings = realtimeSettings;
             UserPreferences = userPreferences;

@@ -594,7 +594,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             switch (user.RTXSatelliteSettings.SelectionMethod)
             {
                 case UserSettingsValues.SatelliteSelectionMethodType.Auto:
-                    o.Satellite = OmniSTARSatelliteType.Auto;
+                    o.Satellite = OmniSTARSatelliteType.AutoSelect;
                     break;
 
                 case UserSettingsValues.SatelliteSelectionMethodType.ID:
@@ -752,7 +752,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                 new XElement(Constants.SettingsRTCOmniStarSelectionMethodElement, userPreferences.RTXSatelliteSettings.SelectionMethod),
                 new XElement(Constants.SettingsRTCOmniStarSVIDElement, userPreferences.RTXSatelliteSettings.SVID),
                 new XElement(Constants.SettingsRTCOmniStarCustomFrequencyElement, userPreferences.RTXSatelliteSettings.CustomFrequency),
-                new XElement(Constants.SettingsRTCOmniStarDataRateElement, userPreferences.RTXSatelliteSettings.CustomDataRate));
+                new XElement(Constants.SettingsRTCOmniStarCustomDataRateElement, userPreferences.RTXSatelliteSettings.CustomDataRate));
         }
 
         private XElement CreateSBASElement(RTCSettingsSBAS sBASSettings)

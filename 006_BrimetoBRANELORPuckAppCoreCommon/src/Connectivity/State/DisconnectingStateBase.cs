@@ -89,7 +89,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
         /// <summary>
         /// A failed connect also ends the disconnect wait, so either engine event releases it.
         /// </summary>
-        internal override void OnReceiverDisconnected(ReceiverDisconnect engineData)
+        internal override void HandleReceiverDisconnect(ReceiverDisconnect engineData)
         {
             Context.CompleteOperation();
         }

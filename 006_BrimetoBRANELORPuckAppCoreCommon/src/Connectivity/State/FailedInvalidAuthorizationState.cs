@@ -20,7 +20,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
         {
             Log.Instance<FailedInvalidAuthorizationState>(this).Error("Entered Failed due to Invalid Authorization");
 
-            _raiseFailed(Context.SelectedConnection, FailureReason.FailedAuthorization);
+            _raiseFailed(Context.SelectedConnection, FailureReason.InvalidAuthorizationToShareableAPI);
         }
     }
 }

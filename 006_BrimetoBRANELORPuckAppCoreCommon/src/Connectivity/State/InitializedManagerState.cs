@@ -49,7 +49,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
 
         /// <summary>
         /// After a lost GNSS Direct service or an earlier factory reset, the disconnect counts as
-        /// expected and leads to disconnected; any other reason counts as a NoCommunication
+        /// expected and leads to disconnected; any other reason counts as an UnexpectedReceiverDisconnect
         /// failure.
         /// </summary>
         internal override void HandleReceiverDisconnect(ReceiverDisconnect disconnect)
@@ -57,7 +57,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
             switch (disconnect.Reason)
             {
                 // the GNSS Direct service became unavailable
-                case DisconnectedReason.InvalidGNSSConnection:
+                case DisconnectedReason.ServiceError:
                     this.deviceHasGone = true;
                     break;
             }
@@ -68,7 +68,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
             }
             else
             {
-                Context.ChangeTo<FailedManagerState, FailureReason>(FailureReason.NoCommunication);
+                Context.ChangeTo<FailedManagerState, FailureReason>(FailureReason.UnexpectedReceiverDisconnect);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
         {
             switch (operationOccurred.Operation.Type)
             {
-                case ReceiverOperationType.FactoryReset:
+                case ReceiverOperationType.Reset:
                     Log.Instance<InitializedManagerState>(this)
                         .InfoFormat("Factory reset of receiver {0}", operationOccurred.IsOriginator ? "originated from this process" : "originated from another process");
 
@@ -166,7 +166,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
                     {
                         addtorecconns = false;
                         // Check if the connection type is of EmpMIm, and if it is should be added.
-                        if (conn.ConnectionType == ConnectionType.EmpMixIn)
+                        if (conn.ConnectionType == ConnectionType.Module)
                         {
                             // Counting follows list order, so with 2 bays the first two EmpMixIn
                             // entries are kept and any later ones are dropped.

@@ -35,7 +35,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
 
         /// <summary>
         /// Maps the connect-failure reason to a FailureReason and wakes the waiting initializer;
-        /// TBC and any unlisted reason become Unknown.
+        /// any unlisted reason becomes Unknown.
         /// </summary>
         internal override void OnReceiverConnectFailed(ReceiverConnectFailed connectFailed)
         {
@@ -43,17 +43,16 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
 
             switch (connectFailed.Reason)
             {
-                case ConnectFailedReason.NoCommunication:
-                    reason = FailureReason.NoCommunication;
+                case ConnectFailedReason.FailedToConnect:
+                    reason = FailureReason.GNSSFailedToConnect;
                     break;
-                case ConnectFailedReason.ConfigurationError:
-                case ConnectFailedReason.UnknownError:
+                case ConnectFailedReason.BadUri:
+                case ConnectFailedReason.Unknown:
                     reason = FailureReason.General;
                     break;
-                case ConnectFailedReason.Timeout:
-                    reason = FailureReason.Timeout;
+                case ConnectFailedReason.TimeoutOccurred:
+                    reason = FailureReason.GNSSTimeout;
                     break;
-                case ConnectFailedReason.TBC:
                 default:
                     reason = FailureReason.Unknown;
                     break;
@@ -65,25 +64,25 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
         }
 
         /// <summary>
-        /// An ApplicationClosed disconnect returns without completing the operation, so the waiter
-        /// ends only by abort or timeout. Note that NotSupported maps to Timeout.
+        /// A Normal disconnect returns without completing the operation, so the waiter
+        /// ends only by abort or timeout. A TimeoutOccurred disconnect maps to GNSSTimeout.
         /// </summary>
         internal override void HandleReceiverDisconnect(ReceiverDisconnect disconnect)
         {
             FailureReason reason;
             switch (disconnect.Reason)
             {
-                case DisconnectedReason.BadPort:
+                case DisconnectedReason.Unknown:
                     reason = FailureReason.Unknown;
                     break;
-                case DisconnectedReason.NotSupported:
-                    reason = FailureReason.Timeout;
+                case DisconnectedReason.TimeoutOccurred:
+                    reason = FailureReason.GNSSTimeout;
                     break;
-                case DisconnectedReason.ApplicationClosed:
+                case DisconnectedReason.Normal:
                     Log.Instance<InitializingManagerState>(this).InfoFormat("Connection closed wiith reason {0}", disconnect.Reason);
                     return;
                 default:
-                    reason = FailureReason.Internal;
+                    reason = FailureReason.ReceiverDisconnectedBeforeConnectionCompleted;
                     break;
             }
 

@@ -46,6 +46,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
         }
 
 
+        internal virtual void OperationComplete(bool success)
+        {
+            Log.Instance<ReceiverWorkflowManagerStateBase>(this).InfoFormat("Received operation complete in invalid state with result {0}", success);
+        }
+
         internal virtual void HandleAbortOperation(bool force)
         {
             Log.Instance<ReceiverWorkflowManagerStateBase>(this).Info("Received abort gnss operation in invalid state");

@@ -51,7 +51,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                             realtimeSettings.OmniSTARSettings.DataRate);
                     }
                     break;
-                case RTCSourceType.BEAM:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     // BEAM needs both OmniSTAR and internet settings; either one missing falls
                     // back to SBAS.
                     if (realtimeSettings.OmniSTARSettings == null)
@@ -81,8 +81,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     sanitizedRealtimeSettings.SBASSettings = new RTCSettingsSBAS(
                         realtimeSettings.SBASSettings.AllowTestMode);
                     break;
-                case RTCSourceType.Off:
-                case RTCSourceType.Modem:
+                case RTCSourceType.None:
                 default:
                     break;
             }
@@ -95,9 +94,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     // An SBAS backup is pointless when the primary is already SBAS or corrections
                     // are off, so the backup is turned off.
                     if (sanitizedRealtimeSettings.RTCSettings.Source == RTCSourceType.SBAS ||
-                        sanitizedRealtimeSettings.RTCSettings.Source == RTCSourceType.Off)
+                        sanitizedRealtimeSettings.RTCSettings.Source == RTCSourceType.None)
                     {
-                        sanitizedRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.Off;
+                        sanitizedRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.None;
                     }
                     else
                     {
@@ -108,7 +107,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                             realtimeSettings.SBASSettings.AllowTestMode);
                     }
                     break;
-                case RTCBackupSourceType.Off:
+                case RTCBackupSourceType.None:
                 default:
                     break;
             }
@@ -132,11 +131,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
 
             switch (internetSettings.Server)
             {
-                case InternetServerType.Base:
+                case InternetServerType.Direct:
                     if (internetSettings.Uri != null)
                     {
                         sanitizedInternetSettings = new RTCSettingsInternet(
-                            InternetServerType.Base,
+                            InternetServerType.Direct,
                             internetSettings.SourceBase,
                             internetSettings.Uri);
                     }
@@ -162,15 +161,15 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                         }
                     }
                     break;
-                case InternetServerType.VRS:
+                case InternetServerType.RTX:
                     // VRS keeps neither the Uri nor the source base; it always uses a local source
                     // base and no Uri.
                     sanitizedInternetSettings = new RTCSettingsInternet(
-                        InternetServerType.VRS,
-                        SourceBaseType.Local,
+                        InternetServerType.RTX,
+                        SourceBaseType.SingleBase,
                         null);
                     break;
-                case InternetServerType.MountPoints:
+                case InternetServerType.None:
                 default:
                     break;
             }
@@ -200,13 +199,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
             switch (realtimeSettings.RTCSettings.Source)
             {
                 case RTCSourceType.OmniSTAR:
-                case RTCSourceType.BEAM:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     if (!capabilities.RTXCapable)
                     {
                         SwitchToSBAS(ref filteredRealtimeSettings);
                     }
                     else if (!capabilities.DualRTXCapable &&
-                        realtimeSettings.RTCSettings.Source == RTCSourceType.BEAM)
+                        realtimeSettings.RTCSettings.Source == RTCSourceType.OmniSTAR_and_Internet)
                     {
                         if (capabilities.RTXSatelliteCapable)
                         {
@@ -214,7 +213,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                         }
                         else if (capabilities.RTXInternetCapable)
                         {
-                            SelectSourceContinueWithChecks(RTCSourceType.Internet, InternetServerType.VRS, ref filteredRealtimeSettings);
+                            SelectSourceContinueWithChecks(RTCSourceType.Internet, InternetServerType.RTX, ref filteredRealtimeSettings);
                         }
                         else
                         {
@@ -227,7 +226,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                         SwitchToSBAS(ref filteredRealtimeSettings);
                     }
                     else if (!capabilities.RTXInternetCapable &&
-                           (realtimeSettings.InternetSettings.Server == InternetServerType.VRS))
+                           (realtimeSettings.InternetSettings.Server == InternetServerType.RTX))
                     {
                         SwitchToSBAS(ref filteredRealtimeSettings);
                     }
@@ -239,13 +238,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     }
                     else if (!capabilities.RTXInternetCapable &&
                         (realtimeSettings.InternetSettings == null ||
-                         realtimeSettings.InternetSettings.Server == InternetServerType.VRS))
+                         realtimeSettings.InternetSettings.Server == InternetServerType.RTX))
                     {
                         SwitchToSBAS(ref filteredRealtimeSettings);
                     }
                     else if ((!capabilities.DirectInternetCapable &&
                             (realtimeSettings.InternetSettings == null ||
-                             realtimeSettings.InternetSettings.Server == InternetServerType.Base)) ||
+                             realtimeSettings.InternetSettings.Server == InternetServerType.Direct)) ||
                             (!capabilities.NTRIPInternetCapable &&
                             (realtimeSettings.InternetSettings == null ||
                              realtimeSettings.InternetSettings.Server == InternetServerType.NTRIP)))
@@ -256,10 +255,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                 case RTCSourceType.SBAS:
                     SelectSourceContinueWithChecks(RTCSourceType.SBAS, ref filteredRealtimeSettings);
                     break;
-                case RTCSourceType.Off:
-                    SelectSourceContinueWithChecks(RTCSourceType.Off, ref filteredRealtimeSettings);
+                case RTCSourceType.None:
+                    SelectSourceContinueWithChecks(RTCSourceType.None, ref filteredRealtimeSettings);
                     break;
-                case RTCSourceType.Modem:
                 default:
                     break;
             }
@@ -275,7 +273,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
         {
             filteredRealtimeSettings = new RealtimeSettings();
             filteredRealtimeSettings.RTCSettings.Source = RTCSourceType.SBAS;
-            filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.Off;
+            filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.None;
             filteredRealtimeSettings.SBASSettings = new RTCSettingsSBAS(true);
         }
 
@@ -285,7 +283,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
         private static void SwitchToSBAS(ref RealtimeSettings filteredRealtimeSettings)
         {
             filteredRealtimeSettings.RTCSettings.Source = RTCSourceType.SBAS;
-            filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.Off;
+            filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.None;
         }
 
         private static void SelectSourceAndCheckDependent
@@ -326,11 +324,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
             RTCSourceType backupSourceType = receiverSelectedSourceType;
             switch (backupSourceType)
             {
-                case RTCSourceType.Off:
+                case RTCSourceType.None:
                 case RTCSourceType.SBAS:
-                    if (filteredRealtimeSettings.RTCSettings.BackupSource != RTCBackupSourceType.Off)
+                    if (filteredRealtimeSettings.RTCSettings.BackupSource != RTCBackupSourceType.None)
                     {
-                        filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.Off;
+                        filteredRealtimeSettings.RTCSettings.BackupSource = RTCBackupSourceType.None;
                     }
                     break;
                 default:

@@ -47,7 +47,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
             // unused source never report a change.
             switch (currentConfiguration.RTCSettings.Source)
             {
-                case RTCSourceType.BEAM:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     if (!_savedConfiguration.OmniSTARSettings.Equals(currentConfiguration.OmniSTARSettings))
                     {
                         return true;

@@ -7,7 +7,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.WinDesk
         /// <summary>
         /// Fixed values, so no hardware query is made on this platform.
         /// </summary>
-        public OSPlatformType OSPlatform => OSPlatformType.Windows;
+        public OSPlatformType OSPlatform => OSPlatformType.WinDesk;
         public string HardwareVersion => "Unknown";
     }
 }
