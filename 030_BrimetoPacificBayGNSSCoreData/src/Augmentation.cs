@@ -84,7 +84,8 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			SBAS,
 			OmniSTAR,
 			RTK,
-			WARTK
+			WARTK,
+			VRS
 		}
 		public enum SourceType : byte
 		{
@@ -92,14 +93,18 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			Unknown,
 			SBAS,
 			Internet,
-			OmniSTAR
+			OmniSTAR,
+			Radio,
+			Satellite,
+			LBand
 		}
 		public enum OccupationType : byte
 		{
 			None,
 			Unknown,
 			Static,
-			Kinematic
+			Kinematic,
+			NotApplicable
 		}
 		/// <summary>
 		/// Flags: L1 | L2 gives 3 for dual frequency; Unknown uses the high bit so it can sit
@@ -111,7 +116,8 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			None = 0,
 			L1 = 1,
 			L2 = 2,
-			Unknown = 128
+			Unknown = 128,
+			MultiFrequency = L1 | L2
 		}
 		/// <summary>
 		/// Unlike the enums above, NetworkType and RTXType keep the default int base.
@@ -121,7 +127,9 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			None,
 			Local,
 			Regional,
-			Global
+			Global,
+			P2Connect,
+			SingleBase
 		}
 		public enum RTXType
 		{

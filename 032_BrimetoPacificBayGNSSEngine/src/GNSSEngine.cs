@@ -18,7 +18,6 @@ using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
 using Brimeto.PacificBay.Authorization.v2;
 using Brimeto.PacificBay.Authorization.Core;
 using Brimeto.PacificBay.GNSS.System.DeviceDetection;
-using Brimeto.PacificBay.GNSS.System.DeviceDetection.DataBuffer.Recognisers;
 using Brimeto.PacificBay.GNSS.Corrections;
 using Brimeto.PacificBay.GNSS.Core.CorrectionEngine;
 using Brimeto.PacificBay.Connections.Core;
@@ -28,20 +27,10 @@ using Brimeto.PacificBay.GNSS.System.Core;
 
 namespace Brimeto.PacificBay.GNSS.Engine
 {
-    #region Enumerations
-
-    public enum ConnectFailedReason : int
-    {
-        FailedToConnect,
-        TimeoutOccurred,
-    }
-
-    #endregion
-
     /// <summary>
     /// The GNSSEngine implements the interface that a client application uses to interface to Pacific Bay
     /// </summary>
-    public sealed class GNSSEngine : GNSSEngineCoreBase, IGNSSEngine
+    public sealed class GNSSEngine : GNSSEngineCoreBase, IGNSSEngine, IGNSSEngineConnection, IGNSSEngineReplayLogging
     {
         private GNSSProtocolCollection _gnssProtocols = null;
         private IConnection _connection = null;
@@ -341,7 +330,7 @@ namespace Brimeto.PacificBay.GNSS.Engine
             // Reset blocks the caller until the receiver signals the request's wait event; the
             // disconnect is queued only after that.
             EventWaitHandle waitEvent = new ManualResetEvent(false);
-            _receiver.Request(new GNSSRequest(GNSSRequestID.Reset, waitEvent));
+            _receiver.Request(new GNSSRequest(GNSSRequestID.ResetReceiver, waitEvent));
             waitEvent.WaitOne();
             waitEvent.Close();
             waitEvent = null;
@@ -525,7 +514,7 @@ namespace Brimeto.PacificBay.GNSS.Engine
                 return;
             }
 
-            if (result == DeviceDetectionResult.Recognised)
+            if (result == DeviceDetectionResult.Detected)
             {
                 // Detection results are handed to the thread pool so that DoConnection and
                 // CloseDetector do not run on the detector's own callback.

@@ -1,9 +1,9 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.GNSS.Core.CorrectionEngine;
-using Brimeto.GalneNix.GNSS.System.DeviceDetection;
-using Brimeto.GalneNix.GNSS.System.GNSS.Device;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.GNSS.Core.CorrectionEngine;
+using Brimeto.PacificBay.GNSS.System.DeviceDetection;
+using Brimeto.PacificBay.GNSS.System.GNSS.Device;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 {
   /// <summary>
   /// Provide support for the UBX protocol.

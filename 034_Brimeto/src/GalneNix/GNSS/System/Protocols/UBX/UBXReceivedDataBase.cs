@@ -1,7 +1,7 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.GNSS.System.Protocols.UBX.ReceivedData;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 {
   internal abstract class UBXReceivedDataBase : PublishableBase, IUBXReceivedData
   {
@@ -50,7 +50,7 @@ namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
     /// <summary>
     /// Setting the timestamp is what marks the data as valid.
     /// </summary>
-    protected void MarkValid(Brimeto.GalneNix.Core.ITimestamp seed)
+    protected void MarkValid(Brimeto.PacificBay.Core.ITimestamp seed)
     {
       this.Timestamp = seed;
     }

@@ -1,8 +1,8 @@
 using Brimeto.Logging;
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Device.Framework.Frame;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Device.Framework.Frame;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 {
   /// <summary>
   /// Byte-at-a-time parser for a UBX frame: two sync bytes, class, ID, little-endian 16-bit length,
@@ -70,7 +70,7 @@ namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
 
     public override FrameReceivedState Build(byte data)
     {
-      FrameReceivedState nextState = FrameReceivedState.InProgress;
+      FrameReceivedState nextState = FrameReceivedState.ValidData;
       switch (_parseState)
       {
         case ExpectedToken.STX1:
@@ -85,7 +85,7 @@ namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
           else
           {
             Reset();
-            nextState = FrameReceivedState.Discarded;
+            nextState = FrameReceivedState.InvalidData;
           }
 
           break;
@@ -100,7 +100,7 @@ namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
           else
           {
             Reset();
-            nextState = FrameReceivedState.Discarded;
+            nextState = FrameReceivedState.InvalidData;
           }
 
           break;
@@ -202,12 +202,12 @@ namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
             // A corrupted frame is dropped whole; parsing restarts at the next byte without
             // rescanning the dropped bytes for a sync pair.
             Reset();
-            nextState = FrameReceivedState.Corrupted;
+            nextState = FrameReceivedState.ChecksumMismatch;
             CheckState(false, "Frame failed checksum validation");
           }
           break;
         default:
-          nextState = FrameReceivedState.Discarded;
+          nextState = FrameReceivedState.InvalidData;
           CheckState(false, "Invalid frame parse state");
           break;
       }

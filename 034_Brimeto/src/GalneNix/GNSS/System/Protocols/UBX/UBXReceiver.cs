@@ -1,17 +1,17 @@
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 {
   using global::System.Threading;
-  using Brimeto.GalneNix.Connections.Core;
-  using Brimeto.GalneNix.Core;
-  using Brimeto.GalneNix.Device.Framework.Basic;
-  using Brimeto.GalneNix.Device.Framework.Frame;
-  using Brimeto.GalneNix.GNSS.Core.CorrectionEngine;
-  using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
-  using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-  using Brimeto.GalneNix.GNSS.System.GNSS.Device;
-  using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
-  using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
-  using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
+  using Brimeto.PacificBay.Connections.Core;
+  using Brimeto.PacificBay.Core;
+  using Brimeto.PacificBay.Device.Framework.Basic;
+  using Brimeto.PacificBay.Device.Framework.Frame;
+  using Brimeto.PacificBay.GNSS.Core.CorrectionEngine;
+  using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
+  using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+  using Brimeto.PacificBay.GNSS.System.GNSS.Device;
+  using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
+  using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
+  using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
 
   /// <summary>
   /// UBX receiver.

@@ -1,7 +1,7 @@
 using System;
-using Brimeto.GalneNix.GNSS.System.GNSS.Data;
+using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 {
   /// <summary>
   /// Encapsulates the capabilities the receiver supports.

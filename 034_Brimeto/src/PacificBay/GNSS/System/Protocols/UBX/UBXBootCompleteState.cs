@@ -1,7 +1,6 @@
 using System;
 using Brimeto.Logging;
 using Brimeto.PacificBay.GNSS.System.Core;
-using Brimeto.PacificBay.GNSS.System.Corrections;
 using Brimeto.PacificBay.GNSS.System.GNSS.Capabilities;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;
@@ -152,9 +151,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 case ReceivedData_UBX_CFG_PRT.PortID.UART1:
                     {
                         availablePorts.Add(receiverCapabilities.ConnectedPort);
-                        ReceiverPort uartRecvPort = new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort uartRecvPort = new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(uartRecvPort);
-                        ReceiverPort usbRecvPort = new USBReceiverPort(0, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort usbRecvPort = new USBReceiverPort(0, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(usbRecvPort);
                         break;
                     }
@@ -162,10 +161,10 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 // port goes second.
                 case ReceivedData_UBX_CFG_PRT.PortID.UART2:
                     {
-                        ReceiverPort uartRecvPort = new SerialReceiverPort(0, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort uartRecvPort = new SerialReceiverPort(0, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(uartRecvPort);
                         availablePorts.Add(receiverCapabilities.ConnectedPort);
-                        ReceiverPort usbRecvPort = new USBReceiverPort(0, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort usbRecvPort = new USBReceiverPort(0, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(usbRecvPort);
                         break;
                     }
@@ -173,9 +172,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 // last.
                 case ReceivedData_UBX_CFG_PRT.PortID.USB:
                     {
-                        ReceiverPort uartOneRecvPort = new SerialReceiverPort(0, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort uartOneRecvPort = new SerialReceiverPort(0, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(uartOneRecvPort);
-                        ReceiverPort uartTwoRecvPort = new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.InBoundReceiverPort);
+                        ReceiverPort uartTwoRecvPort = new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.NMEAOutput);
                         availablePorts.Add(uartTwoRecvPort);
                         availablePorts.Add(receiverCapabilities.ConnectedPort);
                         break;

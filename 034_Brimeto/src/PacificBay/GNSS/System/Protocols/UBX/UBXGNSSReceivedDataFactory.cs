@@ -533,28 +533,28 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                         if (svData.SNR != 0)
                         {
                             bandDetails = new CoreData.SVBandDetails(svData.SNR, true, inCorrections);
-                            svDetails.SetBand(CoreData.SVBandType.L1CA, bandDetails);
+                            svDetails.SetBand(CoreData.SVBandType.L1, bandDetails);
                         }
                         break;
                     case (CoreData.GNSSType.GLONASS):
                         if (svData.SNR != 0) // If SNR is 0 but EphemerisAvailable is valid, it's Almanac data
                         {
                             bandDetails = new CoreData.SVBandDetails(svData.SNR, true, inCorrections);
-                            svDetails.SetBand(CoreData.SVBandType.L1OF, bandDetails);
+                            svDetails.SetBand(CoreData.SVBandType.G1, bandDetails);
                         }
                         break;
-                    case (CoreData.GNSSType.BEIDOU):
+                    case (CoreData.GNSSType.BeiDou):
                         if (svData.SNR != 0) // If SNR is 0 but EphemerisAvailable is valid, it's Almanac data
                         {
                             bandDetails = new CoreData.SVBandDetails(svData.SNR, true, inCorrections);
-                            svDetails.SetBand(CoreData.SVBandType.B1I, bandDetails);
+                            svDetails.SetBand(CoreData.SVBandType.B1, bandDetails);
                         }
                         break;
-                    case (CoreData.GNSSType.GALILEO):
+                    case (CoreData.GNSSType.Galileo):
                         if (svData.SNR != 0) // If SNR is 0 but EphemerisAvailable is valid, it's Almanac data
                         {
                             bandDetails = new CoreData.SVBandDetails(svData.SNR, true, inCorrections);
-                            svDetails.SetBand(CoreData.SVBandType.E1_B, bandDetails);
+                            svDetails.SetBand(CoreData.SVBandType.E1, bandDetails);
                         }
                         break;
                     default:
@@ -594,23 +594,23 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
             switch ((SOL_FixType)Data_NAV_SOL.Data.FixType)
             {
                 case (SOL_FixType.None):
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Unknown;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.None;
                     break;
                 case (SOL_FixType.DeadReckoningOnly):
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Unknown;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.None;
                     break;
                 case (SOL_FixType.TwoDimensions):
                 case (SOL_FixType.GPSAndDeadReckoning):
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Position2D;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.LatLon;
                     break;
                 case (SOL_FixType.ThreeDimensions):
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Position3D;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.LatLonAlt;
                     break;
                 case (SOL_FixType.TimeOnly):
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Time;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.ClockOnly;
                     break;
                 default:
-                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.Unknown;
+                    positionSolution.SolutionMode = CoreEpoch.PositionSolutionModeType.None;
                     break;
             }
         }
@@ -725,7 +725,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 case ("NEO-6P"):
                 case ("NEO-6T"):
                 case ("NEO-7P"):
-                    if (positionSolution.Augmentation.Solution == CoreData.Augmentation.SolutionType.SPS) // No Corrections
+                    if (positionSolution.Augmentation.Solution == CoreData.Augmentation.SolutionType.Uncorrected) // No Corrections
                     {
                         // The horizontal estimate is never reported below 5 for these modules
                         // without corrections.
@@ -748,7 +748,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                     break;
                 case ("NEO-M8T"):
                 case ("NEO-M8N"):
-                    if (positionSolution.Augmentation.Solution == CoreData.Augmentation.SolutionType.SPS) // No Corrections
+                    if (positionSolution.Augmentation.Solution == CoreData.Augmentation.SolutionType.Uncorrected) // No Corrections
                     {
                         cea.Horizontal = Math.Max((cea.Horizontal * 22.5), 3.0);
                         cea.Vertical *= 20.0;
@@ -785,9 +785,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
             if (Data_NAV_SOL == null || Data_NAV_DGPS == null)
             {
                 positionSolution.Augmentation = new CoreData.Augmentation(
-                    CoreData.Augmentation.SolutionType.SPS, CoreData.Augmentation.EngineType.None,
+                    CoreData.Augmentation.SolutionType.Uncorrected, CoreData.Augmentation.EngineType.None,
                     CoreData.Augmentation.SourceType.None, CoreData.Augmentation.OccupationType.Static,
-                    CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                    CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
                 return;
             }
 
@@ -803,43 +803,43 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                         if (Data_NAV_SBAS != null && Data_NAV_SBAS.Data.PRNGeo != 0 && (Data_NAV_SBAS.Data.Service & 0x02) == 0x02)
                         {
                             positionSolution.Augmentation = new CoreData.Augmentation(
-                                CoreData.Augmentation.SolutionType.DGNSS, CoreData.Augmentation.EngineType.SBAS,
+                                CoreData.Augmentation.SolutionType.CodeCorrected, CoreData.Augmentation.EngineType.SBAS,
                                 CoreData.Augmentation.SourceType.SBAS, CoreData.Augmentation.OccupationType.Static,
-                                CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                                CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
                         }
                         else if (Data_NAV_STATUS != null && (Data_NAV_STATUS.Data.NavigationFlags & 0x02) == 0x02)
                         {
                             positionSolution.Augmentation = new CoreData.Augmentation(
-                                CoreData.Augmentation.SolutionType.DGNSS, CoreData.Augmentation.EngineType.SBAS,
+                                CoreData.Augmentation.SolutionType.CodeCorrected, CoreData.Augmentation.EngineType.SBAS,
                                 CoreData.Augmentation.SourceType.SBAS, CoreData.Augmentation.OccupationType.Static,
-                                CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.P2Connect, CoreData.Augmentation.RTXType.None);
+                                CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.P2Connect, CoreData.Augmentation.RTXType.None);
                         }
                         else
                             positionSolution.Augmentation = new CoreData.Augmentation(
-                                CoreData.Augmentation.SolutionType.SPS, CoreData.Augmentation.EngineType.None,
+                                CoreData.Augmentation.SolutionType.Uncorrected, CoreData.Augmentation.EngineType.None,
                                 CoreData.Augmentation.SourceType.None, CoreData.Augmentation.OccupationType.Static,
-                                CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                                CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
                         break;
                     case (DGPS_CorrectionStatus.PseudoRangeAndPseudoRangeRangeCorrection):
                         positionSolution.Augmentation = new CoreData.Augmentation(
-                            CoreData.Augmentation.SolutionType.DGNSS, CoreData.Augmentation.EngineType.None,
-                            CoreData.Augmentation.SourceType.Internet_RTK, CoreData.Augmentation.OccupationType.Static,
-                            CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                            CoreData.Augmentation.SolutionType.CodeCorrected, CoreData.Augmentation.EngineType.None,
+                            CoreData.Augmentation.SourceType.Internet, CoreData.Augmentation.OccupationType.Static,
+                            CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
                         break;
                     default:
                         positionSolution.Augmentation = new CoreData.Augmentation(
-                            CoreData.Augmentation.SolutionType.SPS, CoreData.Augmentation.EngineType.None,
+                            CoreData.Augmentation.SolutionType.Uncorrected, CoreData.Augmentation.EngineType.None,
                             CoreData.Augmentation.SourceType.None, CoreData.Augmentation.OccupationType.Static,
-                            CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                            CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
                         break;
                 }
             }
             else
             {
                 positionSolution.Augmentation = new CoreData.Augmentation(
-                    CoreData.Augmentation.SolutionType.SPS, CoreData.Augmentation.EngineType.None,
+                    CoreData.Augmentation.SolutionType.Uncorrected, CoreData.Augmentation.EngineType.None,
                     CoreData.Augmentation.SourceType.None, CoreData.Augmentation.OccupationType.Static,
-                    CoreData.Augmentation.FrequencyType.SingleFrequency, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
+                    CoreData.Augmentation.FrequencyType.L1, CoreData.Augmentation.NetworkType.None, CoreData.Augmentation.RTXType.None);
             }
         }
 
@@ -921,7 +921,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                     // has an L1CA band, which ProcessTrackingState adds only when SNR is nonzero.
                     svInfo.AddRange((from svDetails in trackingState
                                      where (CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID != correctionSVID)
-                                     orderby svDetails.Bands[CoreData.SVBandType.L1CA].SNR descending
+                                     orderby svDetails.Bands[CoreData.SVBandType.L1].SNR descending
                                      select svDetails).ToList());
                     newSBASStatus = new RTCStatusSBAS(svInfo.ToArray());
                 }
@@ -931,7 +931,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                     CoreData.SatelliteDetails details = new CoreData.SatelliteDetails(CoreSVID.GetFromUBXPRN(Data_NAV_SBAS.Data.PRNGeo));
                     // With no tracking state, a placeholder entry for the correction satellite is
                     // published without an SNR.
-                    details.SetBand(CoreData.SVBandType.L1CA, new CoreData.SVBandDetails()); // Don't report an SNR
+                    details.SetBand(CoreData.SVBandType.L1, new CoreData.SVBandDetails()); // Don't report an SNR
                     newSBASStatus = new RTCStatusSBAS(new[] { details });
                 }
             }
@@ -962,7 +962,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                             // A band is added so that the satellite has an entry to sort on below.
                             // The added band has no SNR.
                             if (sv.Bands == null)
-                                sv.SetBand(CoreData.SVBandType.L1CA, new CoreData.SVBandDetails());
+                                sv.SetBand(CoreData.SVBandType.L1, new CoreData.SVBandDetails());
 
                             targetSVInfo.Add((from svDetails in trackingState where svDetails.ID == svid select svDetails).First());
                         }
@@ -997,7 +997,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 {
                     // Generate something fake
                     CoreData.SatelliteDetails details = new CoreData.SatelliteDetails(CoreSVID.GetFromUBXPRN(Data_NAV_SBAS.Data.PRNGeo));
-                    details.SetBand(CoreData.SVBandType.L1CA, new CoreData.SVBandDetails()); // Don't report an SNR
+                    details.SetBand(CoreData.SVBandType.L1, new CoreData.SVBandDetails()); // Don't report an SNR
                     newSBASStatus = new RTCStatusSBAS(new[] { details });
                 }
             }

@@ -437,7 +437,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
             // carries the request's WaitEvent.
             switch (request.RequestID)
             {
-                case GNSSRequestID.Reset:
+                case GNSSRequestID.ResetReceiver:
                     {
                         transaction.Enqueue(new SendData_UBX_CFG_RST());
                         break;
@@ -828,7 +828,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                         break;
                     }
 
-                case RTCSourceType.OmniSTARAndInternet:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     {
                         Logging.Log.Instance(this).Debug($"[RealtimeSettings] [UBX] Configuration source type: OmniSTAR and Internet - Not supported.");
                         break;
@@ -900,13 +900,13 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                         iceEngine.ConfigureNTRIP(settings.InternetSettings.Uri, settings.InternetSettings.SourceBase, settings.InternetSettings.NTRIPSettings.SourceDetails, settings.InternetSettings.NTRIPSettings.Username, settings.InternetSettings.NTRIPSettings.Password);
                         break;
                     }
-                case InternetServerType.RTX_XMLGateway:
+                case InternetServerType.RTX:
                     {
                         iceEngine.ConfigureRTX();
                         break;
                     }
 
-                case InternetServerType.Unknown:
+                case InternetServerType.None:
                 default:
                     {
                         break;

@@ -31,7 +31,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 		/// </summary>
 		/// <param name="id">The id.</param>
 		public UBXSendFrame(UBXSendDataID id)
-			: base(ByteOrderType.BigEndian)
+			: base(ByteOrderType.LittleEndian)
 		{
 			_sendID = id;
 		}
@@ -63,7 +63,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 			// 10-byte frame has a 4-byte payload.
 			var length = this.Count - UBXSendFrame.MinPacketSize + 2;
 			// Index 5 takes the high byte and index 4 the low byte, so the length is stored
-			// little-endian even though the frame is big-endian.
+			// little-endian like the rest of the frame.
 			this.Store.SetValue((Byte)(length >> 8), 5);
 			this.Store.SetValue((Byte)(length & 0xff), 4);
 

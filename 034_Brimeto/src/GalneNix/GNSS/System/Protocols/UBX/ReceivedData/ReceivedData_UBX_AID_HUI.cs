@@ -1,9 +1,9 @@
 using System;
 using Brimeto.Logging;
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Core.Framing;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX.ReceivedData
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
 {
     internal sealed class ReceivedData_UBX_AID_HUI : UBXReceivedDataBase
     {

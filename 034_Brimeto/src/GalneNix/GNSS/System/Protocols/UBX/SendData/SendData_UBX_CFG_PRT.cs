@@ -1,8 +1,8 @@
 using System;
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Core.Framing;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX.SendData
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
 {
     // Poll Port Configuration                 : CFG-PRT - 0x06 0x00
     // Port Configuration for UART             : CFG-PRT - 0x06 0x00

@@ -1,7 +1,7 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Core.Framing;
 
-namespace Brimeto.GalneNix.GNSS.System.Protocols.UBX.SendData
+namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
 {
     internal sealed class SendData_UBX_MON_VER : UBXSendDataBase
     {

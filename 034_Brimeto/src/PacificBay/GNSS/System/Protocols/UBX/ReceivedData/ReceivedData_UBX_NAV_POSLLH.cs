@@ -16,7 +16,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         #region Constructors
 
         public ReceivedData_UBX_NAV_POSLLH(IUBXReceivedFrame frame)
-            : base(frame, UBXReceivedDataID.NAV_PosLLH)
+            : base(frame, UBXReceivedDataID.NAV_POSLLH)
         {
             try
             {

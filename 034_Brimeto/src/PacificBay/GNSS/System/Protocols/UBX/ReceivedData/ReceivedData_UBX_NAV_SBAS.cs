@@ -18,7 +18,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public SBASData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_SBAS(IUBXReceivedFrame frame)
-            :base(frame, UBXReceivedDataID.NAVSBAS)
+            :base(frame, UBXReceivedDataID.NAV_SBAS)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public SOLData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_SOL(IUBXReceivedFrame frame)
-            : base(frame, UBXReceivedDataID.NAVSOL)
+            : base(frame, UBXReceivedDataID.NAV_SOL)
         {
             try
             {

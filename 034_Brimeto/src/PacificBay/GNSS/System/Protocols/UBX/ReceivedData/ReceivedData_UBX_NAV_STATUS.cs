@@ -15,7 +15,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public StatusData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_STATUS(IUBXReceivedFrame frame)
-            : base(frame, UBXReceivedDataID.NAVSTATUS)
+            : base(frame, UBXReceivedDataID.NAV_STATUS)
         {
             try
             {

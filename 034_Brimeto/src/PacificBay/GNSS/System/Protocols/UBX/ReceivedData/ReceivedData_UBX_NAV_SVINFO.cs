@@ -18,7 +18,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public SVInfoData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_SVINFO(IUBXReceivedFrame frame)
-            :base(frame, UBXReceivedDataID.NAVSVINFO)
+            :base(frame, UBXReceivedDataID.NAV_SVINFO)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public TimeGPSData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_TIMEGPS(IUBXReceivedFrame frame)
-            : base(frame, UBXReceivedDataID.NAVTIMEGPS)
+            : base(frame, UBXReceivedDataID.NAV_TIMEGPS)
         {
             try
             {

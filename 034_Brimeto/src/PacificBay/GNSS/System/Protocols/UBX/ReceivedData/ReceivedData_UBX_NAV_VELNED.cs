@@ -15,7 +15,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         public VELNEDData Data { get; private set; }
 
         public ReceivedData_UBX_NAV_VELNED(IUBXReceivedFrame frame)
-            : base(frame, UBXReceivedDataID.NAVVELNED)
+            : base(frame, UBXReceivedDataID.NAV_VELNED)
         {
             try
             {

@@ -6,14 +6,11 @@ using System.Collections.ObjectModel;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.Core.Framing;
-using Brimeto.PacificBay.Core.Formatting;
 using Brimeto.PacificBay.Device;
 using Brimeto.PacificBay.Device.Framework.Basic;
 using Brimeto.PacificBay.GNSS.System.GNSS;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 
-using Brimeto.PacificBay.GNSS.System.Protocols.GPS;
-using Brimeto.PacificBay.GNSS.System.Protocols.GPS.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.Protocols;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;

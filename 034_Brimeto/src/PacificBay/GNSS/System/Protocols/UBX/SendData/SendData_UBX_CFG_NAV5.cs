@@ -98,7 +98,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
 				frame.Add((Byte)((_mask & (byte)ConfigMasks.FixMode) == (Byte)ConfigMasks.FixMode ? _fixMode : 0));
 				// These fixed fields are always written as the constants shown, whatever the mask
 				// says.
-				frame.Add((Int32)0); // meters
+				frame.Add((UInt32)0); // meters
 				frame.Add((UInt32)0);
 				frame.Add((Byte)((_mask & (byte)ConfigMasks.MinElevation) == (Byte)ConfigMasks.MinElevation ? _minElevation : 0));
 				frame.Add((Byte)0);
