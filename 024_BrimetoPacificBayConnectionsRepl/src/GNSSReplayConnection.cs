@@ -77,8 +77,8 @@ namespace Brimeto.PacificBay.Connections.Replay
 
                 // Each record is a 2-byte length, then a 4-byte delay, then the payload. A failed
                 // header read ends playback.
-                dataLength = ByteOrdering.Convert(BitConverter.ToUInt16(dataLengthBytes, 0), ByteOrderType.LittleEndianEight);
-                waitMilliseconds = ByteOrdering.Convert(BitConverter.ToUInt32(waitMillisecondsBytes, 0), ByteOrderType.LittleEndianEight);
+                dataLength = ByteOrdering.Convert(BitConverter.ToUInt16(dataLengthBytes, 0), ByteOrderType.LittleEndian);
+                waitMilliseconds = ByteOrdering.Convert(BitConverter.ToUInt32(waitMillisecondsBytes, 0), ByteOrderType.LittleEndian);
                 connectionData = new byte[dataLength];
 
                 if (!ReadStream(stream, connectionData, 0, dataLength, out bytesRead))

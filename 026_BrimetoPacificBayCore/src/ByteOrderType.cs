@@ -8,11 +8,5 @@ namespace Brimeto.PacificBay.Core
 	{
 		LittleEndian = 1,
 		BigEndian = 2,
-
-		/// <summary>
-		/// Other names for little-endian.
-		/// </summary>
-		Intel = LittleEndian,
-		LittleEndianEight = LittleEndian,
 	}
 }

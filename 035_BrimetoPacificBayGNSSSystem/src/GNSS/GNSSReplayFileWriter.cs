@@ -74,10 +74,10 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS
             }
 
             // Chunk layout is a 2-byte length, then a 4-byte time stamp, then the payload. Both
-            // header values are converted with ByteOrderType.Intel before BitConverter turns them
+            // header values are converted with ByteOrderType.LittleEndian before BitConverter turns them
             // into 2 and 4 bytes.
-            UInt16 length = ByteOrdering.Convert((UInt16)data.Length, ByteOrderType.Intel);
-            UInt32 milliseconds = ByteOrdering.Convert((UInt32)ms, ByteOrderType.Intel);
+            UInt16 length = ByteOrdering.Convert((UInt16)data.Length, ByteOrderType.LittleEndian);
+            UInt32 milliseconds = ByteOrdering.Convert((UInt32)ms, ByteOrderType.LittleEndian);
 
             byte[] temp = BitConverter.GetBytes(length);
             BaseStream.Write(temp, 0, temp.Length);
