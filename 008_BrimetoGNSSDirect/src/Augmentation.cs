@@ -83,7 +83,8 @@ namespace Brimeto.GNSSDirect
             None,
             Unknown,
             SBAS,
-            Internet
+            Internet,
+            FlexPos
         };
 
         public Augmentation(SolutionType solution, EngineType engine, SourceType source, OccupationType occupation, FrequencyType frequency, NetworkType networkType, RTXType rtxType)

@@ -104,7 +104,11 @@ namespace Brimeto.GNSSDirect
         /// <summary>
         /// Omnistar
         /// </summary>
-        OmniSTAR = 7
+        OmniSTAR = 7,
+        /// <summary>
+        /// Any other system
+        /// </summary>
+        Other = 8
     }
 
     /// <summary>
@@ -289,7 +293,19 @@ namespace Brimeto.GNSSDirect
         /// <summary>
         /// Inmasat EAST ATL.
         /// </summary>
-        RTXEA = 21
+        RTXEA = 21,
+        /// <summary>
+        /// Service satellites the app's option lists name; the service reports none of them.
+        /// </summary>
+        NorthAmerica_Existing = 22,
+        EuropeAfrica_Existing = 23,
+        AsiaPacific_Existing = 24,
+        SouthAmerica_Existing = 25,
+        Extended_new = 26,
+        Precise_new = 27,
+        Standard = 28,
+        Integrated = 29,
+        Trial = 30
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common
             var ex = e.ExceptionObject as Exception;
             if (ex == null)
             {
-                this.Log().FatalFormat("Unhandled exception (that we cannot cast to Exception), killing application: {0}", e.ExceptionObject);
+                Log.Instance(this).FatalFormat("Unhandled exception (that we cannot cast to Exception), killing application: {0}", e.ExceptionObject);
             }
             else
             {
@@ -34,7 +34,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common
                         break;
                     }
 
-                this.Log().Fatal(uiMessage, ex);
+                Log.Instance(this).Fatal(uiMessage, ex);
             }
 
             // prevent multiple handler threads from doing this, they already logged the message.

@@ -10,6 +10,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
         Initializing,
         Initialized = 3,
         Disconnecting,
-        Failed
+        Failed,
+        /// <summary>
+        /// The workflow raises none of these; screens written for other states name them.
+        /// </summary>
+        Connecting,
+        Waiting,
+        WaitingForGNSSEngineConfiguration
     }
 }

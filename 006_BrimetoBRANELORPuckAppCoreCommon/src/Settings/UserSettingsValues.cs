@@ -100,7 +100,15 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             /// <summary>
             /// SBAS
             /// </summary>
-            SBAS = 4
+            SBAS = 4,
+            /// <summary>
+            /// The home screen's finer kinds: xFill, FlexPos, RTK from a virtual reference station
+            /// and other RTK.
+            /// </summary>
+            CorrectionsFromXFill = 5,
+            CorrectionsFromFlexPos = 6,
+            CorrectionsFromVRS = 7,
+            CorrectionsFromRTK = 8
         }
 
 

@@ -55,5 +55,18 @@ namespace Brimeto.PacificBay.GNSS.Core.Constants
 		EUROBIRD_16 = 48,
 		E4F4184 = 49,
 		E4B5646 = 50,
+		Unknown = 51,
+		/// <summary>
+		/// Service satellites the app's option lists name, after the receiver protocols' names.
+		/// </summary>
+		NorthAmerica_Existing = 52,
+		EuropeAfrica_Existing = 53,
+		AsiaPacific_Existing = 54,
+		SouthAmerica_Existing = 55,
+		Extended_new = 56,
+		Precise_new = 57,
+		Standard = 58,
+		Integrated = 59,
+		Trial = 60,
 	}
 }

@@ -5,9 +5,7 @@ using MvvmCross;
 using TinyIoC;
 
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Logging;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Message;
 using System.Reflection;
 using Brimeto.Logging;
 

@@ -39,7 +39,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Application
             container.Register<IDeviceMetadata, DeviceMetadata>().AsSingleton();
 
             //Register Product and Company for GNSSDirect
-            container.Register<AuthorizationInfo>(new AuthorizationInfo(new Guid("00000000-0000-0000-0000-000000000000"),
+            container.Register<AuthorizationInfo>(new AuthorizationInfo(new Guid("6974A05E-50CA-4C59-8D7F-B53426D0ABB6"),
                 Bootstrapper.ProductName, "YOUR_GNSSDIRECT_LICENSE_KEY"));
         }
 
@@ -107,6 +107,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Application
                     );
 
             container.Register<IProblemReporter, TProblemReporter>();
+            container.Register<INotificationView, TNotificationView>().AsSingleton();
         }
     }
 

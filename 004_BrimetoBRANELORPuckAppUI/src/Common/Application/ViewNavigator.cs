@@ -1,4 +1,5 @@
 using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.Application

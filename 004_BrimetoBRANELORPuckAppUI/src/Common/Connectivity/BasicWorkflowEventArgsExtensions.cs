@@ -58,31 +58,31 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Connectivity
 			FailureReason reason = eventArgs.Reason;
 			switch (reason)
 			{
-				case FailureReason.Disconnected:
+				case FailureReason.ReceiverDisconnectedBeforeConnectionCompleted:
 					return Catalog.GetString("Disconnected from receiver");
 
-				case FailureReason.Failed:
+				case FailureReason.GNSSFailedToConnect:
 					return Catalog.GetString("Failed to connect to receiver");
 
-				case FailureReason.Lost:
+				case FailureReason.UnexpectedReceiverDisconnect:
 					return Catalog.GetString("Lost connection to receiver");
 
-				case FailureReason.Timeout:
+				case FailureReason.GNSSTimeout:
 					{
 						var transientSettings = TinyIoCContainer.Current.Resolve<IAppSettingsManager>().TransientSettings;
 						return Catalog.Format(Catalog.GetString("Failed to connect to receiver"), transientSettings.ConnectionInfo.Name);
 					}
 
-				case FailureReason.IncompleteUnlockCode:
+				case FailureReason.UnsupportedReceiver:
 					return  Catalog.GetString("Receiver is not supported");
 
-				case FailureReason.BTDiscover:
+				case FailureReason.BluetoothAcquisitionFailed:
 					return Catalog.GetString("Bluetooth connection failed");
 
-				case FailureReason.BTTimeout:
+				case FailureReason.SocketConnectionTimeOut:
 					return Catalog.GetString("Bluetooth connection timed out");
 
-				case FailureReason.UnableAuthenticateGns:
+				case FailureReason.InvalidAuthorizationToShareableAPI:
 					return Catalog.GetString("Can't connect to the GNSS API Server as the authorization credentials for this application are incorrect");
 
 				default:

@@ -6,7 +6,6 @@ using Brimeto.GNSSDirect;
 using TinyIoC;
 
 using Brimeto.PacificBay.Core;
-using Brimeto.PacificBay.Core.Error;
 using Brimeto.PacificBay.GNSS.Core;
 using Brimeto.PacificBay.Connections.Core;
 

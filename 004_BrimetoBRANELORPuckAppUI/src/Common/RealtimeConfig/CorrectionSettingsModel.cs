@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Android.Content;
+using Brimeto.Logging;
 
 using MvvmCross;
 
@@ -14,6 +14,8 @@ using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Corrections;
+using SettingsNTRIP = Brimeto.GNSSDirect.SettingsNTRIP;
+using InternetServerType = Brimeto.GNSSDirect.InternetServerType;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
 {
@@ -153,7 +155,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                             }
                             if(SelectedInternetSourceType == null)
                             {
-                                SelectedInternetSourceType = ValidInternetSourceTypes.FirstOrDefault(ist => ist.SourceType == InternetServerType.Ntrip);
+                                SelectedInternetSourceType = ValidInternetSourceTypes.FirstOrDefault(ist => ist.SourceType == InternetServerType.NTRIP);
                             }
                             if(SelectedInternetSourceType == null)
                             {
@@ -161,7 +163,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                             }
                             break;
                         case (CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXInternet):
-                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.Brimeto3);
+                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.RTX);
                             // The original is filled only when none was saved. Both properties
                             // then hold the same instance, so Object.Equals in IsChanged sees no
                             // difference for this field.
@@ -171,14 +173,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                             }
                             break;
                         case (CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXSatellite):
-                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.Brimeto3);
+                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.RTX);
                             if (OriginalInternetSourceType == null)
                             {
                                 OriginalInternetSourceType = SelectedInternetSourceType;
                             }
                             break;
                         case (CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXAny):
-                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.Brimeto3);
+                            SelectedInternetSourceType = new CorrectionSettingsUIOptionsMaker.InternetSourceType("RTX", InternetServerType.RTX);
                             if (OriginalInternetSourceType == null)
                             {
                                 OriginalInternetSourceType = SelectedInternetSourceType;
@@ -466,7 +468,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
         {
             get
             {
-                if (_settingsWorkflow != null && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.DISPLAYSETTINGS)
+                if (_settingsWorkflow != null && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.Display)
                 {
                     return false;
                 }
@@ -719,17 +721,17 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
 
         private void OnWorkflowChange(ReceiverWorkflow workflow, BasicWorkflowEventArgs args)
         {
-            if (workflow.CurrentState == WorkflowStatus.DISCONNECTING
-                || workflow.CurrentState == WorkflowStatus.NOT_STARTED)
+            if (workflow.CurrentState == WorkflowStatus.Disconnecting
+                || workflow.CurrentState == WorkflowStatus.Disconnected)
             {
                 // When the receiver goes away during an edit with pending changes, the edit is
                 // discarded through the workflow rather than kept against a missing receiver.
-                if (IsChanged && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.EDITSETTINGS)
+                if (IsChanged && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.Edit)
                 {
                     _settingsWorkflow.ChangeToDiscardChanges(true);
                 }
             }
-            else if (workflow.CurrentState == WorkflowStatus.INITIALIZED)
+            else if (workflow.CurrentState == WorkflowStatus.Initialized)
             {                    
                 // Initialization runs inside the receiver event, so failures are logged here
                 // instead of propagating into the workflow that raised it.
@@ -903,10 +905,10 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             {
                 switch(_settingsWorkflow.State)
                 {
-                    case(CorrectionSettingsWorkflow.CurrentState.EDITSETTINGS):
+                    case(CorrectionSettingsWorkflow.CurrentState.Edit):
                     case(CorrectionSettingsWorkflow.CurrentState.EXIT_EDIT_SETTINGS):
                         break;
-                    case(CorrectionSettingsWorkflow.CurrentState.DISPLAYSETTINGS):
+                    case(CorrectionSettingsWorkflow.CurrentState.Display):
                         Initialize();
                         break;
                     case(CorrectionSettingsWorkflow.CurrentState.ENTER_EDIT_SETTINGS):
@@ -918,12 +920,12 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                         }
                         Sync();
                         break;
-                    case (CorrectionSettingsWorkflow.CurrentState.STORECHANGES):
+                    case (CorrectionSettingsWorkflow.CurrentState.StoreChanges):
                         // After storing, originals are cleared and the edited values stay. The
                         // next DISPLAYSETTINGS or ENTER_EDIT_SETTINGS repopulates them.
                         InitializeOriginalValues();
                         break;
-                    case(CorrectionSettingsWorkflow.CurrentState.DISCARD_CHANGES):
+                    case(CorrectionSettingsWorkflow.CurrentState.DiscardChanges):
                         InitializeOriginalValues();
                         // Discarding also clears the selections. Host, port, credentials, table,
                         // frequency and rate are left as they were.
@@ -946,7 +948,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                         {
                             // An internet source using the Brimeto3 server is shown as the RTX
                             // internet option, not the generic Internet one.
-                            if (_dataModel.InternetSettings.Server == InternetServerType.Brimeto3)
+                            if (_dataModel.InternetSettings.Server == InternetServerType.RTX)
                             {
                                 primarySource = ValidPrimarySources.FirstOrDefault(ps => ps.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXInternet);
                             }
@@ -954,9 +956,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
 
                         return primarySource;
                     }
-                case (RTCSourceType.Satellite):
+                case (RTCSourceType.OmniSTAR):
                     return ValidPrimarySources.FirstOrDefault(ps => ps.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXSatellite);
-                case (RTCSourceType.BrimetoRTX):
+                case (RTCSourceType.OmniSTAR_and_Internet):
                     return ValidPrimarySources.FirstOrDefault(ps => ps.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXAny);
                 case (RTCSourceType.SBAS):
                     return ValidPrimarySources.FirstOrDefault(ps => ps.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.SBAS);
@@ -971,26 +973,26 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             // Without internet settings the Ntrip type is the default.
             if (_dataModel.InternetSettings == null)
             {
-                return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.Ntrip);
+                return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.NTRIP);
             }
 
             // This check comes before the server switch so that the RTX source maps to RTX
             // internet whatever server is stored. The returned option is the shared RTXInternet
             // entry, not one taken from the offered list.
-            if (_dataModel.RTCSettings.Source == RTCSourceType.BrimetoRTX)
+            if (_dataModel.RTCSettings.Source == RTCSourceType.OmniSTAR_and_Internet)
             {
                 return CorrectionSettingsUIOptionsMaker.RTXInternet;
             }
 
             switch (_dataModel.InternetSettings.Server)
             {
-                case InternetServerType.Brimeto:
-                    return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.Brimeto);
-                case InternetServerType.Brimeto3:
+                case InternetServerType.Direct:
+                    return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.Direct);
+                case InternetServerType.RTX:
                     return CorrectionSettingsUIOptionsMaker.RTXInternet;
-                case InternetServerType.Ntrip:
+                case InternetServerType.NTRIP:
                 default:
-                    return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.Ntrip);
+                    return ValidInternetSourceTypes.FirstOrDefault(vis => vis.SourceType == InternetServerType.NTRIP);
             }
         }
     }

@@ -81,12 +81,12 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                 // These starting values never reach the list, because Auto rows are skipped and
                 // every other row overwrites both values before it is used.
                 string satelliteName = Catalog.GetString("Auto Select");
-                OmniSTARSatelliteType type = OmniSTARSatelliteType.Auto;
+                OmniSTARSatelliteType type = OmniSTARSatelliteType.AutoSelect;
 
                 foreach (GNSSConstants.OmniSTAR.SVFrequencyEntry rtxEntry in GNSSConstants.OmniSTAR.RTXFrequencies)
                 {
                     // Don't want the duplicate "Auto Select" (first element)
-                    if (rtxEntry.Satellite != Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Auto)
+                    if (rtxEntry.Satellite != Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.AutoSelect)
                     {
                         // The name is looked up in the core enum before conversion, because
                         // GetSatelliteSourceName takes the core type.
@@ -141,7 +141,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             // empty, and SatelliteSources reads an empty name as "do not show".
             switch (satelliteSource)
             {
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Auto:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.AutoSelect:
                     sourceString = Catalog.GetString("Auto Select");
                     break;
 
@@ -149,23 +149,23 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                     sourceString = Catalog.GetString("Custom");
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.NorthAmerica:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXNA:
                     sourceString = Catalog.GetString("North America (RTXNA)", "Satellite name");
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.SouthAmerica:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXSA:
                     sourceString = Catalog.GetString("Latin America (RTXSA)", "Satellite name");
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.EuropeAfrica:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXEA:
                     sourceString = Catalog.GetString("Europe/Africa (RTXEA)", "Satellite name");
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.AsiaPacific:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXAP:
                     sourceString = Catalog.GetString("Asia/Pacific (RTXAP)", "Satellite name");
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Central:
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXIO:
                     sourceString = Catalog.GetString("Central Asia (RTXIO)", "Satellite name");
                     break;
             }
@@ -184,15 +184,15 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
         {
             // A value with no case here falls back to Auto, so a new core value is silently sent
             // as Auto until a case is added.
-            OmniSTARSatelliteType satelliteType = OmniSTARSatelliteType.Auto;
+            OmniSTARSatelliteType satelliteType = OmniSTARSatelliteType.AutoSelect;
 
             // Each case maps a core value to the GNSSDirect value with the same name. The values
             // cannot be cast, because their numbers differ between the two enums.
             switch (satelliteSource)
             {
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Auto:
-                    satelliteType = OmniSTARSatelliteType.Auto;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.AutoSelect:
+                    satelliteType = OmniSTARSatelliteType.AutoSelect;
 
                     break;
                 case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Custom:
@@ -235,24 +235,24 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
                     satelliteType = OmniSTARSatelliteType.Trial;
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.NorthAmerica:
-                    satelliteType = OmniSTARSatelliteType.NorthAmerica;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXNA:
+                    satelliteType = OmniSTARSatelliteType.RTXNA;
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.AsiaPacific:
-                    satelliteType = OmniSTARSatelliteType.AsiaPacific;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXAP:
+                    satelliteType = OmniSTARSatelliteType.RTXAP;
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.Central:
-                    satelliteType = OmniSTARSatelliteType.Central;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXIO:
+                    satelliteType = OmniSTARSatelliteType.RTXIO;
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.EuropeAfrica:
-                    satelliteType = OmniSTARSatelliteType.EuropeAfrica;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXEA:
+                    satelliteType = OmniSTARSatelliteType.RTXEA;
                     break;
 
-                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.SouthAmerica:
-                    satelliteType = OmniSTARSatelliteType.SouthAmerica;
+                case Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType.RTXSA:
+                    satelliteType = OmniSTARSatelliteType.RTXSA;
                     break;
             }
 

@@ -22,8 +22,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ValueConverters
         protected override string Convert(double value, Type targetType, object parameter, CultureInfo culture)
         {
             IAppSettingsManager settingsManager = _settingsManager ?? (_settingsManager = Mvx.Resolve<IAppSettingsManager>());
-            var unitIsMetric = settingsManager.UserPreferences.UnitSystem == UnitSystemType.International;
-            return DistanceConverter.Format(value, unitIsMetric ? UnitSystem.International : UnitSystem.US, 2, true, false, VernacularSymbols.UnknownValueSymbol);
+            var unitIsMetric = settingsManager.UserPreferences.UnitSystem == UnitSystemType.Metric;
+            return DistanceConverter.Format(value, unitIsMetric ? UnitSystem.Metric : UnitSystem.US, 2, true, false, VernacularSymbols.UnknownValueSymbol);
         }
     }
 }

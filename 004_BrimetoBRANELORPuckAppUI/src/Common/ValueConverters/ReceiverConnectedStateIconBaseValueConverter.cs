@@ -28,11 +28,11 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ValueConverters
                     receiverConnectedIconName = "receiver_connecting.png";
                     break;
 
-                case WorkflowStatus.Connected:
+                case WorkflowStatus.Initialized:
                     receiverConnectedIconName = "receiver_connected.png";
                     break;
 
-                case WorkflowStatus.Error:
+                case WorkflowStatus.Failed:
                     receiverConnectedIconName = "receiver_error.png";
                     break;
                 default:

@@ -6,7 +6,6 @@ using System.Threading;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using Brimeto.BRANELOR.PuckApp.Core.Settings;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.PacificBay.Core;
 

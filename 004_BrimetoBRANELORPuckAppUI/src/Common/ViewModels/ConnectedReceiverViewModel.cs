@@ -3,7 +3,6 @@ using MvvmCross.Navigation;
 using Brimeto.BRANELOR.PuckApp.Core.Common;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events;
-using Brimeto.BRANELOR.PuckApp.Core.Settings;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels {
@@ -57,7 +56,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels {
             // value.
             if (_invoker == null) return;
             _invoker.Invoke(() => {
-                var status = WorkflowStatus.Idle;
+                var status = WorkflowStatus.Disconnected;
                 // With no event, falls back to the workflow's current state.
                 if (eventArgs == null) {
                     status = workflow.CurrentState;
@@ -65,7 +64,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels {
                     status = eventArgs.Status;
                 }
                 // Any status other than Connected counts as disconnected.
-                var isReceiverConnected = status == WorkflowStatus.Connected;
+                var isReceiverConnected = status == WorkflowStatus.Initialized;
                 // Notifications are raised only on an actual transition; repeated events with the
                 // same status are silent.
                 if (_isReceiverConnected == isReceiverConnected) return;

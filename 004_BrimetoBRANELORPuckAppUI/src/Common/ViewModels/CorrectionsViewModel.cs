@@ -8,17 +8,16 @@ using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data;
-using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Validation;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Settings.Provider;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Values;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews;
 using Brimeto.PacificBay.Connections.Network;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Corrections;
+using InternetServerType = Brimeto.GNSSDirect.InternetServerType;
+using SettingsNTRIP = Brimeto.GNSSDirect.SettingsNTRIP;
 using Brimeto.Logging;
 using Vernacular;
 using System.Windows.Input;
@@ -120,7 +119,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 		/// NTRIP fields need an Internet primary source and the NTRIP server type together.
 		/// </summary>
 		public bool NTRIPSettingsVisible => (SelectedInternetSourceType == null) ? false :
-			(SelectedInternetSourceType.SourceType == InternetServerType.Ntrip &&
+			(SelectedInternetSourceType.SourceType == InternetServerType.NTRIP &&
 			 InternetSettingsVisible);
 		/// <summary>
 		/// No secondary source is offered for Uncorrected or SBAS.
@@ -337,15 +336,15 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
 		/// <summary>
 		/// Custom maps to OmniSTARSatelliteType.Custom, and Auto maps to the chosen satellite. Any
-		/// other selection method yields None. This requires a selection type to be set, and Auto
-		/// also requires a satellite source.
+		/// other selection method, or Auto with no satellite chosen (the saved one is not offered),
+		/// yields AutoSelect. This requires a selection type to be set.
 		/// </summary>
 		private OmniSTARSatelliteType GetSatelliteSourceType()
 		{
-			OmniSTARSatelliteType sourceType = OmniSTARSatelliteType.None;
+			OmniSTARSatelliteType sourceType = OmniSTARSatelliteType.AutoSelect;
 			if (_persistentData.SelectedSatelliteSelectionType.Type == UserSettingsValues.SatelliteSelectionMethodType.Custom)
 				sourceType = OmniSTARSatelliteType.Custom;
-			else if (_persistentData.SelectedSatelliteSelectionType.Type == UserSettingsValues.SatelliteSelectionMethodType.Auto)
+			else if (_persistentData.SelectedSatelliteSelectionType.Type == UserSettingsValues.SatelliteSelectionMethodType.Auto && _persistentData.SelectedSatelliteSourceType != null)
 				sourceType = _persistentData.SelectedSatelliteSourceType.Source.Satellite;
 			return sourceType;
 		}
@@ -512,7 +511,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			{
 				// While changes are being applied, navigation is not blocked and no prompt is
 				// shown.
-				if (_settingsWorkflow != null && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.ApplyChanges)
+				if (_settingsWorkflow != null && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.StoreChanges)
 				{
 					return false;
 				}
@@ -534,7 +533,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 				var receiverWorkflow = ReceiverWorkflow;
 				// If the receiver is not connected, the prompt is skipped and navigation goes
 				// ahead. The disconnect handler deals with the workflow state in that case.
-				if (receiverWorkflow != null && receiverWorkflow.CurrentState != WorkflowStatus.Connected)
+				if (receiverWorkflow != null && receiverWorkflow.CurrentState != WorkflowStatus.Initialized)
 				{
 					return false;
 				}
@@ -597,7 +596,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 					frequency = SatelliteFrequency;
 				}
 
-				settings.UpdateSatelliteSource(new RTCSettingsOmniSTAR(OmniSTARServiceType.EXTERNAL, GetSatelliteSourceType(),
+				settings.UpdateSatelliteSource(new RTCSettingsOmniSTAR(OmniSTARServiceType.RTX, GetSatelliteSourceType(),
 					DataValidator.ConvertSatelliteFrequency(frequency), DataValidator.ConvertDataRate(dataRate)));
 				settings.UpdateInternetServerUri(GetInternetServerAddress());
 
@@ -682,7 +681,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			// If the display state is entered here on a first show, _persistentData is still null.
 			// The getters that RaisePropertiesChanged reads then return null or empty values, and
 			// the setters would throw.
-			if (receiverWorkflow.CurrentState == WorkflowStatus.Connected && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.Initial)
+			if (receiverWorkflow.CurrentState == WorkflowStatus.Initialized && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.Initial)
 			{
 				_settingsWorkflow.ChangeToDisplay();
 			}
@@ -785,8 +784,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 				case CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.Internet:
 					switch (SelectedInternetSourceType.SourceType)
 					{
-						case InternetServerType.Vbs:
-						case InternetServerType.Ntrip:
+						case InternetServerType.Direct:
+						case InternetServerType.NTRIP:
 							if (!IsUrlValid)
 							{
 								errorMessage = Catalog.GetString("Enter a valid server address");
@@ -797,7 +796,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 								errorMessage = Catalog.GetString("Enter a valid server port");
 								break;
 							}
-							else if (SelectedInternetSourceType.SourceType == InternetServerType.Ntrip && !IsNTRIPTableValid)
+							else if (SelectedInternetSourceType.SourceType == InternetServerType.NTRIP && !IsNTRIPTableValid)
 							{
 								errorMessage = Catalog.GetString("Select NTRIP Source");
 								break;
@@ -870,13 +869,13 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 				userPrefs.RTXSatelliteSettings.CustomFrequency = SatelliteFrequency;
 				userPrefs.RTXSatelliteSettings.CustomDataRate = SatelliteDataRate.Name;
 			}
-			else if (SelectedSatelliteSelectionType.Type == UserSettingsValues.SatelliteSelectionMethodType.Auto)
+			else if (SelectedSatelliteSelectionType.Type == UserSettingsValues.SatelliteSelectionMethodType.Auto && SelectedSatelliteSourceType != null)
 			{
 				userPrefs.RTXSatelliteSettings.SVID = SelectedSatelliteSourceType.Source.Satellite;
 			}
 
 			UpdateDataModel();
-			_settingsWorkflow.ChangeToStoreChanges();
+			_settingsWorkflow.ChangeToStoreChanges(false);
 		}
 
 		/// <summary>
@@ -889,10 +888,10 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			switch (primaryUIType)
 			{
 				case CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXAny:
-					sourceType = RTCSourceType.RTXAny;
+					sourceType = RTCSourceType.OmniSTAR_and_Internet;
 					break;
 				case CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXSatellite:
-					sourceType = RTCSourceType.RTXSatellite;
+					sourceType = RTCSourceType.OmniSTAR;
 					break;
 				case CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.SBAS:
 					sourceType = RTCSourceType.SBAS;
@@ -1006,7 +1005,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 		{
 			base.OnReceiverWorkflowStateChanged(workflow, eventArgs);
 
-			if (workflow.CurrentState == WorkflowStatus.Disconnected || workflow.CurrentState == WorkflowStatus.Off)
+			if (workflow.CurrentState == WorkflowStatus.Disconnected)
 			{
                 _exiting = true;
 
@@ -1024,7 +1023,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 NavigationService.Navigate<HomeViewModel>();
                 return;
 			}
-			else if (workflow.CurrentState == WorkflowStatus.Connected && !_exiting)
+			else if (workflow.CurrentState == WorkflowStatus.Initialized && !_exiting)
 			{
 				if (_settingsWorkflow != null && _settingsWorkflow.State == CorrectionSettingsWorkflow.CurrentState.Initial)
 				{
@@ -1297,8 +1296,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			if (wf != null && wf.GNSSEngine != null &&
 				wf.GNSSEngine.PositionSolution != null)
 			{
-				if (wf.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.Autonomous ||
-					wf.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.DGPS)
+				if (wf.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.LatLonAlt ||
+					wf.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.LatLon)
 				{
 					if (!double.IsNaN(wf.GNSSEngine.PositionSolution.Position.Latitude) &&
 						!double.IsNaN(wf.GNSSEngine.PositionSolution.Position.Longitude))
@@ -1342,14 +1341,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			{
 				// Success and REQUEST_FAILED clear the busy indicator without showing a message.
 				// The other outcomes go through AdviseUserOfErrorResponse.
-				case NTRIPRequestResponse.SUCCESS:
-				case NTRIPRequestResponse.REQUEST_FAILED:
+				case NTRIPRequestResponse.Success:
+				case NTRIPRequestResponse.HTTPResponse:
 					RequestUnderway = false;
 					break;
-				case NTRIPRequestResponse.NO_RESPONSE_RECEIVED:
+				case NTRIPRequestResponse.NoResponse:
 					AdviseUserOfErrorResponse(Catalog.GetString("No response from server"));
 					break;
-				case NTRIPRequestResponse.NO_INTERNET_CONNECTION:
+				case NTRIPRequestResponse.NoConnection:
 					AdviseUserOfErrorResponse(Catalog.GetString("Internet connection unavailable"));
 					break;
 				default:

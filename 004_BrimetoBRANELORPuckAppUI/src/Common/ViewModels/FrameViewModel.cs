@@ -5,7 +5,6 @@ using MvvmCross.ViewModels;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Navigation;
-using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.LocalSRTK;
 using Vernacular;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels

@@ -3,8 +3,6 @@ using System.Linq;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Logging;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Support;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Models;
 using Brimeto.GNSSDirect;
@@ -80,7 +78,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             base.OnReceiverWorkflowStateChanged(workflow, eventArgs);
             if (workflow.CurrentState == WorkflowStatus.WaitingForGNSSEngineConfiguration ||
-                workflow.CurrentState == WorkflowStatus.Connected)
+                workflow.CurrentState == WorkflowStatus.Initialized)
             {
                 Save();
             }

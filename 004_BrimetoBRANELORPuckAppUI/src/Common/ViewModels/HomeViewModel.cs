@@ -9,7 +9,7 @@ using Brimeto.BRANELOR.PuckApp.UI.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Utilities;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Views;
 using Brimeto.PacificBay.Connections.Core;
-using Vernacular.Catalog;
+using Vernacular;
 using CorrectionSourceInUse = Brimeto.BRANELOR.PuckApp.Core.Common.Settings.UserSettingsValues.CorrectionSourceInUse;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
@@ -24,7 +24,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             Title = Catalog.GetString("Home");
             _settings = settings;
-            LastStatus = WorkflowStatus.NotActive;
+            LastStatus = WorkflowStatus.Disconnected;
             Overall = "";
             BatteryLevel = Double.NaN;
             GNSSAccuracyInMetres = Double.NaN;
@@ -40,8 +40,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             get
             {
                 var transient = _settings.TransientSettings;
-                // Unknown until the transient settings hold a ConnectionInfo.
-                return transient.ConnectionInfo == null ? ConnectionType.Unknown : transient.ConnectionInfo.ConnectionType;
+                // None until the transient settings hold a ConnectionInfo.
+                return transient.ConnectionInfo == null ? ConnectionType.None : transient.ConnectionInfo.ConnectionType;
             }
         }
 
@@ -230,7 +230,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         public bool DisconnectedOrFailed
         {
             // True from construction, because the constructor sets LastStatus to NotActive.
-            get { return LastStatus == WorkflowStatus.NotActive || LastStatus == WorkflowStatus.Failed; }
+            get { return LastStatus == WorkflowStatus.Disconnected || LastStatus == WorkflowStatus.Failed; }
         }
 
         public WorkflowStatus LastStatus
@@ -377,7 +377,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 // skipped, so the failure text stays on screen instead of being replaced by "No
                 // connection". Only reference identity is compared; an equal but distinct
                 // ConnectionInfo is not skipped.
-                if (LastStatus == WorkflowStatus.Failed && eventArgs.Status == WorkflowStatus.NotActive &&
+                if (LastStatus == WorkflowStatus.Failed && eventArgs.Status == WorkflowStatus.Disconnected &&
                     (ReferenceEquals(_previous, eventArgs.ConnectionInfo)))
                 {
                     return;
@@ -385,7 +385,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
                 switch (eventArgs.Status)
                 {
-                    case WorkflowStatus.NotActive:
+                    case WorkflowStatus.Disconnected:
                         // NotActive events must be DisconnectedWorkflowEventArgs, or this cast
                         // throws. When switching to a new connection it returns before LastStatus
                         // and _previous are updated, so they keep the values of the connection
@@ -398,15 +398,15 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                         DetailedMessage = Catalog.GetString("No connection");
                         Overall = Catalog.GetString("");
                         break;
-                    case WorkflowStatus.Activating:
+                    case WorkflowStatus.Initializing:
                         Overall = Catalog.GetString("Connecting");
                         DetailedMessage = String.Empty;
                         break;
-                    case WorkflowStatus.Active:
+                    case WorkflowStatus.Initialized:
                         // Active events must carry a ConnectionInfo, or this line throws.
                         Overall = PositionSourceNameConverter.Convert(eventArgs.ConnectionInfo.Name);
                         break;
-                    case WorkflowStatus.Deactivating:
+                    case WorkflowStatus.Disconnecting:
                         Overall = Catalog.GetString("Disconnecting");
                         break;
                     case WorkflowStatus.Failed:
@@ -444,9 +444,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 // but keep the last CorrectionSourceType.
                 switch (posvel.SolutionMode)
                 {
-                    case Brimeto.GNSSDirect.PositionSolutionModeType.SolutionInvalid:
-                    case Brimeto.GNSSDirect.PositionSolutionModeType.SolutionNotComputed:
-                    case Brimeto.GNSSDirect.PositionSolutionModeType.Simulation:
+                    case Brimeto.GNSSDirect.PositionSolutionModeType.None:
+                    case Brimeto.GNSSDirect.PositionSolutionModeType.Old:
+                    case Brimeto.GNSSDirect.PositionSolutionModeType.ClockOnly:
                         GNSSAccuracyInMetres = Double.NaN;
                         SatelliteCount = 0;
                         break;
@@ -470,25 +470,25 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             {
                 GNSSAccuracyInMetres = Double.NaN;
                 SatelliteCount = 0;
-                CorrectionSourceType = CorrectionSourceInUse.NotUsingCorrections;
+                CorrectionSourceType = CorrectionSourceInUse.None;
             });
         }
 
         /// <summary>
-        /// Order matters: no augmentation means no corrections, an Omniwind engine wins over any
-        /// Source value, and Rtk is reported as VRS only when the configured internet server is a
-        /// virtual reference station. Any other source counts as no corrections. For Rtk,
-        /// gnssEngine.Configuration must not be null.
+        /// Order matters: no augmentation means no corrections, an xFill solution wins over any
+        /// Source value, and an Internet (RTK) source is reported as VRS only when the configured
+        /// internet source base is a virtual reference station. Any other source counts as no
+        /// corrections. For Internet, gnssEngine.Configuration must not be null.
         /// </summary>
         private CorrectionSourceInUse DetermineSourceType(Brimeto.GNSSDirect.PositionSolution posvel,
             AppGNSSEngine gnssEngine)
         {
             if (posvel.Augmentation == null)
             {
-                return CorrectionSourceInUse.NotUsingCorrections;
+                return CorrectionSourceInUse.None;
             }
 
-            if (posvel.Augmentation.Engine == Brimeto.GNSSDirect.Augmentation.EngineType.Omniwind)
+            if (posvel.Augmentation.RTX == Brimeto.GNSSDirect.Augmentation.RTXType.xFill)
             {
                 return CorrectionSourceInUse.CorrectionsFromXFill;
             }
@@ -497,18 +497,18 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             {
                 case Brimeto.GNSSDirect.Augmentation.SourceType.FlexPos:
                     return CorrectionSourceInUse.CorrectionsFromFlexPos;
-                case Brimeto.GNSSDirect.Augmentation.SourceType.Rtk:
+                case Brimeto.GNSSDirect.Augmentation.SourceType.Internet:
                     if (gnssEngine.Configuration.RealtimeSettings != null &&
                         gnssEngine.Configuration.RealtimeSettings.InternetSettings != null &&
-                        gnssEngine.Configuration.RealtimeSettings.InternetSettings.Server ==
-                        Brimeto.GNSSDirect.InternetServerType.VirtualReferenceStation)
+                        gnssEngine.Configuration.RealtimeSettings.InternetSettings.SourceBase ==
+                        Brimeto.GNSSDirect.SourceBaseType.VRS)
                     {
                         return CorrectionSourceInUse.CorrectionsFromVRS;
                     }
                     return CorrectionSourceInUse.CorrectionsFromRTK;
             }
 
-            return CorrectionSourceInUse.NotUsingCorrections;
+            return CorrectionSourceInUse.None;
         }
 
         protected override void OnGNSSEngineHardwareStatusReceived(Brimeto.GNSSDirect.HardwareStatus hardwareState)

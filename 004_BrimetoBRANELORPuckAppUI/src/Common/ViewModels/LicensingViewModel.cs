@@ -212,14 +212,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             {
                 switch (keyState.Status)
                 {
-                    case OptionKeyState.State.Inflight:
+                    case OptionKeyState.State.Installing:
                         break;
 
-                    case OptionKeyState.State.OptionInstalled:
-                        OnGNSSEngineOperationOccurred(ReceiverOperationType.InstallKey, true);
+                    case OptionKeyState.State.Installed:
+                        OnGNSSEngineOperationOccurred(ReceiverOperationType.InstallOption, true);
                         break;
                 
-                    case OptionKeyState.State.RequestDenied:
+                    case OptionKeyState.State.Denied:
                         OnGNSSEngineOperationRequestDenied();
                         break;
                 }
@@ -257,7 +257,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             // Reacts only to key installs this app originated. Other operations and other
             // requesters leave the entered key alone.
-            if (operationType != ReceiverOperationType.InstallKey || !isOriginator)
+            if (operationType != ReceiverOperationType.InstallOption || !isOriginator)
             {
                 return;
             }

@@ -71,8 +71,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 		/// preferences needs an entry here, or the getter throws InvalidOperationException.
 		/// </summary>
 		public NMEAVersionInfo[] NMEAVersionInfos { get; } = new[]{
-			new NMEAVersionInfo { Prompt = _promptVersion, Name = _legacyVersion, Version = NMEAOutputSettings.NMEAOutputVersion.eLegacy},
-			new NMEAVersionInfo { Prompt = _promptVersion, Name = _v410Version, Version = NMEAOutputSettings.NMEAOutputVersion.eVersion410 }
+			new NMEAVersionInfo { Prompt = _promptVersion, Name = _legacyVersion, Version = NMEAOutputSettings.NMEAOutputVersion.Legacy},
+			new NMEAVersionInfo { Prompt = _promptVersion, Name = _v410Version, Version = NMEAOutputSettings.NMEAOutputVersion.V410 }
 		};
 
 		public NMEAPortSelectionViewModel(
@@ -226,11 +226,11 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 					// Only add ports which can be configured
 					foreach (var port in capabilities.ReceiverPorts)
 					{
-						if(port.PortCapabilities.HasFlag(ReceiverPortCapabilityFlags.eCanOutputNMEA))
+						if(port.PortCapabilities.HasFlag(ReceiverPort.PortCapabilitiesType.NMEAOutput))
 						{
 							// Only the port the app is currently connected through gets the
 							// "(Connected)" form. Other ports use the bare name.
-							var suffix = port.PortCapabilities.HasFlag(ReceiverPortCapabilityFlags.eIsCurrentlyConnectedPort) ?
+							var suffix = port.PortCapabilities.HasFlag(ReceiverPort.PortCapabilitiesType.Connected) ?
 								Catalog.GetString("{0} (Connected)", "Connected NMEA Port format string") : "{0}";
 							var portName = Catalog.Format(suffix, NMEAConfigurator.GetPortName(port));
 
@@ -304,9 +304,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			// are therefore passed through the invoker.
 			_invoker.Invoke(() =>
 			{
-				ShowInProgress = currentState == NMEAConfigurator.NMEAState.eApplying;
-				ShowSuccess = currentState == NMEAConfigurator.NMEAState.eApplied;
-				ShowDenied = currentState == NMEAConfigurator.NMEAState.eDeniedRequestAppliedLegacy;
+				ShowInProgress = currentState == NMEAConfigurator.NMEAState.Applying;
+				ShowSuccess = currentState == NMEAConfigurator.NMEAState.Applied;
+				ShowDenied = currentState == NMEAConfigurator.NMEAState.Denied;
 				RaisePropertyChanged(() => ShowSelection);
 			});
 		}
@@ -421,7 +421,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 			{
 				// The port list is hidden while applying and while a success or denial is shown.
 				// It only appears when connected and idle.
-				return IsReceiverConnected && _configurator.ApplyState == NMEAConfigurator.NMEAState.eNotApplying;
+				return IsReceiverConnected && _configurator.ApplyState == NMEAConfigurator.NMEAState.None;
 			}
 		}
 	}

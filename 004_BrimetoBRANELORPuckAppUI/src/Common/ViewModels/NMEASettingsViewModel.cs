@@ -11,7 +11,6 @@ using Brimeto.GNSSDirect;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Devices;
 using Brimeto.BRANELOR.PuckApp.Core.Common.NMEA;
-using Brimeto.BRANELOR.PuckApp.Core.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.PacificBay.Core;
 using Vernacular;
@@ -156,9 +155,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             NMEAOutputSettingsItem.NMEAOutputType[] temp = (NMEAOutputSettingsItem.NMEAOutputType[])Enum.GetValues(typeof(NMEAOutputSettingsItem.NMEAOutputType));
             Array.Sort(temp, _comparer); // sort the available sentences
             _availableSentences = new ObservableCollection<NMEAOutputSettingsItem.NMEAOutputType>(temp);
-            // NofOutput is what the two getters above return when nothing is selected, so it must
+            // None is what the two getters above return when nothing is selected, so it must
             // never appear as a movable item.
-            _availableSentences.Remove(NMEAOutputSettingsItem.NMEAOutputType.NofOutput);
+            _availableSentences.Remove(NMEAOutputSettingsItem.NMEAOutputType.None);
 
             // The setter unsubscribes from and copies out of the current collection, so it needs a
             // non-null starting value.
@@ -299,12 +298,12 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         }
 
         /// <summary>
-        /// The getter always returns NofOutput, so the bound list never holds a selection. Each set
+        /// The getter always returns None, so the bound list never holds a selection. Each set
         /// moves the chosen type instead, which makes these properties act as triggers.
         /// </summary>
-        public NMEAOutputSettingsItem.NMEAOutputType SelectedAvailableSentence { get { return NMEAOutputSettingsItem.NMEAOutputType.NofOutput; } set { SelectNMEASentence(value); } }
+        public NMEAOutputSettingsItem.NMEAOutputType SelectedAvailableSentence { get { return NMEAOutputSettingsItem.NMEAOutputType.None; } set { SelectNMEASentence(value); } }
 
-        public NMEAOutputSettingsItem.NMEAOutputType SelectedSelectedSentence { get { return NMEAOutputSettingsItem.NMEAOutputType.NofOutput; } set { DeselectNMEASentence(value); } }
+        public NMEAOutputSettingsItem.NMEAOutputType SelectedSelectedSentence { get { return NMEAOutputSettingsItem.NMEAOutputType.None; } set { DeselectNMEASentence(value); } }
 
         public void SelectNMEASentence(NMEAOutputSettingsItem.NMEAOutputType sentence)
         {
@@ -378,7 +377,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             // Capability depends on the workflow's state, so the screen cannot be shown without a
             // workflow.
             if (null == workflow) { throw new InvalidOperationException(); }
-            OnIsReceiverConnectedChanged(workflow.CurrentState == WorkflowStatus.Connected, workflow.GNSSEngine);
+            OnIsReceiverConnectedChanged(workflow.CurrentState == WorkflowStatus.Initialized, workflow.GNSSEngine);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using TinyIoC;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Corrections;
-using Brimeto.PacificBay.GNSS.Connections;
+using SettingsNTRIP = Brimeto.GNSSDirect.SettingsNTRIP;
 using System.Net;
 using System.Windows.Input;
 using MvvmCross;
@@ -235,8 +235,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             if (receiverWorkflow.GNSSEngine == null) { return false; }
             if (receiverWorkflow.GNSSEngine.PositionSolution == null) { return false; }
 
-            if (receiverWorkflow.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.Float ||
-                receiverWorkflow.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.Fixed)
+            if (receiverWorkflow.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.LatLon ||
+                receiverWorkflow.GNSSEngine.PositionSolution.SolutionMode == PositionSolutionModeType.LatLonAlt)
             {
                 if (!double.IsNaN(receiverWorkflow.GNSSEngine.PositionSolution.Position.Latitude) && 
                     !double.IsNaN(receiverWorkflow.GNSSEngine.PositionSolution.Position.Longitude))
@@ -281,13 +281,13 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 case NTRIPRequestResponse.Success:
                     RequestUnderway = false;
                     break;
-                case NTRIPRequestResponse.TimeOutNetwork:
+                case NTRIPRequestResponse.NoResponse:
                     AdviseUserOfErrorResponse(Catalog.GetString("No response from server"));
                     break;
-                case NTRIPRequestResponse.NetworkUnavailable:
+                case NTRIPRequestResponse.NoConnection:
                     AdviseUserOfErrorResponse(Catalog.GetString("Internet connection unavailable"));
                     break;
-                case NTRIPRequestResponse.ErrorResponseFromServer:
+                case NTRIPRequestResponse.HTTPResponse:
                     RequestUnderway = false;
                     break;
                 default:

@@ -96,8 +96,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             Prompt = Catalog.GetString("Position Source"),
             Name = PositionSourceNameConverter.Convert("Location Services"),
-            SourceType = ConnectionType.Location,
-            SourceInfo = new ConnectionInfo(ConnectionType.Location, PositionSourceNameConverter.Convert("Location Services"), new Uri("location:///"))
+            SourceType = ConnectionType.LocationServices,
+            SourceInfo = new ConnectionInfo(ConnectionType.LocationServices, PositionSourceNameConverter.Convert("Location Services"), new Uri("location:///"))
         };
 
         /// <summary>
@@ -108,14 +108,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             Prompt = Catalog.GetString("Position Source"),
             Name = Catalog.GetString("Bluetooth"),
-            SourceType = ConnectionType.DeviceCatalog,
+            SourceType = ConnectionType.Bluetooth,
             SourceInfo = null
         };
         private readonly PositionSourceTypeInfo _replayGNSSPositionSourceTypeInfo = new PositionSourceTypeInfo
         {
             Prompt = Catalog.GetString("Position Source"),
             Name = Catalog.GetString("Replay GNSS"),
-            SourceType = ConnectionType.GNSSReplay,
+            SourceType = ConnectionType.ReplayGNSS,
             SourceInfo = null
         };
         #endregion
@@ -194,7 +194,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         /// The error message is only shown while the Bluetooth type is selected and the adapter is
         /// unavailable.
         /// </summary>
-        public bool DisplayBluetoothErrorMessage => SelectedConnectionType == ConnectionType.DeviceCatalog && !IsBluetoothAvailable;
+        public bool DisplayBluetoothErrorMessage => SelectedConnectionType == ConnectionType.Bluetooth && !IsBluetoothAvailable;
 
         /// <summary>
         /// Used to determine if Bluetooth Adapter is available.
@@ -215,7 +215,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 // The setter can run on the timer thread, so the refresh is sent through the UI
                 // invoker. A refresh is only started when Bluetooth comes back while the Bluetooth
                 // type is selected and no scan is running.
-                if (value && SelectedConnectionType == ConnectionType.DeviceCatalog && !IsDiscovering)
+                if (value && SelectedConnectionType == ConnectionType.Bluetooth && !IsDiscovering)
                 {
                     //If we are on the Bluetooth screen, then refresh.
                     Mvx.Resolve<IUIInvoker>().Invoke(() => DoRefresh());
@@ -248,13 +248,13 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
         public override void DoRefresh()
         {
-            if (SelectedConnectionType == ConnectionType.GNSSReplay)
+            if (SelectedConnectionType == ConnectionType.ReplayGNSS)
             {
                 PositionSources.Clear();
                 string[] availableFiles = GetAvailableGNSSFiles();
                 foreach (string fileName in availableFiles)
                 {
-                    PositionSources.Add(new ConnectionInfo(ConnectionType.GNSSReplay, Path.GetFileName(fileName), new Uri("replay:///" + fileName)));
+                    PositionSources.Add(new ConnectionInfo(ConnectionType.ReplayGNSS, Path.GetFileName(fileName), new Uri("replay:///name:" + fileName)));
                 }
                 return;
             }
@@ -312,20 +312,20 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                     case ConnectionType.None:
                         retVal = false;
                         break;
-                    case ConnectionType.Location:
+                    case ConnectionType.LocationServices:
                         retVal = true;
                         break;
-                    case ConnectionType.GNSSReplay:
+                    case ConnectionType.ReplayGNSS:
                         retVal = (SelectedPositionSource != null );
                         break;
-                    case ConnectionType.DeviceCatalog:
+                    case ConnectionType.Bluetooth:
                         retVal = (SelectedPositionSource != null);
                         break;
                     case ConnectionType.General:
                         retVal = false;
                         break;
-                    case ConnectionType.InternalGNSS:
-                    case ConnectionType.ModuleBayGNSS:
+                    case ConnectionType.Internal:
+                    case ConnectionType.Module:
                     case ConnectionType.ExternalGNSS:
                         retVal = true;
                         break;
@@ -351,7 +351,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         /// The device/file list is shown for Bluetooth only while the adapter is available. It is
         /// always shown for replay.
         /// </summary>
-        public bool DisplayAvailablePositionSources => (SelectedConnectionType == ConnectionType.DeviceCatalog && IsBluetoothAvailable) || (SelectedConnectionType == ConnectionType.GNSSReplay);
+        public bool DisplayAvailablePositionSources => (SelectedConnectionType == ConnectionType.Bluetooth && IsBluetoothAvailable) || (SelectedConnectionType == ConnectionType.ReplayGNSS);
 
         /// <summary>
         /// A new collection is built on every read. Init must have set _recentConnections before a
@@ -373,7 +373,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
                 // The choice is written to the user preferences on every set, including None.
                 prefs.SelectedPositionSource = _selectedConnectionType;
-                if (_selectedConnectionType == ConnectionType.DeviceCatalog || _selectedConnectionType == ConnectionType.GNSSReplay)
+                if (_selectedConnectionType == ConnectionType.Bluetooth || _selectedConnectionType == ConnectionType.ReplayGNSS)
                 {
                     DoRefresh();
                 }
@@ -424,7 +424,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                     {
                         Prompt = PositionSourcePrompt,
                         Name = name,
-                        SourceType = ConnectionType.InternalGNSS,
+                        SourceType = ConnectionType.Internal,
                         SourceInfo = connection
                     };
 
@@ -439,7 +439,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                     {
                         Prompt = PositionSourcePrompt,
                         Name = connection.Name,
-                        SourceType = ConnectionType.ModuleBayGNSS,
+                        SourceType = ConnectionType.Module,
                         SourceInfo = connection
                     };
 
@@ -498,7 +498,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
         public string PositionSourcePrompt => Catalog.GetString("Position Source");
 
-        public string AvailableDevicesPrompt => SelectedConnectionType == ConnectionType.GNSSReplay ? Catalog.GetString("Available Files") : Catalog.GetString("Available Devices");
+        public string AvailableDevicesPrompt => SelectedConnectionType == ConnectionType.ReplayGNSS ? Catalog.GetString("Available Files") : Catalog.GetString("Available Devices");
 
         public ObservableCollection<ConnectionInfo> PositionSources => _positionSources;
         #endregion
@@ -549,7 +549,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             // When we were created, we did not start discovery
             // We want to automatically do a discovery as soon as
             // we are shown.
-            if (SelectedConnectionType == ConnectionType.DeviceCatalog)
+            if (SelectedConnectionType == ConnectionType.Bluetooth)
             {
                 try
                 {
@@ -770,14 +770,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             // The current might not otherwise be in the list
             // because it was not discovered or we have cleared
             // related information from the app settings
-            if (settings.TransientSettings.ConnectionInfo is {ConnectionType: ConnectionType.DeviceCatalog } connectionInfo)
+            if (settings.TransientSettings.ConnectionInfo is {ConnectionType: ConnectionType.Bluetooth } connectionInfo)
             {
                 available.Add(connectionInfo);
             }
 
             // Get paired devices, might be in cache
             foreach (var device in catalog.KnownDevices)
-                available.Add(new ConnectionInfo(ConnectionType.DeviceCatalog, device.Value.Name, device.Value.ConnectionUri));
+                available.Add(new ConnectionInfo(ConnectionType.Bluetooth, device.Value.Name, device.Value.ConnectionUri));
 
             // We want to start discovery (Bluetooth scan) if the user has personally requested it,
             // or the last time we were shown, nothing cached <or> not discovered in lTe a minute.
@@ -793,7 +793,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 // No call to discover, grab the devices discovered and put into the list
                 foreach (var device in _discovery.DiscoveredDeviceCache)
                 {
-                    available.Add(new ConnectionInfo(ConnectionType.DeviceCatalog, device.Name, device.ConnectionUri));
+                    available.Add(new ConnectionInfo(ConnectionType.Bluetooth, device.Name, device.ConnectionUri));
                 }
             }
 
@@ -853,7 +853,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             Log.Instance<PositionSourceViewModel>(this).TraceFormat("Device found {0}", param.Device.Name);
 
-            var result = new ConnectionInfo(ConnectionType.DeviceCatalog, param.Device.Name, param.Device.ConnectionUri);
+            var result = new ConnectionInfo(ConnectionType.Bluetooth, param.Device.Name, param.Device.ConnectionUri);
 
             // Discovery events arrive off the UI thread. The bound ObservableCollection must only
             // be changed through the UI invoker.
@@ -974,13 +974,13 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
             switch (SelectedConnectionType)
             {
-                case ConnectionType.DeviceCatalog:
+                case ConnectionType.Bluetooth:
                     {
                         //Cancel for Bluetooth
                         UnhookDiscoveryHandlers();
                         if (SelectedPositionSource != null)
                         {
-                            if (workflow.CurrentState == WorkflowStatus.Established && SelectedPositionSource == transient.ConnectionInfo)
+                            if (workflow.CurrentState == WorkflowStatus.Initialized && SelectedPositionSource == transient.ConnectionInfo)
                                 GoToPreviousScreen();
                             else
                             {
@@ -993,11 +993,11 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                         }
                         break;
                     }
-                case ConnectionType.GNSSReplay:
+                case ConnectionType.ReplayGNSS:
                     {
                         if (SelectedPositionSource != null)
                         {
-                            if (workflow.CurrentState == WorkflowStatus.Established && SelectedPositionSource == transient.ConnectionInfo)
+                            if (workflow.CurrentState == WorkflowStatus.Initialized && SelectedPositionSource == transient.ConnectionInfo)
                                 GoToPreviousScreen();
                             else
                             {
@@ -1010,14 +1010,14 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                         }
                         break;
                     }
-                case ConnectionType.Location:
-                case ConnectionType.InternalGNSS:
-                case ConnectionType.ModuleBayGNSS:
+                case ConnectionType.LocationServices:
+                case ConnectionType.Internal:
+                case ConnectionType.Module:
                 case ConnectionType.ExternalGNSS:
                     {
                         if (SelectedPositionSourceTypeInfo.SourceInfo != null)
                         {
-                            if (workflow.CurrentState == WorkflowStatus.Established && transient.ConnectionInfo.Equals(SelectedPositionSourceTypeInfo.SourceInfo))
+                            if (workflow.CurrentState == WorkflowStatus.Initialized && transient.ConnectionInfo.Equals(SelectedPositionSourceTypeInfo.SourceInfo))
                                 GoToPreviousScreen();
                             else
                             {
@@ -1048,7 +1048,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 (SelectedPositionSourceTypeInfo != null) && transient.ConnectionInfo.Equals(SelectedPositionSourceTypeInfo.SourceInfo))
             {
                 // Returning to where we came from
-                if (eventArgs.Status == WorkflowStatus.Establishing || eventArgs.Status == WorkflowStatus.Failed)
+                if (eventArgs.Status == WorkflowStatus.Initializing || eventArgs.Status == WorkflowStatus.Failed)
                     _uiInvoker.Invoke(() => 
                     {
                         GoToPreviousScreen(); 

@@ -8,8 +8,6 @@ using System.Linq;
 using System.Windows.Input;
 using Brimeto.Logging;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
-using Brimeto.BRANELOR.PuckApp.UI.Common.Services;
-using Brimeto.BRANELOR.PuckApp.UI.Common.Services.UI;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Utilities;
 using Vernacular;
 
@@ -410,7 +408,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 new PositionDisplayFormatOption
                 {
                     Name = _promptDegrees,
-                    PositionDisplayFormat = UserSettingsValues.PositionDisplayFormatType.DegreesMinutesSeconds
+                    PositionDisplayFormat = UserSettingsValues.PositionDisplayFormatType.Degrees
                 },
                 new PositionDisplayFormatOption
                 {

@@ -5,6 +5,7 @@ using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Views;
 using Brimeto.PacificBay.Core;
+using Brimeto.Logging;
 using MvvmCross.Navigation;
 
 

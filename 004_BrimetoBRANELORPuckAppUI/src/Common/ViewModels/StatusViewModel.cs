@@ -8,10 +8,15 @@ using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Utilities;
-using Brimeto.PacificBay.GNSS.Core.Constants.GNSSConstants;
-using static Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews.RTXErrorEnumExtension;
+using static Brimeto.PacificBay.GNSS.Core.Constants.GNSSConstants;
 using Brimeto.PacificBay.GNSS.Core.Constants;
 using Brimeto.PacificBay.GNSS.Core.Data;
+using Augmentation = Brimeto.GNSSDirect.Augmentation;
+using GNSSType = Brimeto.GNSSDirect.GNSSType;
+using OmniSTARSatelliteType = Brimeto.PacificBay.GNSS.Core.Constants.OmniSTARSatelliteType;
+using SVBandDetails = Brimeto.GNSSDirect.SVBandDetails;
+using SVBandType = Brimeto.GNSSDirect.SVBandType;
+using SVID = Brimeto.GNSSDirect.SVID;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 {
@@ -155,8 +160,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 if (capabilities == null)
                     return false;
 
-                return realtimeSettings.RTCSettings.Source == RTCSourceType.RTXSatellite && capabilities.RTXSatelliteCapable ||
-                       realtimeSettings.RTCSettings.Source == RTCSourceType.Automatic && capabilities.RTXSatelliteCapable;
+                return realtimeSettings.RTCSettings.Source == RTCSourceType.OmniSTAR && capabilities.RTXSatelliteCapable ||
+                       realtimeSettings.RTCSettings.Source == RTCSourceType.OmniSTAR_and_Internet && capabilities.RTXSatelliteCapable;
             }
         }
 
@@ -184,8 +189,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 if (capabilities == null)
                     return false;
 
-                return realtimeSettings.RTCSettings.Source == RTCSourceType.InternetRealtime && capabilities.InternetRealtimeCapable ||
-                       realtimeSettings.RTCSettings.Source == RTCSourceType.Automatic && capabilities.RTXInternetCapable;
+                return realtimeSettings.RTCSettings.Source == RTCSourceType.Internet && capabilities.InternetRealtimeCapable ||
+                       realtimeSettings.RTCSettings.Source == RTCSourceType.OmniSTAR_and_Internet && capabilities.RTXInternetCapable;
             }
         }
 
@@ -516,7 +521,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 }
 
                 // #3181: filter out Unknown and Other system types
-                systems.RemoveAll(st => st.System == GNSSType.Unknown || st.System == GNSSType.Other);
+                systems.RemoveAll(st => st.System == GNSSType.Invalid || st.System == GNSSType.Other);
                 // Update the breakdown
                 GNSSDetails.Satellites = systems;
 
@@ -574,7 +579,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
                 var entry = new OmniSTAR.SVFrequencyEntry
                 {
-                    Satellite = param.SVID,
+                    Satellite = (OmniSTARSatelliteType)param.SVID,
                     FrequencyHz = (uint)param.FrequencyHz,
                     DataRate = (ushort)param.DataRate
                 };
@@ -624,13 +629,13 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                     case InternetServerType.None:
                         this.InternetDetails.ServerType = Vernacular.Catalog.GetString("None");
                         break;
-                    case InternetServerType.Ntrip:
+                    case InternetServerType.NTRIP:
                         this.InternetDetails.ServerType = Vernacular.Catalog.GetString("NTRIP");
                         break;
                     case InternetServerType.RTX:
                         this.InternetDetails.ServerType = Vernacular.Catalog.GetString("RTX");
                         break;
-                    case InternetServerType.BrimetoDirect:
+                    case InternetServerType.Direct:
                         this.InternetDetails.ServerType = Vernacular.Catalog.GetString("Direct");
                         break;
                     default:
@@ -641,25 +646,25 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 //Reset error, when receiving RTC_Internet_Status
                 switch (param.ConnectionError)
                 {
-                    case InternetConnectionError.FailedToStart:
+                    case InternetConnectionError.CannotOpenConnection:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Failed to connect to Internet correction source");
                         break;
-                    case InternetConnectionError.LostConnection:
+                    case InternetConnectionError.ConnectionDropped:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Lost connection to Internet correction source");
                         break;
-                    case InternetConnectionError.NetworkConnectionNotAvailable:
+                    case InternetConnectionError.NoNetworkAvailable:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Network connection not available");
                         break;
-                    case InternetConnectionError.UnauthorizedNTRIP:
+                    case InternetConnectionError.NotAuthorised:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Invalid NTRIP username/password");
                         break;
-                    case InternetConnectionError.NoResponse:
+                    case InternetConnectionError.ServerNotResponding:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Internet correction source not responding");
                         break;
-                    case InternetConnectionError.Misconfiguration:
+                    case InternetConnectionError.InvalidSettings:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Bad configuration");
                         break;
-                    case InternetConnectionError.InternetSourceUnstableWaitingForPosition:
+                    case InternetConnectionError.WaitingForPosition:
                         this.InternetDetails.LastError = Vernacular.Catalog.GetString("Waiting for positions");
                         break;
                     case InternetConnectionError.None:
@@ -707,29 +712,29 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 // Modes not listed here keep the previous position type text.
                 switch (position.SolutionMode)
                 {
-                    case PositionSolutionModeType.TimeOnly:
+                    case PositionSolutionModeType.ClockOnly:
                         GNSSDetails.PositionType = Vernacular.Catalog.GetString("Time");
                         break;
-                    case PositionSolutionModeType.Autonomous2D:
+                    case PositionSolutionModeType.LatLon:
                         GNSSDetails.PositionType = Vernacular.Catalog.GetString("2D", "2-dimensional");
                         break;
-                    case PositionSolutionModeType.Autonomous3D:
+                    case PositionSolutionModeType.LatLonAlt:
                         GNSSDetails.PositionType = Vernacular.Catalog.GetString("3D", "3-dimensional");
                         break;
-                    case PositionSolutionModeType.Unknown:
-                    case PositionSolutionModeType.Invalid:
+                    case PositionSolutionModeType.Old:
+                    case PositionSolutionModeType.None:
                         GNSSDetails.PositionType = Vernacular.Catalog.GetString("None");
                         break;
                 }
 
                 // Horizontal accuracy applies to both 2D and 3D fixes. NaN marks "no value" when
                 // the mode gives none or CEA is missing.
-                var isTwoDimension = (new[] {PositionSolutionModeType.Autonomous2D,
-                    PositionSolutionModeType.Autonomous3D}.Contains(position.SolutionMode)) &&
+                var isTwoDimension = (new[] {PositionSolutionModeType.LatLon,
+                    PositionSolutionModeType.LatLonAlt}.Contains(position.SolutionMode)) &&
                                      position.CEA != null;
 
                 // Vertical accuracy needs a 3D fix.
-                var isThreeD = PositionSolutionModeType.Autonomous3D == position.SolutionMode &&
+                var isThreeD = PositionSolutionModeType.LatLonAlt == position.SolutionMode &&
                                position.CEA != null;
 
                 GNSSDetails.HorizontalAccuracyInMetres = isTwoDimension ?
@@ -740,8 +745,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                     position.CEA.Vertical :
                     Double.NaN;
 
-                if (position.SolutionMode == PositionSolutionModeType.Autonomous2D ||
-                    position.SolutionMode == PositionSolutionModeType.Autonomous3D)
+                if (position.SolutionMode == PositionSolutionModeType.LatLon ||
+                    position.SolutionMode == PositionSolutionModeType.LatLonAlt)
                 {
                     // Converts radians to degrees. For example, 0.7854 rad gives about 45.0°.
                     GNSSDetails.Latitude = position.Position.Latitude * (180 / Math.PI);
@@ -756,7 +761,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 }
 
                 // Only a 3D fix has an altitude. NaN stands for none.
-                if (position.SolutionMode == PositionSolutionModeType.Autonomous3D)
+                if (position.SolutionMode == PositionSolutionModeType.LatLonAlt)
                 {
                     GNSSDetails.Altitude = position.Position.Altitude;
                 }
@@ -769,7 +774,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 {
                     // The Omnistar engine is always labelled RTX, whatever the augmentation
                     // source.
-                    if (position.Augmentation.Engine == Augmentation.EngineType.Omnistar)
+                    if (position.Augmentation.Engine == Augmentation.EngineType.RTX)
                     {
                         GNSSDetails.CorrectionType = Vernacular.Catalog.GetString("RTX");
                     }

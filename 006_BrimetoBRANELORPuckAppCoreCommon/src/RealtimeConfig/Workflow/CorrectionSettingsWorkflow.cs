@@ -32,7 +32,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow
             Edit,
             GetNTRIPSource,
             StoreChanges,
-            DiscardChanges
+            DiscardChanges,
+            /// <summary>
+            /// The workflow enters none of these; the corrections screen's model names them.
+            /// </summary>
+            ENTER_EDIT_SETTINGS,
+            EXIT_EDIT_SETTINGS
         };
 
         public CurrentState State { get; private set; }

@@ -38,9 +38,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Notifications.Controllers
 			switch (positionSolution.SolutionMode)
 			{
 				// These three modes all count as having no position.
-				case PositionSolutionModeType.NoPosition:
-				case PositionSolutionModeType.FirstFix:
-				case PositionSolutionModeType.DifferentialGPS:
+				case PositionSolutionModeType.None:
+				case PositionSolutionModeType.Old:
+				case PositionSolutionModeType.ClockOnly:
 					if (_neverHadAPosition)
 						return;
 

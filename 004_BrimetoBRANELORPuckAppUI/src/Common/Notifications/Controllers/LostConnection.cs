@@ -20,7 +20,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Notifications.Controllers
 
 		public override void OnReceiverFailed(INotificationView view, FailedWorkflowEventArgs failure)
 		{
-			if (failure.Reason == FailureReason.Lost)
+			if (failure.Reason == FailureReason.UnexpectedReceiverDisconnect)
 			{
 				var transientSettings = TinyIoCContainer.Current.Resolve<IAppSettingsManager>().TransientSettings;
 				_notification = new LostConnectionModel(transientSettings.ConnectionInfo.Name);

@@ -1,4 +1,4 @@
-using Brimeto.GNSSDirect.Augmentation;
+using static Brimeto.GNSSDirect.Augmentation;
 using Brimeto.GNSSDirect;
 using TinyIoC;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
@@ -44,7 +44,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Notifications.Controllers
 						case SourceType.Internet:
 							currentCorrection = PositionAugmentationChangeModel.CorrectionType.Internet;
 							break;
-						case SourceType.Satellite:
+						case SourceType.SBAS:
 							currentCorrection = PositionAugmentationChangeModel.CorrectionType.SBAS;
 							break;
 						case SourceType.None:

@@ -39,7 +39,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews
                 new SatelliteBreakdown() { System = GNSSType.GLONASS, InUse = 0, Tracked = 0 },
                 new SatelliteBreakdown() { System = GNSSType.Galileo, InUse = 0, Tracked = 0 },
                 new SatelliteBreakdown() { System = GNSSType.QZSS, InUse = 0, Tracked = 0 },
-                new SatelliteBreakdown() { System = GNSSType.Beidou, InUse = 0, Tracked = 0 }
+                new SatelliteBreakdown() { System = GNSSType.BeiDou, InUse = 0, Tracked = 0 }
             };
             Title = Vernacular.Catalog.GetString("[product_name]");
         }
@@ -245,7 +245,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews
                     case RTXErrorType.None:
                         RTXErrorString = string.Empty;
                         break;
-                    case RTXErrorType.LandOnly:
+                    case RTXErrorType.MarineArea:
                         RTXErrorString = Vernacular.Catalog.GetString("RTX subscription is for land-based applications only. Please contact Brimeto Advanced Positioning Customer Care for more information.", "Don't translate Brimeto Advanced Positioning Customer Care");
                         break;
                     // Any other non-None value leaves the message empty while IsRTXError is still

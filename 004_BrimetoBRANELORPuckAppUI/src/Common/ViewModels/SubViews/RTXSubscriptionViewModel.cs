@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using MvvmCross.Localization;
 using MvvmCross.ViewModels;
 using Brimeto.GNSSDirect;
 using Brimeto.Logging;
