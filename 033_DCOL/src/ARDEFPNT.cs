@@ -470,9 +470,9 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
 
         public enum StepCode : byte
         {
-            Step3 = 3,
-            Step2 = 2,
-            Step1 = 1,
+            NotActivated = 3,
+            Expired = 2,
+            Valid = 1,
             Step0 = 0,
         }
     }

@@ -29,7 +29,7 @@ internal sealed class AsciiFrame : DcolReceivedDataBase
     }
 
     public AsciiFrame(FrameBuffer frame)
-        : base(frame, FrameType.GAGGA)
+        : base(frame, FrameType.Ascii)
     {
         try
         {

@@ -18,7 +18,7 @@ internal abstract class BaseMessage : DcolReceivedDataBase
     {
         // Only the expected frame type is set here; the frame type passed through the other
         // constructors is not used.
-        ExpectedId = (FrameType)DefaultFrameTypeId;
+        MessageType = (FrameType)DefaultFrameTypeId;
     }
 
     /// <summary>

@@ -18,17 +18,17 @@ internal sealed class ByteDoubleFrame : ReceivedFrame
            get { return m_bKind; }
            set { m_bKind = value; }
         }
-        public double FirstValue
+        public double Speed
         {
            get { return m_dFirstValue; }
            set { m_dFirstValue = value; }
         }
-        public double SecondValue
+        public double Course
         {
            get { return m_dSecondValue; }
            set { m_dSecondValue = value; }
         }
-        public double ThirdValue
+        public double VerticalSpeed
         {
            get { return m_dThirdValue; }
            set { m_dThirdValue = value; }
@@ -61,15 +61,15 @@ internal sealed class ByteDoubleFrame : ReceivedFrame
 
             // The kind byte comes first in the payload and has to be read before the three values.
             data.Kind = FrameAccessor.GetValue(frame);
-            data.FirstValue = FrameAccessor.GetSingleValue(frame);
-            data.SecondValue = FrameAccessor.GetSingleValue(frame);
-            data.ThirdValue = FrameAccessor.GetSingleValue(frame);
+            data.Speed = FrameAccessor.GetSingleValue(frame);
+            data.Course = FrameAccessor.GetSingleValue(frame);
+            data.VerticalSpeed = FrameAccessor.GetSingleValue(frame);
 
             Data = data;
             SetTimestamp(frame.Timestamp);
 
             // Only the first and third values are logged.
-            Log.Instance<ByteDoubleFrame>(this).DebugFormat(ResourceText.GetString(29894), data.FirstValue, data.ThirdValue);
+            Log.Instance<ByteDoubleFrame>(this).DebugFormat(ResourceText.GetString(29894), data.Speed, data.VerticalSpeed);
         }
         catch (Exception ex)
         {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core.Framing;
 
 #region Internal Classes
 
@@ -63,16 +63,16 @@ internal sealed class ChannelConfigFrame : CommandFrameBase {
     public enum CommandCode {
         None = 0,
         Escape = 0xff,
-        Version = 6,
-        Query = 7,
-        Config = 8,
-        Reset = 12,
-        Restart = 13,
-        Position = 0x12,
-        Almanac = 0x26,
-        Ephemeris = 40,
-        Health = 0x2c,
-        Heartbeat = 50,
+        Gll = 6,
+        Gbs = 7,
+        Rmc = 8,
+        Gsa = 12,
+        Vtg = 13,
+        Gst = 0x12,
+        Gga = 0x26,
+        Gsv = 40,
+        Grs = 0x2c,
+        Zda = 50,
         Ack = 10
     }
 
@@ -114,10 +114,10 @@ internal sealed class ChannelConfigFrame : CommandFrameBase {
     }
 
     public enum StatusCode {
-        Status0 = 0,
-        Status1 = 1,
-        Status2 = 2,
-        Status3 = 3,
+        Off = 0,
+        Rate5Hz = 1,
+        Rate2Hz = 2,
+        Rate1Hz = 3,
         Status4 = 4,
         Status5 = 5,
         Status6 = 6,
@@ -127,7 +127,7 @@ internal sealed class ChannelConfigFrame : CommandFrameBase {
         Status10 = 10,
         Status11 = 11,
         Status12 = 12,
-        Status13 = 13,
+        Rate10Hz = 13,
         Status255 = 0xff
     }
 

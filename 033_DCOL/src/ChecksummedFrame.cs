@@ -1,6 +1,6 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Framing;
-using Brimeto.GalneNix.Device.Framework.Frame;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Core.Framing;
+using Brimeto.PacificBay.Device.Framework.Frame;
 using System;
 
 #region Internal Classes

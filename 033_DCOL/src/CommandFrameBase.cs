@@ -1,6 +1,6 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Device.Framework.Basic;
-using Brimeto.GalneNix.Device.Framework.Frame;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Device.Framework.Basic;
+using Brimeto.PacificBay.Device.Framework.Frame;
 
 #region Internal Classes
 

@@ -8,7 +8,7 @@ internal abstract class ComponentBase
 
     private IReceiverNotifications secondaryState;
 
-    public abstract void Process();
+    public abstract void Enter();
 
     public RequestOptions PrimaryState
     {

@@ -5,15 +5,16 @@ using Brimeto.PacificBay.Device.Framework.Basic;
 using Brimeto.PacificBay.Device.Framework.Frame;
 using Brimeto.PacificBay.GNSS.System.Core;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
-using Brimeto.PacificBay.Logging;
+using Brimeto.Logging;
 
 internal interface IPortCatalog
 {
   /// <summary>
-  /// Ports are addressed by index between these two bounds.
+  /// Counts of the ports the last FindPorts registered: Bluetooth ports, and ports with corrections
+  /// output.
   /// </summary>
-  UInt32 MinPortIndex { get; }
-  UInt32 MaxPortIndex { get; }
+  UInt32 NonBluetoothPortCount { get; }
+  UInt32 CapablePortCount { get; }
   /// <summary>
   /// Returns the matching ports and also sets port through the out parameter, which must be
   /// assigned on every return path.
@@ -37,21 +38,21 @@ internal interface IReceivedMessage : IBasicReceivedData<DcolFrame>
 [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1502", Justification = "Machine generated message IDs. Switch statements have many cases.")]
 internal enum ReceiverCommand : ushort
 {
-  Command0 = 0,
+  Ping = 0,
   Command6 = 6,
   Command8 = 8,
   Command50 = 50,
   Command65 = 65,
-  Command73 = 73,
+  SingleByte = 73,
   Command74 = 74,
   Command79 = 79,
-  Command81 = 81,
+  PairedByte = 81,
   Command82 = 82,
-  Command83 = 83,
+  SevenByte = 83,
   Command88 = 88,
   Command90 = 90,
-  Command100 = 100,
-  Command101 = 101,
+  ChannelConfig = 100,
+  ShortSetting = 101,
   Command111 = 111,
   Command119 = 119,
   Command132 = 132,
@@ -60,7 +61,7 @@ internal enum ReceiverCommand : ushort
   Command164 = 164,
   Command173 = 173,
   Command182 = 182,
-  Command193 = 193,
+  Extended = 193,
   Command65285 = 65285,
   Command65287 = 65287,
 }
@@ -69,17 +70,17 @@ internal enum ReceiverCommand : ushort
 internal enum FrameType : ushort
 {
   Frame0 = 0,
-  Frame7 = 7,
-  Frame9 = 9,
-  Frame51 = 51,
-  Frame64 = 64,
-  Frame65 = 65,
-  Frame75 = 75,
-  Frame87 = 87,
-  Frame110 = 110,
-  Frame119 = 119,
-  Frame173 = 173,
-  Frame182 = 182,
+  Ascii = 7,
+  Status = 9,
+  GNSSReceiverHealthStatus2 = 51,
+  RTKStatus = 64,
+  StatusReport = 65,
+  ReceiverInformation = 75,
+  GNSSPositionInformation = 87,
+  Text = 110,
+  ExtendedStatus = 119,
+  ReceiverConfiguration = 173,
+  Settings = 182,
   Frame193 = 193,
   Frame65286 = 65286,
   Frame65288 = 65288,
@@ -94,24 +95,24 @@ internal enum FrameType : ushort
 internal enum ReceiverState
 {
   State0 = 0,
-  State6 = 6,
-  State7 = 7,
+  IonosphericData = 6,
+  PositionReport = 7,
 }
 
 internal enum ReceiverCapability
 {
   Capability0 = 0,
-  Capability1 = 1,
-  Capability2 = 2,
-  Capability8 = 8,
-  Capability9 = 9,
-  Capability10 = 10,
-  Capability12 = 12,
-  Capability16 = 16,
-  Capability33 = 33,
-  Capability34 = 34,
-  Capability38 = 38,
-  Capability48 = 48,
+  Header = 1,
+  DoubleValueTriple = 2,
+  ByteDouble = 8,
+  SingleValueQuad = 9,
+  Reading = 10,
+  MultiChannel = 12,
+  Measurement = 16,
+  EntryList = 33,
+  RecordList = 34,
+  ConditionalPayload = 38,
+  ItemBlock = 48,
 }
 
 internal enum ConnectionPhase
@@ -180,7 +181,7 @@ internal enum RequestOption
   Option4 = 4,
 }
 
-internal enum Level
+internal enum LevelCode
 {
   Level0 = 0,
   Level1 = 1,
@@ -208,13 +209,13 @@ internal interface IFrameHandler : IFrameReceivedData
 
 internal interface IExtendedReceivedMessage : IBasicReceivedData<ReceivedFrameData>, IReceivedMessage
 {
-  ReceiverState State { get; }
+  ReceiverState ExpectedId2 { get; }
 
 }
 
 internal interface ICapabilityReceivedMessage : IBasicReceivedData<FrameAssembler>, IReceivedMessage
 {
-  ReceiverCapability Capabilities { get; }
+  ReceiverCapability FrameKind { get; }
 
 }
 

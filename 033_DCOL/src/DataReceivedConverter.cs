@@ -1,5 +1,5 @@
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Device.Framework.Basic;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Device.Framework.Basic;
 
 internal sealed class DataReceivedConverter : BasicInputConverter<DcolFrame, IReceivedMessage>
 {

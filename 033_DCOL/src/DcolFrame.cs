@@ -49,14 +49,14 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 	/// <returns>FrameReceivedState</returns>
 	public override FrameReceivedState Build(byte data)
 	{
-		FrameReceivedState result = FrameReceivedState.InProgress;
+		FrameReceivedState result = FrameReceivedState.ValidData;
 		switch (state)
 		{
 			case ParseState.Idle:
 			{
 				// Invariant checks only log, and only once at least one frame has completed, so
 				// noise before the first frame stays quiet.
-				CheckInvariant(Count == 0, ResourceText.dtf(16685));
+				CheckInvariant(Count == 0, ResourceText.GetString(16685));
 				// A value of 2 opens a full frame; the sync byte itself is not added to the
 				// running sum.
 				if (data == 2)
@@ -82,7 +82,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 						// Any other byte in the idle state is discarded and reported as invalid,
 						// so the caller can resynchronise byte by byte.
 						Reset();
-						result = FrameReceivedState.Invalid;
+						result = FrameReceivedState.InvalidData;
 					}
 				}
 
@@ -91,7 +91,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Sync:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(17107));
+				CheckInvariant(Count != 0, ResourceText.GetString(17107));
 				Add(data);
 				runningSum = runningSum + data;
 				state = ParseState.Id;
@@ -100,7 +100,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Id:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(17133));
+				CheckInvariant(Count != 0, ResourceText.GetString(17133));
 				Add(data);
 				runningSum = runningSum + data;
 				frameId = data;
@@ -114,7 +114,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Length:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(17043));
+				CheckInvariant(Count != 0, ResourceText.GetString(17043));
 				Add(data);
 				runningSum = runningSum + data;
 				expectedPayloadLength = data;
@@ -145,7 +145,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.ExtendedLength:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(17068));
+				CheckInvariant(Count != 0, ResourceText.GetString(17068));
 				Add(data);
 				runningSum = runningSum + data;
 				// The two length bytes form a big-endian 16-bit length, for example 1 then 44
@@ -166,7 +166,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Payload:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(16969));
+				CheckInvariant(Count != 0, ResourceText.GetString(16969));
 				Add(data);
 				runningSum = runningSum + data;
 				// Count minus (headerLength - 2) is the number of payload bytes so far, since
@@ -181,7 +181,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Checksum:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(17002));
+				CheckInvariant(Count != 0, ResourceText.GetString(17002));
 				Add(data);
 				// The checksum is the low byte of the sum of every byte after sync up to the end
 				// of the payload, for example a sum of 0x1F4 must be followed by 0xF4.
@@ -192,8 +192,8 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 				else
 				{
 					Reset();
-					result = FrameReceivedState.ChecksumError;
-					CheckInvariant(false, ResourceText.dtf(16902));
+					result = FrameReceivedState.ChecksumMismatch;
+					CheckInvariant(false, ResourceText.GetString(16902));
 				}
 
 				break;
@@ -201,7 +201,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			case ParseState.Trailer:
 			{
-				CheckInvariant(Count != 0, ResourceText.dtf(16929));
+				CheckInvariant(Count != 0, ResourceText.GetString(16929));
 				// PayloadLength is set only once the trailer byte 3 arrives, so a frame is never
 				// marked complete without it.
 				if (data == 3)
@@ -213,8 +213,8 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 				else
 				{
 					Reset();
-					result = FrameReceivedState.TrailerError;
-					CheckInvariant(false, ResourceText.dtf(17350));
+					result = FrameReceivedState.MissingTerminator;
+					CheckInvariant(false, ResourceText.GetString(17350));
 				}
 
 				break;
@@ -222,8 +222,8 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 
 			default:
 			{
-				result = FrameReceivedState.Invalid;
-				CheckInvariant(false, ResourceText.dtf(17392));
+				result = FrameReceivedState.InvalidData;
+				CheckInvariant(false, ResourceText.GetString(17392));
 				break;
 			}
 		}
@@ -235,7 +235,7 @@ internal class DcolFrame : FrameReceivedDataBase, FrameBuffer, IFrameReceivedDat
 	{
 		if (!condition && CompletedFramesCount != 0)
 		{
-			Log.Instance<DcolFrame>(this).Debug(ResourceText.dtf(17306) + message);
+			Log.Instance<DcolFrame>(this).Debug(ResourceText.GetString(17306) + message);
 		}
 	}
 

@@ -11,7 +11,7 @@ internal abstract class DcolReceivedDataBase : PublishableBase, IReceivedMessage
 
 	public DcolReceivedDataBase(FrameType id)
 	{
-		ExpectedId = id;
+		MessageType = id;
 	}
 
 	/// <summary>
@@ -19,17 +19,17 @@ internal abstract class DcolReceivedDataBase : PublishableBase, IReceivedMessage
 	/// </summary>
 	public DcolReceivedDataBase(FrameBuffer frame, FrameType id)
 	{
-		ExpectedId = id;
+		MessageType = id;
 		if (!frame.IsValid)
 		{
-			throw new Exception(ResourceText.dtf(16668));
+			throw new Exception(ResourceText.GetString(16668));
 		}
 
 		// IDs are compared as 16-bit values, so the 0xFF00-offset acknowledgement IDs match their
 		// FrameType values.
-		if ((ushort)frame.ID != (ushort)ExpectedId)
+		if ((ushort)frame.ID != (ushort)MessageType)
 		{
-			throw new Exception(ResourceText.dtf(16651));
+			throw new Exception(ResourceText.GetString(16651));
 		}
 
 		frame.Index = frame.PayloadStartIndex;
@@ -39,7 +39,7 @@ internal abstract class DcolReceivedDataBase : PublishableBase, IReceivedMessage
 	/// Gets or sets the message id.
 	/// </summary>
 	/// <value>The message id.</value>
-	public FrameType ExpectedId
+	public FrameType MessageType
 	{
 		get
 		{
@@ -59,10 +59,10 @@ internal abstract class DcolReceivedDataBase : PublishableBase, IReceivedMessage
 	{
 		if (other == null)
 		{
-			throw new ArgumentNullException(ResourceText.dtf(16695));
+			throw new ArgumentNullException(ResourceText.GetString(16695));
 		}
 
-		ExpectedId = other.ExpectedId;
+		MessageType = other.MessageType;
 	}
 
 	protected void SetTimestamp(ITimestamp timestamp)

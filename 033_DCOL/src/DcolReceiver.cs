@@ -171,7 +171,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		InstallInputConverter(converter);
 		if (relay != null)
 		{
-			relay.tz(connection.CanSendData);
+			relay.Start(connection.CanSendData);
 		}
 
 		EventRelay = relay;
@@ -212,7 +212,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		converter.DataReceived += new ProtectedEventHandler<IReceivedMessage>(DataFactory.OnDataReceived);
 		if (relay != null)
 		{
-			converter.DataReceived += new ProtectedEventHandler<IReceivedMessage>(relay.um);
+			converter.DataReceived += new ProtectedEventHandler<IReceivedMessage>(relay.OnMessageReceived);
 		}
 	}
 
@@ -224,7 +224,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		}
 		if (relay != null)
 		{
-			converter.DataReceived -= new ProtectedEventHandler<IReceivedMessage>(relay.um);
+			converter.DataReceived -= new ProtectedEventHandler<IReceivedMessage>(relay.OnMessageReceived);
 		}
 
 		converter.DataReceived -= new ProtectedEventHandler<IReceivedMessage>(DataFactory.OnDataReceived);
@@ -241,7 +241,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		relay.Disconnected += new ProtectedEventHandler(builder.SendStatusRequest);
 		relay.StatusReported += new ProtectedEventHandler<ushort>(builder.SendRateConfig);
 		relay.DataReceived += new ProtectedEventHandler<byte[]>(builder.SendRawBlock);
-		relay.MessageReceived += new ProtectedEventHandler<ReceiverFeatures>(builder.ApplyOutputOptions);
+		relay.FeaturesReceived += new ProtectedEventHandler<ReceiverFeatures>(builder.ApplyOutputOptions);
 		relay.ResetRequested += new ProtectedEventHandler(builder.SendPortConfig);
 		relay.ByteReceived += new ProtectedEventHandler<byte>(builder.SendChannelCount);
 		relay.Ready += new ProtectedEventHandler(builder.OnIdle);
@@ -259,7 +259,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		relay.Ready -= new ProtectedEventHandler(builder.OnIdle);
 		relay.ByteReceived -= new ProtectedEventHandler<byte>(builder.SendChannelCount);
 		relay.ResetRequested -= new ProtectedEventHandler(builder.SendPortConfig);
-		relay.MessageReceived -= new ProtectedEventHandler<ReceiverFeatures>(builder.ApplyOutputOptions);
+		relay.FeaturesReceived -= new ProtectedEventHandler<ReceiverFeatures>(builder.ApplyOutputOptions);
 		relay.DataReceived -= new ProtectedEventHandler<byte[]>(builder.SendRawBlock);
 		relay.StatusReported -= new ProtectedEventHandler<ushort>(builder.SendRateConfig);
 		relay.Disconnected -= new ProtectedEventHandler(builder.SendStatusRequest);
@@ -278,7 +278,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		// Two handlers share ReceiverIdentified: the receiver's own callback and the factory's
 		// configuration step.
 		relay.ReceiverIdentified += new ProtectedEventHandler<IReceiverInfo, IReceiverCapabilities>(DataFactory.Configure);
-		relay.MessageReceived += new ProtectedEventHandler<ReceiverFeatures>(DataFactory.SetReceiverFlags);
+		relay.FeaturesReceived += new ProtectedEventHandler<ReceiverFeatures>(DataFactory.SetReceiverFlags);
 	}
 
 	private void UnsubscribeRelay(ReceiverEventRelay relay)
@@ -287,7 +287,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		{
 			return;
 		}
-		relay.MessageReceived -= new ProtectedEventHandler<ReceiverFeatures>(DataFactory.SetReceiverFlags);
+		relay.FeaturesReceived -= new ProtectedEventHandler<ReceiverFeatures>(DataFactory.SetReceiverFlags);
 		relay.ReceiverIdentified -= new ProtectedEventHandler<IReceiverInfo, IReceiverCapabilities>(DataFactory.Configure);
 		relay.Stopped -= new ProtectedEventHandler(OnStopped);
 		relay.ReceiverIdentified -= new ProtectedEventHandler<IReceiverInfo, IReceiverCapabilities>(OnReceiverIdentified);
@@ -365,7 +365,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		InternetCorrectionOutputBuilder builder = OutputBuilder;
 		if (relay != null)
 		{
-			relay.ua();
+			relay.Stop();
 		}
 
 		// The relay must be detached from the builder before normal data flows, or handshake
@@ -391,7 +391,7 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 		ReceiverEventRelay relay = EventRelay;
 		if (relay != null)
 		{
-			relay.ua();
+			relay.Stop();
 		}
 
 		base.PublishInitialiseFailed();
@@ -403,10 +403,9 @@ internal sealed class DcolReceiver : GNSSReceiverBase
 	/// </summary>
 	private void OnDataActivity(IReceivedMessage message)
 	{
-		// The field is taken and cleared before use so that a timeout racing on another thread
-		// sees null and stays silent.
+		// The field keeps the timer, so the next message re-arms it again and a timeout still
+		// finds it.
 		Timer timer = timeoutTimer;
-		timeoutTimer = null;
 		if (timer != null)
 		{
 			timer.Change(10000, -1);

@@ -90,7 +90,7 @@ internal sealed class VersionCheckState : ComponentBase
 
 	private void OnMessageReceived(IReceivedMessage message)
 	{
-		if (message.MessageType != FrameType.Capabilities)
+		if (message.MessageType != FrameType.ReceiverInformation)
 		{
 			return;
 		}
@@ -148,13 +148,13 @@ internal sealed class ProtocolCheckState : ComponentBase
 		SettingsMessage settingsMessage = (SettingsMessage)message;
 		// Any settings reply in another mode ends identification as a failure rather than being
 		// ignored.
-		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Protocol)
+		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Automatic)
 		{
 			SecondaryState.NotifyContextChanged(new FailedState(), PrimaryState);
 			return;
 		}
 		// A first value of 1 skips the configuration read and port selection checks.
-		if (settingsMessage.Settings.Values[0] == 1)
+		if (settingsMessage.Settings.Value[0] == 1)
 		{
 			SecondaryState.NotifyContextChanged(new DeviceMatchState(), PrimaryState);
 			return;
@@ -198,13 +198,13 @@ internal sealed class ConfigReadState : ComponentBase
 		}
 		SettingsMessage settingsMessage = (SettingsMessage)message;
 		// Both the configuration and the extended configuration modes are accepted here.
-		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Configuration && settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.ExtendedConfiguration)
+		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Idle && settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Test)
 		{
 			SecondaryState.NotifyContextChanged(new FailedState(), PrimaryState);
 			return;
 		}
 		// The settings values are stored whole so that PortSelectState can send them back.
-		SecondaryState.Context.PrimaryState.Payload = settingsMessage.Settings.Values;
+		SecondaryState.Context.PrimaryState.Payload = settingsMessage.Settings.Value;
 		SecondaryState.NotifyContextChanged(new PortSelectState(), PrimaryState);
 	}
 }
@@ -219,7 +219,7 @@ internal sealed class PortSelectState : ComponentBase
 		{
 			SecondaryState.NotifyCountChanged(5000);
 		}
-		SecondaryState.NotifyPayloadReceived(SecondaryState.Context.PrimaryState.Payload);
+		SecondaryState.NotifyDataReceived(SecondaryState.Context.PrimaryState.Payload);
 	}
 
 	public override void Reset()
@@ -236,20 +236,20 @@ internal sealed class PortSelectState : ComponentBase
 			return;
 		}
 		SettingsMessage settingsMessage = (SettingsMessage)message;
-		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.PortSelection)
+		if (settingsMessage.Settings.Mode != SettingsMessage.SettingsMode.Manual)
 		{
 			SecondaryState.NotifyContextChanged(new FailedState(), PrimaryState);
 			return;
 		}
-		SettingsMessage.Priority priority = (SettingsMessage.Priority)settingsMessage.Settings.Values[0];
-		// Only Normal priority continues. None, High and any value outside the enum all fail.
+		SettingsMessage.Priority priority = (SettingsMessage.Priority)settingsMessage.Settings.Value[0];
+		// Only Low priority continues. None, High and any value outside the enum all fail.
 		switch (priority)
 		{
 		case SettingsMessage.Priority.None:
 		case SettingsMessage.Priority.High:
 			SecondaryState.NotifyContextChanged(new FailedState(), PrimaryState);
 			return;
-		case SettingsMessage.Priority.Normal:
+		case SettingsMessage.Priority.Low:
 			SecondaryState.NotifyContextChanged(new DeviceMatchState(), PrimaryState);
 			return;
 		default:
@@ -378,7 +378,7 @@ internal sealed class ReceiverIdentifyState : ComponentBase
 		}
 		// An acknowledge, or any unknown payload id, means no count is available. Flags is then
 		// set to 0 and the serial checks are skipped.
-		case StatusFrame2.StatusFrameType.Acknowledge:
+		case StatusFrame2.StatusFrameType.Ack:
 		default:
 			SecondaryState.Context.PrimaryState.Flags = 0;
 			Log.Instance<ReceiverIdentifyState>(this).Debug(ResourceText.GetString(22754));
@@ -502,10 +502,10 @@ internal sealed class ReceiverCapabilityState : ComponentBase
 		receiverInfo.SerialID = SecondaryState.Context.PrimaryState.SecondaryChannel.Channel;
 		ReceiverCapabilities receiverCapabilities = new ReceiverCapabilities();
 		receiverCapabilities.PowerLevelCapable = true;
-		receiverCapabilities.HasSmartBattery = SecondaryState.Context.PrimaryState.Serializer.Data.SmartBattery;
-		// When the antenna is fixed, or no status frame was seen, both antennas are reported.
-		// Otherwise exactly one is reported, chosen by the external-antenna flag.
-		if (SecondaryState.Context.PrimaryState.Validator == null || SecondaryState.Context.PrimaryState.Validator.Flags.IsFixed)
+		receiverCapabilities.HasSmartBattery = SecondaryState.Context.PrimaryState.Serializer.Data.HasInternalBattery;
+		// When the status frame reports active, or no status frame was seen, both antennas are
+		// reported. Otherwise exactly one is reported, chosen by the external-antenna flag.
+		if (SecondaryState.Context.PrimaryState.Validator == null || SecondaryState.Context.PrimaryState.Validator.Flags.Active)
 		{
 			receiverCapabilities.HasInternalAntenna = true;
 			receiverCapabilities.HasExternalAntenna = true;
@@ -551,8 +551,8 @@ internal sealed class ReceiverCapabilityState : ComponentBase
 		receiverCapabilities.DirectInternetCapable = true;
 		receiverCapabilities.LBandSettingsCapable = (receiverCapabilities.SupportedLBand != 0U);
 		receiverCapabilities.DualRTXCapable = receiverCapabilities.RTXCapable;
-		// NMEA port configuration also requires the catalog to have more than one port index.
-		receiverCapabilities.NMEAPortConfigCapable = (features.HasSerialLink && portCatalog.MaxPortIndex > 0U);
+		// NMEA port configuration also requires the catalog to have a port with corrections output.
+		receiverCapabilities.NMEAPortConfigCapable = (features.HasSerialLink && portCatalog.CapablePortCount > 0U);
 		receiverCapabilities.InstallOptionCapable = true;
 		receiverCapabilities.SystemConfigCapable = true;
 		// The receiver description is sent before the summary is logged, so a failure while

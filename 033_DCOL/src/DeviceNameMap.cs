@@ -56,49 +56,49 @@ internal static class DeviceNameMap
     /// The known names must also be keys in the alias table, or the fallback lookup returns false.
     /// </summary>
     private static string[] knownNames = {
-        ResourceText.Get(17298),
-        ResourceText.Get(17289)
+        ResourceText.GetString(17298),
+        ResourceText.GetString(17289)
     };
     private static Dictionary<string, string> aliases = new Dictionary<string, string>() {
         {
-            ResourceText.Get(17284),
-            ResourceText.Get(17341)
+            ResourceText.GetString(17284),
+            ResourceText.GetString(17341)
         },
         {
-            ResourceText.Get(17336),
-            ResourceText.Get(17329)
+            ResourceText.GetString(17336),
+            ResourceText.GetString(17329)
         },
         {
-            ResourceText.Get(17324),
-            ResourceText.Get(17317)
+            ResourceText.GetString(17324),
+            ResourceText.GetString(17317)
         },
         {
-            ResourceText.Get(17241),
-            ResourceText.Get(17238)
+            ResourceText.GetString(17241),
+            ResourceText.GetString(17238)
         },
         {
-            ResourceText.Get(17228),
-            ResourceText.Get(17238)
+            ResourceText.GetString(17228),
+            ResourceText.GetString(17238)
         },
         {
-            ResourceText.Get(17221),
-            ResourceText.Get(17218)
+            ResourceText.GetString(17221),
+            ResourceText.GetString(17218)
         },
         {
-            ResourceText.Get(17268),
-            ResourceText.Get(17261)
+            ResourceText.GetString(17268),
+            ResourceText.GetString(17261)
         },
         {
-            ResourceText.Get(17249),
-            ResourceText.Get(17261)
+            ResourceText.GetString(17249),
+            ResourceText.GetString(17261)
         },
         {
-            ResourceText.Get(17298),
-            ResourceText.Get(17182)
+            ResourceText.GetString(17298),
+            ResourceText.GetString(17182)
         },
         {
-            ResourceText.Get(17289),
-            ResourceText.Get(17170)
+            ResourceText.GetString(17289),
+            ResourceText.GetString(17170)
         }
     };
     /// <summary>

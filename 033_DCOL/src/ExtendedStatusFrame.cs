@@ -87,17 +87,17 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
             FrameAccessor.GetValue(frame, out input.Position.Latitude, 6, (ByteOrderType)1);
             FrameAccessor.GetValue(frame, out input.Position.Longitude, 6, (ByteOrderType)1);
             FrameAccessor.GetValue(frame, out input.Position.Altitude);
-            FrameAccessor.GetValue(frame, out input.Position.Speed);
-            FrameAccessor.GetValue(frame, out input.Position.Heading);
-            FrameAccessor.GetValue(frame, out input.Position.VerticalSpeed);
+            FrameAccessor.GetValue(frame, out input.Position.VelocityX);
+            FrameAccessor.GetValue(frame, out input.Position.VelocityY);
+            FrameAccessor.GetValue(frame, out input.Position.VelocityZ);
             FrameAccessor.GetValue(frame, out input.Position.ClockBias);
             FrameAccessor.GetValue(frame, out input.Position.ClockDrift);
-            FrameAccessor.GetValue(frame, out input.Position.Precision1);
-            FrameAccessor.GetValue(frame, out input.Position.Precision2);
-            FrameAccessor.GetValue(frame, out input.Position.Precision3);
-            FrameAccessor.GetValue(frame, out input.Position.Precision4);
-            FrameAccessor.GetValue(frame, out input.Position.Precision5);
-            FrameAccessor.GetValue(frame, out input.Position.Precision6);
+            FrameAccessor.GetValue(frame, out input.Position.SigmaX);
+            FrameAccessor.GetValue(frame, out input.Position.SigmaY);
+            FrameAccessor.GetValue(frame, out input.Position.SigmaZ);
+            FrameAccessor.GetValue(frame, out input.Position.Hdop);
+            FrameAccessor.GetValue(frame, out input.Position.Vdop);
+            FrameAccessor.GetValue(frame, out input.Position.Tdop);
             FrameAccessor.GetValue(frame, out input.Position.Precision7);
             FrameAccessor.GetValue(frame, out input.Position.Precision8);
         }
@@ -119,10 +119,10 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
             FrameHeader.ModeCode methodType = (FrameHeader.ModeCode)input.Header.Mode;
             switch (methodType)
             {
-                case FrameHeader.ModeCode.Code3:
-                case FrameHeader.ModeCode.Code4:
-                case FrameHeader.ModeCode.Code5:
-                case FrameHeader.ModeCode.Code6:
+                case FrameHeader.ModeCode.DgpsHeld:
+                case FrameHeader.ModeCode.SbasWaas:
+                case FrameHeader.ModeCode.SbasEgnos:
+                case FrameHeader.ModeCode.SbasMsas:
                     fOptional = true;
                     break;
                 default:
@@ -313,49 +313,49 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
 
         public enum HeaderPhase
         {
-            Phase0 = 0,
-            Phase1 = 1,
-            Phase2 = 2,
-            Phase3 = 3,
-            Phase4 = 4,
+            Autonomous = 0,
+            CodeDifferential = 1,
+            Sbas = 2,
+            Float = 3,
+            Fixed = 4,
             Phase5 = 5
         };
 
         public enum ModeCode : byte
         {
-            Code0 = 0,
-            Code1 = 1,
-            Code2 = 2,
-            Code3 = 3,
-            Code4 = 4,
-            Code5 = 5,
-            Code6 = 6,
-            Code7 = 7,
-            Code8 = 8,
-            Code9 = 9,
-            Code10 = 10,
-            Code11 = 11,
-            Code12 = 12,
-            Code13 = 13,
-            Code14 = 14,
-            Code15 = 15,
-            Code16 = 16,
-            Code17 = 17,
-            Code26 = 26,
-            Code27 = 27,
-            Code29 = 29,
-            Code30 = 30,
-            Code31 = 31
+            NoFix = 0,
+            Autonomous = 1,
+            Dgps = 2,
+            DgpsHeld = 3,
+            SbasWaas = 4,
+            SbasEgnos = 5,
+            SbasMsas = 6,
+            SbasGagan = 7,
+            SbasSdcm = 8,
+            SbasBds = 9,
+            RtkFloat = 10,
+            RtkFixed = 11,
+            VrsFloat = 12,
+            VrsFixed = 13,
+            OmniStar = 14,
+            RtxCenterPoint = 15,
+            RtxFieldPoint = 16,
+            RtxConverging = 17,
+            RtxConvergingHeld = 26,
+            RtxViewPoint = 27,
+            RtxPending = 29,
+            RtxRangePoint = 30,
+            RtxFill = 31
         };
 
         public enum ChannelBand
         {
-            Band0 = 0,
-            Band1 = 1,
-            Band2 = 2,
-            Band3 = 3,
-            Band4 = 4,
-            Band5 = 5,
+            Unknown = 0,
+            Other = 1,
+            L1 = 2,
+            L1L2 = 3,
+            L2 = 4,
+            L1L5 = 5,
             /// <summary>
             /// The Alt names reuse the values of the Band names, so converting a number to text may
             /// return either name.
@@ -366,8 +366,8 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
             Alt3 = 3,
             Alt4 = 4,
             Alt5 = 5,
-            Alt6 = 6,
-            Alt7 = 7
+            L2L5 = 6,
+            L1L2Partial = 7
         };
 
         /// <summary>
@@ -400,27 +400,27 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
 
         public int Altitude;
 
-        public int Speed;
+        public int VelocityX;
 
-        public int Heading;
+        public int VelocityY;
 
-        public int VerticalSpeed;
+        public int VelocityZ;
 
         public int ClockBias;
 
         public int ClockDrift;
 
-        public ushort Precision1;
+        public ushort SigmaX;
 
-        public ushort Precision2;
+        public ushort SigmaY;
 
-        public ushort Precision3;
+        public ushort SigmaZ;
 
-        public ushort Precision4;
+        public ushort Hdop;
 
-        public ushort Precision5;
+        public ushort Vdop;
 
-        public ushort Precision6;
+        public ushort Tdop;
 
         public ushort Precision7;
 

@@ -30,6 +30,6 @@ sealed class FillFrame : CommandFrameBase
         // Fixed 0xFF leads, then the value, then the fixed resource text.
         frame.Add((Byte)0xFF);
         frame.Add(m_byValue);
-        frame.Add(ResourceText.dtf(17159), false);
+        frame.Add(ResourceText.GetString(17159), false);
     }
 }

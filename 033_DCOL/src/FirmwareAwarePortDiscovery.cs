@@ -30,7 +30,7 @@ internal class FirmwareAwarePortDiscovery : StandardPortDiscovery
 		}
 		// Corrections output needs both a serial link and firmware 5.3 or later; ports 11 and 46
 		// are still excluded.
-		Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType serialPortCapabilities = (features.HasSerialLink && productVersion.AtLeast(new Brimeto.PacificBay.GNSS.System.Core.VersionInfo(5, 3)) && portId != 11 && portId != 46) ? (Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.CorrectionsOutput) : (Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages);
+		Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType serialPortCapabilities = (features.HasSerialLink && productVersion.AtLeast(new Brimeto.PacificBay.GNSS.System.Core.VersionInfo(5, 3)) && portId != 11 && portId != 46) ? (Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.CorrectionsOutput) : (Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput);
 		connectedPort = PortDiscoveryBase.CreatePort(portId, serialPortCapabilities);
 		// Bluetooth ports 1 to 3 follow the same serial-link and 5.3 rule, without the port id
 		// exclusions.

@@ -11,7 +11,7 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
     /// leaves Frame null and sets no timestamp. Exceptions are logged and swallowed, so a failed
     /// decode also leaves Frame null instead of throwing.
     /// </summary>
-    public FrameDecoder(FrameBuffer frame) : base(frame, FrameType.DCOL)
+    public FrameDecoder(FrameBuffer frame) : base(frame, FrameType.GNSSReceiverHealthStatus2)
     {
         try
         {
@@ -185,7 +185,8 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
     }
 
     /// <summary>
-    /// Decodes a Sensor frame in the wire order Sensor, Reading, Unit, Minimum, Maximum, Average.
+    /// Decodes a Sensor frame in the wire order FrameFlag, Epoch, TectonicPlate, VelocityX, VelocityY,
+    /// VelocityZ.
     /// It logs and returns null on failure.
     /// </summary>
     private IFrame CreateRtcItrfEpoch(FrameBuffer frame)
@@ -194,14 +195,13 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
         {
             RtcItrfEpochMessage info = new RtcItrfEpochMessage();
             info.Kind = FrameTypeId.Sensor;
-            info.Sensor = FrameAccessor.GetValue(frame);
-            // Reading is a short in the model, but the value is read with the same plain accessor
-            // as the byte fields, so its width on the wire follows that accessor.
-            info.Reading = FrameAccessor.GetValue(frame);
-            info.Unit = FrameAccessor.GetValue(frame);
-            info.Minimum = FrameAccessor.GetDoubleValue(frame);
-            info.Maximum = FrameAccessor.GetDoubleValue(frame);
-            info.Average = FrameAccessor.GetDoubleValue(frame);
+            info.FrameFlag = FrameAccessor.GetValue(frame);
+            // The epoch is 16 bits wide, as the ITRF epoch command sends it.
+            info.Epoch = FrameAccessor.GetInt16Value(frame);
+            info.TectonicPlate = FrameAccessor.GetValue(frame);
+            info.VelocityX = FrameAccessor.GetDoubleValue(frame);
+            info.VelocityY = FrameAccessor.GetDoubleValue(frame);
+            info.VelocityZ = FrameAccessor.GetDoubleValue(frame);
             return info;
         }
         catch (Exception ex)
@@ -224,7 +224,7 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
 
     public interface IFrame
     {
-        FrameTypeId FrameKind { get; }
+        FrameTypeId Kind { get; }
     }
 
     public partial class FrameBase : IFrame
@@ -391,11 +391,11 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
         private double maximum;
         private double average;
 
-        public byte Sensor { get { return this.sensor; } set { this.sensor = value; } }
-        public short Reading { get { return this.reading; } set { this.reading = value; } }
-        public byte Unit { get { return this.unit; } set { this.unit = value; } }
-        public double Minimum { get { return this.minimum; } set { this.minimum = value; } }
-        public double Maximum { get { return this.maximum; } set { this.maximum = value; } }
-        public double Average { get { return this.average; } set { this.average = value; } }
+        public byte FrameFlag { get { return this.sensor; } set { this.sensor = value; } }
+        public short Epoch { get { return this.reading; } set { this.reading = value; } }
+        public byte TectonicPlate { get { return this.unit; } set { this.unit = value; } }
+        public double VelocityX { get { return this.minimum; } set { this.minimum = value; } }
+        public double VelocityY { get { return this.maximum; } set { this.maximum = value; } }
+        public double VelocityZ { get { return this.average; } set { this.average = value; } }
     }
 }

@@ -6,7 +6,7 @@ internal abstract class FrameDecoderBase : DcolReceivedDataBase
     /// </summary>
     public FrameDecoderBase()
     {
-        base.ExpectedId = FrameType.src;
+        base.MessageType = FrameType.GNSSPositionInformation;
     }
 
     protected FrameDecoderBase(FrameDecoderBase that)

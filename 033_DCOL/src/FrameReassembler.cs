@@ -1,5 +1,6 @@
 // ReSharper disable once CheckNamespace
 using Brimeto.Logging;
+using Brimeto.PacificBay.Core.Framing;
 
 /// <summary>
 /// Joins multi-part frames into one payload; state persists between ReadFrame calls, so one

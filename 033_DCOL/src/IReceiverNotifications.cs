@@ -3,28 +3,28 @@ using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.Device.Framework.Basic;
 using Brimeto.PacificBay.GNSS.System.Core;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
-using Brimeto.PacificBay.Logging;
+using Brimeto.Logging;
 
 /// <summary>
-/// Each NotifyX method pairs with the event of the same name; NotifyCountChanged and NotifyClosed
-/// have no matching event here.
+/// Each NotifyX method raises one of the events below (ReceiverConnectionManager names them);
+/// NotifyContextChanged, NotifyCountChanged and NotifyClosed raise none.
 /// </summary>
 internal interface IReceiverNotifications
 {
-  event Brimeto.PacificBay.Core.ProtectedEventHandler Initialized;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler Opened;
   /// <summary>
   /// The Int32 argument carries the index passed to NotifyVersionReceived.
   /// </summary>
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<Int32, Brimeto.PacificBay.GNSS.System.Core.IVersionInfo> VersionReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler Reset;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<UInt16> StatusCodeReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<byte[]> DataReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<ReceiverFeatures> PacketReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler Connected;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<Byte> ByteReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler Disconnected;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler<Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverInfo, Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverCapabilities> ReceiverInfoReceived;
-  event Brimeto.PacificBay.Core.ProtectedEventHandler Completed;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<Int32, Brimeto.PacificBay.GNSS.System.Core.IVersionInfo> VersionReceived2;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler Closed;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<UInt16> ErrorCodeReceived;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<byte[]> DataReceived2;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<ReceiverFeatures> StatusChanged;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler Connected2;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<Byte> ByteReceived2;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler Reset2;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler<Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverInfo, Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverCapabilities> ReceiverInfoChanged;
+  event Brimeto.PacificBay.Core.ProtectedEventHandler Disconnected2;
   ComponentBase Context { get; set; }
   /// <summary>
   /// Context can also be assigned directly through the property.
@@ -35,10 +35,10 @@ internal interface IReceiverNotifications
   void NotifyReset();
   void NotifyStatusCodeReceived(UInt16 statusCode);
   void NotifyDataReceived(byte[] data);
-  void NotifyPacketReceived(ReceiverFeatures features);
+  void NotifyFeaturesReceived(ReceiverFeatures features);
   void NotifyConnected();
   void NotifyByteReceived(Byte value);
-  void NotifyDisconnected();
+  void NotifyIdle();
   void NotifyReceiverInfoReceived(Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverInfo receiverInfo, Brimeto.PacificBay.GNSS.System.GNSS.Data.IReceiverCapabilities capabilities);
   void NotifyCompleted();
   void NotifyCountChanged(Int32 count);

@@ -476,7 +476,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		{
 			this.lastAsciiFrame = message as AsciiFrame;
 			// The ASCII payload text is handed to the resolver as its key.
-			Receiver.SetKey(lastAsciiFrame.Payload.Text);
+			Receiver.SetKey(lastAsciiFrame.Payload.Description);
 			return;
 		}
 		if (type != FrameType.Status)
@@ -546,10 +546,10 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		Transaction trans = new Transaction(((ITransactionable)request).TransactionID);
 		switch (request.RequestID)
 		{
-		case GNSSRequestID.PartNumber:
+		case GNSSRequestID.ResetReceiver:
 			trans.Enqueue(new FillFrame(2));
 			break;
-		case GNSSRequestID.ComponentInformation:
+		case GNSSRequestID.PowerDown:
 			trans.Enqueue(new ZeroPaddingFrame());
 			break;
 		}
@@ -708,19 +708,19 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			{
 				switch (frequency)
 				{
-				case PositionFrequencyType.Once:
+				case PositionFrequencyType.None:
 					rate = ChannelConfigFrame.StatusCode.Off;
 					break;
-				case PositionFrequencyType.High:
+				case PositionFrequencyType.TenHz:
 					rate = ChannelConfigFrame.StatusCode.Rate10Hz;
 					break;
-				case PositionFrequencyType.Medium:
+				case PositionFrequencyType.FiveHz:
 					rate = ChannelConfigFrame.StatusCode.Rate5Hz;
 					break;
-				case PositionFrequencyType.Low:
+				case PositionFrequencyType.TwoHz:
 					rate = ChannelConfigFrame.StatusCode.Rate2Hz;
 					break;
-				case PositionFrequencyType.BestAvailable:
+				case PositionFrequencyType.OneHz:
 					rate = ChannelConfigFrame.StatusCode.Rate1Hz;
 					break;
 				}
@@ -772,23 +772,23 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			switch (frequency)
 			{
 			// "Once" keeps the 10 Hz value but turns the output off through the count kind.
-			case PositionFrequencyType.Once:
+			case PositionFrequencyType.None:
 				rate = ShortFrame.PriorityLevel.Rate10Hz;
 				kind = ShortFrame.CountKind.Off;
 				break;
-			case PositionFrequencyType.High:
+			case PositionFrequencyType.TenHz:
 				rate = ShortFrame.PriorityLevel.Rate10Hz;
 				kind = ShortFrame.CountKind.Continuous;
 				break;
-			case PositionFrequencyType.Medium:
+			case PositionFrequencyType.FiveHz:
 				rate = ShortFrame.PriorityLevel.Rate5Hz;
 				kind = ShortFrame.CountKind.Continuous;
 				break;
-			case PositionFrequencyType.Low:
+			case PositionFrequencyType.TwoHz:
 				rate = ShortFrame.PriorityLevel.Rate2Hz;
 				kind = ShortFrame.CountKind.Continuous;
 				break;
-			case PositionFrequencyType.BestAvailable:
+			case PositionFrequencyType.OneHz:
 				rate = ShortFrame.PriorityLevel.Rate1Hz;
 				kind = ShortFrame.CountKind.Continuous;
 				break;
@@ -1056,7 +1056,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			{
 				byte b = 0;
 				// The high bit marks NMEA 4.1 formatting on every sentence set from the items.
-				byte versionFlag = settings.Version == NMEAOutputVersion.V41 ? (byte)128 : (byte)0;
+				byte versionFlag = settings.Version == NMEAOutputVersion.V410 ? (byte)128 : (byte)0;
 				foreach (NMEAOutputSettingsItem item in settings.Items)
 				{
 					// Intervals are in the receiver's coded form. Any interval not listed here
@@ -1201,7 +1201,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			Log.Instance<InternetCorrectionOutputBuilder>(this).Debug(ResourceText.GetString(18317));
 			switch (realtimeSettings.RTCSettings.Source)
 			{
-			case RTCSourceType.Radio:
+			case RTCSourceType.RTKRadio:
 				Log.Instance<InternetCorrectionOutputBuilder>(this).Debug(ResourceText.GetString(18271));
 				EnqueueMeasurementWithReset(trans, settings.ElevationMask, DefaultCutoffTime);
 				break;
@@ -1220,7 +1220,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 				DisableInternetEngine();
 				ApplyOmniStarSettings(trans, realtimeSettings);
 				break;
-			case RTCSourceType.OmniSTARInternet:
+			case RTCSourceType.OmniSTAR_and_Internet:
 				Log.Instance<InternetCorrectionOutputBuilder>(this).Debug(ResourceText.GetString(16555));
 				ApplyOmniStarSettings(trans, realtimeSettings);
 				ConfigureInternetEngine(trans, realtimeSettings);
@@ -1234,7 +1234,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			case RTCBackupSourceType.SBAS:
 				// Both branches only log. The SBAS backup frame itself is always sent by
 				// ApplyBackupSource below.
-				if (realtimeSettings.RTCSettings.Source != RTCSourceType.Radio && realtimeSettings.RTCSettings.Source != RTCSourceType.SBAS)
+				if (realtimeSettings.RTCSettings.Source != RTCSourceType.RTKRadio && realtimeSettings.RTCSettings.Source != RTCSourceType.SBAS)
 				{
 					Log.Instance<InternetCorrectionOutputBuilder>(this).Debug(ResourceText.GetString(16857));
 				}
@@ -1385,7 +1385,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			byte region = byte.MaxValue;
 			switch (settings.OmniSTARSettings.Satellite)
 			{
-			case OmniSTARSatelliteType.Auto:
+			case OmniSTARSatelliteType.AutoSelect:
 				region = 110;
 				break;
 			case OmniSTARSatelliteType.Custom:
@@ -1702,10 +1702,6 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		public bool Equals(OutputFlagSet other)
 		{
 			if (other == null)
-			{
-				return false;
-			}
-			if (!base.Equals(other))
 			{
 				return false;
 			}

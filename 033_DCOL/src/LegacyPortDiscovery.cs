@@ -19,7 +19,7 @@ internal class LegacyPortDiscovery : PortDiscoveryBase
 		CapablePortCount = 0;
 		// Legacy receivers give the connected port NMEA only, never corrections output, whatever
 		// its id.
-		connectedPort = PortDiscoveryBase.CreatePort(portId, Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages);
+		connectedPort = PortDiscoveryBase.CreatePort(portId, Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput);
 		var ports = new System.Collections.Generic.List<Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort>();
 		ports.Add(connectedPort);
 		RegisterPort(connectedPort);

@@ -1,4 +1,4 @@
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core.Framing;
 
 #region Internal Classes
 

@@ -83,10 +83,10 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     switch (receivedData.MessageType)
     {
-      case FrameType.DevicePositionReportUpdate: //7
+      case FrameType.Ascii: //7
         this.ProcessDevicePositionReportUpdate((AsciiFrame) receivedData);
         break;
-      case FrameType.GNSSReceiverHealthStatus: //9
+      case FrameType.Status: //9
         this.ProcessGNSSReceiverHealthStatus((StatusFrame) receivedData);
         break;
       case FrameType.GNSSReceiverHealthStatus2: //51
@@ -95,7 +95,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       case FrameType.RTKStatus: //64
         this.ProcessRTKStatus((ReceivedFrame) receivedData);
         break;
-      case FrameType.GeneralRTKStatus: //65
+      case FrameType.StatusReport: //65
         this.ProcessStatusReport((StatusReport) receivedData);
         break;
       case FrameType.ReceiverInformation: //75
@@ -159,15 +159,15 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
 
   private void ProcessGNSSReceiverHealthStatus2(FrameDecoder report)
   {
-    switch (report.Frame.FrameKind)
+    switch (report.Frame.Kind)
     {
-      case FrameDecoder.FrameTypeId.HardwareStatus: //4
+      case FrameDecoder.FrameTypeId.Standard: //4
         this.ProcessHardwareStatus((FrameDecoder.StandardFrame) report.Frame);
         break;
-      case FrameDecoder.FrameTypeId.BatteryEstimationInformation: //7
+      case FrameDecoder.FrameTypeId.Control: //7
         this.ProcessBatteryEstimationInformation((FrameDecoder.RtcDetailMessage) report.Frame);
         break;
-      case FrameDecoder.FrameTypeId.ITRFEpoch: //11
+      case FrameDecoder.FrameTypeId.Sensor: //11
         this.ProcessITRFEpoch((FrameDecoder.RtcItrfEpochMessage) report.Frame);
         break;
     }
@@ -205,34 +205,34 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       return;
     switch (report.FrameKind)
     {
-      case ReceiverCapability.SBASStatus: //8
+      case ReceiverCapability.ByteDouble: //8
         this.ProcessSBASStatus((ByteDoubleFrame) report);
         break;
-      case ReceiverCapability.RTKContinuityStatus: //9
+      case ReceiverCapability.SingleValueQuad: //9
         this.ProcessRTKContinuityStatus((SingleValueQuadFrame) report);
         break;
-      case ReceiverCapability.RTKRTXSBASContinuityStatus: //12
+      case ReceiverCapability.MultiChannel: //12
         this.ProcessRTKRTXSBASContinuityStatus((MultiChannelFrame) report);
         break;
-      case ReceiverCapability.RTXRDGNSSRTKCorrectionsReceivedStatus: //16
+      case ReceiverCapability.Measurement: //16
         this.ProcessRTXRDGNSSRTKCorrectionsReceivedStatus((MeasurementFrame) report);
         break;
-      case ReceiverCapability.VRSCorrectionsStatus: //1
+      case ReceiverCapability.Header: //1
         this.ProcessVRSCorrectionsStatus((HeaderFrame) report);
         break;
-      case ReceiverCapability.DRTKCorrectionsStatus: //2
+      case ReceiverCapability.DoubleValueTriple: //2
         this.ProcessDRTKCorrectionsStatus((DoubleValueTripleFrame) report);
         break;
-      case ReceiverCapability.TerrestarStatus: //33
+      case ReceiverCapability.EntryList: //33
         this.ProcessTerrestarStatus((EntryListFrame) report);
         break;
-      case ReceiverCapability.GLONASSL1L2CodeBiasStatus: //34
+      case ReceiverCapability.RecordList: //34
         this.ProcessGLONASSL1L2CodeBiasStatus((RecordListFrame) report);
         break;
-      case ReceiverCapability.RTKServiceStatus: //38
+      case ReceiverCapability.ConditionalPayload: //38
         this.ProcessRTKServiceStatus((ConditionalPayloadFrame) report);
         break;
-      case ReceiverCapability.L1NonGPSSatelliteL2BandVisibilityStatus: //48
+      case ReceiverCapability.ItemBlock: //48
         this.ProcessL1NonGPSSatelliteL2BandVisibilityStatus((ItemBlockFrame) report);
         break;
     }
@@ -480,7 +480,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     // built from an empty measurement.
     if (measurement.Major == 0)
     {
-      Log.Instance<ReceivedDataFactory>((object) this).Debug((object) ResourceText.GetString(17822));
+      Log.Instance<ReceivedDataFactory>(this).Debug((object) ResourceText.GetString(17822));
       return;
     }
     GPSDateTime dateTime = new GPSDateTime(measurement.Major, measurement.Serial, measurement.Minor);
@@ -512,18 +512,18 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     if (this.headerFrame == null)
       return;
-    position.SolutionMode = PositionSolutionModeType.Unknown;
+    position.SolutionMode = PositionSolutionModeType.None;
     byte flags = this.headerFrame.Data.SecondByte;
     // Single is chosen only when bit 0 is clear and FirstByte is above 2. Otherwise the mode stays
     // Unknown unless a later bit matches.
     if ((flags & 1) != 1 && this.headerFrame.Data.FirstByte > (byte) 2)
-      position.SolutionMode = PositionSolutionModeType.Single;
+      position.SolutionMode = PositionSolutionModeType.LatLonAlt;
     if ((flags & 2) == 2)
       position.SolutionMode = PositionSolutionModeType.Pseudorange_DiffFilter;
     if ((flags & 4) == 4 && this.headerFrame.Data.FirstByte > (byte) 2)
-      position.SolutionMode = PositionSolutionModeType.Float;
+      position.SolutionMode = PositionSolutionModeType.LatLonAlt;
     if ((flags & 8) == 8 && this.headerFrame.Data.FirstByte > (byte) 2)
-      position.SolutionMode = PositionSolutionModeType.RTK_Fixed;
+      position.SolutionMode = PositionSolutionModeType.LatLonAlt;
   }
 
   private void ProcessHeaderSolutionType(IPositionSolution position)
@@ -589,15 +589,15 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       case ConditionalPayloadFrame.PayloadCode.None:
       case ConditionalPayloadFrame.PayloadCode.Autonomous:
       case ConditionalPayloadFrame.PayloadCode.AutonomousHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.L1, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.L1, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.Dgps:
       case ConditionalPayloadFrame.PayloadCode.DgpsHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.None, Augmentation.SourceType.Radio, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.SingleBase, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.None, Augmentation.SourceType.Radio, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.SingleBase, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.Sbas:
       case ConditionalPayloadFrame.PayloadCode.SbasHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.SBAS, Augmentation.SourceType.SBAS, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.SBAS, Augmentation.SourceType.SBAS, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtkFloat:
       case ConditionalPayloadFrame.PayloadCode.RtkFloatHeld:
@@ -605,18 +605,18 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
         // Bit 0x20 of ThirdByte selects the engine. For float codes, a set bit chooses the
         // secondary (VRS) engine and a clear bit chooses the primary (RTK) engine.
         if ((this.headerFrame.Data.ThirdByte & 32) == 32)
-          this.ApplySecondaryEngineAugmentation(position, Augmentation.SolutionType.Float);
+          this.ApplySecondaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFloat);
         else
-          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.Float);
+          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFloat);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtkFixed:
       case ConditionalPayloadFrame.PayloadCode.RtkFixedHeld:
         // For fixed codes, the bit 0x20 test selects the opposite engines from the float branch
         // above: a set bit chooses primary (RTK) and a clear bit chooses secondary (VRS).
         if ((this.headerFrame.Data.ThirdByte & 32) == 32)
-          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.Fixed);
+          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFixed);
         else
-          this.ApplySecondaryEngineAugmentation(position, Augmentation.SolutionType.Fixed);
+          this.ApplySecondaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFixed);
         break;
       case ConditionalPayloadFrame.PayloadCode.OmniStarHp:
       case ConditionalPayloadFrame.PayloadCode.OmniStarHpFloat:
@@ -631,29 +631,29 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxCenterPoint:
       case ConditionalPayloadFrame.PayloadCode.RtxCenterPointHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Fixed, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.CenterPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFixed, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.CenterPoint);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxFieldPoint:
       case ConditionalPayloadFrame.PayloadCode.RtxFieldPointHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.FieldPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.FieldPoint);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxViewPoint:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.ViewPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.ViewPoint);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxConverging:
       case ConditionalPayloadFrame.PayloadCode.RtxConvergingHeld:
         // Converging and converging-held are logged and then reported as autonomous with no
         // engine, so no RTX result is published before convergence.
-        Log.Instance<ReceivedDataFactory>((object) this).Debug((object) ResourceText.GetString(17849));
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.L1, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        Log.Instance<ReceivedDataFactory>(this).Debug((object) ResourceText.GetString(17849));
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.L1, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxRangePoint:
       case ConditionalPayloadFrame.PayloadCode.RtxRangePointHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.RangePoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.RangePoint);
         break;
       case ConditionalPayloadFrame.PayloadCode.RtxFill:
       case ConditionalPayloadFrame.PayloadCode.RtxFillHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.xFill);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.xFill);
         break;
     }
     // This value is remembered across cycles. The correction-age step reads it and reports age -1
@@ -696,17 +696,17 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     {
       case ConditionalPayloadFrame.PayloadCode.OmniStarVbs:
       case ConditionalPayloadFrame.PayloadCode.OmniStarVbsHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.OmniStarHp:
       case ConditionalPayloadFrame.PayloadCode.OmniStarXp:
       case ConditionalPayloadFrame.PayloadCode.OmniStarG2:
       case ConditionalPayloadFrame.PayloadCode.OmniStarHpXp:
       case ConditionalPayloadFrame.PayloadCode.OmniStarHpG2:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Fixed, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFixed, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ConditionalPayloadFrame.PayloadCode.OmniStarHpFloat:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
     }
   }
@@ -730,9 +730,9 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     if (this.correctionsFrame == null)
       return;
     _status.RTCAge = (int) this.correctionsFrame.Data.Reading;
-    if (this.solutionType == Augmentation.SolutionType.Autonomous)
+    if (this.solutionType == Augmentation.SolutionType.Uncorrected)
       _status.RTCAge = -1;
-    _status.RTXError = RTXErrorType.Unknown;
+    _status.RTXError = RTXErrorType.None;
     if (((int) this.correctionsFrame.Data.Flags & 16) != 16)
       return;
     _status.RTXError = RTXErrorType.Expired;
@@ -780,7 +780,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     // Always reported as connected. Only the external-antenna flag comes from the last health
     // frame, and it is false when no health frame or flags have been received.
     status.AntennaConnected = true;
-    status.ExternalAntenna = this.statusFrame != null && this.statusFrame.Flags != null && this.statusFrame.Flags.ExternalAntenna;
+    status.ExternalAntenna = this.statusFrame != null && this.statusFrame.Flags != null && this.statusFrame.Flags.ExternalAntennaPresence;
     this.PublishHardwareStatus(status);
     this.pendingStatusReport = (StatusReport) null;
   }
@@ -789,10 +789,10 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     switch (report.Payload.Kind)
     {
-      case FrameParser2.FrameKind.DeviceConfigurationStatus: //91
+      case FrameParser2.FrameKind.Extended: //91
         this.ProcessDeviceConfigurationStatus((FrameParser2.ExtendedFrame) report.Payload);
         break;
-      case FrameParser2.FrameKind.SubscriptionInformation: //92
+      case FrameParser2.FrameKind.Summary: //92
         this.ProcessReceiverSubscriptionInformation((FrameParser2.SummaryFrame) report.Payload);
         break;
     }
@@ -894,17 +894,17 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// </summary>
   private RTXExemptionType ExemptionStatusToExemptionType(byte status)
   {
-    RTXExemptionType rtxExemptionType = RTXExemptionType.Unknown;
+    RTXExemptionType rtxExemptionType = RTXExemptionType.None;
     switch ((FrameParser2.SummaryFrame.StepCode) status)
     {
       case FrameParser2.SummaryFrame.StepCode.Valid:
-        rtxExemptionType = RTXExemptionType.Valid;
+        rtxExemptionType = RTXExemptionType.E1;
         break;
       case FrameParser2.SummaryFrame.StepCode.Expired:
-        rtxExemptionType = RTXExemptionType.Expired;
+        rtxExemptionType = RTXExemptionType.E2;
         break;
       case FrameParser2.SummaryFrame.StepCode.NotActivated:
-        rtxExemptionType = RTXExemptionType.NotActivated;
+        rtxExemptionType = RTXExemptionType.E3;
         break;
     }
     return rtxExemptionType;
@@ -961,24 +961,24 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
 
   private void ProcessSimpleNovatelHeaderSolutionStatus(IPositionSolution position, ExtendedStatusFrame report)
   {
-    position.SolutionMode = PositionSolutionModeType.Unknown;
+    position.SolutionMode = PositionSolutionModeType.None;
     // Autonomous counts as Single only when more than two signal entries are present. With two or
     // fewer, or with no list, the mode stays Unknown and the later steps skip this report.
     switch ((ExtendedStatusFrame.FrameHeader.HeaderPhase) report.Details.Header.Reserved)
     {
       case ExtendedStatusFrame.FrameHeader.HeaderPhase.Autonomous:
         if (report.Details.Signals != null && report.Details.Signals.Count > 2)
-          position.SolutionMode = PositionSolutionModeType.Single;
+          position.SolutionMode = PositionSolutionModeType.LatLonAlt;
         break;
       case ExtendedStatusFrame.FrameHeader.HeaderPhase.CodeDifferential:
       case ExtendedStatusFrame.FrameHeader.HeaderPhase.Sbas:
         position.SolutionMode = PositionSolutionModeType.Pseudorange_DiffFilter;
         break;
       case ExtendedStatusFrame.FrameHeader.HeaderPhase.Float:
-        position.SolutionMode = PositionSolutionModeType.Float;
+        position.SolutionMode = PositionSolutionModeType.LatLonAlt;
         break;
       case ExtendedStatusFrame.FrameHeader.HeaderPhase.Fixed:
-        position.SolutionMode = PositionSolutionModeType.RTK_Fixed;
+        position.SolutionMode = PositionSolutionModeType.LatLonAlt;
         break;
     }
   }
@@ -987,43 +987,43 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     // Position, DOP, satellites, augmentation and QAQC are skipped for Unknown and
     // code-differential modes, so those reports publish only week time and mode.
-    if (position.SolutionMode == PositionSolutionModeType.Unknown || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
+    if (position.SolutionMode == PositionSolutionModeType.None || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
       return;
     // Fixed-point degrees: latitude is scaled by 2^40 and longitude by 2^39, then converted to
     // radians. For example, a raw latitude of 2^40 × 45 gives 45° = 0.785 rad.
-    double latitude = report.Details.Solution.Latitude / Math.Pow(2.0, 40.0) * (Math.PI / 180.0);
-    double longitude = report.Details.Solution.Longitude / Math.Pow(2.0, 39.0) * (Math.PI / 180.0);
+    double latitude = report.Details.Position.Latitude / Math.Pow(2.0, 40.0) * (Math.PI / 180.0);
+    double longitude = report.Details.Position.Longitude / Math.Pow(2.0, 39.0) * (Math.PI / 180.0);
     // Height and velocities are fixed-point values with 12 and 21 fractional bits. For example, a
     // raw height of 8192 is 2.0.
-    double height = (double) report.Details.Solution.Height / Math.Pow(2.0, 12.0);
+    double height = (double) report.Details.Position.Altitude / Math.Pow(2.0, 12.0);
     position.Position = new Position3D(latitude, longitude, height, true);
-    double vX = (double) report.Details.Solution.VelocityX / Math.Pow(2.0, 21.0);
-    double vY = (double) report.Details.Solution.VelocityY / Math.Pow(2.0, 21.0);
-    double vZ = (double) report.Details.Solution.VelocityZ / Math.Pow(2.0, 21.0);
+    double vX = (double) report.Details.Position.VelocityX / Math.Pow(2.0, 21.0);
+    double vY = (double) report.Details.Position.VelocityY / Math.Pow(2.0, 21.0);
+    double vZ = (double) report.Details.Position.VelocityZ / Math.Pow(2.0, 21.0);
     // Horizontal speed is the magnitude of X and Y. For example, vX 3 and vY 4 give 5, and vZ is
     // kept as the vertical component.
     position.Velocity2D = new Axis2D(Math.Sqrt(vY * vY + vX * vX), vZ);
     position.Velocity3D = new Axis3D(vX, vY, vZ);
-    position.Heading = GNSSAlgorithms.CalculateHeading(position.Velocity3D, position.Heading);
+    position.Heading = GNSSAlgorithms.CalculateHeading(position.Velocity3D, this.lastHeading);
     this.lastHeading = position.Heading;
   }
 
   private void ProcessSimpleNovatelDOPInfo(IPositionSolution position, ExtendedStatusFrame report)
   {
-    if (position.SolutionMode == PositionSolutionModeType.Unknown || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
+    if (position.SolutionMode == PositionSolutionModeType.None || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
       return;
     position.DOPInfo = new DOPInfo();
     // DOPs arrive scaled by 16, so a raw 24 is 1.5. PDOP is derived as the root of HDOP² + VDOP².
     // For example, H 1.5 and V 2.0 give 2.5.
-    position.DOPInfo.HDOP = Math.Abs((double) report.Details.Solution.Hdop / 16.0);
-    position.DOPInfo.TDOP = Math.Abs((double) report.Details.Solution.Tdop / 16.0);
-    position.DOPInfo.VDOP = Math.Abs((double) report.Details.Solution.Vdop / 16.0);
-    position.DOPInfo.PDOP = Math.Sqrt(Math.Pow((double) report.Details.Solution.Vdop / 16.0, 2.0) + Math.Pow((double) report.Details.Solution.Hdop / 16.0, 2.0));
+    position.DOPInfo.HDOP = Math.Abs((double) report.Details.Position.Hdop / 16.0);
+    position.DOPInfo.TDOP = Math.Abs((double) report.Details.Position.Tdop / 16.0);
+    position.DOPInfo.VDOP = Math.Abs((double) report.Details.Position.Vdop / 16.0);
+    position.DOPInfo.PDOP = Math.Sqrt(Math.Pow((double) report.Details.Position.Vdop / 16.0, 2.0) + Math.Pow((double) report.Details.Position.Hdop / 16.0, 2.0));
   }
 
   private void ProcessSimpleNovatelSatellites(IPositionSolution position, ExtendedStatusFrame report)
   {
-    if (position.SolutionMode == PositionSolutionModeType.Unknown || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter || report.Details.Signals == null)
+    if (position.SolutionMode == PositionSolutionModeType.None || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter || report.Details.Signals == null)
       return;
     List<SVID> svidList = new List<SVID>();
     foreach (ExtendedStatusFrame.SignalEntry entry in report.Details.Signals)
@@ -1038,7 +1038,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
 
   private void ProcessSimpleNovatelAugmentation(IPositionSolution position, ExtendedStatusFrame report)
   {
-    if (position.SolutionMode == PositionSolutionModeType.Unknown || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
+    if (position.SolutionMode == PositionSolutionModeType.None || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
       return;
     // The channel band decides single or multi-frequency for RTK and VRS, and float versus fixed
     // for OmniSTAR.
@@ -1047,11 +1047,11 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     {
       case ExtendedStatusFrame.FrameHeader.ModeCode.NoFix:
       case ExtendedStatusFrame.FrameHeader.ModeCode.Autonomous:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.Dgps:
       case ExtendedStatusFrame.FrameHeader.ModeCode.DgpsHeld:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.None, Augmentation.SourceType.Radio, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.SingleBase, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.None, Augmentation.SourceType.Radio, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.SingleBase, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.SbasWaas:
       case ExtendedStatusFrame.FrameHeader.ModeCode.SbasEgnos:
@@ -1059,51 +1059,51 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       case ExtendedStatusFrame.FrameHeader.ModeCode.SbasGagan:
       case ExtendedStatusFrame.FrameHeader.ModeCode.SbasSdcm:
       case ExtendedStatusFrame.FrameHeader.ModeCode.SbasBds:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.SBAS, Augmentation.SourceType.SBAS, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.SBAS, Augmentation.SourceType.SBAS, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.Unknown, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtkFloat:
-        this.ApplyReportRtkAugmentation(position, band, Augmentation.SolutionType.Float);
+        this.ApplyReportRtkAugmentation(position, band, Augmentation.SolutionType.CarrierFloat);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtkFixed:
-        this.ApplyReportRtkAugmentation(position, band, Augmentation.SolutionType.Fixed);
+        this.ApplyReportRtkAugmentation(position, band, Augmentation.SolutionType.CarrierFixed);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.VrsFloat:
-        this.ApplyReportVrsAugmentation(position, band, Augmentation.SolutionType.Float);
+        this.ApplyReportVrsAugmentation(position, band, Augmentation.SolutionType.CarrierFloat);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.VrsFixed:
-        this.ApplyReportVrsAugmentation(position, band, Augmentation.SolutionType.Fixed);
+        this.ApplyReportVrsAugmentation(position, band, Augmentation.SolutionType.CarrierFixed);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.OmniStar:
         this.ApplyReportServiceAugmentation(position, band);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxCenterPoint:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Fixed, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.CenterPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFixed, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.CenterPoint);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxFieldPoint:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.FieldPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.FieldPoint);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxConverging:
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxConvergingHeld:
-        Log.Instance<ReceivedDataFactory>((object) this).Debug((object) ResourceText.GetString(17827));
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        Log.Instance<ReceivedDataFactory>(this).Debug((object) ResourceText.GetString(17827));
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxViewPoint:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.ViewPoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.ViewPoint);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxPending:
-        Log.Instance<ReceivedDataFactory>((object) this).Debug((object) ResourceText.GetString(17849));
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        Log.Instance<ReceivedDataFactory>(this).Debug((object) ResourceText.GetString(17849));
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxRangePoint:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.RangePoint);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.RangePoint);
         break;
       case ExtendedStatusFrame.FrameHeader.ModeCode.RtxFill:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.xFill);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.RTX, Augmentation.SourceType.Satellite, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.xFill);
         break;
       // Any unlisted mode code falls back to autonomous, so this path always sets an augmentation
       // before the solution type is read.
       default:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Autonomous, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.Uncorrected, Augmentation.EngineType.None, Augmentation.SourceType.None, Augmentation.OccupationType.None, Augmentation.FrequencyType.None, Augmentation.NetworkType.None, Augmentation.RTXType.None);
         break;
     }
     this.solutionType = position.Augmentation.Solution;
@@ -1137,27 +1137,27 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       // listed bands, including plain L1 and L2, are reported as a fixed multi-frequency solution.
       case ExtendedStatusFrame.FrameHeader.ChannelBand.Unknown:
       case ExtendedStatusFrame.FrameHeader.ChannelBand.Other:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.DGNSS, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CodeCorrected, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.L1, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L1:
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L1L2:
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L2:
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L1L5:
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L2L5:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Fixed, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFixed, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
       case ExtendedStatusFrame.FrameHeader.ChannelBand.L1L2Partial:
-        position.Augmentation = new Augmentation(Augmentation.SolutionType.Float, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
+        position.Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFloat, Augmentation.EngineType.OmniSTAR, Augmentation.SourceType.LBand, Augmentation.OccupationType.NotApplicable, Augmentation.FrequencyType.MultiFrequency, Augmentation.NetworkType.Global, Augmentation.RTXType.None);
         break;
     }
   }
 
   private void ProcessNOVATELQAQCInfo(IPositionSolution position, ExtendedStatusFrame report)
   {
-    if (position.SolutionMode == PositionSolutionModeType.Unknown || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
+    if (position.SolutionMode == PositionSolutionModeType.None || position.SolutionMode == PositionSolutionModeType.Pseudorange_DiffFilter)
       return;
     // Sigmas use 11 fractional bits. For example, a raw 3072 is 1.5.
-    position.QAQCInfo = new Axis3D((double) report.Details.Solution.SigmaX / Math.Pow(2.0, 11.0), (double) report.Details.Solution.SigmaY / Math.Pow(2.0, 11.0), (double) report.Details.Solution.SigmaZ / Math.Pow(2.0, 11.0));
+    position.QAQCInfo = new Axis3D((double) report.Details.Position.SigmaX / Math.Pow(2.0, 11.0), (double) report.Details.Position.SigmaY / Math.Pow(2.0, 11.0), (double) report.Details.Position.SigmaZ / Math.Pow(2.0, 11.0));
   }
 
   /// <summary>
@@ -1207,24 +1207,24 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
             satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
             break;
-          case GNSSType.Glonass:
+          case GNSSType.GLONASS:
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L1C_G, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L2C_G, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.L3_G, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
             break;
           case GNSSType.Galileo:
             svBandDetails = new SVBandDetails();
@@ -1245,24 +1245,24 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
             satelliteDetails2.SetBand(SVBandType.E5A, svBandDetails);
             break;
-          case GNSSType.BDS:
+          case GNSSType.BeiDou:
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L1_BDS, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L2_BDS, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.L5_BDS, svBandDetails);
+            satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
             break;
         }
         state.SetDetails(satelliteDetails2);
@@ -1273,7 +1273,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       }
       catch (Exception ex)
       {
-        Log.Instance<ReceivedDataFactory>((object) this).Error((object) ex.Message, ex);
+        Log.Instance<ReceivedDataFactory>(this).Error((object) ex.Message, ex);
       }
     }
     // Sorted by L1 SNR, strongest first. In this path all SNRs are 0, so the order is not
@@ -1335,7 +1335,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
             }
             break;
-          case GNSSType.Glonass:
+          case GNSSType.GLONASS:
             if ((int) ie.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
@@ -1343,7 +1343,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ie.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1C_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
             }
             if ((int) ie.Sixth != 0)
             {
@@ -1352,14 +1352,14 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ie.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2C_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
             }
             if ((int) ie.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
               svBandDetails.SNR = (double) ie.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L3_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
             }
             break;
           case GNSSType.Galileo:
@@ -1389,7 +1389,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               satelliteDetails2.SetBand(SVBandType.E5A, svBandDetails);
             }
             break;
-          case GNSSType.BDS:
+          case GNSSType.BeiDou:
             if ((int) ie.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
@@ -1397,7 +1397,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ie.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
             }
             if ((int) ie.Sixth != 0)
             {
@@ -1406,14 +1406,14 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ie.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
             }
             if ((int) ie.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
               svBandDetails.SNR = (double) ie.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L5_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
             }
             break;
         }
@@ -1423,7 +1423,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       }
       catch (Exception ex)
       {
-        Log.Instance<ReceivedDataFactory>((object) this).Error((object) ex.Message, ex);
+        Log.Instance<ReceivedDataFactory>(this).Error((object) ex.Message, ex);
       }
     }
     // The sort reads the L1 band of every collected satellite. An SBAS satellite without an L1
@@ -1494,7 +1494,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
             }
             break;
-          case GNSSType.Glonass:
+          case GNSSType.GLONASS:
             if ((int) ij.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
@@ -1502,7 +1502,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ij.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1C_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
             }
             if ((int) ij.Sixth != 0)
             {
@@ -1511,14 +1511,14 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ij.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2C_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
             }
             if ((int) ij.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
               svBandDetails.SNR = (double) ij.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L3_G, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
             }
             break;
           case GNSSType.Galileo:
@@ -1551,7 +1551,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
                 satelliteDetails2.SetBand(SVBandType.E5B, svBandDetails);
             }
             break;
-          case GNSSType.BDS:
+          case GNSSType.BeiDou:
             if ((int) ij.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
@@ -1559,7 +1559,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ij.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
             }
             if ((int) ij.Sixth != 0)
             {
@@ -1568,14 +1568,14 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
               svBandDetails.IsTracking = true;
               if (((int) ij.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
             }
             if ((int) ij.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
               svBandDetails.SNR = (double) ij.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L5_BDS, svBandDetails);
+              satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
             }
             break;
         }
@@ -1585,7 +1585,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       }
       catch (Exception ex)
       {
-        Log.Instance<ReceivedDataFactory>((object) this).Error((object) ex.Message, ex);
+        Log.Instance<ReceivedDataFactory>(this).Error((object) ex.Message, ex);
       }
     }
   }
@@ -1594,10 +1594,10 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     switch (report.Record.Kind)
     {
-      case RecordMessage.RecordKind.ServiceStatus: //1
+      case RecordMessage.RecordKind.Basic: //1
         this.ProcessOmniSTARServiceStatus((RecordMessage.BasicRecord) report.Record);
         break;
-      case RecordMessage.RecordKind.ServiceInformation: //5
+      case RecordMessage.RecordKind.Extended: //5
         this.ProcessOmniSTARServiceInformation((RecordMessage.ExtendedRecord) report.Record);
         break;
     }
@@ -1605,49 +1605,49 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
 
   /// <summary>
   /// Remembers the active OmniSTAR service for the next service-information record. Unlisted codes
-  /// mean Disabled.
+  /// mean Off.
   /// </summary>
   private void ProcessOmniSTARServiceStatus(RecordMessage.BasicRecord report)
   {
-    this.omniStarService = OmniSTARServiceType.Disabled;
+    this.omniStarService = OmniSTARServiceType.Off;
     switch ((RecordMessage.BasicRecord.BasicOption) report.Level)
     {
       case RecordMessage.BasicRecord.BasicOption.Vbs: //2
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_VBS;
+        this.omniStarService = OmniSTARServiceType.VBS;
         break;
       case RecordMessage.BasicRecord.BasicOption.G2: //3
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_G2;
+        this.omniStarService = OmniSTARServiceType.G2;
         break;
       case RecordMessage.BasicRecord.BasicOption.Hp: //4
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_HP;
+        this.omniStarService = OmniSTARServiceType.HP;
         break;
       case RecordMessage.BasicRecord.BasicOption.Xp: //5
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_XP;
+        this.omniStarService = OmniSTARServiceType.XP;
         break;
       case RecordMessage.BasicRecord.BasicOption.L1: //8
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_L1;
+        this.omniStarService = OmniSTARServiceType.L1;
         break;
       case RecordMessage.BasicRecord.BasicOption.G4: //9
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_G4;
+        this.omniStarService = OmniSTARServiceType.G4;
         break;
       case RecordMessage.BasicRecord.BasicOption.HpG2: //10
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_HPG2;
+        this.omniStarService = OmniSTARServiceType.HPG2;
         break;
       case RecordMessage.BasicRecord.BasicOption.HpXp: //11
-        this.omniStarService = OmniSTARServiceType.OmniSTAR_HPXP;
+        this.omniStarService = OmniSTARServiceType.HPXP;
         break;
     }
   }
 
   /// <summary>
-  /// The status starts as Unacceptable with an unknown satellite, and unmatched codes keep those
+  /// The status starts as None with an unknown satellite, and unmatched codes keep those
   /// defaults. SNR arrives in quarter steps, so a raw 40 is 10.0.
   /// </summary>
   private void ProcessOmniSTARServiceInformation(RecordMessage.ExtendedRecord report)
   {
     RTCStatusOmniSTAR _data = new RTCStatusOmniSTAR();
     _data.Service = this.omniStarService;
-    _data.Status = OmniSTARStatusType.Unacceptable;
+    _data.Status = OmniSTARStatusType.None;
     _data.SVID = OmniSTARSatelliteType.Unknown;
     switch ((RecordMessage.ExtendedRecord.ExtendedCode) report.Mode)
     {
@@ -1712,7 +1712,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
         _data.Status = OmniSTARStatusType.Tracking;
         break;
       case RecordMessage.ExtendedRecord.ExtendedState.Locked:
-        _data.Status = OmniSTARStatusType.Locked;
+        _data.Status = OmniSTARStatusType.Acquired;
         break;
     }
     _data.FrequencyHz = report.Value;
@@ -1735,7 +1735,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.stateData.HardwareStatus = _status;
     if (this.receiverCapabilities == null)
       return;
-    Log.Instance<ReceivedDataFactory>((object) this).DebugFormat(ResourceText.GetString(17785), _status.ExternalAntenna ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064), (object) _status.PowerPercent, (object) _status.BatteryLowPercent, (object) _status.BatteryDeadPercent, _status.IsCharging ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064), _status.HighAccuracyEnabled ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064));
+    Log.Instance<ReceivedDataFactory>(this).DebugFormat(ResourceText.GetString(17785), _status.ExternalAntenna ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064), (object) _status.PowerPercent, (object) _status.BatteryLowPercent, (object) _status.BatteryDeadPercent, _status.IsCharging ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064), _status.HighAccuracyEnabled ? (object) ResourceText.GetString(18061) : (object) ResourceText.GetString(18064));
     ProtectedEventHandlerExtensions.Publish<IHardwareStatus, IHardwareStatus>(this.HardwareStatusReceived, _status);
   }
 
@@ -1763,9 +1763,9 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   {
     this.stateData.PositionSolution = _position;
     if (_position.WeekTime == null)
-      Log.Instance<ReceivedDataFactory>((object) this).Debug((object) ResourceText.GetString(18057));
+      Log.Instance<ReceivedDataFactory>(this).Debug((object) ResourceText.GetString(18057));
     else
-      Log.Instance<ReceivedDataFactory>((object) this).DebugFormat(ResourceText.GetString(18087), (object) _position.WeekTime.Week, (object) _position.WeekTime.TimeOfWeekMS, (object) _position.WeekTime.TimeMS);
+      Log.Instance<ReceivedDataFactory>(this).DebugFormat(ResourceText.GetString(18087), (object) _position.WeekTime.Week, (object) _position.WeekTime.TimeOfWeekMS, (object) _position.WeekTime.TimeMS);
     if (this.receiverCapabilities == null)
       return;
     ProtectedEventHandlerExtensions.Publish<IPositionSolution, IPositionSolution>(this.PositionSolutionReceived, this.stateData.PositionSolution);

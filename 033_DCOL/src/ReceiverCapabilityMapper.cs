@@ -24,26 +24,26 @@ internal sealed class ReceiverCapabilityMapper
     public enum FeatureFlags
     {
         None = 0x0,
-        Primary = 0x1,
-        Secondary = 0x2,
+        GpsL1 = 0x1,
+        GpsL2 = 0x2,
         Tertiary = 0x4,
-        Bit8 = 0x8,
-        Bit16 = 0x10,
-        Bit32 = 0x20,
+        GpsL2C = 0x8,
+        GpsL5 = 0x10,
+        GpsL1C = 0x20,
         Bit64 = 0x40,
-        Bit128 = 0x80,
-        Bit256 = 0x100,
-        Bit512 = 0x200,
-        Bit1024 = 0x400,
-        Bit2048 = 0x800,
-        Bit4096 = 0x1000,
-        Bit8192 = 0x2000,
-        Bit16384 = 0x4000,
-        Bit32768 = 0x8000,
-        Bit65536 = 0x10000,
-        Bit131072 = 0x20000,
-        Bit262144 = 0x40000,
-        Bit524288 = 0x80000,
+        GlonassL1 = 0x80,
+        GlonassL2 = 0x100,
+        GlonassL3 = 0x200,
+        GlonassCdma = 0x400,
+        GalileoE1 = 0x800,
+        GalileoE5a = 0x1000,
+        GalileoE5b = 0x2000,
+        GalileoE6 = 0x4000,
+        BeiDouB1 = 0x8000,
+        BeiDouB2 = 0x10000,
+        QzssL1 = 0x20000,
+        QzssL2 = 0x40000,
+        QzssL5 = 0x80000,
     }
 
     /// <summary>
@@ -168,67 +168,67 @@ internal sealed class ReceiverCapabilityMapper
         FeatureFlags returnValue = 0;
         try
         {
-            // Primary is always set unless reading the features throws before this point; on
+            // GpsL1 is always set unless reading the features throws before this point; on
             // failure the result is None.
-            returnValue |= FeatureFlags.Primary;
+            returnValue |= FeatureFlags.GpsL1;
 
             if (features.HasSbasSupport)
             {
-                returnValue |= FeatureFlags.Bit128 | FeatureFlags.Bit256;
+                returnValue |= FeatureFlags.GlonassL1 | FeatureFlags.GlonassL2;
             }
             if (features.HasL2Band)
             {
-                returnValue |= FeatureFlags.Bit2048 | FeatureFlags.Bit4096;
+                returnValue |= FeatureFlags.GalileoE1 | FeatureFlags.GalileoE5a;
             }
             if (features.HasL5Band)
             {
-                returnValue |= FeatureFlags.Bit32768;
+                returnValue |= FeatureFlags.BeiDouB1;
             }
             if (features.HasL1cBand)
             {
-                returnValue |= FeatureFlags.Bit131072;
+                returnValue |= FeatureFlags.QzssL1;
             }
             // Unlike GetSupportTier, these checks use the generation level directly and ignore the
             // full-tier bit.
             if (features.GenerationLevel > 1)
             {
-                returnValue |= FeatureFlags.Secondary;
+                returnValue |= FeatureFlags.GpsL2;
 
                 if (features.HasSbasSupport)
                 {
-                    returnValue |= FeatureFlags.Bit512;
+                    returnValue |= FeatureFlags.GlonassL3;
                 }
                 if (features.HasL2Band)
                 {
-                    returnValue |= FeatureFlags.Bit8192;
+                    returnValue |= FeatureFlags.GalileoE5b;
                 }
                 if (features.HasL5Band)
                 {
-                    returnValue |= FeatureFlags.Bit65536;
+                    returnValue |= FeatureFlags.BeiDouB2;
                 }
                 if (features.HasL1cBand)
                 {
-                    returnValue |= FeatureFlags.Bit262144;
+                    returnValue |= FeatureFlags.QzssL2;
                 }
             }
             // Level 3 and above also pass the level 1 check, so flags accumulate; for example
-            // level 3 with L2 sets Bit2048, Bit4096, Bit8192 and Bit16384.
+            // level 3 with L2 sets GalileoE1, GalileoE5a, GalileoE5b and GalileoE6.
             if (features.GenerationLevel > 2)
             {
-                returnValue |= FeatureFlags.Bit8 | FeatureFlags.Bit16 | FeatureFlags.Bit32;
+                returnValue |= FeatureFlags.GpsL2C | FeatureFlags.GpsL5 | FeatureFlags.GpsL1C;
 
                 if (features.HasSbasSupport)
                 {
-                    returnValue |= FeatureFlags.Bit1024;
+                    returnValue |= FeatureFlags.GlonassCdma;
                 }
-                // There is no L5 flag at this level, so L5 stops at Bit65536.
+                // There is no L5 flag at this level, so L5 stops at BeiDouB2.
                 if (features.HasL2Band)
                 {
-                    returnValue |= FeatureFlags.Bit16384;
+                    returnValue |= FeatureFlags.GalileoE6;
                 }
                 if (features.HasL1cBand)
                 {
-                    returnValue |= FeatureFlags.Bit524288;
+                    returnValue |= FeatureFlags.QzssL5;
                 }
             }
         }

@@ -29,7 +29,7 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 
 	private Timer mLogTimer;
 
-	public ComponentBase Link { get; set; }
+	public ComponentBase Context { get; set; }
 
 	public ReceiverConnectionManager()
 	{
@@ -42,12 +42,12 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 
 	public void NotifyContextChanged(ComponentBase component, RequestOptions options)
 	{
-		if (Link != null)
+		if (Context != null)
 		{
-			Link.Reset();
+			Context.Reset();
 		}
-		// Link is cleared before the null check, so a null component leaves no link attached.
-		Link = null;
+		// Context is cleared before the null check, so a null component leaves no link attached.
+		Context = null;
 		if (component == null)
 		{
 			return;
@@ -56,8 +56,8 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 		// its first step.
 		component.PrimaryState = options;
 		component.SecondaryState = this;
-		Link = component;
-		Link.Start();
+		Context = component;
+		Context.Enter();
 	}
 
 	public void NotifyInitialized()
@@ -100,7 +100,7 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 		ByteReceived2.Publish(dataLogLevel);
 	}
 
-	public void NotifyResetRequested()
+	public void NotifyIdle()
 	{
 		Reset2.Publish();
 	}
@@ -117,8 +117,8 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 
 	public void NotifyCountChanged(int timeout)
 	{
-		// Link must be set before this is called.
-		if (Link.PrimaryState.IsEnabled)
+		// Context must be set before this is called.
+		if (Context.PrimaryState.IsEnabled)
 		{
 			// Period -1 makes the timer fire once after timeout milliseconds; passing this as
 			// state lets the static callback reach the instance.
@@ -129,7 +129,7 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 	public void NotifyClosed()
 	{
 		// This uses the same condition that guards creating the timer in NotifyCountChanged.
-		if (Link.PrimaryState.IsEnabled)
+		if (Context.PrimaryState.IsEnabled)
 		{
 			mLogTimer = Helpers.Dispose(mLogTimer);
 		}
@@ -140,7 +140,7 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 		NotifyClosed();
 		// The timer is released before the swap, and the current options carry over to the new
 		// RestartState.
-		NotifyContextChanged(new RestartState(), Link.PrimaryState);
+		NotifyContextChanged(new RestartState(), Context.PrimaryState);
 	}
 
 	private static void mLogCallback(object state)

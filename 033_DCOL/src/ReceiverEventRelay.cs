@@ -4,8 +4,8 @@ using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 
 /// <summary>
 /// Relays receiver-connection events to this class's own events. The mapping is not name-for-name:
-/// Opened raises Connected, Connected2 raises ResetRequested, Reset2 raises Ready, and
-/// ErrorCodeReceived raises StatusReported.
+/// Opened raises Connected, Connected2 raises ResetRequested, Reset2 raises Ready,
+/// ErrorCodeReceived raises StatusReported and StatusChanged raises FeaturesReceived.
 /// </summary>
 internal sealed class ReceiverEventRelay
 {
@@ -19,7 +19,7 @@ internal sealed class ReceiverEventRelay
 
 	public event ProtectedEventHandler<byte[]> DataReceived;
 
-	public event ProtectedEventHandler<ReceiverFeatures> MessageReceived;
+	public event ProtectedEventHandler<ReceiverFeatures> FeaturesReceived;
 
 	public event ProtectedEventHandler ResetRequested;
 
@@ -31,7 +31,7 @@ internal sealed class ReceiverEventRelay
 
 	public event ProtectedEventHandler Stopped;
 
-	public event ProtectedEventHandler<IReceivedMessage> ErrorRaised;
+	public event ProtectedEventHandler<IReceivedMessage> MessageReceived;
 
 	private ReceiverConnectionManager ConnectionManager { get; set; }
 
@@ -113,7 +113,7 @@ internal sealed class ReceiverEventRelay
 
 	public void OnStatusChanged(ReceiverFeatures features)
 	{
-		MessageReceived.Publish(features);
+		FeaturesReceived.Publish(features);
 	}
 
 	public void OnConnected()
@@ -142,10 +142,11 @@ internal sealed class ReceiverEventRelay
 	}
 
 	/// <summary>
-	/// Not wired in Start; reached only through the relay passed as PrimaryChannel.
+	/// Not wired in Start: the receiver hands each received message on to it, and the states reach
+	/// MessageReceived through the relay passed as PrimaryChannel.
 	/// </summary>
-	public void OnError(IReceivedMessage message)
+	public void OnMessageReceived(IReceivedMessage message)
 	{
-		ErrorRaised.Publish(message);
+		MessageReceived.Publish(message);
 	}
 }

@@ -54,61 +54,61 @@ internal sealed class ReceiverInfo2
 				switch (hash)
 				{
 				case 123687180U:
-					if (key == ResourceText.dtf(29885))
+					if (key == ResourceText.GetString(29885))
 					{
 						this.ParseProductName(fields);
 					}
 					break;
 				case 620752934U:
-					if (key == ResourceText.dtf(29877))
+					if (key == ResourceText.GetString(29877))
 					{
 						this.ParseSerialFormat(fields);
 					}
 					break;
 				case 3296305320U:
-					if (key == ResourceText.dtf(29872))
+					if (key == ResourceText.GetString(29872))
 					{
 						this.ParseBuildLabel(fields);
 					}
 					break;
 				case 3552295351U:
-					if (key == ResourceText.dtf(29861))
+					if (key == ResourceText.GetString(29861))
 					{
 						this.ParseVersions(fields);
 					}
 					break;
 				case 848618697U:
-					if (key == ResourceText.dtf(29789))
+					if (key == ResourceText.GetString(29789))
 					{
 						this.ParseOptions(fields);
 					}
 					break;
 				case 1043610937U:
-					if (key == ResourceText.dtf(29784))
+					if (key == ResourceText.GetString(29784))
 					{
 						this.ParseChannel(fields);
 					}
 					break;
 				case 1387956774U:
-					if (key == ResourceText.dtf(29777))
+					if (key == ResourceText.GetString(29777))
 					{
 						this.ParseRegion(fields);
 					}
 					break;
 				case 1585666125U:
-					if (key == ResourceText.dtf(29772))
+					if (key == ResourceText.GetString(29772))
 					{
 						this.ParseVariant(fields);
 					}
 					break;
 				case 2835946091U:
-					if (key == ResourceText.dtf(29770))
+					if (key == ResourceText.GetString(29770))
 					{
 						this.ParseProtocolVersion(fields);
 					}
 					break;
 				case 1892308372U:
-					if (key == ResourceText.dtf(29763))
+					if (key == ResourceText.GetString(29763))
 					{
 						this.ParseLoaderVersion(fields);
 					}
@@ -150,7 +150,7 @@ internal sealed class ReceiverInfo2
 			text = fields[i];
 			if (!string.IsNullOrEmpty(text))
 			{
-				info.MajorCode = int.Parse(text, CultureInfo.InvariantCulture);
+				info.PortIndex = int.Parse(text, CultureInfo.InvariantCulture);
 			}
 			i++;
 		}
@@ -239,21 +239,21 @@ internal sealed class ReceiverInfo2
 					{
 						if (partCount != 3)
 						{
-							version = double.Parse(string.Format(ResourceText.dtf(29800), parts[0], parts[1], parts[2]), CultureInfo.InvariantCulture);
+							version = double.Parse(string.Format(ResourceText.GetString(29800), parts[0], parts[1], parts[2]), CultureInfo.InvariantCulture);
 						}
 						else
 						{
-							version = double.Parse(string.Format(ResourceText.dtf(29800), parts[0], parts[1], parts[2]), CultureInfo.InvariantCulture);
+							version = double.Parse(string.Format(ResourceText.GetString(29800), parts[0], parts[1], parts[2]), CultureInfo.InvariantCulture);
 						}
 					}
 					else
 					{
-						version = double.Parse(string.Format(ResourceText.dtf(29808), parts[0], parts[1]), CultureInfo.InvariantCulture);
+						version = double.Parse(string.Format(ResourceText.GetString(29808), parts[0], parts[1]), CultureInfo.InvariantCulture);
 					}
 				}
 				else
 				{
-					version = double.Parse(string.Format(ResourceText.dtf(29818), parts[0]), CultureInfo.InvariantCulture);
+					version = double.Parse(string.Format(ResourceText.GetString(29818), parts[0]), CultureInfo.InvariantCulture);
 				}
 			}
 			index++;
@@ -266,7 +266,7 @@ internal sealed class ReceiverInfo2
 				// Dates are parsed with a fresh invariant-style format whose short date pattern is
 				// replaced.
 				DateTimeFormatInfo dateTimeFormatInfo = new DateTimeFormatInfo();
-				dateTimeFormatInfo.ShortDatePattern = ResourceText.dtf(29725);
+				dateTimeFormatInfo.ShortDatePattern = ResourceText.GetString(29725);
 				DateTime dateTime = DateTime.Parse(text, dateTimeFormatInfo);
 				day = dateTime.Day;
 				month = dateTime.Month;
@@ -292,7 +292,7 @@ internal sealed class ReceiverInfo2
 			if (!string.IsNullOrEmpty(text))
 			{
 				DateTimeFormatInfo dateTimeFormatInfo2 = new DateTimeFormatInfo();
-				dateTimeFormatInfo2.ShortDatePattern = ResourceText.dtf(29725);
+				dateTimeFormatInfo2.ShortDatePattern = ResourceText.GetString(29725);
 				DateTime dateTime2 = DateTime.Parse(text, dateTimeFormatInfo2);
 				day = dateTime2.Day;
 				month = dateTime2.Month;
@@ -384,7 +384,7 @@ internal sealed class ReceiverInfo2
 
 	public class SerialFormatInfo
 	{
-		public int MajorCode
+		public int PortIndex
 		{
 			get
 			{

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Device.Framework.Basic;
-using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.DeviceDetection;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Device.Framework.Basic;
+using Brimeto.PacificBay.GNSS.System.Core;
+using Brimeto.PacificBay.GNSS.System.DeviceDetection;
 
 #region Internal Classes
 
@@ -66,7 +66,7 @@ private List<IBasicInputConverter> converters = new List<IBasicInputConverter>()
 #region Constructors
 
     public ReceiverRecogniser() {
-        this.Description = ResourceText.Get(22794);
+        this.Description = ResourceText.GetString(22794);
         // Detection is given at least 5000 ms before the attempt may be judged.
         this.MinAttemptTimeMS = 5000;
         this.converters.Add(new DataReceivedConverter(this.context));
@@ -105,8 +105,8 @@ private List<IBasicInputConverter> converters = new List<IBasicInputConverter>()
             if (message.MessageType == FrameType.Text) {
                 ReceiverInfo2 info = new ReceiverInfo2(((TextMessage) data).Text);
                 IDeviceInfo deviceInfo = new DeviceInfo();
-                deviceInfo.Protocol = ResourceText.Get(22794);
-                deviceInfo.Chipset = ResourceText.Get(22785);
+                deviceInfo.Protocol = ResourceText.GetString(22794);
+                deviceInfo.Chipset = ResourceText.GetString(22785);
                 deviceInfo.DeviceID = info.ProductName;
                 deviceInfo.AlphaBetaFirmware = false;
                 deviceInfo.ProductVersion = info.FirmwareVersion;

@@ -200,14 +200,14 @@ internal sealed class RecordMessage : DcolReceivedDataBase
         {
             None = 0,
             First = 1,
-            Second = 2,
-            Third = 3,
-            Fourth = 4,
-            Fifth = 5,
-            Sixth = 8,
-            Seventh = 9,
-            Eighth = 10,
-            Ninth = 11
+            Vbs = 2,
+            G2 = 3,
+            Hp = 4,
+            Xp = 5,
+            L1 = 8,
+            G4 = 9,
+            HpG2 = 10,
+            HpXp = 11
         }
 
         public RecordKind Code { get; set; }
@@ -229,33 +229,33 @@ internal sealed class RecordMessage : DcolReceivedDataBase
     {
         public enum ExtendedState : int
         {
-            Zero = 0,
-            One = 1,
-            Two = 2,
-            Three = 3,
-            Four = 4,
-            Five = 5,
-            Six = 6,
-            Seven = 7
+            Searching = 0,
+            Acquiring = 1,
+            Tracking = 2,
+            Converging = 3,
+            Synchronizing = 4,
+            Decoding = 5,
+            Degraded = 6,
+            Locked = 7
         }
 
         public enum ExtendedCode : byte
         {
-            Code3 = 3,
-            Code5 = 5,
-            Code9 = 9,
-            Code11 = 11,
-            Code12 = 12,
-            Code14 = 14,
-            Code24 = 24,
-            Code25 = 25,
-            Code26 = 26,
-            Code52 = 52,
-            Code55 = 55,
-            Code60 = 60,
-            Code61 = 61,
-            Code62 = 62,
-            Code100 = 100,
+            AmSat = 3,
+            EaSat2 = 5,
+            AorE = 9,
+            AorW = 11,
+            Ior = 12,
+            Por = 14,
+            MsvE = 24,
+            MsvC = 25,
+            MsvW = 26,
+            AfSat = 52,
+            EaSat = 55,
+            OcSat = 60,
+            ApSat = 61,
+            ApSat2 = 62,
+            AmSat2 = 100,
             Code110 = 110
         }
 

@@ -128,9 +128,9 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
     /// </summary>
     public override FrameReceivedState Build(byte data)
     {
-        // Stays OutputNeeded unless the byte forces a resync, so the caller keeps feeding bytes
+        // Stays ValidData unless the byte forces a resync, so the caller keeps feeding bytes
         // until the frame completes.
-        var result = FrameReceivedState.OutputNeeded;
+        var result = FrameReceivedState.ValidData;
 
         switch( _stateManager)
         {
@@ -151,7 +151,7 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
                 else
                 {
                     Reset();
-                    result = FrameReceivedState.SyncNeeded;
+                    result = FrameReceivedState.InvalidData;
                 }
                 break;
 
@@ -172,7 +172,7 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
                 if (Count > MaxPayloadSize)
                 {
                     Reset();
-                    result = FrameReceivedState.SyncNeeded;
+                    result = FrameReceivedState.InvalidData;
                     Log.Instance<FrameAssembler>(this).Error($"DCOL TransmitDecoder Error - Count > MaxLength: Frame.Reset()");
                     break;
                 }
@@ -190,7 +190,7 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
 
             // This is reached only if _stateManager holds a value outside ParseState.
             default:
-                result = FrameReceivedState.SyncNeeded;
+                result = FrameReceivedState.InvalidData;
                 CheckState(false, "ERROR - invalid detection approach");
                 break;
         };

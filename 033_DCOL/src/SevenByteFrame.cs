@@ -1,5 +1,5 @@
 using System;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core.Framing;
 
 #region Internal Classes
 

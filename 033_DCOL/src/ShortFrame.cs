@@ -1,4 +1,4 @@
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core.Framing;
 
 #region Internal Classes
 
@@ -64,15 +64,15 @@ internal sealed class ShortFrame : CommandFrameBase {
 #region Nested Types
 
     public enum PriorityLevel : ushort {
-        Highest = 10,
-        High = 5,
-        Medium = 2,
-        Low = 1
+        Rate10Hz = 10,
+        Rate5Hz = 5,
+        Rate2Hz = 2,
+        Rate1Hz = 1
     }
 
     public enum CountKind {
-        Count0,
-        Count1,
+        Off,
+        Continuous,
         Count2,
         Count3,
         Count4,

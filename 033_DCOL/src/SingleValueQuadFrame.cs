@@ -13,22 +13,22 @@ internal sealed class SingleValueQuadFrame : ReceivedFrame
         private double m_dSecondValue;
         private double m_dThirdValue;
         private double m_dFourthValue;
-        public double FirstValue
+        public double Pdop
         {
            get { return m_dFirstValue; }
            set { m_dFirstValue = value; }
         }
-        public double SecondValue
+        public double Hdop
         {
            get { return m_dSecondValue; }
            set { m_dSecondValue = value; }
         }
-        public double ThirdValue
+        public double Vdop
         {
            get { return m_dThirdValue; }
            set { m_dThirdValue = value; }
         }
-        public double FourthValue
+        public double Tdop
         {
            get { return m_dFourthValue; }
            set { m_dFourthValue = value; }
@@ -62,10 +62,10 @@ internal sealed class SingleValueQuadFrame : ReceivedFrame
 
             // Each call advances the frame's read position, so these four lines must stay in this
             // order to match the payload layout.
-            data.FirstValue = FrameAccessor.GetSingleValue(frame);
-            data.SecondValue = FrameAccessor.GetSingleValue(frame);
-            data.ThirdValue = FrameAccessor.GetSingleValue(frame);
-            data.FourthValue = FrameAccessor.GetSingleValue(frame);
+            data.Pdop = FrameAccessor.GetSingleValue(frame);
+            data.Hdop = FrameAccessor.GetSingleValue(frame);
+            data.Vdop = FrameAccessor.GetSingleValue(frame);
+            data.Tdop = FrameAccessor.GetSingleValue(frame);
 
             // Data is assigned only after every field is read, so a failed read leaves Data at its
             // default.
@@ -73,7 +73,7 @@ internal sealed class SingleValueQuadFrame : ReceivedFrame
             SetTimestamp(frame.Timestamp);
 
             // Only the first value is passed to the log format.
-            Log.Instance<SingleValueQuadFrame>(this).DebugFormat(ResourceText.GetString(19407), data.FirstValue);
+            Log.Instance<SingleValueQuadFrame>(this).DebugFormat(ResourceText.GetString(19407), data.Pdop);
         }
         catch (Exception ex)
         {

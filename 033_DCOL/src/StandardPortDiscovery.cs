@@ -18,10 +18,10 @@ internal class StandardPortDiscovery : PortDiscoveryBase
         NonBluetoothPortCount = 0;
         CapablePortCount = 0;
         // Ports 11 and 46 never get corrections output, even when the receiver has a serial link.
-        Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType serialPortCapabilities = (features.HasSerialLink && portId != 11 && portId != 46) ? Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.CorrectionsOutput : Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages;
+        Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType serialPortCapabilities = (features.HasSerialLink && portId != 11 && portId != 46) ? Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.CorrectionsOutput : Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput;
         Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType spec4PortCapabilities = (features.HasSerialLink) ? Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.CorrectionsOutput : Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.None;
-        // NMEAMessages is already in both branches above, so this OR does not change the value.
-        connectedPort = PortDiscoveryBase.CreatePort(portId, serialPortCapabilities | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAMessages);
+        // NMEAOutput is already in both branches above, so this OR does not change the value.
+        connectedPort = PortDiscoveryBase.CreatePort(portId, serialPortCapabilities | Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort.PortCapabilitiesType.NMEAOutput);
         var ports = new List<Brimeto.PacificBay.GNSS.System.GNSS.Data.ReceiverPort>();
         ports.Add(connectedPort);
         RegisterPort(connectedPort);

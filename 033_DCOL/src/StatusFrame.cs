@@ -1,6 +1,6 @@
 // ReSharper disable once CheckNamespace
-using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Framing;
+using Brimeto.PacificBay.Core;
+using Brimeto.PacificBay.Core.Framing;
 using Brimeto.Logging;
 
 internal sealed class StatusFrame : DcolReceivedDataBase
@@ -23,8 +23,8 @@ internal sealed class StatusFrame : DcolReceivedDataBase
             FrameAccessor.GetValue(frame);
             this.Flags = new StatusFrame.StatusFlags();
             // Only a value of exactly 1 counts as true; any other byte reads as false.
-            this.Flags.IsEnabled = FrameAccessor.GetValue(frame) == 1;
-            this.Flags.IsOverridden = FrameAccessor.GetValue(frame) == 1;
+            this.Flags.Active = FrameAccessor.GetValue(frame) == 1;
+            this.Flags.ExternalAntennaPresence = FrameAccessor.GetValue(frame) == 1;
             this.SetTimestamp(frame.Timestamp);
         }
         catch (System.Exception ex)
@@ -38,13 +38,13 @@ internal sealed class StatusFrame : DcolReceivedDataBase
         private bool isEnabled;
         private bool isOverridden;
 
-        public bool IsEnabled
+        public bool Active
         {
             get => this.isEnabled;
             set => this.isEnabled = value;
         }
 
-        public bool IsOverridden
+        public bool ExternalAntennaPresence
         {
             get => this.isOverridden;
             set => this.isOverridden = value;

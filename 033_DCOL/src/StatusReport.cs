@@ -116,22 +116,22 @@ internal sealed class StatusReport : DcolReceivedDataBase
 
             Data = new StatusData();
 
-            Data.Kind = kind;
+            Data.ChargeState = kind;
             Data.Sequence = sequence;
-            Data.Level = level;
+            Data.ExternalPowerLevel = level;
             Data.Mode = mode;
             Data.Phase = phase;
-            Data.Offset = offset;
-            Data.Limit = limit;
-            Data.Enabled = enabled;
-            Data.Threshold = threshold;
+            Data.InternalBatteryDeadLevel = offset;
+            Data.ExternalBatteryDeadLevel = limit;
+            Data.HasExternalBattery = enabled;
+            Data.ExternalBatteryLevel = threshold;
             Data.Code = code;
             Data.Status = status;
             Data.Gain = gain;
             Data.Bias = bias;
             Data.Flags = flags;
-            Data.Locked = locked;
-            Data.Reading = reading;
+            Data.HasInternalBattery = locked;
+            Data.InternalBatteryLevel = reading;
 
             // The timestamp is set only when every read succeeded; after a failure Data may still
             // be null.
@@ -156,22 +156,22 @@ internal sealed class StatusReport : DcolReceivedDataBase
     /// </summary>
     public class StatusData
     {
-        public byte Kind { get; set; }
+        public byte ChargeState { get; set; }
         public short Sequence { get; set; }
-        public short Level { get; set; }
+        public short ExternalPowerLevel { get; set; }
         public short Mode { get; set; }
         public short Phase { get; set; }
-        public short Offset { get; set; }
-        public short Limit { get; set; }
-        public bool Enabled { get; set; }
-        public short Threshold { get; set; }
+        public short InternalBatteryDeadLevel { get; set; }
+        public short ExternalBatteryDeadLevel { get; set; }
+        public bool HasExternalBattery { get; set; }
+        public short ExternalBatteryLevel { get; set; }
         public byte Code { get; set; }
         public byte Status { get; set; }
         public short Gain { get; set; }
         public short Bias { get; set; }
         public byte Flags { get; set; }
-        public bool Locked { get; set; }
-        public short Reading { get; set; }
+        public bool HasInternalBattery { get; set; }
+        public short InternalBatteryLevel { get; set; }
     }
 
 }    // End class StatusReport

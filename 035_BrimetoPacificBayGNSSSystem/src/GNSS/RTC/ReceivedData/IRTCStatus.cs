@@ -9,7 +9,8 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData
     public enum RTXErrorType
     {
         None,
-        MarineArea
+        MarineArea,
+        Expired
     }
 
     public interface IRTCStatus : IRTCReceivedData

@@ -11,6 +11,13 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types
         xFill,
         RangePoint,
         FieldPoint,
-        ViewPoint
+        ViewPoint,
+        OmniSTAR_G2,
+        OmniSTAR_HP,
+        OmniSTAR_XP,
+        OmniSTAR_Inmarsat,
+        OmniSTAR_Panel,
+        OmniSTAR_Custom,
+        CentrePointGeographicalAreaFile
     }
 }

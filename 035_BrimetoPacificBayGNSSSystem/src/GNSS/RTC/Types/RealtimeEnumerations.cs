@@ -65,6 +65,10 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types
         HPG2,
 
         RTX,
+
+        G4,
+
+        L1,
     }
 
     /// <summary>
@@ -79,5 +83,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types
         Searching,
 
         Acquired,
+
+        Tracking,
     }
 }

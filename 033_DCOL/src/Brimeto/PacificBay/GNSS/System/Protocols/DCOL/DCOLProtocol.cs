@@ -17,7 +17,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.DCOL
 		{
 			get
 			{
-				return ResourceText.dtf(22794);
+				return ResourceText.GetString(22794);
 			}
 		}
 
