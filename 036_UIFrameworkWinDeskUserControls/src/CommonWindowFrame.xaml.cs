@@ -14,6 +14,7 @@ using UIFramework.WinDesk.Alerts;
 using UIFramework.WinDesk.Menu;
 using UIFramework.WinDesk.Util;
 using UIFramework.WinDesk.Resources;
+using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Utilities;
 using System.Windows.Threading;
 
 

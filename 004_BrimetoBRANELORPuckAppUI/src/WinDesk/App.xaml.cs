@@ -1,9 +1,5 @@
 using Brimeto.GNSSDirect;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Abstractions;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Bluetooth;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Locations;
-using Brimeto.BRANELOR.PuckApp.Core.Common.Metrics;
 using Brimeto.BRANELOR.PuckApp.Core.Common.NMEA;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
@@ -12,29 +8,23 @@ using Brimeto.BRANELOR.PuckApp.UI.Common;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Application;
 using static Brimeto.BRANELOR.PuckApp.UI.Common.Bootstrapper;
-using Brimeto.BRANELOR.PuckApp.UI.Common.EulaEnrollment;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Notifications;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Builders;
 using Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig;
 using Brimeto.BRANELOR.PuckApp.UI.WinCommon;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Alerts;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Enrollment;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Locations;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Updates;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Utilities;
 using Brimeto.PacificBay.Connections.Bluetooth;
 using Brimeto.PacificBay.Connections.Bluetooth.DeviceCatalog;
 using Brimeto.PacificBay.Connections.Core;
-using Brimeto.PacificBay.Connections.Core.Addresses;
 using Brimeto.PacificBay.Connections.GNSS.Core;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.GNSS.Core;
 using Brimeto.Logging;
-using Brimeto.PacificBay.Logging;
-using MvvmCross.Core.Platform;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform;
+using MvvmCross.ViewModels;
+using MvvmCross;
 using MvvmCross.Wpf.Views;
 using System;
 using System.Collections.Generic;
@@ -49,13 +39,9 @@ using System.Linq.Expressions;
 using log4net;
 using Brimeto.PacificBay.Connections.GNSS.Internal;
 using Brimeto.PacificBay.Connections.GNSS.Empower;
-using Brimeto.Logging.Abstractions;
 using System.Threading;
-using Brimeto.PacificBay.Support;
-using Brimeto.PacificBay.Connections.Addresses;
 using Brimeto.PacificBay.Connections;
 using TinyIoC;
-using Brimeto.Tools;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Properties;
 using Vernacular;
 using UIFramework.WinDesk;
@@ -188,7 +174,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk
 
             var deviceCatalog = container.Resolve<IDeviceCatalog>();
 
-            BitmapImage icon = ResourceSelector.GetResourceBitmap("pack://application:,,,/images/GNSSStatus.ico");
+            BitmapImage icon = Brimeto.BRANELOR.PuckApp.UI.Resources.sharedResources.GetResourceBitmap("GNSSStatus.ico");
 
             IEnumerable<NotificationControllerBase> controllers = container.ResolveAll<NotificationControllerBase>();
 
@@ -200,7 +186,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk
 
             Dictionary<string, EventHandler> menus = new Dictionary<string, EventHandler>();
             menus.Add(Catalog.GetString(ResourceStrings.kExit), OnMenuExit);
-            SystemTrayIcon = new SystemTrayIcon(Brimeto.BRANELOR.PuckApp.UI.WinDesk.Properties.Resources.Icon1, null, Catalog.GetString(ResourceStrings.kGNSSStatusApp, ResourceStrings.kApplicationTitle), true, menus);
+            SystemTrayIcon = new UIFramework.WinDesk.SystemTray.SystemTrayIcon(Brimeto.BRANELOR.PuckApp.UI.WinDesk.Properties.Resources.Icon1, null, Catalog.GetString(ResourceStrings.kGNSSStatusApp, ResourceStrings.kApplicationTitle), true, menus);
 
             _notificationDispatcher.Start();
 

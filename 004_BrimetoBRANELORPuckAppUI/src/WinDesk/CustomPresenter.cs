@@ -1,5 +1,5 @@
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform;
+using MvvmCross.ViewModels;
+using MvvmCross;
 using MvvmCross.Wpf.Views;
 using MvvmCross.Wpf.Views.Presenters;
 using System;

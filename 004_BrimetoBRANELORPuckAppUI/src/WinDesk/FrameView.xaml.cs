@@ -1,6 +1,6 @@
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Plugins.Messenger;
-using MvvmCross.Platform;
+using MvvmCross.ViewModels;
+using MvvmCross.Plugin.Messenger;
+using MvvmCross;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Brimeto.Logging;
 using Brimeto.BRANELOR.PuckApp.UI.Common;
+using Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Messages;
 using Brimeto.BRANELOR.PuckApp.UI.Common.Navigation;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;

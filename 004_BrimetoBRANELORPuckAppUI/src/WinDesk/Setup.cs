@@ -1,8 +1,7 @@
 using log4net;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform;
-using MvvmCross.Platform.IoC;
-using MvvmCross.Platform.Platform;
+using MvvmCross.ViewModels;
+using MvvmCross;
+using MvvmCross.IoC;
 using MvvmCross.Wpf.Platform;
 using System.Reflection;
 using System.Resources;
@@ -44,7 +43,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk
 
         protected override IMvxApplication CreateApp()
         {
-            return new App();
+            return new Brimeto.BRANELOR.PuckApp.UI.Common.Application.App();
         }
 
         public ResourceManager _manager;

@@ -6,7 +6,7 @@ using Vernacular;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Alerts
 {
-  public class AlertService : Brimeto.BRANELOR.PuckApp.UI.Common.IAlertService
+  public class AlertService : Brimeto.BRANELOR.PuckApp.UI.Common.Abstractions.IAlertService
   {
     private IModalAlertService modalAlertSvc;
 

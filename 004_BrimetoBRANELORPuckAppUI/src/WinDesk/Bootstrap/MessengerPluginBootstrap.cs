@@ -1,5 +1,5 @@
 using MvvmCross.Platform.Plugins;
-using MvvmCross.Plugins.Messenger;
+using MvvmCross.Plugin.Messenger;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Bootstrap
 {

@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Forms;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform;
+using MvvmCross.ViewModels;
+using MvvmCross;
 using Brimeto.Logging;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk;
 using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Commands;
@@ -37,7 +37,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications
 
       this.m_notifyIcon = new NotifyIcon();
       this.m_notifyIcon.Text = Catalog.GetString("Brimeto RTK", AppName.GPS_PUCK);
-      this.m_notifyIcon.Icon = Resources.bjv;
+      this.m_notifyIcon.Icon = Properties.Resources.bjv;
       this.m_notifyIcon.MouseClick += this.NotifyIcon_Click;
       this.m_notifyIcon.BalloonTipClicked += this.BalloonTip_Clicked;
       this.m_notifyIcon.Visible = true;

@@ -244,7 +244,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Utilities
                 {
                     // A missing value defaults to 0, which counts as off; only exactly 1 counts as
                     // on.
-                    int mode = (int)Registry.GetValue(string.Format(RegistryUserKeyFormat, HKEYUSERS_, _windowsIdentity.User.Value, ValueName), ValueName, 0);
+                    int mode = (int)Registry.GetValue(KeyRootKey + "\\" + string.Format(RegistryUserKeyFormat, _windowsIdentity.User.Value, ValueName), ValueName, 0);
                     IsTabletModeOn = mode == 1;
 
                     Log.Instance(this).DebugFormat("TabletDetector.CheckIsTabletModeOnFromRegistry: mode is: {0}", IsTabletModeOn);

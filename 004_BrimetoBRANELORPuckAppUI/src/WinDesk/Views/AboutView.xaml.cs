@@ -3,15 +3,11 @@ using System.Diagnostics;
 using System.Timers;
 using System.Windows;
 using System.Windows.Input;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using MvvmCross.Wpf.Views;
-using Brimeto.HMI;
 using Brimeto.Logging;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Support;
-using UIFramework.WinDesk.Graphics;
 using UIFramework.WinDesk.Menu;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Menu;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
 {
@@ -58,7 +54,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
                 }
                 catch (Exception ex)
                 {
-                    this.Log().Error(ex.Message, ex);
+                    Log.Instance(this).Error(ex.Message, ex);
                 }
             }
 

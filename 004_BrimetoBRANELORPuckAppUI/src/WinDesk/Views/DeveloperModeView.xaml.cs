@@ -6,7 +6,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
     using System.Diagnostics;
     using System.Windows;
     using System.Windows.Markup;
-    using MvvmCross.Core.ViewModels;
+    using MvvmCross.ViewModels;
     using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
     using UIFramework.WinDesk.Menu;
 

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using MvvmCross.Platform;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform.Wpf.Views;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using MvvmCross.Wpf.Views;
 using UIFramework.WinDesk.Menu;
 
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;

@@ -2,7 +2,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
+using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
 using Brimeto.PacificBay.Connections;
 using UIFramework.WinDesk.Menu;
@@ -40,9 +41,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
         {
             if (e.PropertyName == "LastStatus")
             {
-                // Both Connecting and Reconnecting count as busy; any other state hides and stops
-                // the indicator.
-                StartBusySignal((ConnectionState.Connecting == HomeVM.LastStatus || ConnectionState.Reconnecting == HomeVM.LastStatus) ? true : false);
+                // Both Connecting and Initializing (the workflow connecting) count as busy; any
+                // other state hides and stops the indicator.
+                StartBusySignal((WorkflowStatus.Connecting == HomeVM.LastStatus || WorkflowStatus.Initializing == HomeVM.LastStatus) ? true : false);
             }
         }
         private void StartBusySignal(bool state)

@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform.Wpf.Views;
+using MvvmCross.ViewModels;
+using MvvmCross.Wpf.Views;
 
 using UIFramework.WinDesk.Menu;
 
@@ -29,7 +29,6 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
             switch (e.Key)
             {
                 case Key.Enter:
-                case Key.Return:
                     // Enter and Return both submit the subscription and do not reach the base
                     // handler; every other key goes to the base handler as usual.
                     this.Model.DoSubmitSubscription();

@@ -1,12 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using MvvmCross.Wpf.Views;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Support;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.ViewModels;
 using UIFramework.WinDesk.Menu;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Menu;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
 {

@@ -2,13 +2,10 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using MvvmCross.Wpf.Views;
-using Brimeto.HMI;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Support;
 using UIFramework.WinDesk.Menu;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Menu;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
 {

@@ -3,10 +3,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using UIFramework.WinDesk.Menu;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Util;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 

@@ -11,7 +11,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Shapes;
-    using MvvmCross.Core.ViewModels;
+    using MvvmCross.ViewModels;
     using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
     using Brimeto.PacificBay.Connections.Core;
     using UIFramework.WinDesk.Menu;

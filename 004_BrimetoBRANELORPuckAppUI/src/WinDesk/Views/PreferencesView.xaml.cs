@@ -2,9 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 
-using MvvmCross.Platform;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Platform.Wpf.Views;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using MvvmCross.Wpf.Views;
 
 using UIFramework.WinDesk.Menu;
 

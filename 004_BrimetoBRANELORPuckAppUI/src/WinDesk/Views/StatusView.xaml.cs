@@ -1,10 +1,8 @@
 using System.Windows;
-using MvvmCross.Core.ViewModels;
+using MvvmCross.ViewModels;
 using MvvmCross.Wpf.Views;
 using Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Support;
 using UIFramework.WinDesk.Menu;
-using Brimeto.BRANELOR.PuckApp.UI.WinDesk.Menu;
 
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
 {

@@ -5,7 +5,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Builders
   using System.Windows;
   using Brimeto.BRANELOR.PuckApp.UI.Common.Notifications;
   using UIFramework.WinDesk.SystemTray;
-  using MvvmCross.Platform;
+  using MvvmCross;
   using Brimeto.BRANELOR.PuckApp.UI.WinDesk;
 
   public abstract class LocalBuilder<T> : ILocalNotificationBuilder<T> where T : NotificationModel

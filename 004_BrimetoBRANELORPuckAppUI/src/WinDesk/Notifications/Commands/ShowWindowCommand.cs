@@ -1,6 +1,6 @@
 namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Commands
 {
-  using MvvmCross.Platform;
+  using MvvmCross;
   using System.Windows;
   using System.Windows.Input;
   using Brimeto.BRANELOR.PuckApp.UI.WinDesk;
@@ -21,7 +21,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications.Commands
         if (systemTray?.TargetViewModel != null)
         {
           MvvmCross.Core.Views.IMvxViewDispatcher
-            mvxViewDispatcher = MvvmCross.Platform.Mvx.Resolve
+            mvxViewDispatcher = MvvmCross.Mvx.Resolve
             <MvvmCross.Core.Views.IMvxViewDispatcher>();
           mvxViewDispatcher.ShowViewModel(systemTray.TargetViewModel);
         }

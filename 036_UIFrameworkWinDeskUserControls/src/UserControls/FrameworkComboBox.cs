@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace UIFramework.WinDesk.UserControls
+{
+    /// <summary>
+    /// The framework's combo box; it behaves as a ComboBox.
+    /// </summary>
+    public class FrameworkComboBox : ComboBox
+    {
+    }
+}
