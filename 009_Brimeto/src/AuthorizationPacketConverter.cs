@@ -102,7 +102,7 @@ internal class AuthorizationPacketConverter : PacketConverterBase
                 // The response is sent as a single byte, so its values must fit in one byte.
                 stream.Write((byte)dataObject.Response);
                 // The payload is copied out before the stream is disposed.
-                return this.ToPacket(SystemPacketID.Authorization, stream.ToArray());
+                return this.ToPacket(SystemPacketID.AuthorizationResponse, stream.ToArray());
             }
         }
         catch (Exception ex)

@@ -131,11 +131,11 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         // Packet IDs not listed here are ignored.
         switch (ackID)
         {
-            case GNSSPacketID.PowerUpRequest:
+            case GNSSPacketID.DisconnectRequest:
                 Log.Instance<AuthorizationSession>(this).DebugFormat("PowerUp Request Received: connectionID = {0}", ConnectionID);
                 PowerUp();
                 break;
-            case GNSSPacketID.PowerDownResponse:
+            case GNSSPacketID.ResetRequest:
                 Log.Instance<AuthorizationSession>(this).DebugFormat("PowerDown Response Received: connectionID = {0}", ConnectionID);
                 try
                 {
@@ -176,13 +176,13 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         }
     }
 
-    public void HandleNmeaOutputSettings(NmeaOutputRequest asciiOutputSettings)
+    public void HandleNmeaOutputSettings(NmeaOutputSettingsMessage asciiOutputSettings)
     {
         Log.Instance<AuthorizationSession>(this).DebugFormat("ASCII Output Settings Send Request Received: connectionID = {0}", ConnectionID);
         try
         {
             if (ajl != null)
-                ajl.ApplyNMEAOutputSettings(asciiOutputSettings.bej);
+                ajl.ApplyNMEAOutputSettings(asciiOutputSettings.NMEASettings);
         }
         catch (Exception ex)
         {
@@ -225,7 +225,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
                 }
                 break;
 
-            case GNSSPacketID.ConfigurationOccurringAck:
+            case GNSSPacketID.ConfigurationChangingReceivedAck:
                 Log.Instance<AuthorizationSession>(this).DebugFormat("Unknown Acknowledge Response Received: connectionID = {0}", ConnectionID);
                 try
                 {
@@ -278,7 +278,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         {
             engine.Connected += OnReceiverConnected;
             engine.Disconnected += OnReceiverDisconnected;
-            engine.bdh += OnUriConnectFailed;
+            engine.ConnectFailed += OnUriConnectFailed;
             engine.HardwareStatusReceived += OnHardwareStatusReceived;
             engine.WeekTimeReceived += OnWeekTimeReceived;
             engine.TrackingStateReceived += OnTrackingStateReceived;
@@ -289,14 +289,14 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             engine.SBASStatusReceived += OnSbasStatusReceived;
             engine.ITRFEpochStatusReceived += OnItrfEpochStatusReceived;
             engine.RTXSubscriptionStatusReceived += OnRtxSubscriptionStatusReceived;
-            engine.bde += OnReceiverOperationStarted;
-            engine.bdf += OnReceiverOperationStopped;
-            engine.bdg += OnReceiverOperationCancelled;
-            engine.bdb += OnReceiverConfigurationRequested;
-            engine.bdc += OnReceiverConfigurationApplied;
-            engine.bdd += OnReceiverStateRequested;
-            engine.bcz += OnConfigurationPermissionRequired;
-            engine.bda += OnOperationPermissionRequired;
+            engine.OperationStarted += OnReceiverOperationStarted;
+            engine.OperationCompleted += OnReceiverOperationStopped;
+            engine.EpochDataReady += OnReceiverOperationCancelled;
+            engine.ConfigurationApplied += OnReceiverConfigurationRequested;
+            engine.ConfigurationChanged += OnReceiverConfigurationApplied;
+            engine.StatusRefreshed += OnReceiverStateRequested;
+            engine.IdentifierChanged += OnConfigurationPermissionRequired;
+            engine.SessionIdChanged += OnOperationPermissionRequired;
         }
         catch (Exception ex)
         {
@@ -312,14 +312,14 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
     {
         try
         {
-            engine.bda -= OnOperationPermissionRequired;
-            engine.bcz -= OnConfigurationPermissionRequired;
-            engine.bdd -= OnReceiverStateRequested;
-            engine.bdc -= OnReceiverConfigurationApplied;
-            engine.bdb -= OnReceiverConfigurationRequested;
-            engine.bdg -= OnReceiverOperationCancelled;
-            engine.bdf -= OnReceiverOperationStopped;
-            engine.bde -= OnReceiverOperationStarted;
+            engine.SessionIdChanged -= OnOperationPermissionRequired;
+            engine.IdentifierChanged -= OnConfigurationPermissionRequired;
+            engine.StatusRefreshed -= OnReceiverStateRequested;
+            engine.ConfigurationChanged -= OnReceiverConfigurationApplied;
+            engine.ConfigurationApplied -= OnReceiverConfigurationRequested;
+            engine.EpochDataReady -= OnReceiverOperationCancelled;
+            engine.OperationCompleted -= OnReceiverOperationStopped;
+            engine.OperationStarted -= OnReceiverOperationStarted;
             engine.RTXSubscriptionStatusReceived -= OnRtxSubscriptionStatusReceived;
             engine.ITRFEpochStatusReceived -= OnItrfEpochStatusReceived;
             engine.SBASStatusReceived -= OnSbasStatusReceived;
@@ -330,7 +330,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             engine.TrackingStateReceived -= OnTrackingStateReceived;
             engine.WeekTimeReceived -= OnWeekTimeReceived;
             engine.HardwareStatusReceived -= OnHardwareStatusReceived;
-            engine.bdh -= OnUriConnectFailed;
+            engine.ConnectFailed -= OnUriConnectFailed;
             engine.Disconnected -= OnReceiverDisconnected;
             engine.Connected -= OnReceiverConnected;
         }
@@ -425,7 +425,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             // rather than as a connect failure. Either way the session then asks to be closed.
             switch (reason)
             {
-                case UriConnectFailedReason.DestinationNotAuthorized:
+                case UriConnectFailedReason.NotAuthorized:
                     if (clientCallbacks != null)
                         clientCallbacks.SendAuthorizationResponse(new AuthorizationResponse(AuthorizationResponse.ResponseType.NotAuthorised));
                     break;
@@ -676,7 +676,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             // Restricted operations are hidden from clients without the restricted API. The client
             // will never acknowledge them, so the hold is released here instead of waiting for an
             // OperationOccurringAck.
-            if (operation.Operation == ReceiverOperationType.Restricted && !RestrictedAPIEnabled)
+            if (operation.Operation == ReceiverOperationType.InstallOption && !RestrictedAPIEnabled)
             {
                 ajl.ReleaseOperationHold();
                 return;
@@ -696,7 +696,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         {
             // The matching stop event is dropped for the same clients, so they never see either
             // half of a restricted operation.
-            if (operation.Operation == ReceiverOperationType.Restricted && !RestrictedAPIEnabled)
+            if (operation.Operation == ReceiverOperationType.InstallOption && !RestrictedAPIEnabled)
                 return;
             if (clientCallbacks != null)
                 clientCallbacks.SendEngineEvent(new ReceiverOperationRequest(operation, state));

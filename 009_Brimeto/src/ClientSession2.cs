@@ -21,9 +21,9 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
 
     #region Events.
 
-    public event ProtectedEventHandler PingResponseReceived;
+    public override event ProtectedEventHandler WritePacket;
 
-    public event ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri> PlatformPermissionsRequested
+    public override event ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri> RequestPlatformPermissions
     {
         add
         {
@@ -34,9 +34,9 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
         }
     }
 
-    public event ProtectedEventHandler<Guid> UserPermissionRequested;
+    public override event ProtectedEventHandler<Guid> UserPermissionRequired;
 
-    public event ProtectedEventHandler SessionReset;
+    public override event ProtectedEventHandler ConnectionClose;
 
     #endregion Events.
 
@@ -73,7 +73,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
     /// <param name="packetID">The ID of the GNSS Direct Server communication packet to process.</param>
     /// <param name="packetVersion">The version of the GNSS Direct Server communication packet sent by the client.</param>
     /// <param name="data">The payload sent by the GNSS Direct client</param>
-    public void OnPacketReceived(ushort packetID, byte packetVersion, byte[] data)
+    public override void ProcessPacket(ushort packetID, byte packetVersion, byte[] data)
     {
         try
         {
@@ -122,30 +122,30 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
                 case GNSSPacketID.ConnectRequest:
                     try
                     {
-                        session.Connect(m_gnssChannelCoder.DecodeGNSSConnectedDevice(data));
+                        session.HandleConnect(m_gnssChannelCoder.ToConnectRequest(data));
                     }
                     catch (UriFormatException uriExcept)
                     {
                         Log.Instance<ClientSession2>(this).WarnFormat("Error decoding URI type in the packet for connection {0}. URI address from the client is likely bad. Exception: {1}", ConnectionId, uriExcept);
-                        session.HardwareFailureDisconnect(UriConnectFailedReason.BadUri);
+                        session.HandleUriConnectFailed(UriConnectFailedReason.BadUri);
                     }
                     break;
 
                 case GNSSPacketID.DisconnectRequest:
-                    session.Disconnect(GNSSPacketID.DisconnectRequest);
+                    session.HandleSystemPacket(GNSSPacketID.DisconnectRequest);
                     break;
 
                 case GNSSPacketID.ConfigurationChangeRequest:
                     try
                     {
-                        session.ChangeConfiguration(m_gnssChannelCoder.DecodeConfigurationChangeRequest(data));
+                        session.HandleReceiverConfiguration(m_gnssChannelCoder.ToIReceiverConfiguration(data));
                     }
                     catch (Exception modeExcept)
                     {
                         Log.Instance<ClientSession2>(this).WarnFormat("Error decoding mode type in the packet for connection {0}. Exception: {1}", ConnectionId, modeExcept);
                         if (m_connToClient != null)
                         {
-                            m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.ConfigurationChangeFailed));
+                            m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.ConfigurationChangeDenied));
                         }
 
                         throw;
@@ -153,23 +153,23 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
                     break;
 
                 case GNSSPacketID.ConfigurationChangingReceivedAck:
-                    session.ConfigurationChanging(GNSSPacketID.ConfigurationChangingReceivedAck);
+                    session.HandleOperationAck(GNSSPacketID.ConfigurationChangingReceivedAck);
                     break;
 
                 case GNSSPacketID.OperationOccurringAck:
-                    session.ConfigurationChanging(GNSSPacketID.OperationOccurringAck);
+                    session.HandleOperationAck(GNSSPacketID.OperationOccurringAck);
                     break;
 
                 case GNSSPacketID.InstallOptionRequest:
-                    session.InstallOption(m_gnssChannelCoder.DecodeInstallOptionRequest(data));
+                    session.HandleInstallOption(m_gnssChannelCoder.ToInstallRequest(data));
                     break;
 
                 case GNSSPacketID.ResetRequest:
-                    session.Disconnect(GNSSPacketID.ResetRequest);
+                    session.HandleSystemPacket(GNSSPacketID.ResetRequest);
                     break;
 
                 case GNSSPacketID.PowerDownRequest:
-                    session.Disconnect(GNSSPacketID.PowerDownRequest);
+                    session.HandleSystemPacket(GNSSPacketID.PowerDownRequest);
                     break;
 
                 default:
@@ -186,7 +186,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
     /// <summary>
     /// Sends Ping Request to the client. 
     /// </summary>
-    public void PingClient()
+    public override void SendHeartBeat()
     {
         try
         {
@@ -212,7 +212,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
             Log.Instance<ClientSession2>(this).TraceFormat("Sending response to client that the request with connection {0} could not be processed.", ConnectionId);
             if (m_connToClient != null)
             {
-                m_connToClient.Send(m_systemPacketCoder.ToPacket(SystemPacketID.ResponseNotUnderstood));
+                m_connToClient.Send(m_systemPacketCoder.ToPacket(SystemPacketID.UnauthorizedAccessResponse));
             }
         }
         catch (Exception ex)
@@ -571,7 +571,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
             Log.Instance<ClientSession2>(this).TraceFormat("Sending install option reply for client with connection {0}", ConnectionId);
             if (m_connToClient != null)
             {
-                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.InstallOptionReply));
+                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.ConfigurationChanged));
             }
         }
         catch (Exception ex)
@@ -590,7 +590,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
             Log.Instance<ClientSession2>(this).TraceFormat("Sending configuration change failed event for client with connection {0}", ConnectionId);
             if (m_connToClient != null)
             {
-                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.ConfigurationChangeFailed));
+                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.ConfigurationChangeDenied));
             }
         }
         catch (Exception ex)
@@ -649,7 +649,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
             Log.Instance<ClientSession2>(this).TraceFormat("Sending power down acknowledgement for client with connection {0}", ConnectionId);
             if (m_connToClient != null)
             {
-                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.PowerDownAck));
+                m_connToClient.Send(m_gnssChannelCoder.ToPacket(GNSSPacketID.OperationRequestDenied));
             }
         }
         catch (Exception ex)
@@ -662,7 +662,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
     /// <summary>
     /// Disposes the ClientSession2 class of its resources.
     /// </summary>
-    public void Dispose()
+    public override void Dispose()
     {
         Log.Instance<ClientSession2>(this).TraceFormat("Disposing client connection with ConnectionID {0}", ConnectionId);
 
@@ -698,7 +698,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
             Log.Instance<ClientSession2>(this).TraceFormat("Invoking Wipe Data for client with connection {0}, because it responded to a GNSS Direct Server client app ping.", ConnectionId);
             Log.Instance<ClientSession2>(this).DebugFormat("Received ping response from client with connection {0}.", ConnectionId);
 
-            ProtectedEventHandlerExtensions.Publish(PingResponseReceived);
+            ProtectedEventHandlerExtensions.Publish(WritePacket);
         }
         catch (Exception ex)
         {
@@ -733,7 +733,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
 
             m_neonPacketProcessor = new AuthorizationSession(authorizationInfo, m_gnssEngineManager, this);
             m_neonPacketProcessor.UserPermissionRequired += EventHandlerUserRequestRequired;
-            m_neonPacketProcessor.UpdateOccurring += ProcessUpdateOccurring;
+            m_neonPacketProcessor.CloseRequested += ProcessUpdateOccurring;
 
             Log.Instance<ClientSession2>(this).TraceFormat("Create NEON packet processor for client with Connection {0}", ConnectionId);
 
@@ -762,7 +762,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
                 m_neonPacketProcessor = null;
                 if (neonConnectionPacketProcessor != null)
                 {
-                    neonConnectionPacketProcessor.UpdateOccurring -= ProcessUpdateOccurring;
+                    neonConnectionPacketProcessor.CloseRequested -= ProcessUpdateOccurring;
                     neonConnectionPacketProcessor.UserPermissionRequired -= EventHandlerUserRequestRequired;
                     neonConnectionPacketProcessor.Dispose();
                 }
@@ -779,7 +779,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
     /// </summary>
     private void OnSessionReset()
     {
-        ProtectedEventHandlerExtensions.Publish(SessionReset);
+        ProtectedEventHandlerExtensions.Publish(ConnectionClose);
     }
 
     /// <summary>
@@ -789,7 +789,7 @@ internal class ClientSession2 : PacketDataHandler, IDisposable
     /// <param name="userResponseRequired">the guid for the user permission request</param>
     private void EventHandlerUserRequestRequired(Guid userResponseRequired)
     {
-        ProtectedEventHandlerExtensions.Publish<Guid, Guid>(UserPermissionRequested, userResponseRequired);
+        ProtectedEventHandlerExtensions.Publish<Guid, Guid>(UserPermissionRequired, userResponseRequired);
     }
 
     /// <summary>

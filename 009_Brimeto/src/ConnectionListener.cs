@@ -175,9 +175,9 @@ internal class ConnectionListener : IDisposable
         int connectionID = -1;
         try
         {
-            // The slot list is detached before being torn down, so a later call or Unblock finds
-            // null and skips it.
-            List<ListenerSlot> slots = this.clientAcceptors;
+            // A copy of the slot list is detached and torn down, so a later call or Unblock finds
+            // null and skips it, and an Unblock already enumerating the list is not disturbed.
+            List<ListenerSlot> slots = (this.clientAcceptors == null) ? null : new List<ListenerSlot>(this.clientAcceptors);
             this.clientAcceptors = null;
             if (slots != null && slots.Count != 0)
             {
@@ -270,7 +270,7 @@ internal class ConnectionListener : IDisposable
         TcpListener tcpListener = listenerInstance.Listener;
         int connectionNumber = listenerInstance.AcceptCount;
 
-        ClientConnection clientInstance = null;
+        GnssTcpSession clientInstance = null;
 
         try
         {
@@ -284,7 +284,7 @@ internal class ConnectionListener : IDisposable
 
             // The client is built and wired before the blocking accept, so the permission events
             // are already hooked when HandleConnection starts using the socket.
-            clientInstance = new ClientConnection(engine, connectionNumber);
+            clientInstance = new GnssTcpSession(engine, connectionNumber);
 
             clientInstance.RequestPlatformPermissions += new ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri>(this.AskForPlatformPermissions);
             clientInstance.UserPermissionRequired += new ProtectedEventHandler<Guid>(this.AskForUserPermissions);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Brimeto.GNSSDirect.Server;
+using Brimeto.GNSSDirect.Server.Properties;
 using Brimeto.PacificBay.Core;
 using v1 = Brimeto.GNSSDirect.Server.v1;
 
@@ -185,16 +186,16 @@ internal class GnssPacketCodec : PacketConverterBase
                     // so a round trip cannot contain it.
                     throw new ArgumentOutOfRangeException(Resources.DataPacket_ToIRTCSettings_RTCSettings_Source_ByteValueAllIsntSupported);
                 case AntennaRTCSourceType.QZSS:
-                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.QZSS;
+                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Internet;
                     break;
                 case AntennaRTCSourceType.SBAS:
-                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS;
+                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR;
                     break;
                 case AntennaRTCSourceType.RTX:
-                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.RTX;
+                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS;
                     break;
                 case AntennaRTCSourceType.Unknown:
-                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Unknown;
+                    ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR_and_Internet;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCSourceType, qtmdata));
@@ -208,7 +209,7 @@ internal class GnssPacketCodec : PacketConverterBase
                     ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.None;
                     break;
                 case AntennaRTCBackupSourceType.Internet:
-                    ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.Internet;
+                    ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.SBAS;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCBackupSourceType, bqtmdb));
@@ -241,16 +242,16 @@ internal class GnssPacketCodec : PacketConverterBase
             switch ((NTRIPServerType)serverT)
             {
                 case NTRIPServerType.NtripV1:
-                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV1;
+                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct;
                     break;
                 case NTRIPServerType.NTRIPv2:
-                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV2;
+                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP;
                     break;
                 case NTRIPServerType.VRS1:
-                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.VRS1;
+                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.None;
                     break;
                 case NTRIPServerType.VRS3:
-                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.VRS3;
+                    server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.RTX;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Resources.DataPacket_UnexpectedNTRIPServerType, serverT));
@@ -263,13 +264,13 @@ internal class GnssPacketCodec : PacketConverterBase
             switch ((NTRIPSourceBase)sourceBase)
             {
                 case NTRIPSourceBase.None:
-                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.None;
+                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Auto;
                     break;
                 case NTRIPSourceBase.Generate:
-                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Generate;
+                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.SingleBase;
                     break;
                 case NTRIPSourceBase.UseMountpoint:
-                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.UseMountpoint;
+                    sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.VRS;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Resources.DataPacket_UnexpectedNTRIPMountType, sourceBase));
@@ -282,10 +283,10 @@ internal class GnssPacketCodec : PacketConverterBase
             // bytes, and Uri and NTRIPSettings stay null.
             switch (server)
             {
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV1:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct:
                     uri = new Uri(ByteAccessor.GetStringTwoByteCount(stream, ref off));
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV2:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP:
                     uri = new Uri(ByteAccessor.GetStringTwoByteCount(stream, ref off));
                     ntripSettings = ToIRTCSettingsInternet_Ntrip(stream, ref off);
                     break;
@@ -359,10 +360,10 @@ internal class GnssPacketCodec : PacketConverterBase
             switch ((OmniSTARService)serviceT)
             {
                 case OmniSTARService.HPService:
-                    st = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARServiceType.HighPerformance;
+                    st = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARServiceType.HP;
                     break;
                 case OmniSTARService.XPService:
-                    st = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARServiceType.XtraPerformance;
+                    st = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARServiceType.XP;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Resources.DataPacket_OmniSTARService, serviceT));
@@ -528,9 +529,9 @@ internal class GnssPacketCodec : PacketConverterBase
             using (var stream = new System.IO.MemoryStream())
             {
                 ToPacket(stream, dataObject);
-                // The configuration result is sent under the AtmelDebugOutput packet ID; clients
+                // The configuration result is sent under the Connected packet ID; clients
                 // pick the decoder by this ID, so it must stay paired with this layout.
-                return ToPacket(v1.GNSSPacketID.AtmelDebugOutput, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.Connected, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -597,19 +598,19 @@ internal class GnssPacketCodec : PacketConverterBase
                 // is sent as 0, which is the same as None, after the assertion reports it.
                 switch (reason)
                 {
-                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.ConnectionClosed:
+                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.Normal:
                         b = 1;
                         break;
-                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.NotAuthorized:
+                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.TimeoutOccurred:
                         b = 2;
                         break;
-                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.UnableToConnect:
+                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.ReceiverReset:
                         b = 3;
                         break;
-                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.UnknownError:
+                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.ReceiverPowerDown:
                         b = 4;
                         break;
-                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.None:
+                    case Brimeto.PacificBay.GNSS.Engine.DisconnectedReason.Unknown:
                         b = 0;
                         break;
                     default:
@@ -667,7 +668,7 @@ internal class GnssPacketCodec : PacketConverterBase
                         break;
                 }
 
-                return ToPacket(v1.GNSSPacketID.UriFailedToConnect, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.ConnectFailed, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -692,7 +693,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 ToPacket(stream, dataObject.Operation);
                 StreamAccessor.Write(stream, dataObject.IsActive);
 
-                return ToPacket(v1.GNSSPacketID.ReceiverOperationData, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.OperationOccurring, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -717,7 +718,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 ToPacket(stream, dataObject.Operation);
                 StreamAccessor.Write(stream, dataObject.IsActive);
 
-                return ToPacket(v1.GNSSPacketID.RemoteCommandData, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.OperationOccurred, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -741,7 +742,7 @@ internal class GnssPacketCodec : PacketConverterBase
             {
                 ToPacket(stream, dataObject.Status);
 
-                return ToPacket(v1.GNSSPacketID.RTXStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.ConfigurationChanging, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -852,16 +853,16 @@ internal class GnssPacketCodec : PacketConverterBase
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.None:
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.None);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.QZSS:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Internet:
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.QZSS);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR:
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.SBAS);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.RTX:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS:
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.RTX);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Unknown:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR_and_Internet:
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.Unknown);
                     break;
                 // Source types the codec does not know are sent as None, so the reader will see no
@@ -876,7 +877,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.None:
                     StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.None);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.Internet:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.SBAS:
                     StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.Internet);
                     break;
                 default:
@@ -907,13 +908,13 @@ internal class GnssPacketCodec : PacketConverterBase
 
             switch (dataObject.SourceBase)
             {
-                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.None:
+                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Auto:
                     StreamAccessor.Write(stream, (byte)NTRIPSourceBase.None);
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Generate:
+                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.SingleBase:
                     StreamAccessor.Write(stream, (byte)NTRIPSourceBase.Generate);
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.UseMountpoint:
+                case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.VRS:
                     StreamAccessor.Write(stream, (byte)NTRIPSourceBase.UseMountpoint);
                     break;
                 default:
@@ -924,12 +925,12 @@ internal class GnssPacketCodec : PacketConverterBase
 
             switch (dataObject.Server)
             {
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV1:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct:
                     // Uri must be non-null for NTRIP servers, or ToString throws and the failure
                     // is logged and rethrown.
                     StreamAccessor.WriteTwoByteCount(stream, dataObject.Uri.ToString());
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV2:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP:
                     StreamAccessor.WriteTwoByteCount(stream, dataObject.Uri.ToString());
                     ToPacket(stream, dataObject.NTRIPSettings);
                     break;
@@ -1065,7 +1066,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 StreamAccessor.Write(stream, dataObject.AntennaConnected);
                 StreamAccessor.Write(stream, dataObject.ExternalAntenna);
 
-                return ToPacket(v1.GNSSPacketID.ReceiverStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.HardwareStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1089,7 +1090,7 @@ internal class GnssPacketCodec : PacketConverterBase
             {
                 ToPacket(stream, dataObject.DateTime);
 
-                return ToPacket(v1.GNSSPacketID.WeekTimeStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.WeekTimeReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1117,7 +1118,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 foreach (Brimeto.PacificBay.GNSS.Core.Data.SatelliteDetails data in dataObject)
                     ToPacket(stream, data);
 
-                return ToPacket(v1.GNSSPacketID.WeekTrackingStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.TrackingStateReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1164,7 +1165,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 if ((flags & DataFlags.ISatellitesArrayAvailable) == DataFlags.ISatellitesArrayAvailable)
                     ToPacket(stream, dataObject.Satellites);
 
-                return ToPacket(v1.GNSSPacketID.WeekPositionStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.PositionSolutionReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1188,7 +1189,7 @@ internal class GnssPacketCodec : PacketConverterBase
             {
                 StreamAccessor.Write(stream, dataObject.RTCAge);
 
-                return ToPacket(v1.GNSSPacketID.RTCStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.RTCStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1219,7 +1220,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 StreamAccessor.Write(stream, dataObject.BytesReceived);
                 StreamAccessor.Write(stream, dataObject.TimeConnected);
 
-                return ToPacket(v1.GNSSPacketID.RTCStatusInternet, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.InternetStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1255,7 +1256,7 @@ internal class GnssPacketCodec : PacketConverterBase
                         ToPacket(stream, sat);
                 }
 
-                return ToPacket(v1.GNSSPacketID.RTCStatusSBAS, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.SBASStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1280,16 +1281,16 @@ internal class GnssPacketCodec : PacketConverterBase
                 ToPacket(stream, dataObject.Service);
                 switch (dataObject.Status)
                 {
-                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Acquiring:
+                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.None:
                         StreamAccessor.Write(stream, (byte)0);
                         break;
-                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Converging:
+                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Off:
                         StreamAccessor.Write(stream, (byte)1);
                         break;
-                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Tracking:
+                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Searching:
                         StreamAccessor.Write(stream, (byte)2);
                         break;
-                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Waiting:
+                    case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.OmniSTARStatusType.Acquired:
                         StreamAccessor.Write(stream, (byte)3);
                         break;
                     default:
@@ -1303,7 +1304,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 StreamAccessor.Write(stream, dataObject.DataRate);
                 StreamAccessor.Write(stream, dataObject.SNR);
 
-                return ToPacket(v1.GNSSPacketID.RTCStatusOmniSTAR, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.OmniSTARStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1332,7 +1333,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 StreamAccessor.Write(stream, dataObject.VelocityY);
                 StreamAccessor.Write(stream, dataObject.VelocityZ);
 
-                return ToPacket(v1.GNSSPacketID.RTCStatusITRFEpoch, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.ITRFEpochStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1361,7 +1362,7 @@ internal class GnssPacketCodec : PacketConverterBase
                     foreach (var subscription in dataObject)
                         ToPacket(stream, subscription.Value);
                 }
-                return ToPacket(v1.GNSSPacketID.WeekRTXSubscriptionStatus, stream.ToArray());
+                return ToPacket(v1.GNSSPacketID.RTXSubscriptionStatusReceived, stream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1405,7 +1406,7 @@ internal class GnssPacketCodec : PacketConverterBase
             StreamAccessor.Write(stream, dataObject.PRN);
             switch (dataObject.System)
             {
-                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.Unknown:
+                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.Invalid:
                     StreamAccessor.Write(stream, (byte)GNSSType.Unknown);
                     break;
                 case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.GPS:
@@ -1420,13 +1421,13 @@ internal class GnssPacketCodec : PacketConverterBase
                 case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.SBAS:
                     StreamAccessor.Write(stream, (byte)GNSSType.SBAS);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.Beidou:
+                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.BeiDou:
                     StreamAccessor.Write(stream, (byte)GNSSType.Beidou);
                     break;
                 case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.QZSS:
                     StreamAccessor.Write(stream, (byte)GNSSType.QZSS);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.NavIC:
+                case Brimeto.PacificBay.GNSS.Core.Data.GNSSType.IRNSS:
                     StreamAccessor.Write(stream, (byte)GNSSType.NavIC);
                     break;
                 default:
@@ -1454,49 +1455,49 @@ internal class GnssPacketCodec : PacketConverterBase
         {
             switch (dataObject.Key)
             {
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.Unknown:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.None:
                     StreamAccessor.Write(stream, (byte)SVBandType.Unknown);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GPS_L1:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.L1:
                     StreamAccessor.Write(stream, (byte)SVBandType.GPS_L1);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GPS_L2E:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.L2:
                     StreamAccessor.Write(stream, (byte)SVBandType.GPS_L2E);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GPS_L5:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.L5:
                     StreamAccessor.Write(stream, (byte)SVBandType.GPS_L5);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GPS_L2C:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.G1:
                     StreamAccessor.Write(stream, (byte)SVBandType.GPS_L2C);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.SBAS:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.G2:
                     StreamAccessor.Write(stream, (byte)SVBandType.SBAS);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GLONASS_L1:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.G3:
                     StreamAccessor.Write(stream, (byte)SVBandType.GLONASS_L1);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.BDS_B1:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.E1:
                     StreamAccessor.Write(stream, (byte)SVBandType.BDS_B1);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.BDS_B2:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.E5A:
                     StreamAccessor.Write(stream, (byte)SVBandType.BDS_B2);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.BDS_B3:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.E5B:
                     StreamAccessor.Write(stream, (byte)SVBandType.BDS_B3);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.GLONASS_L2:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.E5AB:
                     StreamAccessor.Write(stream, (byte)SVBandType.GLONASS_L2);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.QZSS_L1:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.E6:
                     StreamAccessor.Write(stream, (byte)SVBandType.QZSS_L1);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.QZSS_SAIF:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.B1:
                     StreamAccessor.Write(stream, (byte)SVBandType.QZSS_SAIF);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.QZSS_L5:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.B2:
                     StreamAccessor.Write(stream, (byte)SVBandType.QZSS_L5);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.QZSS_L2C:
+                case Brimeto.PacificBay.GNSS.Core.Data.SVBandType.B3:
                     StreamAccessor.Write(stream, (byte)SVBandType.QZSS_L2C);
                     break;
                 default:
@@ -1689,19 +1690,19 @@ internal class GnssPacketCodec : PacketConverterBase
                 {
                     // Solution codes follow SolutionType, 0 to 4; unknown values are sent as
                     // CodeDifferential, 1.
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.Single:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.Uncorrected:
                         StreamAccessor.Write(stream, (byte)0);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.CodeDifferential:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.Unknown:
                         StreamAccessor.Write(stream, (byte)1);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.CoarseLeastSquares:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.CodeCorrected:
                         StreamAccessor.Write(stream, (byte)2);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.Phase:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.CarrierFloat:
                         StreamAccessor.Write(stream, (byte)3);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.IonoFree:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SolutionType.CarrierFixed:
                         StreamAccessor.Write(stream, (byte)4);
                         break;
                     default:
@@ -1715,26 +1716,26 @@ internal class GnssPacketCodec : PacketConverterBase
                 var eng = dataObject.Engine;
                 switch (eng)
                 {
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.Navigation:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.None:
                         StreamAccessor.Write(stream, (byte)0);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.StaticAverage:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.Unknown:
                         StreamAccessor.Write(stream, (byte)1);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.Kinematic:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.RTX:
                         StreamAccessor.Write(stream, (byte)2);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.RealTimeKinematic:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.SBAS:
                         StreamAccessor.Write(stream, (byte)3);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.PrecisePointPositioning:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.RTK:
                         StreamAccessor.Write(stream, (byte)4);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.RTCMDGPS:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.OmniSTAR:
                     // RTCMDGPS and Converging are sent as StaticAverage, 1, with a warning,
                     // because the wire carries only codes 0 to 4 even though EngineType defines 5
                     // and 6.
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.Converging:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.EngineType.WARTK:
                         StreamAccessor.Write(stream, (byte)1);
                         Brimeto.Logging.Log.Instance<GnssPacketCodec>(this).WarnFormat(Resources.Interpreter_ObsoleteDevice, dataObject.Engine);
                         break;
@@ -1752,13 +1753,13 @@ internal class GnssPacketCodec : PacketConverterBase
                     case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.None:
                         StreamAccessor.Write(stream, (byte)0);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.RTCM2_3:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.Unknown:
                         StreamAccessor.Write(stream, (byte)1);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.CMR:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.SBAS:
                         StreamAccessor.Write(stream, (byte)2);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.CMRPlus:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.SourceType.Internet:
                         StreamAccessor.Write(stream, (byte)3);
                         break;
                     // Unknown sources, including any future ones, are sent as RTCM2_3, 1, with no
@@ -1773,16 +1774,16 @@ internal class GnssPacketCodec : PacketConverterBase
                 var occ = dataObject.Occupation;
                 switch (occ)
                 {
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Unknown:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.None:
                         StreamAccessor.Write(stream, (byte)0);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Base:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Unknown:
                         StreamAccessor.Write(stream, (byte)1);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Rover:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Static:
                         StreamAccessor.Write(stream, (byte)2);
                         break;
-                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Mixed:
+                    case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.OccupationType.Kinematic:
                         StreamAccessor.Write(stream, (byte)3);
                         break;
                     default:
@@ -1801,7 +1802,7 @@ internal class GnssPacketCodec : PacketConverterBase
                     freq |= 2;
                 // Wide replaces the L1 and L2 bits instead of being combined with them, so L1 with
                 // Wide is sent as 128, not 129.
-                if ((frq & Brimeto.PacificBay.GNSS.Core.Data.Augmentation.FrequencyType.Wide) == Brimeto.PacificBay.GNSS.Core.Data.Augmentation.FrequencyType.Wide)
+                if ((frq & Brimeto.PacificBay.GNSS.Core.Data.Augmentation.FrequencyType.Unknown) == Brimeto.PacificBay.GNSS.Core.Data.Augmentation.FrequencyType.Unknown)
                     freq = 128;
 
                 StreamAccessor.Write(stream, freq);
@@ -1884,22 +1885,22 @@ internal class GnssPacketCodec : PacketConverterBase
                     // 1, Unknown, is never produced.
                     StreamAccessor.Write(stream, (byte)0);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.StandardAccuracy:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.xFill:
                     StreamAccessor.Write(stream, (byte)RTXType.StandardAccuracy);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.HighAccuracy:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.RangePoint:
                     StreamAccessor.Write(stream, (byte)RTXType.HighAccuracy);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.VBS:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.FieldPoint:
                     StreamAccessor.Write(stream, (byte)RTXType.VBS);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.VBSFromCentipede:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.ViewPoint:
                     StreamAccessor.Write(stream, (byte)RTXType.VBSFromCentipede);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.ITRF2014Epoch:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.GVBS:
                     StreamAccessor.Write(stream, (byte)RTXType.ITRF2014Epoch);
                     break;
-                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.ITRF2008Epoch:
+                case Brimeto.PacificBay.GNSS.Core.Data.Augmentation.RTXType.CenterPoint:
                     StreamAccessor.Write(stream, (byte)RTXType.ITRF2008Epoch);
                     break;
                 default:
@@ -1926,25 +1927,25 @@ internal class GnssPacketCodec : PacketConverterBase
         {
             switch (dataObject)
             {
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.Unknown:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.None:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.Unknown);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.NonGlobalSingleRegion:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.CenterPoint:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.NonGlobalSingleRegion);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.NonGlobalTwoRegions:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.RangePoint:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.NonGlobalTwoRegions);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.Global:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.FieldPoint:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.Global);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.NonGlobalHighPerformance:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.ViewPoint:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.NonGlobalHighPerformance);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.GlobalHighPerformance:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.CenterPointFastInit:
                     StreamAccessor.Write(stream, (byte)RTXSubscriptionType.GlobalHighPerformance);
                     break;
-                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.GlobalCenterPoint:
+                case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTXSubscriptionType.xFill:
                     // GlobalCenterPoint writes no byte, so that subscription record is one byte
                     // shorter than the others, and the ticks that follow shift onto the type
                     // position.
@@ -2008,16 +2009,16 @@ internal class GnssPacketCodec : PacketConverterBase
         {
             switch (dataObject)
             {
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.VRS1:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.None:
                     StreamAccessor.Write(stream, (byte)NTRIPServerType.VRS1);
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV1:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct:
                     StreamAccessor.Write(stream, (byte)NTRIPServerType.NtripV1);
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIPV2:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP:
                     StreamAccessor.Write(stream, (byte)NTRIPServerType.NTRIPv2);
                     break;
-                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.VRS3:
+                case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.RTX:
                     StreamAccessor.Write(stream, (byte)NTRIPServerType.VRS3);
                     break;
                 default:

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using Brimeto.GNSSDirect.Server;
+using Brimeto.GNSSDirect.Server.Localization;
 using Brimeto.GNSSDirect.Server.v2;
 using Brimeto.Logging;
-using Brimeto.PacificBay.Connections.Core.State;
 using Brimeto.PacificBay.Core;
-using Brimeto.PacificBay.Core.Configuration;
 using Brimeto.PacificBay.GNSS.Core;
 using Brimeto.PacificBay.GNSS.Core.Constants;
 using Brimeto.PacificBay.GNSS.Core.Data;
@@ -15,18 +14,16 @@ using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
 using Brimeto.PacificBay.GNSS.Corrections;
 using Brimeto.PacificBay.GNSS.Engine;
 using Brimeto.PacificBay.GNSS.System.Core;
-using Brimeto.PacificBay.GNSS.System.Extensions;
 using Brimeto.PacificBay.GNSS.System.GNSS;
+using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
-using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData.Status;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
 using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
 using Brimeto.PacificBay.GNSS.System.GNSS.SendData.Types;
-using Brimeto.PacificBay.Internationalize;
 using Augmentation = Brimeto.PacificBay.GNSS.Core.Data.Augmentation;
 using DisconnectedReason = Brimeto.PacificBay.GNSS.Engine.DisconnectedReason;
 using Heading = Brimeto.PacificBay.GNSS.Core.Data.Heading;
@@ -233,7 +230,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     }
                     break;
 
-                case RTCSourceType.InternetOmniSTAR:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     // For the combined source, both sections are attached when the internet flag
                     // is set. The OmniSTAR value stays null if its own flag was absent.
                     if ((RealtimeFlags.HasInternetSettings == (RealtimeFlags.HasInternetSettings & mask)))
@@ -325,7 +322,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     break;
 
                 case RtcSourceWire.InternetAndOmniStarSource:
-                    settings.Source = RTCSourceType.InternetOmniSTAR;
+                    settings.Source = RTCSourceType.OmniSTAR_and_Internet;
                     break;
 
                 // Wire value 1 is reserved. It gets its own message instead of the generic
@@ -378,16 +375,16 @@ internal class GnssPacketConverter : PacketConverterBase
             switch ((InternetServerWire)serverByte)
             {
                 case InternetServerWire.NoServer:
-                    return InternetServerType.Unknown;
+                    return InternetServerType.None;
 
                 case InternetServerWire.UriServer:
                     return InternetServerType.Direct;
 
                 case InternetServerWire.UriWithNtripServer:
-                    return InternetServerType.BrimetoRTX;
+                    return InternetServerType.NTRIP;
 
                 case InternetServerWire.NtripServer:
-                    return InternetServerType.NTRIP;
+                    return InternetServerType.RTX;
 
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Strings.GNSS_InternetServerTypeUnsupported__0, serverByte));
@@ -413,23 +410,23 @@ internal class GnssPacketConverter : PacketConverterBase
         try
         {
             InternetServerType serverType = ReadInternetServerType(dataBytes, ref offset);
-            SourceBaseType sourceBaseType = SourceBaseType.Any;
+            SourceBaseType sourceBaseType = SourceBaseType.VRS;
             byte sourceBaseByte = ByteAccessor.GetByte(dataBytes, ref offset);
 
-            // Source base bytes are 0 = Critical, 1 = Backup and 2 = Any. The writer uses the same
+            // Source base bytes are 0 = Auto, 1 = SingleBase and 2 = VRS. The writer uses the same
             // table, and anything else throws.
             switch (sourceBaseByte)
             {
                 case 0:
-                    sourceBaseType = SourceBaseType.Critical;
+                    sourceBaseType = SourceBaseType.Auto;
                     break;
 
                 case 1:
-                    sourceBaseType = SourceBaseType.Backup;
+                    sourceBaseType = SourceBaseType.SingleBase;
                     break;
 
                 case 2:
-                    sourceBaseType = SourceBaseType.Any;
+                    sourceBaseType = SourceBaseType.VRS;
                     break;
 
                 default:
@@ -441,9 +438,9 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (serverType)
             {
-                // An Unknown server returns null after consuming only the two header bytes. No
+                // A None server returns null after consuming only the two header bytes. No
                 // string follows, matching the writer, which adds nothing for this type.
-                case InternetServerType.Unknown:
+                case InternetServerType.None:
                     return null;
 
                 case InternetServerType.Direct:
@@ -460,7 +457,7 @@ internal class GnssPacketConverter : PacketConverterBase
 
                     return new RTCSettingsInternet(serverType, sourceBaseType, uri);
 
-                case InternetServerType.NTRIP:
+                case InternetServerType.RTX:
                     try
                     {
                         mount = ByteAccessor.GetStringTwoByteCount(dataBytes, ref offset);
@@ -472,11 +469,11 @@ internal class GnssPacketConverter : PacketConverterBase
                         throw;
                     }
 
-                    // An NTRIP server is described only by its mount point string. The source base
+                    // An RTX server is described only by its mount point string. The source base
                     // byte read above is not passed on in this case.
                     return new RTCSettingsInternet(mount);
 
-                case InternetServerType.BrimetoRTX:
+                case InternetServerType.NTRIP:
                     try
                     {
                         uri = new Uri(ByteAccessor.GetStringTwoByteCount(dataBytes, ref offset));
@@ -539,36 +536,36 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             byte serviceByte = ByteAccessor.GetByte(dataBytes, ref offset);
 
-            // Wire code 0 is CWI and code 1 is None, so None is not zero on the wire.
+            // Wire codes are the service types' own values.
             // WriteOmniStarServiceType uses the same table.
             switch ((OmniStarServiceWire)serviceByte)
             {
                 case OmniStarServiceWire.ServiceCode0:
-                    return OmniSTARServiceType.CWI;
+                    return OmniSTARServiceType.Off;
 
                 case OmniStarServiceWire.ServiceCode1:
-                    return OmniSTARServiceType.None;
+                    return OmniSTARServiceType.AutoTrack;
 
                 case OmniStarServiceWire.ServiceCode2:
-                    return OmniSTARServiceType.VBS_HP;
+                    return OmniSTARServiceType.VBS;
 
                 case OmniStarServiceWire.ServiceCode3:
-                    return OmniSTARServiceType.VBS_XP;
+                    return OmniSTARServiceType.XP;
 
                 case OmniStarServiceWire.ServiceCode4:
-                    return OmniSTARServiceType.Xrez;
+                    return OmniSTARServiceType.HP;
 
                 case OmniStarServiceWire.ServiceCode5:
-                    return OmniSTARServiceType.XrezGPSOnly;
+                    return OmniSTARServiceType.HPXP;
 
                 case OmniStarServiceWire.ServiceCode6:
-                    return OmniSTARServiceType.XrezTest;
+                    return OmniSTARServiceType.G2;
 
                 case OmniStarServiceWire.ServiceCode7:
-                    return OmniSTARServiceType.RTX;
+                    return OmniSTARServiceType.HPG2;
 
                 case OmniStarServiceWire.ServiceCode8:
-                    return OmniSTARServiceType.RTXFastConverge;
+                    return OmniSTARServiceType.RTX;
 
                 default:
                     throw new ArgumentOutOfRangeException(string.Format(Strings.GNSS_InvalidParameter__0, serviceByte));
@@ -601,67 +598,67 @@ internal class GnssPacketConverter : PacketConverterBase
             switch ((OmniStarSatelliteWire)satelliteByte)
             {
                 case OmniStarSatelliteWire.SatelliteCode0:
-                    settings.Satellite = OmniSTARSatelliteType.AMC4;
+                    settings.Satellite = OmniSTARSatelliteType.AutoSelect;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode1:
-                    settings.Satellite = OmniSTARSatelliteType.SPK178;
+                    settings.Satellite = OmniSTARSatelliteType.Custom;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode3:
-                    settings.Satellite = OmniSTARSatelliteType.PAS8;
+                    settings.Satellite = OmniSTARSatelliteType.IOR;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode4:
-                    settings.Satellite = OmniSTARSatelliteType.PAS9;
+                    settings.Satellite = OmniSTARSatelliteType.POR;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode5:
-                    settings.Satellite = OmniSTARSatelliteType.PAS10;
+                    settings.Satellite = OmniSTARSatelliteType.ESAT;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode7:
-                    settings.Satellite = OmniSTARSatelliteType.AOR_W;
+                    settings.Satellite = OmniSTARSatelliteType.AORW;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode8:
-                    settings.Satellite = OmniSTARSatelliteType.XPR;
+                    settings.Satellite = OmniSTARSatelliteType.ASAT;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode9:
-                    settings.Satellite = OmniSTARSatelliteType.EPR;
+                    settings.Satellite = OmniSTARSatelliteType.AUSAT;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode10:
-                    settings.Satellite = OmniSTARSatelliteType.ALPHASAT_I_XL;
+                    settings.Satellite = OmniSTARSatelliteType.MSVW;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode11:
-                    settings.Satellite = OmniSTARSatelliteType.SES8;
+                    settings.Satellite = OmniSTARSatelliteType.MSVC;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode12:
-                    settings.Satellite = OmniSTARSatelliteType.POAMSAT;
+                    settings.Satellite = OmniSTARSatelliteType.MSVE;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode19:
-                    settings.Satellite = OmniSTARSatelliteType.THEOR;
+                    settings.Satellite = OmniSTARSatelliteType.RTXIO;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode20:
-                    settings.Satellite = OmniSTARSatelliteType.EUROBREEZE;
+                    settings.Satellite = OmniSTARSatelliteType.RTXNA;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode15:
-                    settings.Satellite = OmniSTARSatelliteType.NSS_806_O3B;
+                    settings.Satellite = OmniSTARSatelliteType.RTXAP;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode21:
-                    settings.Satellite = OmniSTARSatelliteType.NSS_806_WEST_O3B;
+                    settings.Satellite = OmniSTARSatelliteType.RTXEA;
                     break;
 
                 case OmniStarSatelliteWire.SatelliteCode17:
-                    settings.Satellite = OmniSTARSatelliteType.EUROBIRD_16;
+                    settings.Satellite = OmniSTARSatelliteType.RTXSA;
                     break;
 
                 default:
@@ -828,7 +825,7 @@ internal class GnssPacketConverter : PacketConverterBase
                         break;
                 }
 
-                return this.ToPacket(GNSSPacketID.UserPermissionResponse, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.UserPermissionRequest, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -853,7 +850,7 @@ internal class GnssPacketConverter : PacketConverterBase
             using (var resultStream = new MemoryStream())
             {
                 this.WriteReceiverInfo(resultStream, dataObject);
-                return this.ToPacket(GNSSPacketID.ReceiverInfo, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.Connected, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -911,6 +908,19 @@ internal class GnssPacketConverter : PacketConverterBase
             StreamAccessor.Write(stream, receiver.Capabilities.DualRTXCapable);
             StreamAccessor.Write(stream, receiver.Capabilities.ConfigurationCapable);
             StreamAccessor.Write(stream, receiver.Capabilities.InstallOptionCapable);
+
+            // The port table follows: a count, then each port's wire code and capability mask.
+            // The last two flags come after it.
+            int portCount = (receiver.Capabilities.ReceiverPorts == null) ? 0 : receiver.Capabilities.ReceiverPorts.Count;
+            StreamAccessor.Write(stream, (byte)portCount);
+            for (int i = 0; i < portCount; i++)
+            {
+                ReceiverPort port = receiver.Capabilities.ReceiverPorts[i];
+                StreamAccessor.Write(stream, ToWireReceiverPort(port));
+                StreamAccessor.Write(stream, (uint)((port == null) ? ReceiverPort.PortCapabilitiesType.None : port.PortCapabilities));
+            }
+            StreamAccessor.Write(stream, receiver.Capabilities.NMEAPortConfigCapable);
+            StreamAccessor.Write(stream, receiver.Capabilities.SystemConfigCapable);
         }
         catch (Exception ex)
         {
@@ -918,6 +928,36 @@ internal class GnssPacketConverter : PacketConverterBase
 
             throw;
         }
+    }
+
+    /// <summary>
+    /// The wire code of a port: 1-4 serial, 20 USB, 30-39 network socket, 40-43 Bluetooth, 50-52
+    /// iAP2 (NMEA, GNSS, corrections); 0 for any other port.
+    /// </summary>
+    protected static byte ToWireReceiverPort(ReceiverPort port)
+    {
+        int index = (port == null) ? -1 : port.PortIndex;
+        if (port is SerialReceiverPort && index >= 0 && index <= 3)
+        {
+            return (byte)(1 + index);
+        }
+        if (port is USBReceiverPort && index == 0)
+        {
+            return 20;
+        }
+        if (port is NetworkSocketReceiverPort && index >= 0 && index <= 9)
+        {
+            return (byte)(30 + index);
+        }
+        if (port is BluetoothReceiverPort && index >= 0 && index <= 3)
+        {
+            return (byte)(40 + index);
+        }
+        if (port is IAP2ReceiverPort && index >= 0 && index <= 2)
+        {
+            return new byte[] { 51, 50, 52 }[index];
+        }
+        return 0;
     }
 
     /// <summary>
@@ -950,8 +990,10 @@ internal class GnssPacketConverter : PacketConverterBase
 
                 // Write the external antenna connected flag
                 StreamAccessor.Write(resultStream, dataObject.ExternalAntenna);
+                // Write the high accuracy enabled flag
+                StreamAccessor.Write(resultStream, dataObject.HighAccuracyEnabled);
 
-                return this.ToPacket(GNSSPacketID.Status_Hardware, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.HardwareStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -981,7 +1023,7 @@ internal class GnssPacketConverter : PacketConverterBase
             {
                 this.ToPacket(resultStream, dataObject.DateTime);
 
-                return this.ToPacket(GNSSPacketID.Status_Position_WeekTime, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.WeekTimeReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1013,7 +1055,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     this.ToPacket(resultStream, satDetail);
                 }
 
-                return this.ToPacket(GNSSPacketID.Status_Position_TrackingState, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.TrackingStateReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1097,7 +1139,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     this.ToPacket(resultStream, dataObject.Satellites);
                 }
 
-                return this.ToPacket(GNSSPacketID.Status_Position, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.PositionSolutionReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1124,7 +1166,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 StreamAccessor.Write(resultStream, (ushort)dataObject.AntennaType);
                 StreamAccessor.Write(resultStream, (byte)dataObject.RTXError);
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.RTCStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1158,7 +1200,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 // Write the time since connected
                 StreamAccessor.Write(resultStream, dataObject.TimeConnected);
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections_Internet, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.InternetStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1193,7 +1235,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     }
                 }
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections_SBAS, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.SBASStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1218,25 +1260,25 @@ internal class GnssPacketConverter : PacketConverterBase
                 // Write OmniSTAR status
                 switch (dataObject.Status)
                 {
-                    case OmniSTARStatusType.NotAttempted:
+                    case OmniSTARStatusType.None:
                         StreamAccessor.Write(resultStream, (byte)0);
                         break;
 
-                    case OmniSTARStatusType.NoStatus:
+                    case OmniSTARStatusType.Off:
                         StreamAccessor.Write(resultStream, (byte)1);
                         break;
 
-                    case OmniSTARStatusType.GotLock:
+                    case OmniSTARStatusType.Searching:
                         StreamAccessor.Write(resultStream, (byte)2);
                         break;
 
-                    case OmniSTARStatusType.LossOfLock:
+                    case OmniSTARStatusType.Acquired:
                         StreamAccessor.Write(resultStream, (byte)3);
                         break;
 
                     default:
                         StreamAccessor.Write(resultStream, (byte)0);
-                        // An unknown status is sent as 0, the same as NotAttempted, before the
+                        // An unknown status is sent as 0, the same as None, before the
                         // assert reports it.
                         AssertFail(Strings.GNSS_Assert_InvalidParameterTitle, Strings.GNSS_Assert_InvalidParameterFormat, new object[] { dataObject.Status });
                         break;
@@ -1254,7 +1296,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 // Write the SNR
                 StreamAccessor.Write(resultStream, dataObject.SNR);
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections_OmniSTAR, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.OmniSTARStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1282,7 +1324,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 StreamAccessor.Write(resultStream, dataObject.VelocityY);
                 StreamAccessor.Write(resultStream, dataObject.VelocityZ);
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections_ITRFEpoch, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.ITRFEpochStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1304,7 +1346,7 @@ internal class GnssPacketConverter : PacketConverterBase
             // Found RTX DGPS
             IRTCStatusRTXSubscription rtxDGPS;
             IRTCStatusRTXSubscription rtx;
-            if (dictionaryToSend.TryGetValue(RTXSubscriptionType.RTX_DGPS, out rtxDGPS))
+            if (dictionaryToSend.TryGetValue(RTXSubscriptionType.CenterPointFastInit, out rtxDGPS))
             {
                 this.rtxDGPSsubcriptionType = rtxDGPS;
             }
@@ -1314,7 +1356,7 @@ internal class GnssPacketConverter : PacketConverterBase
             }
 
             // Found RTX
-            if (dictionaryToSend.TryGetValue(RTXSubscriptionType.RTX, out rtx))
+            if (dictionaryToSend.TryGetValue(RTXSubscriptionType.CenterPoint, out rtx))
             {
                 this.rtxSubcriptionType = rtx;
             }
@@ -1349,7 +1391,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 // Create a new RTX_DGPS subscription based on the RTX subscription!
                 RTCStatusRTXSubscription newSubscription = new RTCStatusRTXSubscription
                 {
-                    Type = RTXSubscriptionType.RTX_DGPS
+                    Type = RTXSubscriptionType.CenterPointFastInit
                 };
 
                 bool GPSTimeZero = !(rtxDGPS.StartDate != zeroTime || rtxDGPS.EndDate != zeroTime);
@@ -1408,7 +1450,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 {
                     // This filters on the subscription's own Type, not on the dictionary key, so
                     // an entry filed under another key but typed RTX or RTX_DGPS is also left out.
-                    if (keyAndValue.Value.Type != RTXSubscriptionType.RTX_DGPS && keyAndValue.Value.Type != RTXSubscriptionType.RTX)
+                    if (keyAndValue.Value.Type != RTXSubscriptionType.CenterPointFastInit && keyAndValue.Value.Type != RTXSubscriptionType.CenterPoint)
                     {
                         subscriptions.Add(keyAndValue.Key, keyAndValue.Value);
                     }
@@ -1428,7 +1470,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     this.ToPacket(resultStream, keyAndValue.Value);
                 }
 
-                return this.ToPacket(GNSSPacketID.Status_RealtimeCorrections_Subscription, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.RTXSubscriptionStatusReceived, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -1473,11 +1515,11 @@ internal class GnssPacketConverter : PacketConverterBase
             // Write the system type
             switch (dataObject.System)
             {
-                case GNSSType.NAVSTAR:
+                case GNSSType.Invalid:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case GNSSType.GLONASS:
+                case GNSSType.GPS:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
@@ -1485,23 +1527,23 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case GNSSType.Galileo:
+                case GNSSType.GLONASS:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case GNSSType.QZSS:
+                case GNSSType.Galileo:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
-                case GNSSType.BeiDou:
+                case GNSSType.QZSS:
                     StreamAccessor.Write(stream, (byte)5);
                     break;
 
-                case GNSSType.IRNSS:
+                case GNSSType.BeiDou:
                     StreamAccessor.Write(stream, (byte)6);
                     break;
 
-                case GNSSType.GroundTransmitter:
+                case GNSSType.OmniSTAR:
                     StreamAccessor.Write(stream, (byte)7);
                     break;
 
@@ -1529,7 +1571,7 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (dataObject.Key)
             {
-                case SVBandType.Unknown:
+                case SVBandType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
@@ -1537,27 +1579,27 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case SVBandType.G1:
+                case SVBandType.L2:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case SVBandType.B1:
+                case SVBandType.L5:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case SVBandType.L1C:
+                case SVBandType.G1:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
-                case SVBandType.L2:
+                case SVBandType.G2:
                     StreamAccessor.Write(stream, (byte)5);
                     break;
 
-                case SVBandType.G2:
+                case SVBandType.G3:
                     StreamAccessor.Write(stream, (byte)6);
                     break;
 
-                case SVBandType.B2:
+                case SVBandType.E1:
                     StreamAccessor.Write(stream, (byte)7);
                     break;
 
@@ -1569,23 +1611,23 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)9);
                     break;
 
-                case SVBandType.L2C:
+                case SVBandType.E5AB:
                     StreamAccessor.Write(stream, (byte)10);
                     break;
 
-                case SVBandType.L5:
+                case SVBandType.E6:
                     StreamAccessor.Write(stream, (byte)11);
                     break;
 
-                case SVBandType.E6:
+                case SVBandType.B1:
                     StreamAccessor.Write(stream, (byte)12);
                     break;
 
-                case SVBandType.B3:
+                case SVBandType.B2:
                     StreamAccessor.Write(stream, (byte)13);
                     break;
 
-                case SVBandType.S:
+                case SVBandType.B3:
                     StreamAccessor.Write(stream, (byte)14);
                     break;
 
@@ -1797,23 +1839,23 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (dataObject.Solution)
             {
-                case Augmentation.SolutionType.Unknown:
+                case Augmentation.SolutionType.Uncorrected:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.SolutionType.FreeInertial:
+                case Augmentation.SolutionType.Unknown:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.SolutionType.FixedInertial:
+                case Augmentation.SolutionType.CodeCorrected:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.SolutionType.Tilt:
+                case Augmentation.SolutionType.CarrierFloat:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case Augmentation.SolutionType.CompassInertialino:
+                case Augmentation.SolutionType.CarrierFixed:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
@@ -1827,30 +1869,30 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (dataObject.Engine)
             {
-                case Augmentation.EngineType.Unknown:
+                case Augmentation.EngineType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.EngineType.SBS1:
+                case Augmentation.EngineType.Unknown:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.EngineType.SPS:
+                case Augmentation.EngineType.RTX:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.EngineType.SBSRTK:
+                case Augmentation.EngineType.SBAS:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case Augmentation.EngineType.PPK:
+                case Augmentation.EngineType.RTK:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
                 // These engine types have no wire code. They are sent as code 1 and logged as a
                 // warning instead of raising an assert.
-                case Augmentation.EngineType.MrSBS:
-                case Augmentation.EngineType.MDP:
+                case Augmentation.EngineType.OmniSTAR:
+                case Augmentation.EngineType.WARTK:
                     StreamAccessor.Write(stream, (byte)1);
                     Log.Instance<GnssPacketConverter>(this).WarnFormat("AugmentationEngineByte,does not recognize engine type '{0}'", dataObject.Engine);
                     break;
@@ -1863,19 +1905,19 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (dataObject.Source)
             {
-                case Augmentation.SourceType.Unknown:
+                case Augmentation.SourceType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.SourceType.GPS:
+                case Augmentation.SourceType.Unknown:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.SourceType.GPSGLONASS:
+                case Augmentation.SourceType.SBAS:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.SourceType.GPSSBAS:
+                case Augmentation.SourceType.Internet:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
@@ -1886,19 +1928,19 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (dataObject.Occupation)
             {
-                case Augmentation.OccupationType.Unknown:
+                case Augmentation.OccupationType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.OccupationType.Static:
+                case Augmentation.OccupationType.Unknown:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.OccupationType.Kinematic:
+                case Augmentation.OccupationType.Static:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.OccupationType.Base:
+                case Augmentation.OccupationType.Kinematic:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
@@ -2033,19 +2075,19 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (network)
             {
-                case Augmentation.NetworkType.Unknown:
+                case Augmentation.NetworkType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.NetworkType.Corrections:
+                case Augmentation.NetworkType.Local:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.NetworkType.Moving:
+                case Augmentation.NetworkType.Regional:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.NetworkType.Static:
+                case Augmentation.NetworkType.Global:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
@@ -2069,27 +2111,27 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (mode)
             {
-                case Augmentation.RTXType.Unknown:
+                case Augmentation.RTXType.None:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case Augmentation.RTXType.Fixed:
+                case Augmentation.RTXType.CenterPoint:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case Augmentation.RTXType.FloatWithResidual:
+                case Augmentation.RTXType.xFill:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case Augmentation.RTXType.Float:
+                case Augmentation.RTXType.RangePoint:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case Augmentation.RTXType.Test:
+                case Augmentation.RTXType.FieldPoint:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
-                case Augmentation.RTXType.Network:
+                case Augmentation.RTXType.ViewPoint:
                     StreamAccessor.Write(stream, (byte)5);
                     break;
 
@@ -2128,22 +2170,22 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                // RTX_DGPS and RTX share wire code 1, so a client cannot tell them apart. This is
-                // why the subscription packet sends only the merged RTX_DGPS entry.
-                case RTXSubscriptionType.RTX_DGPS:
-                case RTXSubscriptionType.RTX:
+                // CenterPointFastInit and CenterPoint share wire code 1, so a client cannot tell them apart. This is
+                // why the subscription packet sends only the merged CenterPointFastInit entry.
+                case RTXSubscriptionType.CenterPointFastInit:
+                case RTXSubscriptionType.CenterPoint:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case RTXSubscriptionType.TerraSatRTX:
+                case RTXSubscriptionType.RangePoint:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
-                case RTXSubscriptionType.RTXC:
+                case RTXSubscriptionType.FieldPoint:
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
-                case RTXSubscriptionType.RTXFC:
+                case RTXSubscriptionType.ViewPoint:
                     StreamAccessor.Write(stream, (byte)4);
                     break;
 
@@ -2191,6 +2233,10 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)3);
                     break;
 
+                case ReceiverOperationType.NMEAOutputApplied:
+                    StreamAccessor.Write(stream, (byte)4);
+                    break;
+
                 default:
                     // Operations without a wire code are sent as 0, the same as None.
                     StreamAccessor.Write(stream, (byte)0);
@@ -2216,7 +2262,7 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (serverType)
             {
-                case InternetServerType.Unknown:
+                case InternetServerType.None:
                     StreamAccessor.Write(stream, (byte)InternetServerWire.NoServer);
                     break;
 
@@ -2224,11 +2270,11 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)InternetServerWire.UriServer);
                     break;
 
-                case InternetServerType.BrimetoRTX:
+                case InternetServerType.NTRIP:
                     StreamAccessor.Write(stream, (byte)InternetServerWire.UriWithNtripServer);
                     break;
 
-                case InternetServerType.NTRIP:
+                case InternetServerType.RTX:
                     StreamAccessor.Write(stream, (byte)InternetServerWire.NtripServer);
                     break;
 
@@ -2289,44 +2335,44 @@ internal class GnssPacketConverter : PacketConverterBase
         {
             switch (service)
             {
-                case OmniSTARServiceType.CWI:
+                case OmniSTARServiceType.Off:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode0);
                     break;
 
-                case OmniSTARServiceType.None:
+                case OmniSTARServiceType.AutoTrack:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode1);
                     break;
 
-                case OmniSTARServiceType.VBS_HP:
+                case OmniSTARServiceType.VBS:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode2);
                     break;
 
-                case OmniSTARServiceType.VBS_XP:
+                case OmniSTARServiceType.XP:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode3);
                     break;
 
-                case OmniSTARServiceType.Xrez:
+                case OmniSTARServiceType.HP:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode4);
                     break;
 
-                case OmniSTARServiceType.XrezGPSOnly:
+                case OmniSTARServiceType.HPXP:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode5);
                     break;
 
-                case OmniSTARServiceType.XrezTest:
+                case OmniSTARServiceType.G2:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode6);
                     break;
 
-                case OmniSTARServiceType.RTX:
+                case OmniSTARServiceType.HPG2:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode7);
                     break;
 
-                case OmniSTARServiceType.RTXFastConverge:
+                case OmniSTARServiceType.RTX:
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode8);
                     break;
 
                 default:
-                    // An unknown service is sent as code 0, which reads back as CWI.
+                    // An unknown service is sent as code 0, which reads back as Off.
                     StreamAccessor.Write(stream, (byte)OmniStarServiceWire.ServiceCode0);
                     AssertFail(Strings.GNSS_Assert_InvalidParameterTitle, Strings.GNSS_Assert_InvalidParameterFormat, new object[] { service });
                     break;
@@ -2353,25 +2399,30 @@ internal class GnssPacketConverter : PacketConverterBase
             {
                 switch (reason)
                 {
-                    case DisconnectedReason.UserRequest:
-                        // Disconnect codes: 0 none, 1 user request, 2 network error, 3 timeout, 4
-                        // device. Unknown reasons are reported and sent as 0.
+                    case DisconnectedReason.Normal:
+                        // Disconnect codes: 0 unknown, 1 normal, 2 timeout, 3 receiver reset, 4
+                        // receiver power down, 5 NMEA output applied. Other reasons are reported
+                        // and sent as 0.
                         StreamAccessor.Write(resultStream, (byte)1);
                         break;
 
-                    case DisconnectedReason.NetworkError:
+                    case DisconnectedReason.TimeoutOccurred:
                         StreamAccessor.Write(resultStream, (byte)2);
                         break;
 
-                    case DisconnectedReason.Timeout:
+                    case DisconnectedReason.ReceiverReset:
                         StreamAccessor.Write(resultStream, (byte)3);
                         break;
 
-                    case DisconnectedReason.Device:
+                    case DisconnectedReason.ReceiverPowerDown:
                         StreamAccessor.Write(resultStream, (byte)4);
                         break;
 
-                    case DisconnectedReason.None:
+                    case DisconnectedReason.NMEAOutputApplied:
+                        StreamAccessor.Write(resultStream, (byte)5);
+                        break;
+
+                    case DisconnectedReason.Unknown:
                         StreamAccessor.Write(resultStream, (byte)0);
                         break;
 
@@ -2434,7 +2485,7 @@ internal class GnssPacketConverter : PacketConverterBase
                         break;
                 }
 
-                return this.ToPacket(GNSSPacketID.Connection_Request_Error, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.ConnectFailed, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -2456,7 +2507,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 this.WriteReceiverOperation(dataObject.ReceiverOperation, resultStream);
                 // The active flag follows the one-byte operation code.
                 StreamAccessor.Write(resultStream, dataObject.IsActive);
-                return this.ToPacket(GNSSPacketID.ReceiverOperation, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.OperationOccurring, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -2478,7 +2529,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 this.WriteReceiverOperation(dataObject.ReceiverOperation, resultStream);
                 // The enabled flag follows the one-byte operation code.
                 StreamAccessor.Write(resultStream, dataObject.IsEnabled);
-                return this.ToPacket(GNSSPacketID.ReceiverOperationEnabled, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.OperationOccurred, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -2500,7 +2551,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 // The configuration is written as the two length-prefixed blocks described in
                 // ToPacket(Stream, IReceiverConfiguration).
                 this.ToPacket(resultStream, dataObject.Configuration);
-                return this.ToPacket(GNSSPacketID.Configuration_Receiver, resultStream.ToArray());
+                return this.ToPacket(GNSSPacketID.ConfigurationChanging, resultStream.ToArray());
             }
         }
         catch (Exception ex)
@@ -2522,27 +2573,27 @@ internal class GnssPacketConverter : PacketConverterBase
 
         try
         {
-            // A frequency not listed below falls back to code 0, the same code as 1 Hz.
+            // A frequency not listed below falls back to code 0, the code of None.
             PositionFrequencyWire frequency = PositionFrequencyWire.FrequencyCode0;
             switch (dataObject.ReceiverSettings.PositionFrequency)
             {
-                case PositionFrequencyType.Hz01:
+                case PositionFrequencyType.None:
                     frequency = PositionFrequencyWire.FrequencyCode0;
                     break;
 
-                case PositionFrequencyType.Hz02:
+                case PositionFrequencyType.OneHz:
                     frequency = PositionFrequencyWire.FrequencyCode1;
                     break;
 
-                case PositionFrequencyType.Hz05:
+                case PositionFrequencyType.TwoHz:
                     frequency = PositionFrequencyWire.FrequencyCode2;
                     break;
 
-                case PositionFrequencyType.Hz10:
+                case PositionFrequencyType.FiveHz:
                     frequency = PositionFrequencyWire.FrequencyCode3;
                     break;
 
-                case PositionFrequencyType.Hz20:
+                case PositionFrequencyType.TenHz:
                     frequency = PositionFrequencyWire.FrequencyCode4;
                     break;
             }
@@ -2609,7 +2660,7 @@ internal class GnssPacketConverter : PacketConverterBase
                     mask |= RealtimeFlags.HasOmniStarSettings;
                     break;
 
-                case RTCSourceType.InternetOmniSTAR:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     if (dataObject.InternetSettings == null)
                     {
                         throw new ArgumentNullException(Strings.GNSS_InternetSettingsNull);
@@ -2728,7 +2779,7 @@ internal class GnssPacketConverter : PacketConverterBase
                 case RTCSourceType.SBAS:
                     StreamAccessor.Write(stream, (byte)RtcSourceWire.SbasSource);
                     break;
-                case RTCSourceType.InternetOmniSTAR:
+                case RTCSourceType.OmniSTAR_and_Internet:
                     StreamAccessor.Write(stream, (byte)RtcSourceWire.InternetAndOmniStarSource);
                     break;
                 default:
@@ -2774,20 +2825,20 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (dataObject.SourceBase)
             {
-                case SourceBaseType.Critical:
+                case SourceBaseType.Auto:
                     StreamAccessor.Write(stream, (byte)0);
                     break;
 
-                case SourceBaseType.Backup:
+                case SourceBaseType.SingleBase:
                     StreamAccessor.Write(stream, (byte)1);
                     break;
 
-                case SourceBaseType.Any:
+                case SourceBaseType.VRS:
                     StreamAccessor.Write(stream, (byte)2);
                     break;
 
                 default:
-                    // An unknown source base is sent as 0, which reads back as Critical.
+                    // An unknown source base is sent as 0, which reads back as Auto.
                     StreamAccessor.Write(stream, (byte)0);
                     AssertFail(Strings.GNSS_Assert_InvalidParameterTitle, Strings.GNSS_Assert_InvalidParameterFormat, new object[] { dataObject.SourceBase });
                     break;
@@ -2799,15 +2850,15 @@ internal class GnssPacketConverter : PacketConverterBase
                     StreamAccessor.WriteTwoByteCount(stream, dataObject.Uri.ToString());
                     break;
 
-                // RTX writes the URI and then the full NTRIP block, which is the order
+                // NTRIP writes the URI and then the full NTRIP block, which is the order
                 // ParseInternetSettings reads them back in.
-                case InternetServerType.BrimetoRTX:
+                case InternetServerType.NTRIP:
                     StreamAccessor.WriteTwoByteCount(stream, dataObject.Uri.ToString());
                     this.ToPacket(stream, dataObject.NTRIPSettings);
                     break;
 
-                case InternetServerType.NTRIP:
-                    // Plain NTRIP carries only the mount point. When no source details exist, an
+                case InternetServerType.RTX:
+                    // RTX carries only the mount point. When no source details exist, an
                     // empty string keeps the length-prefixed field present so the reader stays
                     // aligned.
                     if (dataObject.NTRIPSettings == null || dataObject.NTRIPSettings.SourceDetails == null)
@@ -2865,67 +2916,67 @@ internal class GnssPacketConverter : PacketConverterBase
 
             switch (dataObject.Satellite)
             {
-                case OmniSTARSatelliteType.AMC4:
+                case OmniSTARSatelliteType.AutoSelect:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode0);
                     break;
 
-                case OmniSTARSatelliteType.SPK178:
+                case OmniSTARSatelliteType.Custom:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode1);
                     break;
 
-                case OmniSTARSatelliteType.PAS8:
+                case OmniSTARSatelliteType.IOR:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode3);
                     break;
 
-                case OmniSTARSatelliteType.PAS9:
+                case OmniSTARSatelliteType.POR:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode4);
                     break;
 
-                case OmniSTARSatelliteType.PAS10:
+                case OmniSTARSatelliteType.ESAT:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode5);
                     break;
 
-                case OmniSTARSatelliteType.AOR_W:
+                case OmniSTARSatelliteType.AORW:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode7);
                     break;
 
-                case OmniSTARSatelliteType.XPR:
+                case OmniSTARSatelliteType.ASAT:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode8);
                     break;
 
-                case OmniSTARSatelliteType.EPR:
+                case OmniSTARSatelliteType.AUSAT:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode9);
                     break;
 
-                case OmniSTARSatelliteType.ALPHASAT_I_XL:
+                case OmniSTARSatelliteType.MSVW:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode10);
                     break;
 
-                case OmniSTARSatelliteType.SES8:
+                case OmniSTARSatelliteType.MSVC:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode11);
                     break;
 
-                case OmniSTARSatelliteType.POAMSAT:
+                case OmniSTARSatelliteType.MSVE:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode12);
                     break;
 
-                case OmniSTARSatelliteType.THEOR:
+                case OmniSTARSatelliteType.RTXIO:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode19);
                     break;
 
-                case OmniSTARSatelliteType.EUROBREEZE:
+                case OmniSTARSatelliteType.RTXNA:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode20);
                     break;
 
-                case OmniSTARSatelliteType.NSS_806_O3B:
+                case OmniSTARSatelliteType.RTXAP:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode15);
                     break;
 
-                case OmniSTARSatelliteType.NSS_806_WEST_O3B:
+                case OmniSTARSatelliteType.RTXEA:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode21);
                     break;
 
-                case OmniSTARSatelliteType.EUROBIRD_16:
+                case OmniSTARSatelliteType.RTXSA:
                     StreamAccessor.Write(stream, (byte)OmniStarSatelliteWire.SatelliteCode17);
                     break;
 
@@ -2998,10 +3049,10 @@ internal class GnssPacketConverter : PacketConverterBase
         HasVelocity2D = 2,
         HasVelocity3D = 4,
         HasHeading = 8,
-        HasCea = 16,
-        HasDopInfo = 32,
-        HasAugmentation = 64,
-        HasSatellites = 128,
+        HasCea = 32,
+        HasDopInfo = 64,
+        HasAugmentation = 128,
+        HasSatellites = 256,
     }
 
     /// <summary>
@@ -3260,7 +3311,7 @@ internal class GnssPacketConverter : PacketConverterBase
     }
 
     /// <summary>
-    /// These are wire codes for the position rate byte, from 0 for 1 Hz up to 4 for 20 Hz.
+    /// These are wire codes for the position rate byte, from 0 for none up to 4 for 10 Hz.
     /// </summary>
     protected enum PositionFrequencyWire
     {

@@ -34,7 +34,7 @@ internal abstract class GnssReceiverEngineBase : GNSSEngineCoreBase, IReceiverEn
     /// <summary>
     /// Returns null until OnConfigurationChanged has run at least once.
     /// </summary>
-    public virtual IReceiverConfiguration ReceiverConfiguration
+    public override IReceiverConfiguration ReceiverConfiguration
     {
         get
         {
@@ -162,4 +162,17 @@ internal abstract class GnssReceiverEngineBase : GNSSEngineCoreBase, IReceiverEn
     {
         ConnectFailed.Publish(reason);
     }
+
+    // IReceiverEngineEvents names the events above by their roles (see ReceiverEventSubscriber).
+    event ProtectedEventHandler<Guid> IReceiverEngineEvents.UserPermissionNeeded { add { IdentifierChanged += value; } remove { IdentifierChanged -= value; } }
+    event ProtectedEventHandler<Guid> IReceiverEngineEvents.PermissionResolved { add { SessionIdChanged += value; } remove { SessionIdChanged -= value; } }
+    event ProtectedEventHandler<IReceiverConfiguration> IReceiverEngineEvents.ConfigurationChangeRequested { add { ConfigurationApplied += value; } remove { ConfigurationApplied -= value; } }
+    event ProtectedEventHandler<IReceiverConfiguration> IReceiverEngineEvents.ConfigurationChangeApplied { add { ConfigurationChanged += value; } remove { ConfigurationChanged -= value; } }
+    event ProtectedEventHandler IReceiverEngineEvents.ConnectionReset { add { StatusRefreshed += value; } remove { StatusRefreshed -= value; } }
+    event ProtectedEventHandler<IReceiverOperation, bool> IReceiverEngineEvents.OperationResolved { add { OperationStarted += value; } remove { OperationStarted -= value; } }
+    event ProtectedEventHandler<IReceiverOperation, bool> IReceiverEngineEvents.OperationApplied { add { OperationCompleted += value; } remove { OperationCompleted -= value; } }
+    event ProtectedEventHandler IReceiverEngineEvents.ShutdownRequested { add { EpochDataReady += value; } remove { EpochDataReady -= value; } }
+    event ProtectedEventHandler<UriConnectFailedReason> IReceiverEngineEvents.UriConnectionFailed { add { ConnectFailed += value; } remove { ConnectFailed -= value; } }
+
+    IReceiverConfiguration IReceiverEngineEvents.CurrentConfiguration => ReceiverConfiguration;
 }

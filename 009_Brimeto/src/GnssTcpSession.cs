@@ -10,7 +10,7 @@ internal class GnssTcpSession : ClientConnection
     {
     }
 
-    public void AcceptClient(TcpClient client)
+    public void HandleConnection(TcpClient client)
     {
         try
         {

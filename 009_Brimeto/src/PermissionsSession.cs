@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Brimeto.GNSSDirect.Server;
 using Brimeto.GNSSDirect.Server.Authorization;
+using Brimeto.GNSSDirectServer.WinDesk;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Connections.Core.Schemes;
 using Brimeto.PacificBay.Core;
@@ -268,14 +269,14 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
         // Packet IDs other than the three handled here are ignored.
         switch (packetID)
         {
-            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.ConfigurationRequest:
+            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.DisconnectRequest:
                 Log.Instance<PermissionsSession>(this).DebugFormat("Connection {0}: Configuration Request Granted.", this.ConnectionID);
                 // Disconnecting leads to OnReceiverDisconnected when the proxy raises
                 // Disconnected, and that handler also closes the client.
                 this.DisconnectReceiver();
 
                 break;
-            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.PermissionGranted:
+            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.ResetRequest:
                 Log.Instance<PermissionsSession>(this).DebugFormat("Connection {0}: Configuration Permission Granted.", this.ConnectionID);
 
                 try
@@ -400,7 +401,7 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
                     Log.Instance<PermissionsSession>(this).ErrorFormat($"Unable to handle Operation Occurring Ack. {e.Message}", ConnectionID, e);
                 }
                 break;
-            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.Connect:
+            case Brimeto.GNSSDirect.Server.v2.GNSSPacketID.ConfigurationChangingReceivedAck:
                 Log.Instance<PermissionsSession>(this).DebugFormat("Connection {0}: Handling the Connect Ack.", this.ConnectionID);
 
                 try
@@ -465,7 +466,7 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
         {
             client.Connected += this.OnReceiverConnected;
             client.Disconnected += this.OnReceiverDisconnected;
-            client.FatalConnectFailure += this.OnConnectFailed;
+            client.ConnectFailed += this.OnConnectFailed;
             client.HardwareStatusReceived += this.OnHardwareStatus;
             client.WeekTimeReceived += this.OnWeekTime;
             client.TrackingStateReceived += this.OnTrackingState;
@@ -476,14 +477,14 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
             client.SBASStatusReceived += this.OnRtcSbasStatus;
             client.ITRFEpochStatusReceived += this.OnRtcItrfEpochStatus;
             client.RTXSubscriptionStatusReceived += this.OnRtxSubscriptionStatus;
-            client.ReceiverOperationPermissionRequired += this.OnReceiverOperationRequested;
-            client.ReceiverFeaturePermissionRequired += this.OnReceiverOperationResult;
-            client.performingOperation += this.OnReceiverOperationAcknowledged;
-            client.ReceiverConfigurationChanged += this.OnReceiverConfigurationReceived;
-            client.ReceiverConfigurationUpdated += this.OnReceiverConfigurationChanged;
-            client.ReceiverConfigurationNotAccepted += this.OnReceiverReset;
-            client.permissionToConfiguration += this.OnUserConfigurationRequired;
-            client.InstallOptionResultAvailable += this.OnUserPermissionRequired;
+            client.OperationStarted += this.OnReceiverOperationRequested;
+            client.OperationCompleted += this.OnReceiverOperationResult;
+            client.EpochDataReady += this.OnReceiverOperationAcknowledged;
+            client.ConfigurationApplied += this.OnReceiverConfigurationReceived;
+            client.ConfigurationChanged += this.OnReceiverConfigurationChanged;
+            client.StatusRefreshed += this.OnReceiverReset;
+            client.IdentifierChanged += this.OnUserConfigurationRequired;
+            client.SessionIdChanged += this.OnUserPermissionRequired;
         }
         catch (Exception e)
         {
@@ -500,14 +501,14 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
         {
             // Handlers are detached in the reverse of the order in which ConnectEventHandlers
             // attached them.
-            client.InstallOptionResultAvailable -= this.OnUserPermissionRequired;
-            client.permissionToConfiguration -= this.OnUserConfigurationRequired;
-            client.ReceiverConfigurationNotAccepted -= this.OnReceiverReset;
-            client.ReceiverConfigurationUpdated -= this.OnReceiverConfigurationChanged;
-            client.ReceiverConfigurationChanged -= this.OnReceiverConfigurationReceived;
-            client.performingOperation -= this.OnReceiverOperationAcknowledged;
-            client.ReceiverFeaturePermissionRequired -= this.OnReceiverOperationResult;
-            client.ReceiverOperationPermissionRequired -= this.OnReceiverOperationRequested;
+            client.SessionIdChanged -= this.OnUserPermissionRequired;
+            client.IdentifierChanged -= this.OnUserConfigurationRequired;
+            client.StatusRefreshed -= this.OnReceiverReset;
+            client.ConfigurationChanged -= this.OnReceiverConfigurationChanged;
+            client.ConfigurationApplied -= this.OnReceiverConfigurationReceived;
+            client.EpochDataReady -= this.OnReceiverOperationAcknowledged;
+            client.OperationCompleted -= this.OnReceiverOperationResult;
+            client.OperationStarted -= this.OnReceiverOperationRequested;
             client.RTXSubscriptionStatusReceived -= this.OnRtxSubscriptionStatus;
             client.ITRFEpochStatusReceived -= this.OnRtcItrfEpochStatus;
             client.SBASStatusReceived -= this.OnRtcSbasStatus;
@@ -518,7 +519,7 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
             client.TrackingStateReceived -= this.OnTrackingState;
             client.WeekTimeReceived -= this.OnWeekTime;
             client.HardwareStatusReceived -= this.OnHardwareStatus;
-            client.FatalConnectFailure -= this.OnConnectFailed;
+            client.ConnectFailed -= this.OnConnectFailed;
             client.Disconnected -= this.OnReceiverDisconnected;
             client.Connected -= this.OnReceiverConnected;
         }
@@ -897,7 +898,7 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
         {
             // With no baseline yet, every difference flag is assumed. The first configuration
             // received is therefore always sent to the client as a snapshot.
-            Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference diffMask = Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.GNSSReceiverMask | Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.UserConfiguration;
+            Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference diffMask = Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.ReceiverSettings | Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.RealtimeSettings;
 
             if (this.lastReceiverConfiguration != null)
             {
@@ -935,7 +936,7 @@ internal partial class PermissionsSession : IGNSSEngineClient, IDisposable, IReq
         {
             // As in OnReceiverConfigurationReceived, the first update always counts as changed, so
             // ConfigurationAccepted is sent for it.
-            Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference diffMask = Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.GNSSReceiverMask | Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.UserConfiguration;
+            Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference diffMask = Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.ReceiverSettings | Brimeto.PacificBay.GNSS.System.GNSS.SendData.ReceiverConfigurationDifference.RealtimeSettings;
             if (this.lastReceiverConfiguration != null)
             {
                 diffMask = this.lastReceiverConfiguration.Differences(config);

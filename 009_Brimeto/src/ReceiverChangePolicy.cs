@@ -4,9 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using Brimeto.GNSSDirect.Server;
 using Brimeto.GNSSDirect.Server.Localization;
-using Brimeto.GNSSDirect.Server.Models;
 using Brimeto.GNSSDirect.Server.Policies;
-using Brimeto.GNSSDirect.Server.Streams;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Core;
 
@@ -350,7 +348,7 @@ internal class ReceiverChangePolicy<T> : IPolicy<T>, IDisposable
             }
 
             current.RemoveAffectedClient(client);
-            OnClientRemoved(client, current);
+            Clear(client, current);
         }
     }
 
@@ -368,6 +366,14 @@ internal class ReceiverChangePolicy<T> : IPolicy<T>, IDisposable
             if ((request != null) && (this.m_clientPermissionRequested == false) && (watch.Elapsed > RequestTimeout))
             {
                 ResolveRequest(request, false, Strings.ProcessRequest_TimeoutExpired);
+                return;
+            }
+
+            // The timer can fire a few milliseconds before the stopwatch reaches the timeout; it is
+            // then armed again for the rest, so the unanswered request is still denied.
+            if ((request != null) && (this.m_clientPermissionRequested == false))
+            {
+                this.m_timer?.Change((long)(RequestTimeout - watch.Elapsed).TotalMilliseconds + 1, Timeout.Infinite);
                 return;
             }
 
@@ -395,7 +401,7 @@ internal class ReceiverChangePolicy<T> : IPolicy<T>, IDisposable
         }
     }
 
-    protected virtual void OnClientRemoved(IGNSSEngineClient owner, ReceiverChangeRequest<T> request)
+    protected virtual void Clear(IGNSSEngineClient owner, ReceiverChangeRequest<T> request)
     {
     }
 

@@ -60,8 +60,8 @@ internal class ReceiverConfigurationHandler : AffectedApplicationsHandler<IRecei
 
 		bool connectedViaCatalyst = newRequest.RequestorClient.UsingCatalyst;
 		
-		if ((ReceiverConfiguration.Differences(newRequest.Target, _settings) & ReceiverConfiguration.SettingsDifferences.PositionFrequency)
-			== ReceiverConfiguration.SettingsDifferences.PositionFrequency)
+		if ((ReceiverConfiguration.Differences(newRequest.Target, _settings) & ReceiverConfigurationDifference.ReceiverSettings)
+			== ReceiverConfigurationDifference.ReceiverSettings)
 		{	PositionFrequencyType newValue = newRequest.Target.ReceiverSettings.PositionFrequency;
 			// Above 1 Hz needs either a Catalyst connection or multi-Hz positions enabled on the
 			// requesting client.

@@ -159,6 +159,23 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
         ITRFEpochStatus = ngr.ITRFEpochStatus;
         RTXSubscriptionStatus = ngr.RTXSubscriptionStatus;
     }
+
+    /// <summary>
+    /// Called when a new engine is set: takes the engine's current values before its events are
+    /// subscribed.
+    /// </summary>
+    protected virtual void WireConfigurationPolicyApplyChangeEvent()
+    {
+        updateReceiverProxyCoreProperties();
+    }
+
+    /// <summary>
+    /// Called before the engine is let go: stops following its events.
+    /// </summary>
+    protected virtual void UnwireOperationPolicyApplyChangeEvent()
+    {
+        unregisterReceiverProxyCallbackHandler();
+    }
     #endregion
 
     /// <summary>

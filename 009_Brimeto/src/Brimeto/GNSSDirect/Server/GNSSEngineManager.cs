@@ -18,6 +18,13 @@ namespace Brimeto.GNSSDirect.Server
 	public class GNSSEngineManager : IDisposable
 	{
 		/// <summary>
+		/// The schemes of the internal GNSS receiver's connections (InternalGNSSConnectionFactory);
+		/// a client connecting by them uses the internal GNSS.
+		/// </summary>
+		public const string InternalSerialScheme = "internal";
+		public const string VirtualSerialScheme = "int";
+
+		/// <summary>
 		/// Event is raised when a receiver is registered
 		/// </summary>
 		public event ProtectedEventHandler<int> ReceiverRegistered;
@@ -120,7 +127,7 @@ namespace Brimeto.GNSSDirect.Server
 						var configurationPolicy = new ReceiverConfigurationHandler();
 						var operationPolicy = new ReceiverOperationValidator();
 
-						sharedWrapper = ShareableWrapperFactory.Create(cf, gf, isLive, configurationPolicy, operationPolicy);
+						sharedWrapper = new ShareableWrapperFactory().Create(cf, gf, isLive, configurationPolicy, operationPolicy);
 						sharedWrapper.WeekTimeReceived += this.OnWeekTimeReceived;
 						sharedWrapper.TrackingStateReceived += this.OnTrackingStateReceived;
 						sharedWrapper.PositionSolutionReceived += this.OnPositionSolutionReceived;

@@ -22,14 +22,16 @@ namespace Brimeto.GNSSDirect.Server
     #region
 
     using Brimeto.GNSSDirect.Server.Policies;
+    using Brimeto.PacificBay.GNSS.Engine;
+    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
+    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.SendData;
+    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
+    using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
     using Brimeto.GNSSDirect.Server.Properties;
     using Brimeto.PacificBay.Authorization.Core;
-    using Brimeto.PacificBay.Core.PatternRecognition;
-    using Brimeto.PacificBay.Core.Statistics;
     using Brimeto.PacificBay.Data.XBO;
     using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
     using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
-    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData.ConstellationOutputStatus;
 
     #endregion
 
@@ -639,15 +641,15 @@ namespace Brimeto.GNSSDirect.Server
         private void _gnssEngine_ConnectFailed(ConnectFailedReason reason) {
             UriConnectFailedReason urifailedreason;
             switch (reason) {
-                case ConnectFailedReason.OpenFailed: {
+                case ConnectFailedReason.FailedToOpen: {
                         urifailedreason = UriConnectFailedReason.FailedToOpen;
                         break;
                     }
-                case ConnectFailedReason.EstablishFailed: {
+                case ConnectFailedReason.FailedToConnect: {
                         urifailedreason = UriConnectFailedReason.FailedToConnect;
                         break;
                     }
-                case ConnectFailedReason.Timeout: {
+                case ConnectFailedReason.TimeoutOccurred: {
                         urifailedreason = UriConnectFailedReason.TimeoutOccurred;
                         break;
                     }

@@ -10,6 +10,14 @@ using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
 
 namespace Brimeto.GNSSDirect.Server
 {
+	using Brimeto.PacificBay.Connections.Core;
+	using Brimeto.PacificBay.Core;
+	using Brimeto.PacificBay.GNSS.Engine;
+	using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+	using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
+	using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
+	using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
+
 	public interface IClientConnection : IDisposable
 	{
 		int								ConnectionID				{ get; }

@@ -2,6 +2,8 @@ using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 
 namespace Brimeto.GNSSDirect.Server
 {
+	using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+
 	/// <summary>
 	/// None is zero, so an unset operation reads as None.
 	/// </summary>

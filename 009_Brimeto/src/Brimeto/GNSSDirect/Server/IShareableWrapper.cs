@@ -13,6 +13,16 @@ using Brimeto.GNSSDirect.Server.Policies;
 
 namespace Brimeto.GNSSDirect.Server
 {
+	using Brimeto.PacificBay.Authorization.Core;
+	using Brimeto.PacificBay.Connections.Core;
+	using Brimeto.PacificBay.Core;
+	using Brimeto.PacificBay.GNSS.Engine;
+	using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+	using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
+	using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
+	using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
+	using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
+
 	////////////////////////////////////////////////////////////////////////
 	// This interface should be consumed by GNSSConnection instances to decide
 	// when to actually do the send/receive of GNSS info from a real receiver

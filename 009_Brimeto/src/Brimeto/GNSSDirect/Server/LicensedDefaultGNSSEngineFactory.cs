@@ -5,6 +5,10 @@ using Brimeto.PacificBay.Authorization.Core;
 
 namespace Brimeto.GNSSDirect.Server
 {
+    using Brimeto.PacificBay.GNSS.Engine;
+    using Brimeto.PacificBay.GNSS.System.Protocols;
+    using Brimeto.PacificBay.Authorization.Core;
+
     /// <summary>
     /// Wraps the default engine factory so engine creation goes through a licence check performed
     /// by EarlyAuthorizationCheck.

@@ -1,3 +1,5 @@
+using Brimeto.GNSSDirectServer.WinDesk;
+
 namespace Brimeto.GNSSDirect.Server
 {
     public class PacketDataHandlerFactory

@@ -8,6 +8,9 @@ using System.Globalization;
 
 namespace Brimeto.GNSSDirect.Server
 {
+  using Brimeto.PacificBay.Core;
+  using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+
   /// <summary>
   /// Class to represent a mediation request to change a GNSS receiver’s state.
   /// </summary>

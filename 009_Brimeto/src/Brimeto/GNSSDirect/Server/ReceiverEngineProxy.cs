@@ -10,12 +10,20 @@ using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
 using System.Collections.ObjectModel;
-using Brimeto.PacificBay.GNSS.System.GNSS.Data.Base.Constants;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
 using Brimeto.Logging;
 
 namespace Brimeto.GNSSDirect.Server
 {
+    using Brimeto.PacificBay.Core;
+    using Brimeto.PacificBay.GNSS.Engine;
+    using Brimeto.PacificBay.GNSS.System.GNSS.Data;
+    using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
+    using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Epoch;
+    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
+    using Brimeto.PacificBay.GNSS.Core.Data.Epoch;
+    using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types;
+
     /// <summary>
     /// Represents an intermediary wrapper for object management access to an IGNSSEngineCore instance
     /// </summary>
@@ -39,9 +47,9 @@ namespace Brimeto.GNSSDirect.Server
             internalClient = owner;
             internalFactory = factory;
             ConnectionId = owner.ConnectionID;
-            // Starts at MultiHz1 so data is not throttled before the first configuration change
+            // Starts at OneHz so data is not throttled before the first configuration change
             // arrives.
-            _multiHzPositionFrequency = SendData.Types.PositionFrequencyType.MultiHz1;
+            _multiHzPositionFrequency = SendData.Types.PositionFrequencyType.OneHz;
         }
 
         #region IReceiverEngine Implementation
@@ -203,7 +211,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             // A client-requested disconnect unregisters this client only. The shared engine is not
             // disposed here.
-            OnDisconnected(DisconnectedReason.DesiredByClient);
+            OnDisconnected(DisconnectedReason.Normal);
         }
 
         #endregion
@@ -632,13 +640,13 @@ namespace Brimeto.GNSSDirect.Server
             {
                 return true;
             }
-            // At MultiHz1 or slower, every epoch is already within the client's allowance, so no
+            // At OneHz or slower, every epoch is already within the client's allowance, so no
             // throttling is needed.
-            if (internalMultiHzPositionFrequency == SendData.Types.PositionFrequencyType.MultiHz1)
+            if (internalMultiHzPositionFrequency == SendData.Types.PositionFrequencyType.OneHz)
             {
                 return true;
             }
-            // Without multi-Hz permission and with a rate above MultiHz1, only the first week time
+            // Without multi-Hz permission and with a rate above OneHz, only the first week time
             // of each second is published, along with any status that follows it. Later epochs in
             // the same second are dropped, so the client sees at most one update per second.
             return _repeatedWeekTimeCount == 0;
@@ -651,9 +659,9 @@ namespace Brimeto.GNSSDirect.Server
         private void SanitizeReceiverConfiguration(SendData.IReceiverConfiguration config)
         {
             SendData.Types.PositionFrequencyType frequency = config.ReceiverSettings.PositionFrequency;
-            // Frequencies ordered at or below MultiHz1 need no limiting. This relies on the enum
+            // Frequencies ordered at or below OneHz need no limiting. This relies on the enum
             // ordering slower rates below faster ones.
-            if (frequency <= SendData.Types.PositionFrequencyType.MultiHz1)
+            if (frequency <= SendData.Types.PositionFrequencyType.OneHz)
             {
                 return;
             }
@@ -667,7 +675,7 @@ namespace Brimeto.GNSSDirect.Server
             }
             // The configuration is changed in place. Callers pass a clone or a value they own, so
             // the stored engine copy is left untouched.
-            config.ReceiverSettings.PositionFrequency = SendData.Types.PositionFrequencyType.MultiHz1;
+            config.ReceiverSettings.PositionFrequency = SendData.Types.PositionFrequencyType.OneHz;
         }
 
         #endregion
@@ -871,7 +879,7 @@ namespace Brimeto.GNSSDirect.Server
         /// <summary>
         /// Gets the connection owning this instance
         /// </summary>
-        protected override IGNSSEngineCore EngineCore => engine;
+        protected override IGNSSEngineCore Engine => engine;
         /// <summary>
         /// Gets the multi-Hz position frequency requested by clients of the connection
         /// </summary>

@@ -162,15 +162,17 @@ namespace Brimeto.GNSSDirect.Server
 
         public void Stop()
         {
-            // Detaching first asks the running listener to stop so that Join below can return;
-            // joining before that could wait forever.
-            DetachListener();
+            // The running listener is asked to stop so that Join below can return, and it is
+            // detached and disposed only after its thread has ended, so Run never finds its slots
+            // and events disposed under it.
+            listener?.RequestStop();
             Thread thread = listenerThread;
             listenerThread = null;
             if (thread != null)
             {
                 thread.Join();
             }
+            DetachListener();
         }
         private void DetachListener()
         {
@@ -198,10 +200,10 @@ namespace Brimeto.GNSSDirect.Server
 
         private void RunListener()
         {
-            ListenerStatus status = default(ListenerStatus);
+            ConnectionListener.ListenerStatus status = default(ConnectionListener.ListenerStatus);
             // Stopped is the only status that ends the loop when restarting is enabled; any other
             // status replaces the listener and runs again.
-            while (status != ListenerStatus.Stopped)
+            while (status != ConnectionListener.ListenerStatus.Stopped)
             {
                 ConnectionListener api = listener;
                 GNSSEngineManager manager = engineManager;
@@ -212,7 +214,7 @@ namespace Brimeto.GNSSDirect.Server
                 {
                     break;
                 }
-                if (status == ListenerStatus.Stopped)
+                if (status == ConnectionListener.ListenerStatus.Stopped)
                 {
                     continue;
                 }

@@ -15,7 +15,7 @@ using Brimeto.PacificBay.Authorization.Core;
 namespace Brimeto.GNSSDirectServer.WinDesk
 {
   /// <summary>
-  /// One session per client connection. Incoming packets arrive through OnPacketReceived, and
+  /// One session per client connection. Incoming packets arrive through ProcessPacket, and
   /// outgoing updates go out through the Send* methods. Until an authorization request succeeds,
   /// permissionsSession and packetConverter are null, so every GNSS packet and every
   /// packetConverter-based send fails inside its try block and is only logged.
@@ -39,7 +39,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
     /// several threads without a lock. The loop retries if another thread changed the delegate
     /// between the read and the exchange.
     /// </summary>
-    public event ProtectedEventHandler PingResponded
+    public override event ProtectedEventHandler WritePacket
     {
       add
       {
@@ -67,7 +67,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
       }
     }
 
-    public event ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri> PlatformPermissionsRequested
+    public override event ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri> RequestPlatformPermissions
     {
       add
       {
@@ -95,7 +95,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
       }
     }
 
-    public event ProtectedEventHandler<Guid> UserPermissionRequired
+    public override event ProtectedEventHandler<Guid> UserPermissionRequired
     {
       add
       {
@@ -123,7 +123,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
       }
     }
 
-    public event ProtectedEventHandler AuthorizationRevoked
+    public override event ProtectedEventHandler ConnectionClose
     {
       add
       {
@@ -179,7 +179,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
     /// to the GNSS dispatcher. The version byte is ignored. The catch keeps a bad packet from
     /// escaping to the connection's receive loop.
     /// </summary>
-    public void OnPacketReceived(ushort packetId, byte packetVersion, byte[] data)
+    public override void ProcessPacket(ushort packetId, byte packetVersion, byte[] data)
     {
       try
       {
@@ -224,7 +224,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
           case GNSSPacketID.ConnectRequest:
             try
             {
-              session.Connect(this.packetConverter.ParseConnectRequest(data));
+              session.HandleConnectRequest(this.packetConverter.ToConnectRequest(data));
               break;
             }
             catch (UriFormatException ex)
@@ -233,42 +233,42 @@ namespace Brimeto.GNSSDirectServer.WinDesk
               // A malformed URI is reported to the client as a connect failure with reason BadUri,
               // through the session. Other parse errors fall through to the generic logging in the
               // outer catch.
-              session.ReportConnectFailed(UriConnectFailedReason.BadUri);
+              session.FailConnection(UriConnectFailedReason.BadUri);
               break;
             }
           case GNSSPacketID.DisconnectRequest:
-            session.HandleDeviceRequest(GNSSPacketID.DisconnectRequest);
+            session.HandlePacketIdRequest(GNSSPacketID.DisconnectRequest);
             break;
           case GNSSPacketID.ConfigurationChangeRequest:
             try
             {
-              session.ChangeConfiguration(this.packetConverter.ParseReceiverConfiguration(data));
+              session.ApplyReceiverConfiguration(this.packetConverter.ParseReceiverConfiguration(data));
               break;
             }
             catch (Exception ex)
             {
               Brimeto.Logging.Log.Instance<ClientSession>(this).WarnFormat("[{0}] The consumer has made a configuration change request that was invalid.", this.ConnectionID, ex);
               if (this.connection != null)
-                this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChangeFailed));
+                this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChangeDenied));
               // The rethrow reaches the outer catch, so the failure is logged twice: once here as
-              // a warning and once as an error. The client receives ConfigurationChangeFailed
+              // a warning and once as an error. The client receives ConfigurationChangeDenied
               // before that happens.
               throw;
             }
           case GNSSPacketID.ConfigurationChangingReceivedAck:
-            session.Acknowledge(GNSSPacketID.ConfigurationChangingReceivedAck);
+            session.HandleOperationAck(GNSSPacketID.ConfigurationChangingReceivedAck);
             break;
           case GNSSPacketID.OperationOccurringAck:
-            session.Acknowledge(GNSSPacketID.OperationOccurringAck);
+            session.HandleOperationAck(GNSSPacketID.OperationOccurringAck);
             break;
           case GNSSPacketID.InstallOptionRequest:
-            session.InstallOption(this.packetConverter.ParseInstallOptionRequest(data));
+            session.HandleInstallOptionRequest(this.packetConverter.ParseInstallOptionRequest(data));
             break;
           case GNSSPacketID.ResetRequest:
-            session.HandleDeviceRequest(GNSSPacketID.ResetRequest);
+            session.HandlePacketIdRequest(GNSSPacketID.ResetRequest);
             break;
           case GNSSPacketID.PowerDownRequest:
-            session.HandleDeviceRequest(GNSSPacketID.PowerDownRequest);
+            session.HandlePacketIdRequest(GNSSPacketID.PowerDownRequest);
             break;
           default:
             // Restricted packet IDs travel in the same ushort space as GNSS IDs. An unmatched GNSS
@@ -301,9 +301,9 @@ namespace Brimeto.GNSSDirectServer.WinDesk
 
     /// <summary>
     /// This sends a server-initiated ping. When the client answers with PingResponse, the
-    /// PingResponded event fires.
+    /// WritePacket event fires.
     /// </summary>
-    public void SendPing()
+    public override void SendHeartBeat()
     {
       try
       {
@@ -325,7 +325,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
         Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("BadMsgRecived Nack to the server (ConnectionID:{0})", this.ConnectionID);
         if (this.connection == null)
           return;
-        this.connection.Send(this.authorizationConverter.ToPacket(SystemPacketID.Unsupported));
+        this.connection.Send(this.authorizationConverter.ToPacket(SystemPacketID.UnauthorizedAccessResponse));
       }
       catch (Exception ex)
       {
@@ -602,7 +602,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
         Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("ConfigurationChangeACK (ConnectionID:{0})", this.ConnectionID);
         if (this.connection == null)
           return;
-        this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChangeAck));
+        this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChanged));
       }
       catch (Exception ex)
       {
@@ -614,12 +614,12 @@ namespace Brimeto.GNSSDirectServer.WinDesk
     {
       try
       {
-        // This sends ConfigurationChangeFailed. It is the same packet the dispatcher sends when a
+        // This sends ConfigurationChangeDenied. It is the same packet the dispatcher sends when a
         // configuration request cannot be parsed.
         Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("InstallOptionResponse (ConnectionID:{0})", this.ConnectionID);
         if (this.connection == null)
           return;
-        this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChangeFailed));
+        this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.ConfigurationChangeDenied));
       }
       catch (Exception ex)
       {
@@ -664,9 +664,8 @@ namespace Brimeto.GNSSDirectServer.WinDesk
         Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("SetNMEAOutputSettingsRequestRespons (ConnectionID:{0})", this.ConnectionID);
         if (this.connection == null)
           return;
-        // The restricted response ID is cast into GNSSPacketID so the ordinary converter can frame
-        // it. When the restricted API is off, packetConverter is a plain GnssPacketConverter.
-        this.connection.Send(this.packetConverter.ToPacket((GNSSPacketID) RestrictedPacketID.ApplyNMEAOutputSettingsResponse));
+        // Sent when this client's operation request was denied.
+        this.connection.Send(this.packetConverter.ToPacket(GNSSPacketID.OperationRequestDenied));
       }
       catch (Exception ex)
       {
@@ -678,7 +677,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
     /// This only releases the permissions session. The client connection is not closed here and
     /// remains owned by the caller.
     /// </summary>
-    public void Dispose()
+    public override void Dispose()
     {
       Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("ManagedPortServerEngine.Dispose (ConnectionID:{0})", this.ConnectionID);
       this.Dispose(true);
@@ -751,7 +750,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
         this.permissionsSession = new PermissionsSession(authorizationInfo, this.gnssEngine, this);
         this.permissionsSession.RequestPlatformPermissions += new ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri>(this.OnRequestPlatformPermissions);
         this.permissionsSession.UserPermissionRequired += new ProtectedEventHandler<Guid>(this.OnUserPermissionRequired);
-        this.permissionsSession.PermissionsRevoked += new ProtectedEventHandler(this.OnPermissionsRevoked);
+        this.permissionsSession.ClientClosed += new ProtectedEventHandler(this.OnPermissionsRevoked);
         Brimeto.Logging.Log.Instance<ClientSession>(this).TraceFormat("Server has authorized client (ConnectionID:{0})", this.ConnectionID);
         // The converter type is fixed for the life of the session. When the restricted API is
         // enabled, one instance serves as both packetConverter and restrictedPacketHandler.
@@ -787,7 +786,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
         this.permissionsSession = null;
         if (session == null)
           return;
-        session.PermissionsRevoked -= new ProtectedEventHandler(this.OnPermissionsRevoked);
+        session.ClientClosed -= new ProtectedEventHandler(this.OnPermissionsRevoked);
         session.UserPermissionRequired -= new ProtectedEventHandler<Guid>(this.OnUserPermissionRequired);
         session.RequestPlatformPermissions -= new ProtectedEventHandler<IRequestPlatformPermissionsListener, Uri>(this.OnRequestPlatformPermissions);
         session.Dispose();
@@ -805,7 +804,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
 
     /// <summary>
     /// This relays the permissions session's platform request to subscribers of
-    /// PlatformPermissionsRequested. The listener and URI are passed through unchanged.
+    /// RequestPlatformPermissions. The listener and URI are passed through unchanged.
     /// </summary>
     private void OnRequestPlatformPermissions(IRequestPlatformPermissionsListener listener, Uri uri)
     {
@@ -822,7 +821,7 @@ namespace Brimeto.GNSSDirectServer.WinDesk
 
     /// <summary>
     /// A revocation from the permissions session is forwarded to this session's own
-    /// AuthorizationRevoked subscribers. The permissions session is left in place, so the
+    /// ConnectionClose subscribers. The permissions session is left in place, so the
     /// connection stays authorized here until it is disposed.
     /// </summary>
     private void OnPermissionsRevoked()

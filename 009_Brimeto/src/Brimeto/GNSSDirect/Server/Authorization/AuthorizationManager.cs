@@ -248,20 +248,20 @@ namespace Brimeto.GNSSDirect.Server.Authorization
                             case "restrictedapi":
                             {
                                 
-                                v1Features.Add(new XBODataValue<bool>(XBODataSet.ValueType.XBODataSet, "restricted_api", true));
+                                v1Features.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "restricted_api", true));
                                 
                                 
                                 break;
                             }
                             case "gnss.apps.corrections":
                             {
-                                v1Features.Add(new XBODataValue<bool>(XBODataSet.ValueType.XBODataSet, "multiple_hz_positions", true));
+                                v1Features.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "multiple_hz_positions", true));
                                 break;
                             }
                                 
                             case "gnss.receiver":
                             {
-                                authorizedFeatures.Add(new XBODataValue<bool>(XBODataSet.ValueType.XBODataSet, "receiver", true));
+                                authorizedFeatures.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "receiver", true));
                                 
                                 break;
                             }

@@ -4,6 +4,9 @@ using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
 
 namespace Brimeto.GNSSDirect.Server.Policies
 {
+	using Brimeto.PacificBay.Core;
+	using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
+
 	/// <summary>
 	/// Approval rules for changes of type T to the shared receiver; requests may be held, asked of
 	/// the user, allowed or denied.
