@@ -58,8 +58,7 @@ namespace Brimeto.PacificBay.GNSS.Engine
         }
 
         /// <summary>
-        /// Applies the "logging" and "gnss_data_folder" entries to an engine (UriParameters gives the
-        /// keys in lower case, so a URI's GNSS_DATA_FOLDER arrives as that). The "logging" value
+        /// Applies the "logging" and "GNSS_DATA_FOLDER" entries to an engine. The "logging" value
         /// holds options separated by '|', each written as key or key=value, for example
         /// "replay|logcat=D". Engines that do not implement IGNSSEngineReplayLogging are left
         /// unchanged.
@@ -77,7 +76,7 @@ namespace Brimeto.PacificBay.GNSS.Engine
             string loggingValue = string.Empty;
             string gnssDataFolder = string.Empty;
             uriParameters.TryGetValue("logging", out loggingValue);
-            uriParameters.TryGetValue("gnss_data_folder", out gnssDataFolder);
+            uriParameters.TryGetValue("GNSS_DATA_FOLDER", out gnssDataFolder);
 
             // Without a "logging" entry nothing changes, so replay logging stays as it was and is
             // not switched off.

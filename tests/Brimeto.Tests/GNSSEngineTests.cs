@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Brimeto.GNSSDirect.Server;
 using Brimeto.PacificBay.Authorization.Core;
 using Brimeto.PacificBay.Authorization.v2;
 using Brimeto.PacificBay.Connections.Core;
@@ -42,7 +43,7 @@ namespace Brimeto.Tests
 		/// The connection and engine for a URI, as the service gets them: through the scheme
 		/// mapper and the factories it resolves from the container.
 		/// </summary>
-		private IGNSSEngine Connect(string uri, out IConnection connection)
+		private IGNSSEngine Connect(string uri, out IConnection connection, string logging = null, string dataFolder = null)
 		{
 			var container = new TinyIoCContainer();
 			container.Register(new GNSSProtocolCollection { new UBXProtocol() });
@@ -50,6 +51,13 @@ namespace Brimeto.Tests
 			mapper.AddScheme(NetworkConnectionFactory.Scheme, typeof(NetworkConnectionFactory), typeof(DefaultGNSSEngineFactory));
 			mapper.AddScheme(GNSSReplayConnectionFactory.Scheme, typeof(GNSSReplayConnectionFactory), typeof(DefaultGNSSEngineFactory));
 			mapper.Get(new Uri(uri), out connection, out IGNSSEngine engine);
+			if (logging != null)
+			{
+				// As the service's engine manager does: its data folder joins the URI's parameters.
+				var parameters = UriParameters.Parse(new Uri(uri + "/" + logging));
+				parameters.Add(GNSSEngineParameters.GNSSDataFolderParameter, dataFolder);
+				container.Resolve<DefaultGNSSEngineFactory>().UpdateParameters(engine, parameters);
+			}
 
 			engine.Connected += (info, capabilities) => _connected.Add(info);
 			engine.PositionSolutionReceived += position =>
@@ -113,7 +121,7 @@ namespace Brimeto.Tests
 			{
 				using (var receiver = new FakeUbxReceiver())
 				{
-					IGNSSEngine engine = Connect("tcp://127.0.0.1:" + receiver.Port + "/logging:replay;gnss_data_folder:" + folder, out IConnection connection);
+					IGNSSEngine engine = Connect("tcp://127.0.0.1:" + receiver.Port, out IConnection connection, "logging:replay", folder);
 					((IGNSSEngineReplayLogging)engine).LoggingStopped += (recorded, renamed) => stopped.Add(renamed);
 					Assert.True(_positions.TryTake(out _, 5000));
 					((IGNSSEngineConnection)engine).Disconnect();
