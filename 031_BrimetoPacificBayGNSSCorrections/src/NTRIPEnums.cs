@@ -6,11 +6,6 @@ namespace Brimeto.PacificBay.GNSS.Corrections
         Direct,
         NTRIP,
         RTX,
-
-        // Other names for the servers above.
-        Unknown = None,
-        BrimetoRTX = RTX,
-        RTX_XMLGateway = RTX,
     }
 
     //  =============================================================================

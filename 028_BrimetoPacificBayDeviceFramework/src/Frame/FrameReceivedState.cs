@@ -45,18 +45,6 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
         /// <summary>
         /// Missing terminator
         /// </summary>
-        MissingTerminator,
-
-        /// <summary>
-        /// Names the frame builders also use for the states above.
-        /// </summary>
-        InProgress = ValidData,
-        OutputNeeded = ValidData,
-        Invalid = InvalidData,
-        SyncNeeded = InvalidData,
-        Discarded = InvalidData,
-        ChecksumError = ChecksumMismatch,
-        Corrupted = ChecksumMismatch,
-        TrailerError = MissingTerminator
+        MissingTerminator
     }
 }

@@ -15,8 +15,7 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
         NotDetected,
         NotSupported,
         FirmwareCheckFailed,
-        Aborted,
-        Recognised = Detected
+        Aborted
     }
 
     public interface IDeviceDetector

@@ -9,7 +9,6 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
         ResetReceiver,
         PowerDown,
         SoftwareVersionRequest,
-        UserOptionsRequest,
-        Reset = ResetReceiver
+        UserOptionsRequest
     }
 }

@@ -12,7 +12,6 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
     {
         Legacy,
         V410,
-        V41 = V410,
     }
 
     public interface INMEAOutputSettings

@@ -10,11 +10,6 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types
         OmniSTAR = 2,
         OmniSTAR_and_Internet = 3,
         SBAS = 4,
-        RTKRadio = 5,
-
-        // Other names for the sources above.
-        OmniSTARAndInternet = OmniSTAR_and_Internet,
-        OmniSTARInternet = OmniSTAR_and_Internet,
-        Radio = RTKRadio
+        RTKRadio = 5
     }
 }

@@ -7,13 +7,6 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData.Types
         OneHz  = 1,
         TwoHz  = 2,
         FiveHz = 3,
-        TenHz  = 4,
-
-        // Other names for the rates above.
-        Once          = None,
-        BestAvailable = OneHz,
-        Low           = TwoHz,
-        Medium        = FiveHz,
-        High          = TenHz
+        TenHz  = 4
     }
 }

@@ -31,13 +31,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.Data
             /// <summary>
             /// corrections output
             /// </summary>
-            CorrectionsOutput = 4,
-
-            /// <summary>
-            /// other names for NMEA output
-            /// </summary>
-            NMEAMessages = NMEAOutput,
-            InBoundReceiverPort = NMEAOutput
+            CorrectionsOutput = 4
         }
 
         /// <summary>
