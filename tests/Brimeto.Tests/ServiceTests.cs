@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Brimeto.GNSSDirect.Internal;
@@ -89,40 +90,56 @@ namespace Brimeto.Tests
 			{
 				var connected = new BlockingCollection<int>();
 				host.ClientConnected += connected.Add;
-				using var client = new TcpClient("127.0.0.1", port);
-				NetworkStream stream = client.GetStream();
-				stream.ReadTimeout = 5000;
-				stream.Write(PacketConverter.ToPacket(SystemPacketID.Ping));
-
-				var framer = new ClientFramer();
-				ushort id = 0;
-				byte version = 0;
-				byte[] data = null;
-				while (!framer.ReadPacket((byte)stream.ReadByte(), ref id, ref version, ref data))
-				{
-				}
-				Assert.Equal((ushort)SystemPacketID.PingResponse, id);
-				Assert.Equal(2, version);
+				Ping(new IPEndPoint(IPAddress.Loopback, port));
 				Assert.True(connected.TryTake(out _, 5000));
 			}
+		}
+
+		/// <summary>
+		/// A client pings the service at its end point and is answered with a v2 ping response.
+		/// </summary>
+		internal static void Ping(IPEndPoint service)
+		{
+			using var client = new TcpClient(service.AddressFamily);
+			client.Connect(service);
+			NetworkStream stream = client.GetStream();
+			stream.ReadTimeout = 5000;
+			stream.Write(PacketConverter.ToPacket(SystemPacketID.Ping));
+
+			var framer = new ClientFramer();
+			ushort id = 0;
+			byte version = 0;
+			byte[] data = null;
+			while (!framer.ReadPacket((byte)stream.ReadByte(), ref id, ref version, ref data))
+			{
+			}
+			Assert.Equal((ushort)SystemPacketID.PingResponse, id);
+			Assert.Equal(2, version);
 		}
 
 		[Fact]
 		public void ClientAuthorizationIsRefusedBecauseTheLicenceCheckStays()
 		{
 			using (Start(out int port))
-			{
-				var engine = new NetworkGNSSEngine(new Client.AuthorizationInfo(Guid.NewGuid(), "Brimeto.Tests", "key"));
-				var errors = new BlockingCollection<Client.ServiceError>();
-				engine.ServiceErrorOccurred += errors.Add;
+				AssertRefused(new IPEndPoint(IPAddress.Loopback, port));
+		}
 
-				Assert.True(Task.Run(() => engine.Connect(new Uri("tcp://127.0.0.1:" + port), new Uri("tcp://127.0.0.1:1"))).Wait(5000));
+		/// <summary>
+		/// The client library's network engine connects to the service at its end point and its
+		/// authorization is refused.
+		/// </summary>
+		internal static void AssertRefused(IPEndPoint service)
+		{
+			var engine = new NetworkGNSSEngine(new Client.AuthorizationInfo(Guid.NewGuid(), "Brimeto.Tests", "key"));
+			var errors = new BlockingCollection<Client.ServiceError>();
+			engine.ServiceErrorOccurred += errors.Add;
 
-				Assert.True(errors.TryTake(out var error, 5000));
-				Assert.Equal(Client.ServiceErrorType.NotAuthorized, error.ErrorType);
-				Assert.False(engine.IsConnected);
-				engine.Dispose();
-			}
+			Assert.True(Task.Run(() => engine.Connect(new Uri("tcp://" + service), new Uri("tcp://127.0.0.1:1"))).Wait(5000));
+
+			Assert.True(errors.TryTake(out var error, 5000));
+			Assert.Equal(Client.ServiceErrorType.NotAuthorized, error.ErrorType);
+			Assert.False(engine.IsConnected);
+			engine.Dispose();
 		}
 
 		[Fact]
