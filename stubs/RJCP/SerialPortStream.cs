@@ -9,8 +9,7 @@ namespace RJCP.IO.Ports
 {
 	/// <summary>
 	/// A serial port that is itself a <see cref="Stream"/>. Line settings may be set before or after
-	/// <see cref="Open"/>; a read that times out returns 0 bytes instead of throwing, so a reader
-	/// polling with a timeout sees "no data yet".
+	/// <see cref="Open"/>.
 	/// </summary>
 	public class SerialPortStream : Stream
 	{
@@ -112,14 +111,7 @@ namespace RJCP.IO.Ports
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			try
-			{
-				return _port.Read(buffer, offset, count);
-			}
-			catch (TimeoutException)
-			{
-				return 0;
-			}
+			return _port.Read(buffer, offset, count);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)

@@ -1,10 +1,8 @@
 // Small replacement for MvvmCross's view model loader (MvvmCross is not served by any registry),
 // written from this program's calls: a view model is built through the IoC provider and then
-// handed its navigation values through its Init method, as 004's PositionSourceViewModel
-// expects (Init(RestrictedModeNavigationParameters)).
+// its Init method is called, as 004's PositionSourceViewModel expects
+// (Init(RestrictedModeNavigationParameters)).
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 
 namespace MvvmCross.ViewModels
@@ -18,9 +16,9 @@ namespace MvvmCross.ViewModels
     }
 
     /// <summary>
-    /// Builds the view model with Mvx.IocConstruct and calls each public Init(parameters) it has:
-    /// the parameter object is created and its properties are set from the request's parameter
-    /// values by name (a property without a value keeps its default).
+    /// Builds the view model with Mvx.IocConstruct and calls each public Init(parameters) it has
+    /// with a new parameter object: requests carry no values, so its properties keep their
+    /// defaults.
     /// </summary>
     public class MvxViewModelLoader : IMvxViewModelLoader
     {
@@ -36,24 +34,9 @@ namespace MvvmCross.ViewModels
                 if (parameters.Length != 1 || !parameters[0].ParameterType.IsClass || parameters[0].ParameterType.GetConstructor(Type.EmptyTypes) == null)
                     throw new NotSupportedException(string.Format("{0}.Init must take one object with a parameterless constructor.", request.ViewModelType));
 
-                init.Invoke(viewModel, new[] { Read(parameters[0].ParameterType, request.ParameterValues) });
+                init.Invoke(viewModel, new[] { Activator.CreateInstance(parameters[0].ParameterType) });
             }
             return viewModel;
-        }
-
-        private static object Read(Type type, IDictionary<string, string> values)
-        {
-            object parameters = Activator.CreateInstance(type);
-            if (values == null)
-                return parameters;
-
-            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
-            {
-                string text;
-                if (property.CanWrite && values.TryGetValue(property.Name, out text))
-                    property.SetValue(parameters, Convert.ChangeType(text, property.PropertyType, CultureInfo.InvariantCulture));
-            }
-            return parameters;
         }
     }
 }

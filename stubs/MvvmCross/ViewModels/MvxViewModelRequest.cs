@@ -7,7 +7,8 @@ using System.Collections.Generic;
 namespace MvvmCross.ViewModels
 {
     /// <summary>
-    /// Asks a presenter to show a view model of <see cref="ViewModelType"/>.
+    /// Asks a presenter to show a view model of <see cref="ViewModelType"/>. This program passes
+    /// no parameter or presentation values (always null), so none are kept.
     /// </summary>
     public class MvxViewModelRequest
     {
@@ -16,21 +17,9 @@ namespace MvvmCross.ViewModels
             if (viewModelType == null)
                 throw new ArgumentNullException(nameof(viewModelType));
             ViewModelType = viewModelType;
-            ParameterValues = parameterValues;
-            PresentationValues = presentationValues;
         }
 
         public Type ViewModelType { get; private set; }
-
-        /// <summary>
-        /// Values handed to the view model; null when there are none.
-        /// </summary>
-        public IDictionary<string, string> ParameterValues { get; private set; }
-
-        /// <summary>
-        /// Values for the presenter; null when there are none.
-        /// </summary>
-        public IDictionary<string, string> PresentationValues { get; private set; }
     }
 
     public class MvxViewModelRequest<TViewModel> : MvxViewModelRequest where TViewModel : IMvxViewModel
