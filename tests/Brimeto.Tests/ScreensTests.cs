@@ -434,6 +434,28 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void CorrectionsStoreRTXAnyWithTheRTXServerItNeeds()
+		{
+			var capabilities = new ReceiverCapabilities { ConfigurationCapable = true, RTXCapable = true, DualRTXCapable = true, RTXSatelliteCapable = true, RTXInternetCapable = true };
+			using (var app = new ScreensApp(capabilities).Start())
+			{
+				app.NextConnect();
+				ScreensApp.WaitFor(() => app.Workflow.CurrentState == WorkflowStatus.Initialized);
+				var corrections = app.Show<CorrectionsViewModel>();
+				corrections.SelectedPrimarySource = corrections.ValidPrimarySources.Single(p => p.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXAny);
+				corrections.SelectedSatelliteSelectionType = corrections.SatelliteSelectionTypes.Single(t => t.Type == UserSettingsValues.SatelliteSelectionMethodType.Custom);
+				corrections.SatelliteFrequency = "1545.5";
+				corrections.SatelliteDataRate = corrections.SatelliteDataRates.Last();
+				corrections.ApplyCommand.Execute();
+
+				var stored = app.Settings.RealtimeSettings;
+				Assert.Equal(RTCSourceType.OmniSTAR_and_Internet, stored.RTCSettings.Source);
+				Assert.Equal(InternetServerType.RTX, stored.InternetSettings.Server);
+				Assert.Equal(1545500000, stored.OmniSTARSettings.FrequencyHz);
+			}
+		}
+
+		[Fact]
 		public void NTRIPSourceTableIsFetchedFromTheCasterAndTheMountPointPickedIsStored()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);

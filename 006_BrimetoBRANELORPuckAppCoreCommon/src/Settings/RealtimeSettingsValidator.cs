@@ -52,7 +52,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                     break;
                 case RTCSourceType.OmniSTAR_and_Internet:
                     // CorrectedPosition needs both a filled OmniSTAR block and an internet server
-                    // of type VBS.
+                    // of type RTX, the server the app stores with this source.
                     if (IsOmnistarSettingsMissing(realtimeSettings))
                     {
                         ResetRtcSourceSettings(ref validatedSettings);
@@ -118,7 +118,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         private static bool CheckForMissingOmniSTARSettings(RealtimeSettings realtimeSettings)
         {
             return realtimeSettings.InternetSettings == null
-                || realtimeSettings.InternetSettings.Server != InternetServerType.Direct;
+                || realtimeSettings.InternetSettings.Server != InternetServerType.RTX;
         }
 
         /// <summary>
