@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events;
@@ -36,50 +35,6 @@ namespace Brimeto.Tests
 			public string LegacySettingsFilePath { get; set; }
 			public string AppSettingsFilePath { get; set; }
 			public string DefaultUserSettingsFilePath { get; set; }
-		}
-
-		/// <summary>
-		/// A receiver behind the IGNSSEngine interface: it connects at once with the given details,
-		/// records the NMEA output it is asked to apply and raises the events a test gives it.
-		/// </summary>
-		public class ScriptedEngine : DispatchProxy
-		{
-			private readonly Dictionary<string, Delegate> _handlers = new Dictionary<string, Delegate>();
-			private bool _connected;
-			public ReceiverDetails Details;
-			public readonly BlockingCollection<NMEAOutputSettings> Applied = new BlockingCollection<NMEAOutputSettings>();
-
-			public void Raise(string name, object arg)
-			{
-				Delegate handler;
-				lock (_handlers)
-					_handlers.TryGetValue(name, out handler);
-				handler?.DynamicInvoke(arg);
-			}
-
-			protected override object Invoke(MethodInfo method, object[] args)
-			{
-				string name = method.Name;
-				if (name.StartsWith("add_") || name.StartsWith("remove_"))
-				{
-					string e = name.Substring(name.IndexOf('_') + 1);
-					lock (_handlers)
-					{
-						Delegate d;
-						_handlers.TryGetValue(e, out d);
-						_handlers[e] = name[0] == 'a' ? Delegate.Combine(d, (Delegate)args[0]) : Delegate.Remove(d, (Delegate)args[0]);
-					}
-					return null;
-				}
-				switch (name)
-				{
-					case "Connect": _connected = true; Raise("Connected", Details); return null;
-					case "ApplyNMEAOutputSettings": Applied.Add((NMEAOutputSettings)args[0]); return null;
-					case "get_IsConnected": return _connected;
-					case "get_Details": return _connected ? Details : null;
-					default: return null;
-				}
-			}
 		}
 
 		private Paths NewPaths()
@@ -317,15 +272,13 @@ namespace Brimeto.Tests
 		{
 			var paths = NewPaths();
 			var settings = new AppSettingsManager(paths);
-			var receiver = DispatchProxy.Create<IGNSSEngine, ScriptedEngine>();
-			var script = (ScriptedEngine)(object)receiver;
 			var port = new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.NMEAOutput);
-			script.Details = new ReceiverDetails(new ReceiverInfo { DeviceID = "R1", SerialID = "5001" }, new ReceiverCapabilities
+			var receiver = Receiver.Create(new ReceiverCapabilities
 			{
 				NMEAPortConfigCapable = true,
 				ReceiverPorts = new ReadOnlyCollection<ReceiverPort>(new ReceiverPort[] { new USBReceiverPort(1, ReceiverPort.PortCapabilitiesType.NMEAOutput), port })
 			});
-			var engine = new AppGNSSEngine(receiver);
+			var engine = new AppGNSSEngine(receiver.Engine);
 			var workflow = new ReceiverWorkflow(paths, engine, settings);
 			var configurator = new NMEAConfigurator(settings);
 			new NMEAStarter(settings, workflow, configurator);
@@ -341,19 +294,18 @@ namespace Brimeto.Tests
 			settings.UserPreferences.NMEAOutputPortName = NMEAConfigurator.GetPortName(port);
 			settings.UserPreferences.OutputNMEAOnConnect = true;
 			workflow.EstablishControl(new ConnectionInfo(ConnectionType.Serial, "COM1", new Uri("serial://COM1")));
-			NMEAOutputSettings output;
-			Assert.True(script.Applied.TryTake(out output, 5000));
+			var output = (NMEAOutputSettings)receiver.NextRequest();
 			Assert.Same(port, output.Port);
 			Assert.Equal(new[] { NMEAType.GGA, NMEAType.RMC }, output.Items.Select(i => i.Type));
 
 			configurator.Apply(engine, port);
 			Assert.Equal(NMEAConfigurator.NMEAState.Applying, configurator.ApplyState);
-			script.Raise("OperationOccurred", new ReceiverOperationOccurred(new ReceiverOperation(ReceiverOperationType.NMEAOutputApplied), true));
+			receiver.Raise("OperationOccurred", new ReceiverOperationOccurred(new ReceiverOperation(ReceiverOperationType.NMEAOutputApplied), true));
 			Assert.Equal(NMEAConfigurator.NMEAState.Applied, configurator.ApplyState);
 			configurator.Apply(engine, port);
-			script.Raise("OperationRequestDenied", new ReceiverOperationDenied());
+			receiver.Raise("OperationRequestDenied", new ReceiverOperationDenied());
 			Assert.Equal(NMEAConfigurator.NMEAState.Denied, configurator.ApplyState);
-			Assert.Equal(3, script.Applied.Count + 1);
+			Assert.Equal(2, receiver.Requests.Count);
 
 			// The screen lists every output type in this order.
 			var sorted = Enum.GetValues<NMEAType>().OrderBy(t => t, new CanonicalNMEATypeComparer()).ToList();

@@ -68,6 +68,16 @@ namespace Brimeto.Tests
 		}
 
 		/// <summary>
+		/// The next thing the receiver was asked to do, waiting a few seconds for it.
+		/// </summary>
+		public object NextRequest()
+		{
+			object request;
+			Assert.True(Requests.TryTake(out request, 5000));
+			return request;
+		}
+
+		/// <summary>
 		/// Raises the event; a status event also becomes the value of its property.
 		/// </summary>
 		public void Raise(string name, object arg)
@@ -522,7 +532,7 @@ namespace Brimeto.Tests
 				gnss.ApplyCommand.Execute();
 
 				Assert.False(gnss.ShowSaveCancelButtons);
-				var applied = (ReceiverConfiguration)app.Receiver.Requests.Take();
+				var applied = (ReceiverConfiguration)app.Receiver.NextRequest();
 				Assert.Equal(15, applied.ReceiverSettings.ElevationMask);
 				Assert.False(applied.ReceiverSettings.EnableGLONASS);
 				Assert.Equal(15, app.Settings.ReceiverSettings.ElevationMask);
@@ -558,7 +568,7 @@ namespace Brimeto.Tests
 				while (app.Receiver.Requests.TryTake(out _)) { }
 				ports.SelectedPort = port;
 
-				var output = (NMEAOutputSettings)app.Receiver.Requests.Take();
+				var output = (NMEAOutputSettings)app.Receiver.NextRequest();
 				Assert.Same(port.ReceiverPort, output.Port);
 				Assert.Equal(new[] { NMEAType.GGA, NMEAType.RMC }, output.Items.Select(i => i.Type).OrderBy(t => t));
 				Assert.True(ports.ShowInProgress);
@@ -636,7 +646,7 @@ namespace Brimeto.Tests
 
 				licensing.SubscriptionKey = "  KEY-1 ";
 				licensing.SubmitSubscriptionKey.Execute();
-				Assert.Equal("KEY-1", app.Receiver.Requests.Take());
+				Assert.Equal("KEY-1", app.Receiver.NextRequest());
 				Assert.Equal(OptionKeyState.State.Requested, app.Workflow.GNSSEngine.LastOptionKeyRequest.Status);
 				app.Receiver.Raise("OperationOccurred", new ReceiverOperationOccurred(new ReceiverOperation(ReceiverOperationType.InstallOption), true));
 				Assert.Equal(OptionKeyState.State.Installed, app.Workflow.GNSSEngine.LastOptionKeyRequest.Status);
