@@ -68,6 +68,16 @@ namespace Brimeto.Tests
 		}
 
 		/// <summary>
+		/// The next thing the receiver was asked to do, waiting a few seconds for it.
+		/// </summary>
+		public object NextRequest()
+		{
+			object request;
+			Assert.True(Requests.TryTake(out request, 5000));
+			return request;
+		}
+
+		/// <summary>
 		/// Raises the event; a status event also becomes the value of its property.
 		/// </summary>
 		public void Raise(string name, object arg)
@@ -434,6 +444,28 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void CorrectionsStoreRTXAnyWithTheRTXServerItNeeds()
+		{
+			var capabilities = new ReceiverCapabilities { ConfigurationCapable = true, RTXCapable = true, DualRTXCapable = true, RTXSatelliteCapable = true, RTXInternetCapable = true };
+			using (var app = new ScreensApp(capabilities).Start())
+			{
+				app.NextConnect();
+				ScreensApp.WaitFor(() => app.Workflow.CurrentState == WorkflowStatus.Initialized);
+				var corrections = app.Show<CorrectionsViewModel>();
+				corrections.SelectedPrimarySource = corrections.ValidPrimarySources.Single(p => p.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.RTXAny);
+				corrections.SelectedSatelliteSelectionType = corrections.SatelliteSelectionTypes.Single(t => t.Type == UserSettingsValues.SatelliteSelectionMethodType.Custom);
+				corrections.SatelliteFrequency = "1545.5";
+				corrections.SatelliteDataRate = corrections.SatelliteDataRates.Last();
+				corrections.ApplyCommand.Execute();
+
+				var stored = app.Settings.RealtimeSettings;
+				Assert.Equal(RTCSourceType.OmniSTAR_and_Internet, stored.RTCSettings.Source);
+				Assert.Equal(InternetServerType.RTX, stored.InternetSettings.Server);
+				Assert.Equal(1545500000, stored.OmniSTARSettings.FrequencyHz);
+			}
+		}
+
+		[Fact]
 		public void NTRIPSourceTableIsFetchedFromTheCasterAndTheMountPointPickedIsStored()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -500,7 +532,7 @@ namespace Brimeto.Tests
 				gnss.ApplyCommand.Execute();
 
 				Assert.False(gnss.ShowSaveCancelButtons);
-				var applied = (ReceiverConfiguration)app.Receiver.Requests.Take();
+				var applied = (ReceiverConfiguration)app.Receiver.NextRequest();
 				Assert.Equal(15, applied.ReceiverSettings.ElevationMask);
 				Assert.False(applied.ReceiverSettings.EnableGLONASS);
 				Assert.Equal(15, app.Settings.ReceiverSettings.ElevationMask);
@@ -536,7 +568,7 @@ namespace Brimeto.Tests
 				while (app.Receiver.Requests.TryTake(out _)) { }
 				ports.SelectedPort = port;
 
-				var output = (NMEAOutputSettings)app.Receiver.Requests.Take();
+				var output = (NMEAOutputSettings)app.Receiver.NextRequest();
 				Assert.Same(port.ReceiverPort, output.Port);
 				Assert.Equal(new[] { NMEAType.GGA, NMEAType.RMC }, output.Items.Select(i => i.Type).OrderBy(t => t));
 				Assert.True(ports.ShowInProgress);
@@ -614,7 +646,7 @@ namespace Brimeto.Tests
 
 				licensing.SubscriptionKey = "  KEY-1 ";
 				licensing.SubmitSubscriptionKey.Execute();
-				Assert.Equal("KEY-1", app.Receiver.Requests.Take());
+				Assert.Equal("KEY-1", app.Receiver.NextRequest());
 				Assert.Equal(OptionKeyState.State.Requested, app.Workflow.GNSSEngine.LastOptionKeyRequest.Status);
 				app.Receiver.Raise("OperationOccurred", new ReceiverOperationOccurred(new ReceiverOperation(ReceiverOperationType.InstallOption), true));
 				Assert.Equal(OptionKeyState.State.Installed, app.Workflow.GNSSEngine.LastOptionKeyRequest.Status);
