@@ -106,7 +106,12 @@ namespace Brimeto.Tests
 
 				Assert.True(_disconnected.TryTake(out var reason, 5000));
 				Assert.Equal(reset ? DisconnectedReason.ReceiverReset : DisconnectedReason.ReceiverPowerDown, reason);
-				Assert.Equal(reset, receiver.History.Any(f => f.SequenceEqual(new byte[] { 6, 4, 0xFF, 0xFF, 2, 0 })));
+				// The receiver may read the CFG-RST only after the engine has reported the disconnect.
+				byte[] resetFrame = { 6, 4, 0xFF, 0xFF, 2, 0 };
+				if (reset)
+					Assert.NotNull(receiver.WaitFor(f => f.SequenceEqual(resetFrame)));
+				else
+					Assert.DoesNotContain(receiver.History, f => f.SequenceEqual(resetFrame));
 				engine.Dispose();
 				connection.Close();
 			}
