@@ -5,10 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
-using Brimeto.PacificBay.Authorization.Core;
 using Brimeto.PacificBay.Connections.Core;
 using Brimeto.PacificBay.Connections.Network;
 using Brimeto.PacificBay.GNSS.Core.Data;
@@ -24,7 +22,6 @@ using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
 using Brimeto.PacificBay.GNSS.System.GNSS.SendData.Types;
 using Brimeto.PacificBay.GNSS.System.Protocols.DCOL;
 using Xunit;
-using V2 = Brimeto.PacificBay.Authorization.v2;
 
 namespace Brimeto.Tests
 {
@@ -56,14 +53,6 @@ namespace Brimeto.Tests
 		{
 			byte[] payload = Values(values);
 			return new[] { (byte)id, (byte)payload.Length }.Concat(payload).ToArray();
-		}
-
-		public static Action Authorize()
-		{
-			FieldInfo manager = typeof(V2.AuthorizationManager).GetField("m_authorizationInfo", BindingFlags.NonPublic | BindingFlags.Static);
-			object before = manager.GetValue(null);
-			manager.SetValue(null, new AuthorizationInfo(Guid.NewGuid(), "test", Convert.ToBase64String(new byte[512])));
-			return () => manager.SetValue(null, before);
 		}
 
 		public static List<IReceivedMessage> Decode(byte[] stream)
@@ -247,7 +236,7 @@ namespace Brimeto.Tests
 		[Fact]
 		public void RecogniserIdentifiesTheReceiverFromItsTextReplyToAPing()
 		{
-			Action restore = Dcol.Authorize();
+			Action restore = Ubx.Authorize();
 			try
 			{
 				using (var receiver = new FakeDcolReceiver())
@@ -276,7 +265,7 @@ namespace Brimeto.Tests
 		[Fact]
 		public void ReceiverStartsItsHandshakeWithAPing()
 		{
-			Action restore = Dcol.Authorize();
+			Action restore = Ubx.Authorize();
 			try
 			{
 				using (var receiver = new FakeDcolReceiver())

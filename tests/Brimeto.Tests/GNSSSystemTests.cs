@@ -3,9 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using Brimeto.PacificBay.Authorization.Core;
 using Brimeto.PacificBay.Connections.Replay;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.Device.Framework.Basic;
@@ -16,7 +14,6 @@ using Brimeto.PacificBay.GNSS.System.GNSS;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.PacificBay.GNSS.System.GNSS.SendData;
 using Xunit;
-using V2 = Brimeto.PacificBay.Authorization.v2;
 
 namespace Brimeto.Tests
 {
@@ -61,8 +58,7 @@ namespace Brimeto.Tests
 		public void DeviceDetectorReportsWhatItsRecogniserMakesOfTheData(string reply, DeviceDetectionResult expected)
 		{
 			// Setup: the framework refuses to run unauthorized; the manager is put back afterwards.
-			FieldInfo manager = typeof(V2.AuthorizationManager).GetField("m_authorizationInfo", BindingFlags.NonPublic | BindingFlags.Static);
-			manager.SetValue(null, new AuthorizationInfo(Guid.NewGuid(), "test", Convert.ToBase64String(new byte[512])));
+			Action restore = Ubx.Authorize();
 			string path = Path.GetTempFileName();
 			using (var writer = new GNSSReplayFileWriter(path))
 			{
@@ -72,7 +68,7 @@ namespace Brimeto.Tests
 			}
 			var connection = new GNSSReplayConnection(path);
 			var detector = new DeviceDetector();
-			manager.SetValue(null, null);
+			restore();
 			var results = new BlockingCollection<Tuple<DeviceDetectionResult, IDeviceInfo>>();
 			detector.DetectionCompleted += (result, info) => results.Add(Tuple.Create(result, info));
 			detector.InstallRecogniser(new TestRecogniser());
