@@ -52,7 +52,7 @@ internal sealed class ReceiverConnectionManager : IReceiverNotifications
 		{
 			return;
 		}
-		// Both states are set before Start so the component has its options and this notifier from
+		// Both states are set before Enter so the component has its options and this notifier from
 		// its first step.
 		component.PrimaryState = options;
 		component.SecondaryState = this;

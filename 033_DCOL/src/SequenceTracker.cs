@@ -16,11 +16,8 @@ internal sealed class SequenceTracker
 		All = 1,
 	}
 
-	private readonly Options options;
-
 	public SequenceTracker(ushort rate, Options options)
 	{
-		this.options = options;
 		SetRate(rate);
 		SetBlock(null);
 	}
