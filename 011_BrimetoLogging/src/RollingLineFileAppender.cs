@@ -51,6 +51,11 @@ namespace Brimeto.Logging
         /// </summary>
         private Timer _logQueueWriteTimer = null;
         private object _logQueueWriteSync = new object();
+        /// <summary>
+        /// Rewrites run one at a time: an append that finds no running task can rewrite at the same
+        /// moment as a task the timer has just started, and both move the same streams.
+        /// </summary>
+        private readonly object _logRewriteSync = new object();
         private int _bytesInQueue;
 
 
@@ -113,7 +118,7 @@ namespace Brimeto.Logging
                     byte[] footerBytes = Encoding.UTF8.GetBytes(Layout.Footer ?? String.Empty);
                     _logQueue.Enqueue(footerBytes);
                     _bytesInQueue += footerBytes.Length;
-                    OnRewriteLog();
+                    lock (_logRewriteSync) OnRewriteLog();
 
                 }
                 // The references are cleared before the streams are closed, so a later write finds
@@ -213,7 +218,7 @@ namespace Brimeto.Logging
                 Task t = _logQueueTask;
                 if (t == null || t.IsCompleted)
                 {
-                    OnRewriteLog();
+                    lock (_logRewriteSync) OnRewriteLog();
                 }
                 else
                 {
@@ -350,25 +355,20 @@ namespace Brimeto.Logging
         }
         private void StartTask()
         {
-            // The task is started under the append lock, so an append that finds no running task
-            // never writes at the same time as one started here.
-            lock (_logQueueWriteSync)
+            StopTimer();
+            var task = _logQueueTask;
+            // If a write is still running, no second one is started. Lines queued meanwhile wait
+            // for the next timer or the size threshold.
+            if (task != null && !task.IsCompleted) return;
+            if (task != null)
             {
-                StopTimer();
-                var task = _logQueueTask;
-                // If a write is still running, no second one is started. Lines queued meanwhile wait
-                // for the next timer or the size threshold.
-                if (task != null && !task.IsCompleted) return;
-                if (task != null)
-                {
-                    task.Dispose();
-                    _logQueueTask = null;
-                }
-                // Writing runs on a task, so the timer callback returns at once.
-                task = new Task(() => OnRewriteLog());
-                task.Start();
-                _logQueueTask = task;
+                task.Dispose();
+                _logQueueTask = null;
             }
+            // Writing runs on a task, so the timer callback returns at once.
+            task = new Task(() => { lock (_logRewriteSync) OnRewriteLog(); });
+            task.Start();
+            _logQueueTask = task;
         }
 
     }
