@@ -431,6 +431,15 @@ internal class ReceiverWorkflowManager : IReceiverWorkflowManagerContext, IDispo
     /// <inheritdoc />
     public void Dispose()
     {
+        // The teardown waits its turn on the work queue, so the disconnect that RelinquishControl
+        // queued still finds the state and the engine.
+        var queue = _workQueue;
+        if (queue != null && !queue.IsOnWorkQueueThread)
+        {
+            queue.Enqueue(Dispose);
+            return;
+        }
+
         lock (_engineEventLock)
         {
             if (_disposed)

@@ -84,7 +84,7 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
-		public void WorkflowConnectsLocationServicesHandsOnPositionsAndFailsOnASourceWithNoService()
+		public void WorkflowConnectsLocationServicesHandsOnPositionsFailsOnASourceWithNoServiceAndDisconnectsOnDispose()
 		{
 			Directory.CreateDirectory(_folder);
 			string file = Path.Combine(_folder, "positions.txt");
@@ -132,7 +132,20 @@ namespace Brimeto.Tests
 				Assert.Equal(FailureReason.Unknown, failed.Reason);
 				Assert.False(((DisconnectedWorkflowEventArgs)Next(events)).IsSwitchingToNewConnection);
 				Assert.Equal(WorkflowStatus.Disconnected, workflow.CurrentState);
+
+				// The app's Exit disposes the workflow and ends on its disconnect event, whether
+				// connected or not.
+				var idle = new ReceiverWorkflow(paths, new AppGNSSEngine(NewClient()), settings);
+				idle.ReceiverDisconnect += (w, e) => events.Add(e);
+				idle.Dispose();
+				Assert.Equal(WorkflowStatus.Disconnected, Next(events).Status);
+				workflow.EstablishControl(ConnectionInfo.LocationServices);
+				Assert.Equal(WorkflowStatus.Initializing, Next(events).Status);
+				Assert.Equal(WorkflowStatus.Initialized, Next(events).Status);
 				workflow.Dispose();
+				Assert.Equal(WorkflowStatus.Disconnecting, Next(events).Status);
+				Assert.False(((DisconnectedWorkflowEventArgs)Next(events)).IsSwitchingToNewConnection);
+				Assert.False(engine.IsConnected);
 				settings.Dispose();
 			}
 			finally

@@ -295,6 +295,9 @@ namespace Brimeto.Tests
 				PowerLevelCapable = true,
 				ConfigurationCapable = true,
 				SystemConfigCapable = true,
+				// Internet corrections come with InternetRealtimeCapable, as the DCOL and UBX
+				// receivers report them; the app shows stored Internet settings as SBAS without it.
+				InternetRealtimeCapable = true,
 				NTRIPInternetCapable = true,
 				DirectInternetCapable = true,
 				RTXCapable = true,
@@ -354,12 +357,18 @@ namespace Brimeto.Tests
 				var replay = new ConnectionInfo(ConnectionType.ReplayGNSS, "receiver.bin", new Uri("replay:///name:receiver.bin"));
 				app.Settings.AppSettings.RecentConnections = new List<ConnectionInfo> { replay };
 				var home = Assert.IsType<HomeViewModel>(app.Presenter.Current);
+				// A recording in the service's data folder offers the replay type.
+				string recording = Path.Combine(app.Folder, "GNSSDirect", "R1.20261213120000.gnss");
+				Directory.CreateDirectory(Path.GetDirectoryName(recording));
+				File.WriteAllBytes(recording, new byte[0]);
 
 				home.BluetoothDevicesCommand.Execute();
 
 				var source = Assert.IsType<PositionSourceViewModel>(app.Presenter.Current);
-				Assert.Equal(new[] { ConnectionType.None, ConnectionType.LocationServices, ConnectionType.Bluetooth }, source.PositionSourceTypes.Select(t => t.SourceType));
+				Assert.Equal(new[] { ConnectionType.None, ConnectionType.LocationServices, ConnectionType.Bluetooth, ConnectionType.ReplayGNSS }, source.PositionSourceTypes.Select(t => t.SourceType));
 				Assert.Contains(replay, source.RecentConnections);
+				source.SelectedConnectionType = ConnectionType.ReplayGNSS;
+				Assert.Equal(new Uri("replay:///name:" + recording), source.PositionSources.Single().ConnectionUri);
 
 				source.SelectedRecentConnection = replay;
 
@@ -439,6 +448,14 @@ namespace Brimeto.Tests
 				Assert.Equal(new Uri("http://caster.example.com:2101/"), stored.InternetSettings.Uri);
 				// The screen stays open for the next edit, which starts from the stored settings.
 				Assert.False(corrections.ViewHasErrors);
+				Assert.False(corrections.IsEditingMode);
+
+				// Cancel after a change shows the stored settings again.
+				corrections.SelectedPrimarySource = corrections.ValidPrimarySources.Single(p => p.UniqueType == CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.SBAS);
+				Assert.True(corrections.IsEditingMode);
+				corrections.CancelCommand.Execute();
+				Assert.Equal(CorrectionSettingsUIOptionsMaker.PrimarySourceType.CorrectionType.Internet, corrections.SelectedPrimarySource.UniqueType);
+				Assert.Equal("caster.example.com", corrections.PrimarySourceUrl);
 				Assert.False(corrections.IsEditingMode);
 			}
 		}

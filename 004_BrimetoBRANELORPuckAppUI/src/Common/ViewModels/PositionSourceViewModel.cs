@@ -243,6 +243,10 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             string[] result = new string[0];
             var customAttribute = (AssemblyProductAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyProductAttribute));
             string product = customAttribute.Product;
+            // The recordings of the service of that name, in its data folder.
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), product);
+            if (Directory.Exists(folder))
+                result = Directory.GetFiles(folder, "*.gnss");
             return result;
         }
 

@@ -54,6 +54,14 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.State
             }
         }
 
+        /// <summary>
+        /// Nothing to disconnect: the shutdown is reported at once, as a finished disconnect is.
+        /// </summary>
+        internal override void OnDisconnectRequested()
+        {
+            _raiseReceiverDisconnected(Context.SelectedConnection, false);
+        }
+
         internal override bool TrySwitchConnection(ConnectionInfo connectionInfo)
         {
             return SelectConnection(connectionInfo);
