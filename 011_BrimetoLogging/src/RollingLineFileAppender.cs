@@ -165,7 +165,7 @@ namespace Brimeto.Logging
                 {
                     // The write stream allows readers, and the read stream opened below allows
                     // writers, so both handles can stay open on one file.
-                    logStreamWrite = new FileStream(File, FileMode.Append, FileAccess.Write, FileShare.Read);
+                    logStreamWrite = new FileStream(File, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
                 }
                 else
                 {
@@ -200,46 +200,51 @@ namespace Brimeto.Logging
             // If the lock is held, for example during OnClose, this event is dropped instead of
             // blocking.
             if (!Monitor.TryEnter(_logQueueWriteSync)) return;
-            if (_logQueue == null)
+            try
             {
-                _logQueue = new ConcurrentQueue<byte[]>();
-                // The header goes only in front of the first event, because the queue is created
-                // only once.
-                logString = Layout.Header;
-            }
-
-            logString += this.RenderLoggingEvent(loggingEvent);
-            byte[] logStringBytes = Encoding.UTF8.GetBytes(logString);
-            // A line that would take the queue past a quarter of the maximum file size writes the
-            // queue now instead of waiting for the timer.
-            if ((_bytesInQueue + logStringBytes.Length) > (_maxFileSizeBytes / _logWriteMultiplier))
-            {
-                // Clear any writes in progress, then queue our log string
-                Task t = _logQueueTask;
-                if (t == null || t.IsCompleted)
+                if (_logQueue == null)
                 {
-                    lock (_logRewriteSync) OnRewriteLog();
+                    _logQueue = new ConcurrentQueue<byte[]>();
+                    // The header goes only in front of the first event, because the queue is created
+                    // only once.
+                    logString = Layout.Header;
+                }
+
+                logString += this.RenderLoggingEvent(loggingEvent);
+                byte[] logStringBytes = Encoding.UTF8.GetBytes(logString);
+                // A line that would take the queue past a quarter of the maximum file size writes the
+                // queue now instead of waiting for the timer.
+                if ((_bytesInQueue + logStringBytes.Length) > (_maxFileSizeBytes / _logWriteMultiplier))
+                {
+                    // Clear any writes in progress, then queue our log string
+                    Task t = _logQueueTask;
+                    if (t == null || t.IsCompleted)
+                    {
+                        lock (_logRewriteSync) OnRewriteLog();
+                    }
+                    else
+                    {
+                        // If the writer task is still running, this waits for it, because that task
+                        // drains the same queue.
+                        t.Wait();
+                    }
+                    _logQueue.Enqueue(logStringBytes);
+                    _bytesInQueue += logStringBytes.Length;
+                    StartTimer();
                 }
                 else
                 {
-                    // If the writer task is still running, this waits for it, because that task
-                    // drains the same queue.
-                    t.Wait();
+                    _logQueue.Enqueue(logStringBytes);
+                    _bytesInQueue += logStringBytes.Length;
+                    // Write after 1 second or once a quarter of the maximum file size is queued
+                    StartTimer();
+
                 }
-                _logQueue.Enqueue(logStringBytes);
-                _bytesInQueue += logStringBytes.Length;
-                StartTimer();
             }
-            else
+            finally
             {
-                _logQueue.Enqueue(logStringBytes);
-                _bytesInQueue += logStringBytes.Length;
-                // Write after 1 second or once a quarter of the maximum file size is queued
-                StartTimer();
-
+                Monitor.Exit(_logQueueWriteSync);
             }
-
-            Monitor.Exit(_logQueueWriteSync);
         }
 
         /// <summary>

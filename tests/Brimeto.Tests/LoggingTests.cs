@@ -21,6 +21,7 @@ namespace Brimeto.Tests
 			{
 				File = file,
 				MaximumFileSizeMB = 1,
+				AppendToFile = true,
 				Layout = new PatternLayout("%level %message%newline"),
 			};
 			appender.ActivateOptions();
@@ -28,6 +29,7 @@ namespace Brimeto.Tests
 			var logger = (Logger)hierarchy.GetLogger(loggerType.FullName);
 			logger.Additivity = false;
 			logger.Level = Level.All;
+			logger.RemoveAllAppenders();
 			logger.AddAppender(appender);
 			hierarchy.Configured = true;
 			return appender;
@@ -53,21 +55,28 @@ namespace Brimeto.Tests
 		public void RollingFileDropsOldestLinesToStayUnderLimit()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "log.txt");
-			var appender = AttachAppender(typeof(RolledOverLimit), file);
-
 			ILogger log = Log.Instance<RolledOverLimit>();
 			string padding = new string('x', 90);
-			for (int i = 0; i < 15000; i++)
-				log.InfoFormat("{0:D6} {1}", i, padding);
-			appender.Close();
+			// The second run appends to the file the first one left, as a restarted program does.
+			for (int run = 0; run < 2; run++)
+			{
+				var appender = AttachAppender(typeof(RolledOverLimit), file);
+				for (int i = run * 15000; i < 15000 + run * 3000; i++)
+					log.InfoFormat("{0:D6} {1}", i, padding);
+				appender.Close();
+			}
 
 			var info = new FileInfo(file);
 			Assert.True(info.Length <= 1024 * 1024, $"file is {info.Length} bytes");
 			string[] lines = File.ReadAllLines(file);
-			Assert.StartsWith("INFO 014999 ", lines.Last());
-			Assert.DoesNotContain(lines, l => l.StartsWith("INFO 000000 "));
+			Assert.StartsWith("INFO 017999 ", lines.Last());
 			// Whole lines only: the oldest were cut at a line boundary.
 			Assert.All(lines, l => Assert.Matches(@"^INFO \d{6} x{90}$", l));
+			// No line is lost between the runs: the file holds the newest lines in order, from the
+			// first run's tail, without the oldest.
+			int[] numbers = lines.Select(l => int.Parse(l.Substring(5, 6))).ToArray();
+			Assert.Equal(Enumerable.Range(numbers[0], lines.Length), numbers);
+			Assert.InRange(numbers[0], 1, 14999);
 		}
 	}
 }
