@@ -8,11 +8,11 @@ namespace Brimeto.GNSSDirect.Server.Localization
     {
         internal const string AddFor_0 = "AddFor {0}";
         internal const string Allow = "Allow";
-        internal const string AllowRequest = "Allow request";
+        internal const string AllowRequest = "Answered by the user";
         internal const string Allow_MismatchedRequest_0 = "Allow: mismatched request {0}";
-        internal const string And = "and";
+        internal const string And = "granted";
         internal const string And_RequestWasReset = " and the request was reset";
-        internal const string But = "but";
+        internal const string But = "denied";
         internal const string CancelFor_0 = "CancelFor {0}";
         internal const string CannotRelease0For1NoneHeld = "Cannot release {0} for {1}: none held";
         internal const string CannotRelease0For1OnlyHeld = "Cannot release {0} for {1}: only {2} held";
@@ -35,7 +35,7 @@ namespace Brimeto.GNSSDirect.Server.Localization
         internal const string GNSS_UnsupportedBackupType__0 = "Unsupported backup type {0}";
         internal const string GetRequestForUserForRequest_0 = "GetRequestForUser after {0} ms for request from {1}";
         internal const string GetRequestForUserRequest_0 = "GetRequestForUser request {0}";
-        internal const string HandlingReply0_Grant_1_2_FromUserInComment_3 = "Handling reply to {0} request of {1}, {2} granted by the user, comment: {3}";
+        internal const string HandlingReply0_Grant_1_2_FromUserInComment_3 = "Handling reply to {0} request of {1}: {2}, comment: {3}";
         internal const string HandlingResponse = "Handling response";
         internal const string InitialRequest = "InitialRequest";
         internal const string InitialRequestDesiredModification = "Initial request: desired modification";
