@@ -48,11 +48,6 @@ namespace Brimeto.GNSSDirectServer
 		}
 
 		/// <summary>
-		/// The end points last printed.
-		/// </summary>
-		public IReadOnlyList<IPEndPoint> EndPoints { get; private set; } = new IPEndPoint[0];
-
-		/// <summary>
 		/// Maps the schemes of every connection kind the library holds to its connection factory and
 		/// the licensed engine factory; the receivers are shared between clients.
 		/// </summary>
@@ -84,14 +79,11 @@ namespace Brimeto.GNSSDirectServer
 
 		private void OnServiceUrisChanged(IEnumerable<KeyValuePair<AddressFamily, Uri>> uris)
 		{
-			var endPoints = new List<IPEndPoint>();
 			foreach (KeyValuePair<AddressFamily, Uri> uri in uris)
 			{
 				IPEndPoint endPoint = EndPointOf(uri.Value.OriginalString);
-				endPoints.Add(endPoint);
 				_output.WriteLine("Listening ({0}): {1} (end point {2})", uri.Key, uri.Value.OriginalString, endPoint);
 			}
-			EndPoints = endPoints;
 			_discovery.Publish(uris);
 			_listening.Set();
 		}

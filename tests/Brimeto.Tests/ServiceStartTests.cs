@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using Brimeto.GNSSDirect.Server;
 using Brimeto.GNSSDirectServer;
 using Brimeto.PacificBay.Connections.Bluetooth;
@@ -31,8 +32,7 @@ namespace Brimeto.Tests
 			{
 				service.Start();
 
-				IPEndPoint endPoint = service.EndPoints.Single(e => e.AddressFamily == AddressFamily.InterNetwork);
-				Assert.Contains("(end point " + endPoint + ")", output.ToString());
+				IPEndPoint endPoint = Regex.Matches(output.ToString(), @"\(end point (.+)\)").Select(m => IPEndPoint.Parse(m.Groups[1].Value)).Single(e => e.AddressFamily == AddressFamily.InterNetwork);
 				ServiceTests.Ping(endPoint);
 				ServiceTests.AssertRefused(endPoint);
 			}

@@ -12,8 +12,6 @@ namespace UIFramework.WinDesk.Alerts
             PositiveButtonText = positiveButtonText;
             NegativeButtonText = negativeButtonText;
             Buttons = buttons;
-            IsCancelable = isCancelable;
-            IsLarge = isLarge;
         }
 
         public string Title { get; private set; }
@@ -25,15 +23,5 @@ namespace UIFramework.WinDesk.Alerts
         public string NegativeButtonText { get; private set; }
 
         public AlertButtons Buttons { get; private set; }
-
-        /// <summary>
-        /// As the caller gave it (the app's confirmations set it).
-        /// </summary>
-        public bool IsCancelable { get; private set; }
-
-        /// <summary>
-        /// As the caller gave it.
-        /// </summary>
-        public bool IsLarge { get; private set; }
     }
 }

@@ -8,19 +8,11 @@ using System.Reflection;
 namespace MvvmCross.ViewModels
 {
     /// <summary>
-    /// Builds the view model a request names.
-    /// </summary>
-    public interface IMvxViewModelLoader
-    {
-        IMvxViewModel LoadViewModel(MvxViewModelRequest request);
-    }
-
-    /// <summary>
     /// Builds the view model with Mvx.IocConstruct and calls each public Init(parameters) it has
     /// with a new parameter object: requests carry no values, so its properties keep their
     /// defaults.
     /// </summary>
-    public class MvxViewModelLoader : IMvxViewModelLoader
+    public class MvxViewModelLoader
     {
         public IMvxViewModel LoadViewModel(MvxViewModelRequest request)
         {

@@ -6,9 +6,6 @@ namespace MvvmCross.Plugin.Messenger
     {
         protected MvxMessage(object sender)
         {
-            Sender = sender;
         }
-
-        public object Sender { get; private set; }
     }
 }
