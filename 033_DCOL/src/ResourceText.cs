@@ -6,5 +6,5 @@ using System.Globalization;
 /// </summary>
 internal static class ResourceText
 {
-	internal static string GetString(int id) => id.ToString(CultureInfo.InvariantCulture);
+    internal static string GetString(int id) => id.ToString(CultureInfo.InvariantCulture);
 }

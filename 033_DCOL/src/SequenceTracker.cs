@@ -7,38 +7,38 @@ using System;
 /// </summary>
 internal sealed class SequenceTracker
 {
-	private const int RatePayloadLength = 5;
-	private const int BlockPayloadLength = 16;
+    private const int RatePayloadLength = 5;
+    private const int BlockPayloadLength = 16;
 
-	[Flags]
-	public enum Options
-	{
-		All = 1,
-	}
+    [Flags]
+    public enum Options
+    {
+        All = 1,
+    }
 
-	public SequenceTracker(ushort rate, Options options)
-	{
-		SetRate(rate);
-		SetBlock(null);
-	}
+    public SequenceTracker(ushort rate, Options options)
+    {
+        SetRate(rate);
+        SetBlock(null);
+    }
 
-	public byte[] RatePayload { get; private set; }
+    public byte[] RatePayload { get; private set; }
 
-	public byte[] BlockPayload { get; private set; }
+    public byte[] BlockPayload { get; private set; }
 
-	public void SetRate(ushort rate)
-	{
-		byte[] payload = new byte[RatePayloadLength];
-		payload[0] = (byte)(rate >> 8);
-		payload[1] = (byte)(rate & 0xff);
-		RatePayload = payload;
-	}
+    public void SetRate(ushort rate)
+    {
+        byte[] payload = new byte[RatePayloadLength];
+        payload[0] = (byte)(rate >> 8);
+        payload[1] = (byte)(rate & 0xff);
+        RatePayload = payload;
+    }
 
-	public void SetBlock(byte[] block)
-	{
-		byte[] payload = new byte[BlockPayloadLength];
-		if (block != null)
-			Array.Copy(block, payload, Math.Min(block.Length, BlockPayloadLength));
-		BlockPayload = payload;
-	}
+    public void SetBlock(byte[] block)
+    {
+        byte[] payload = new byte[BlockPayloadLength];
+        if (block != null)
+            Array.Copy(block, payload, Math.Min(block.Length, BlockPayloadLength));
+        BlockPayload = payload;
+    }
 }
