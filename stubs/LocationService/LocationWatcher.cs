@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace OSLocationService
@@ -111,7 +112,7 @@ namespace OSLocationService
 				if (text.Length == 0 || text.StartsWith("#"))
 					continue;
 				string[] f = text.Split(',');
-				if (f.Length < 3)
+				if (f.Length < 3 || f.Take(6).Any(v => !double.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _)))
 					continue;
 				var reading = new LocationReading
 				{

@@ -71,7 +71,7 @@ namespace Brimeto.Tests
 		public void LocationConnectRaisesConnectedAndPositionsKeepsTheLastAndDisconnects()
 		{
 			string file = Path.GetTempFileName();
-			File.WriteAllLines(file, new[] { "47.5,-122.25,100,3.5,1.5,90", "47.75,-122.5,101,2.5,1.0,180" });
+			File.WriteAllLines(file, new[] { "47.5,-122.25,100,3.5,1.5,90", "47.6,north,100", "47.75,-122.5,101,2.5,1.0,180" });
 			LocationWatcher.PositionsFile = file;
 			LocationWatcher.Interval = TimeSpan.FromMilliseconds(20);
 			try
