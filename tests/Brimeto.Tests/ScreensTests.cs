@@ -624,6 +624,11 @@ namespace Brimeto.Tests
 		{
 			using (var app = new ScreensApp(Capabilities()).Start())
 			{
+				// The connection made at start is saved to the settings files 10 ms after it is
+				// stored; let that save pass before the files are read.
+				app.NextConnect();
+				ScreensApp.WaitFor(() => app.Settings.AppSettings.RecentConnections.Count > 0);
+				Thread.Sleep(100);
 				string folder = Bootstrapper.Paths.UserSettingsPath;
 				File.Copy(Path.Combine(folder, "Default.gsc"), Path.Combine(folder, "Survey.gsc"));
 				var preferences = app.Show<PreferencesViewModel>();
@@ -640,6 +645,10 @@ namespace Brimeto.Tests
 				preferences.UseSettings();
 				Assert.True(loaded.TryTake(out string name, 5000));
 				Assert.Equal("Survey", name);
+				// The next start opens the configuration last used.
+				var restarted = new AppSettingsManager(Bootstrapper.Paths);
+				Assert.Equal("Survey", restarted.AppSettings.UserSettingsName);
+				restarted.Dispose();
 
 				preferences.CurrentSelectSettingsOption = preferences.SelectSettingsOptions.Single(o => o.Name == "Default");
 				Assert.True(preferences.CanDeleteSettings);

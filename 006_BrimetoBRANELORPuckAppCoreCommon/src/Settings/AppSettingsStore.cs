@@ -81,6 +81,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                         appSettings.FirstRun = bool.Parse(firstRun.Value);
                     }
 
+                    var userSettingsName = xe.Element("userSettingsName");
+                    if (userSettingsName != null)
+                    {
+                        appSettings.UserSettingsName = userSettingsName.Value;
+                    }
+
                     var recentConnections = xe.Element("recentConnections");
                     if (recentConnections != null)
                     {
@@ -107,11 +113,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             // regard to case.
             XElement xEFirstRun = new XElement("firstRun", appSettings.FirstRun ? bool.TrueString : bool.FalseString);
 
+            XElement xEUserSettingsName = new XElement("userSettingsName", appSettings.UserSettingsName);
+
             XElement xERecentConnections = CreateXElement(appSettings.RecentConnections);
 
             XElement xBtDevs = CreateXElement(appSettings.KnownBluetoothDevices);
 
-            XElement newSettings = new XElement("appSettings", xEFirstRun, xERecentConnections, xBtDevs);
+            XElement newSettings = new XElement("appSettings", xEFirstRun, xEUserSettingsName, xERecentConnections, xBtDevs);
 
             // Every save stamps this version, whatever version the loaded file carried.
             newSettings.SetAttributeValue("version", "3.0.1");
@@ -153,8 +161,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
         private XElement CreateXElement(List<ConnectionInfo> recentConnections)
         {
-            // A null list is still written as an empty element, so the file always has all three
-            // sections.
+            // A null list is still written as an empty element, so the file always has every
+            // section.
             if (recentConnections == null)
             {
                 return new XElement("recentConnections");
