@@ -194,6 +194,16 @@ namespace Brimeto.Tests
 			settings.AppSettings.UserSettingsName = "Default";
 			Assert.Equal("Default", Next(switched));
 			Assert.Equal(UserSettingsValues.UnitSystemType.US, settings.UserPreferences.UnitSystem);
+
+			// Auto keeps the satellite the screen chose for it.
+			satellite = settings.UserPreferences.RTXSatelliteSettings;
+			satellite.SelectionMethod = UserSettingsValues.SatelliteSelectionMethodType.Auto;
+			satellite.SVID = OmniSTARSatelliteType.RTXEA;
+			settings.UserPreferences.UnitSystem = UserSettingsValues.UnitSystemType.Metric;
+			WaitFor(() => File.ReadAllText(userFile).Contains(">RTXEA<"));
+			loaded = new AppSettingsManager(paths);
+			Assert.Equal(OmniSTARSatelliteType.RTXEA, loaded.RealtimeSettings.OmniSTARSettings.Satellite);
+			loaded.Dispose();
 			settings.Dispose();
 		}
 

@@ -594,7 +594,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             switch (user.RTXSatelliteSettings.SelectionMethod)
             {
                 case UserSettingsValues.SatelliteSelectionMethodType.Auto:
-                    o.Satellite = OmniSTARSatelliteType.AutoSelect;
+                    o.Satellite = user.RTXSatelliteSettings.SVID;
                     break;
 
                 case UserSettingsValues.SatelliteSelectionMethodType.ID:
