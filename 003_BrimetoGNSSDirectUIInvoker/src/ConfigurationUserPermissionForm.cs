@@ -81,6 +81,7 @@ namespace Brimeto.GNSSDirectUIInvoker
             Border.TouchUp -= OnBorderTouchUp;
             base.Deactivated -= OnFormDeactivated;
             base.Closing -= OnFormClosing;
+            _timer.Dispose();
             // Allow and Deny clear the flag after setting their own signal, so only other close
             // paths reach this.
             if (denied)
