@@ -136,6 +136,8 @@ namespace Brimeto.GNSSDirectUIInvoker
             Border.TouchUp -= OnBorderTouchUp;
             Deactivated -= AllProgramsCloseRequest_Deactivated;
             Closing -= AllProgramsCloseRequest_Closing;
+            _acceptTimer.Dispose();
+            _acceptTimer = null;
             // Only closes not made by a button signal deny here; the buttons have already
             // signalled allow or deny themselves.
             if (accepting)
@@ -196,7 +198,11 @@ namespace Brimeto.GNSSDirectUIInvoker
 
         private void reject()
         {
-            this.No_Click(null, null);
+            // A timeout already queued when the window closed has nothing left to answer.
+            if (_acceptTimer != null)
+            {
+                this.No_Click(null, null);
+            }
         }
 
 
