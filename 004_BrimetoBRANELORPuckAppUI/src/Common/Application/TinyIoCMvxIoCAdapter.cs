@@ -131,7 +131,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Application
         public void RegisterSingleton(Type tInterface, Func<object> theConstructor)
         {
             Log.Instance(this).TraceFormat("RegisterSingleton called for: {0}", tInterface);
-            TIoCContainer.Current.Register(tInterface, (c, ops) => theConstructor()).AsSingleton();
+            var lazyInstance = new Lazy<object>(theConstructor);
+            TIoCContainer.Current.Register(tInterface, (c, ops) => lazyInstance.Value);
             OnRegistration(tInterface);
         }
 
@@ -141,7 +142,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Application
             Log.Instance(this).TraceFormat("RegisterSingleton called for: {0}", typeof(TInterface));
             // TInterface is inferred from the factory's return type, so the registration is keyed
             // on TInterface.
-            TIoCContainer.Current.Register(((c, ops) => theConstructor())).AsSingleton();
+            var lazyInstance = new Lazy<TInterface>(theConstructor);
+            TIoCContainer.Current.Register(((c, ops) => lazyInstance.Value));
             OnRegistration(typeof(TInterface));
         }
 
