@@ -692,7 +692,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             
                 if(SatelliteDataRate == null)
                 {
-                    SatelliteDataRate = SatelliteDataRates.ElementAt(0);
+                    SatelliteDataRate = SatelliteDataRates.ElementAtOrDefault(0);
                 }
 
                 // Host and port are restored before the NTRIP table. Their setters clear the table
@@ -847,10 +847,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             IAppSettingsManager settingsMgr = _settingsManager;
             UserPreferences preferences = settingsMgr.UserPreferences;
 
-            // Unlike the other lookups, First throws InvalidOperationException when no entry
-            // matches the saved selection method. SatelliteSelectionTypes must therefore already
-            // be filled.
-            OriginalSatelliteSelectionType = SatelliteSelectionTypes.First(sst => sst.Type == preferences.RTXSatelliteSettings.SelectionMethod);
+            // Like the other lookups, this yields null when no entry matches the saved selection
+            // method, for example before SatelliteSelectionTypes is filled.
+            OriginalSatelliteSelectionType = SatelliteSelectionTypes.FirstOrDefault(sst => sst.Type == preferences.RTXSatelliteSettings.SelectionMethod);
             OriginalSatelliteSourceType = ValidSatelliteSourceTypes.FirstOrDefault(vsst => vsst.Source.Satellite == preferences.RTXSatelliteSettings.SVID);
             OriginalSatelliteFrequency = preferences.RTXSatelliteSettings.CustomFrequency;
             // Rates are matched by their decimal string. For example, a saved "600" matches the
@@ -858,11 +857,11 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.RealtimeConfig
             OriginalSatelliteDataRate = SatelliteDataRates.FirstOrDefault(sdr => sdr.Name == preferences.RTXSatelliteSettings.CustomDataRate);
 
             Log.Instance(this).DebugFormat("SetOriginalValues: Setting original satellite frequency value to: {0}", preferences.RTXSatelliteSettings.CustomFrequency);
-            // When the saved rate is not offered, the first offered rate is used. ElementAt(0)
-            // throws ArgumentOutOfRangeException on an empty list.
+            // When the saved rate is not offered, the first offered rate is used. On an empty
+            // list it stays null.
             if (OriginalSatelliteDataRate == null)
             {
-                OriginalSatelliteDataRate = SatelliteDataRates.ElementAt(0);
+                OriginalSatelliteDataRate = SatelliteDataRates.ElementAtOrDefault(0);
             }
             OriginalInternetUrl = _dataModel.InternetSettings != null && _dataModel.InternetSettings.Uri != null ? _dataModel.InternetSettings.Uri.Host : string.Empty;
             // Uri.Port gives the scheme default when the URI has no explicit port. For example, an
