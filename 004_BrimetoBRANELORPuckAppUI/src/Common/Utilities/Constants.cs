@@ -35,9 +35,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.Utilities
         public const double FeetPerChain = 66;
         public const double LinksPerChain = 100;
         /// <summary>
-        /// 1 / 66 / FeetPerMeter, about 0.04971, so one chain is 20.1168 m.
+        /// FeetPerMeter / 66, about 0.04971, so one chain is 20.1168 m.
         /// </summary>
-        public const double ChainsPerMeter = 1 / FeetPerChain / FeetPerMeter;
+        public const double ChainsPerMeter = FeetPerMeter / FeetPerChain;
         public const double LinksPerMeter = LinksPerChain * ChainsPerMeter;
         public const double InchesPerMeter = FeetPerMeter * InchesPerFoot;
         public const double YardsPerMeter = FeetPerMeter / FeetPerYard;
