@@ -292,6 +292,10 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
             RaisePropertyChanged(() => CorrectionSourceType);
             RaisePropertyChanged(() => ShowCorrectionSourceType);
             RaisePropertyChanged(() => SourceType);
+            RaisePropertyChanged(() => ShowSatelliteCount);
+            RaisePropertyChanged(() => ConnectionHasBattery);
+            RaisePropertyChanged(() => ShowBattery);
+            RaisePropertyChanged(() => ShowChargingBattery);
         }
 
         protected override void Show()
