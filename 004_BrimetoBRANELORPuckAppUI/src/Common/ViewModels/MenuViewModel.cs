@@ -45,7 +45,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             get
             {
-                return _frame != null && _frame.CurrentViewModel != null && !(_frame.CurrentViewModel is T);
+                return _frame != null && _frame.CurrentViewModel != null && _frame.CurrentViewModel is T;
             }
         }
 
