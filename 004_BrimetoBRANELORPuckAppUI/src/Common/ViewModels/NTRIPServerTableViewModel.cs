@@ -140,7 +140,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 if (other != null) { other.IsSelected = false; }
                 
                 SelectedServerTable = detail;
-                GoBackToConfig();
+                if (RequestUnderway) { GoBackToConfig(); }
             }        
         }
 
