@@ -529,10 +529,12 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
                 _moduleBayGNSSReceiverMonitor = Mvx.Resolve<IModuleBayGNSSReceiverMonitor>();
             }
 
-            // Both monitors must be non-null here. Each one is resolved in Init or just above only
-            // when it is registered.
-            _internalGNSSReceiverMonitor.GNSSReceiversChanged += OnInternalGNSSReceiversChanged;
-            _moduleBayGNSSReceiverMonitor.GNSSReceiversChanged += OnModuleBayGNSSReceiversChanged;
+            // Each monitor is resolved in Init or just above only when it is registered, so a
+            // monitor may still be null here.
+            if (_internalGNSSReceiverMonitor != null)
+                _internalGNSSReceiverMonitor.GNSSReceiversChanged += OnInternalGNSSReceiversChanged;
+            if (_moduleBayGNSSReceiverMonitor != null)
+                _moduleBayGNSSReceiverMonitor.GNSSReceiversChanged += OnModuleBayGNSSReceiversChanged;
 
             // We have caught view cycling.
             // The user has shown us with a discovery in progress,
@@ -1047,9 +1049,10 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
 
             // Verify that this state change is in response to a user request
             // off of this dialog.
-            if ((SelectedPositionSource != null && transient.ConnectionInfo.Equals(SelectedPositionSource)) ||
+            if (transient.ConnectionInfo != null &&
+                ((SelectedPositionSource != null && transient.ConnectionInfo.Equals(SelectedPositionSource)) ||
                 (SelectedRecentConnection != null) && transient.ConnectionInfo.Equals(SelectedRecentConnection) ||
-                (SelectedPositionSourceTypeInfo != null) && transient.ConnectionInfo.Equals(SelectedPositionSourceTypeInfo.SourceInfo))
+                (SelectedPositionSourceTypeInfo != null) && transient.ConnectionInfo.Equals(SelectedPositionSourceTypeInfo.SourceInfo)))
             {
                 // Returning to where we came from
                 if (eventArgs.Status == WorkflowStatus.Initializing || eventArgs.Status == WorkflowStatus.Failed)
