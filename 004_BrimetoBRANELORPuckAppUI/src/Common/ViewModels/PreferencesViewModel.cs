@@ -156,7 +156,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         }
         public bool UserSettingsHasChanged
         {
-            get { return !UserSettingsName.Equals(_settingsManager.AppSettings.UserSettingsName); }
+            get { return UserSettingsName != null && !UserSettingsName.Equals(_settingsManager.AppSettings.UserSettingsName); }
         }
         public bool CanDeleteSettings
         {
