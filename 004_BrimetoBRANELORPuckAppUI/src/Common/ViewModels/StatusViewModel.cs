@@ -114,7 +114,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             get
             {
-                return IsReceiverConnected && (GNSSEngine.Configuration.RealtimeSettings.RTCSettings.Source != RTCSourceType.None);
+                return IsReceiverConnected && GNSSEngine?.Configuration?.RealtimeSettings != null && (GNSSEngine.Configuration.RealtimeSettings.RTCSettings.Source != RTCSourceType.None);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels
         {
             get
             {
-                return IsReceiverConnected && (GNSSEngine.Configuration.RealtimeSettings.RTCSettings.BackupSource != RTCBackupSourceType.None);
+                return IsReceiverConnected && GNSSEngine?.Configuration?.RealtimeSettings != null && (GNSSEngine.Configuration.RealtimeSettings.RTCSettings.BackupSource != RTCBackupSourceType.None);
             }
         }
 
