@@ -113,7 +113,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Common.ViewModels.SubViews
         {
             // Compares against the translated "3D", so PositionType must hold the localized text,
             // not a raw receiver value. The comparison is culture-sensitive.
-            get { return 0 == _positionType.CompareTo((Vernacular.Catalog.GetString("3D"))); }
+            get { return null != _positionType && 0 == _positionType.CompareTo((Vernacular.Catalog.GetString("3D"))); }
         }
 
         public DateTime ReceiverTime
