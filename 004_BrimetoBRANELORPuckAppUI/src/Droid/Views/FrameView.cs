@@ -82,6 +82,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Droid.Views
                 var intent = new Intent(ApplicationContext, typeof(SplashScreen));
                 intent.AddFlags(ActivityFlags.ClearTop);
                 StartActivity(intent);
+                Finish();
                 return;
             }
 
@@ -160,21 +161,6 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Droid.Views
             IMvxAndroidViewsContainer viewsContainer = viewModelLoader as IMvxAndroidViewsContainer;
             var contentModel      = (MvxViewModelEx)viewsContainer.Load(content, null);
 
-            // Maintain the navigation stack if this was a user induced navigation action
-            if (manipulateState)
-            {
-                // If view is a home-screen, always clear the stack (so Up won't go back to old stuff)
-                var attr = contentModel.GetType().GetCustomAttribute(typeof(HomeAttribute));
-                // Clearing before the push leaves the home request as the only entry, so Back from
-                // it reaches base.OnBackPressed.
-                if (attr != null)
-                {
-                    _contentRequests.Clear();
-                }
-
-                _contentRequests.Push(content);
-            }
-
             // Alert user if they are going to be issuing a save operation.
             if (ViewModel != null && ViewModel.CurrentViewModel != null)
             {
@@ -191,6 +177,21 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Droid.Views
                     CloseNavigationDrawer();
                     return;
                 }
+            }
+
+            // Maintain the navigation stack if this was a user induced navigation action
+            if (manipulateState)
+            {
+                // If view is a home-screen, always clear the stack (so Up won't go back to old stuff)
+                var attr = contentModel.GetType().GetCustomAttribute(typeof(HomeAttribute));
+                // Clearing before the push leaves the home request as the only entry, so Back from
+                // it reaches base.OnBackPressed.
+                if (attr != null)
+                {
+                    _contentRequests.Clear();
+                }
+
+                _contentRequests.Push(content);
             }
 
             // Replace the current view with the one we just loaded
