@@ -112,8 +112,11 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk
                     ((IViewLifecycle)_currentView.ViewModel).Hide(Mvx.Resolve<ReceiverWorkflow>());
                 }
 
-                // The old view is replaced without KillView, so it gets no WillDisappear and is
-                // not disposed here.
+                // The old view is torn down with KillView before it is replaced.
+                if (_currentView != null)
+                {
+                    KillView(_currentView);
+                }
                 _currentView = newView;
                 // CreateView returns null when the loaded view is not an MvxWpfViewEx; the old
                 // view has already been hidden by then.
@@ -167,7 +170,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk
             {
                 if (_currentView != null)
                 {
-                    // Only the current view is torn down; views replaced earlier are not tracked.
+                    // Only the current view is left; Show tore down each view it replaced.
                     KillView(_currentView);
                 }
             }
