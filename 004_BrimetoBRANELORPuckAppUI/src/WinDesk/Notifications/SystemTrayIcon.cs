@@ -84,8 +84,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Notifications
     {
       if (this.m_notifyIcon.Visible)
       {
-        // A zero-timeout balloon replaces the current one, which removes it from view.
-        this.m_notifyIcon.ShowBalloonTip(0);
+        // Hiding and re-showing the icon removes the current balloon from view.
+        this.m_notifyIcon.Visible = false;
+        this.m_notifyIcon.Visible = true;
       }
     }
 
