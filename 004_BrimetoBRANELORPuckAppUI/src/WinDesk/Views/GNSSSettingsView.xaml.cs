@@ -22,8 +22,8 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
     public partial class GNSSSettingsView : MvxWpfViewEx, IUtilityBarSupport, ISaveAndCancel, INotifyPropertyChanged
     {
         /// <summary>
-        /// Set only by LinkToHost; Cancel, Save and ModelPropertyChanged all use it without
-        /// checking for null except in the edit-mode branch.
+        /// Set only by LinkToHost; Cancel and Save use it without checking for null, while
+        /// ModelPropertyChanged checks it first.
         /// </summary>
         private IWindowFrameHost _host;
 
@@ -175,9 +175,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
                     _host.Cancel();
             }
 
-            // This call runs even when the check above was skipped, so _host must already be set
-            // through LinkToHost before the model raises its first property change.
-            _host.UpdateButtonVisibility();
+            // This call is skipped until _host has been set through LinkToHost.
+            if (_host != null)
+                _host.UpdateButtonVisibility();
         }
 
         /// <summary>
