@@ -68,7 +68,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Views
             ConnectingStatusImage.Visibility = Visibility.Visible;
             // Passing this view as the containing object lets Stop(this) later address the same
             // clock; the storyboard repeats forever until stopped.
-            gpsSignalBusy.Begin(this);
+            gpsSignalBusy.Begin(this, true);
             busyActive = true;
         }
         private void StopBusy()
