@@ -53,8 +53,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Droid
 
         public bool Wait(int timeoutMS)
         {
-            WaitEvent?.WaitOne(timeoutMS);
-            return true;
+            return WaitEvent?.WaitOne(timeoutMS) ?? true;
         }
 
         #region IDispose Support
