@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Brimeto.GNSSDirect;
 using Brimeto.PacificBay.Core;
@@ -34,9 +35,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
             // Ensure the value is in the allowable range
             decimal value;
             // The regex passes "1000" and "1000.0", but the strict bounds reject them, so valid
-            // values lie strictly between 1000 and 2000. A ',' separator parses only if the
-            // current culture uses it as the decimal mark.
-            if (decimal.TryParse(frequency, out value) && value > 1000 && value < 2000)
+            // values lie strictly between 1000 and 2000. Either separator is read as the decimal
+            // mark, whatever the current culture.
+            if (decimal.TryParse(frequency.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out value) && value > 1000 && value < 2000)
             {
                 return true;
             }
@@ -51,7 +52,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
         {
             long frequencyHz = 0;
             decimal frequencyMHz;
-            if (decimal.TryParse(frequencyString, out frequencyMHz))
+            if (decimal.TryParse(frequencyString?.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out frequencyMHz))
             {
                 // Convert.ToInt64 rounds a fractional product to the nearest whole number, with
                 // ties going to even.
