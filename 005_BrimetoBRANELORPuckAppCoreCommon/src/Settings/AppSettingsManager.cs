@@ -48,24 +48,47 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             get { return UserSettings == null ? null : UserSettings.UserPreferences; }
             // The setters below assume UserSettings, and ReceiverConfiguration where used, are not
             // null; the getters return null in that case.
-            set { UserSettings.UserPreferences = ValidateUserPreferences(value); }
+            set
+            {
+                var userPreferences = ValidateUserPreferences(value);
+                if (UserSettings.UserPreferences != null) { UserSettings.UserPreferences.PropertyChanged -= OnUserPreferencesPropertyChanged; }
+                UserSettings.UserPreferences = userPreferences;
+                if (userPreferences != null) { userPreferences.PropertyChanged += OnUserPreferencesPropertyChanged; }
+            }
         }
         public ReceiverConfiguration ReceiverConfiguration
         {
             get { return UserSettings == null ? null : UserSettings.ReceiverConfiguration; }
-            set { UserSettings.ReceiverConfiguration = ValidateReceiverConfiguration(value); }
+            set
+            {
+                DetachReceiverConfiguration(UserSettings.ReceiverConfiguration);
+                UserSettings.ReceiverConfiguration = ValidateReceiverConfiguration(value);
+                AttachReceiverConfiguration(UserSettings.ReceiverConfiguration);
+            }
         }
 
         public ReceiverSettings ReceiverSettings
         {
             get { return UserSettings == null ? null : UserSettings.ReceiverConfiguration == null ? null : UserSettings.ReceiverConfiguration.ReceiverSettings; }
-            set { UserSettings.ReceiverConfiguration.ReceiverSettings = ValidateReceiverSettings(value); }
+            set
+            {
+                var receiverSettings = ValidateReceiverSettings(value);
+                if (UserSettings.ReceiverConfiguration.ReceiverSettings != null) { UserSettings.ReceiverConfiguration.ReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged; }
+                UserSettings.ReceiverConfiguration.ReceiverSettings = receiverSettings;
+                if (receiverSettings != null) { receiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged; }
+            }
         }
 
         public RealtimeSettings RealtimeSettings
         {
             get { return UserSettings == null ? null : UserSettings.ReceiverConfiguration == null ? null : UserSettings.ReceiverConfiguration.RealtimeSettings; }
-            set { UserSettings.ReceiverConfiguration.RealtimeSettings = ValidateRealtimeSettings(value); }
+            set
+            {
+                var realtimeSettings = ValidateRealtimeSettings(value);
+                if (UserSettings.ReceiverConfiguration.RealtimeSettings != null) { UserSettings.ReceiverConfiguration.RealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged; }
+                UserSettings.ReceiverConfiguration.RealtimeSettings = realtimeSettings;
+                if (realtimeSettings != null) { realtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged; }
+            }
         }
 
         private AppSettingsStore AppSettingsStore { get; set; }
@@ -121,15 +144,32 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
         public void Dispose()
         {
-            // Cancels a pending deferred save; changes not yet written to disk are not written
-            // here.
+            // A deferred save still waiting is cancelled and written to disk at once instead.
+            var pendingSave = _saveCacheTimer != null;
             DestroyCacheTimer();
+            if (pendingSave) { SaveCache(); }
             GC.SuppressFinalize(this);
         }
 
         #endregion Public Methods
 
         #region Private Methods
+
+        private void AttachReceiverConfiguration(ReceiverConfiguration receiverConfiguration)
+        {
+            if (receiverConfiguration == null) { return; }
+            receiverConfiguration.PropertyChanged += OnReceiverConfigurationPropertyChanged;
+            if (receiverConfiguration.ReceiverSettings != null) { receiverConfiguration.ReceiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged; }
+            if (receiverConfiguration.RealtimeSettings != null) { receiverConfiguration.RealtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged; }
+        }
+
+        private void DetachReceiverConfiguration(ReceiverConfiguration receiverConfiguration)
+        {
+            if (receiverConfiguration == null) { return; }
+            receiverConfiguration.PropertyChanged -= OnReceiverConfigurationPropertyChanged;
+            if (receiverConfiguration.ReceiverSettings != null) { receiverConfiguration.ReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged; }
+            if (receiverConfiguration.RealtimeSettings != null) { receiverConfiguration.RealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged; }
+        }
 
         protected void OnTransientSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
