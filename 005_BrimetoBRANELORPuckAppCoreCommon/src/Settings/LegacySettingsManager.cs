@@ -83,6 +83,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             receiverConfiguration.PropertyChanged += OnReceiverConfigurationPropertyChanged;
             receiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged;
             realtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged;
+            _handlersAttached = true;
         }
 
         /// <summary>
@@ -170,7 +171,17 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             {
                 // Validation can change the nested preferences and receiver configuration of the
                 // incoming object, and can raise realtime events, before the object is stored.
+                var oldSettings = _userSettings;
                 _userSettings = ValidateUserSettings(value);
+                if (_handlersAttached)
+                {
+                    oldSettings.PropertyChanged -= OnUserSettingsPropertyChanged;
+                    oldSettings.UserPreferences.PropertyChanged -= OnUserPreferencesPropertyChanged;
+                    _userSettings.PropertyChanged += OnUserSettingsPropertyChanged;
+                    _userSettings.UserPreferences.PropertyChanged += OnUserPreferencesPropertyChanged;
+                    RewireReceiverConfiguration(oldSettings.ReceiverConfiguration, _userSettings.ReceiverConfiguration);
+                    OnUserSettingsPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("UserSettings"));
+                }
             }
         }
 
@@ -186,7 +197,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldPreferences = UserSettings.UserPreferences;
                 UserSettings.UserPreferences = ValidateUserPreferences(value);
+                if (_handlersAttached)
+                {
+                    oldPreferences.PropertyChanged -= OnUserPreferencesPropertyChanged;
+                    UserSettings.UserPreferences.PropertyChanged += OnUserPreferencesPropertyChanged;
+                }
             }
         }
 
@@ -202,7 +219,10 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldConfiguration = UserSettings.ReceiverConfiguration;
                 UserSettings.ReceiverConfiguration = ValidateReceiverConfiguration(value);
+                if (_handlersAttached)
+                    RewireReceiverConfiguration(oldConfiguration, UserSettings.ReceiverConfiguration);
             }
         }
 
@@ -220,7 +240,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldReceiverSettings = UserSettings.ReceiverConfiguration.ReceiverSettings;
                 UserSettings.ReceiverConfiguration.ReceiverSettings = ValidateReceiverSettings(value);
+                if (_handlersAttached)
+                {
+                    oldReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged;
+                    UserSettings.ReceiverConfiguration.ReceiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged;
+                }
             }
         }
 
@@ -236,17 +262,26 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldRealtimeSettings = UserSettings.ReceiverConfiguration.RealtimeSettings;
                 UserSettings.ReceiverConfiguration.RealtimeSettings = ValidateRealtimeSettings(value);
+                if (_handlersAttached)
+                {
+                    oldRealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged;
+                    UserSettings.ReceiverConfiguration.RealtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged;
+                }
             }
         }
 
         /// <summary>
-        /// Cancelling the timer drops a save still waiting its two seconds, so changes made just
-        /// before disposal are not queued for writing.
+        /// A save still waiting its two seconds is cancelled and written at once instead, so
+        /// changes made just before disposal are kept.
         /// </summary>
         public void Dispose()
         {
+            var pendingSave = _saveCacheTimer != null;
             DestroyCacheTimer();
+            if (pendingSave)
+                SaveCache();
             GC.SuppressFinalize(this);
         }
 
@@ -316,13 +351,14 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         }
 
         /// <summary>
-        /// A change at the UserSettings level rewrites only the preference keys, not the receiver
+        /// A change at the UserSettings level rewrites both the preference keys and the receiver
         /// configuration keys.
         /// </summary>
         private void OnUserSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             UserSettingsChanged.Publish(this.UserSettings);
             SetCacheUserPreferences();
+            SetCacheRealtimeSettings();
             SaveCacheLater();
         }
 
@@ -689,6 +725,20 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         private WorkQueue _workQueue;
         private Timer _saveCacheTimer;
         private UserSettings _userSettings;
+        private bool _handlersAttached;
+
+        private void RewireReceiverConfiguration(ReceiverConfiguration oldConfiguration, ReceiverConfiguration newConfiguration)
+        {
+            if (oldConfiguration != null)
+            {
+                oldConfiguration.PropertyChanged -= OnReceiverConfigurationPropertyChanged;
+                oldConfiguration.ReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged;
+                oldConfiguration.RealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged;
+            }
+            newConfiguration.PropertyChanged += OnReceiverConfigurationPropertyChanged;
+            newConfiguration.ReceiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged;
+            newConfiguration.RealtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged;
+        }
 
         /// <summary>
         /// Each call cancels any pending timer, so a burst of changes produces one save, two
