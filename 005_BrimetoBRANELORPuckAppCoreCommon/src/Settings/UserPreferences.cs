@@ -95,7 +95,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         public UserPreferences(UserPreferences other)
         {
             // Recent connections, known Bluetooth devices, output port name and
-            // OutputNMEAOnConnect are not copied and keep their field defaults in the clone.
+            // OutputNMEAOnConnect are copied from the source.
+            _recentConnections = other._recentConnections != null ? new List<ConnectionInfo>(other._recentConnections) : null;
+            _knownBluetoothDevices = other._knownBluetoothDevices != null ? new Dictionary<string, string>(other._knownBluetoothDevices) : null;
+            NMEAOutputPortName = other.NMEAOutputPortName;
+            OutputNMEAOnConnect = other.OutputNMEAOnConnect;
             StartupConnection = other.StartupConnection;
             UnitSystem = other.UnitSystem;
             PositionDisplayFormat = other.PositionDisplayFormat;
