@@ -54,12 +54,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.WinDesk
                             int.TryParse(moduleProperty.Value, out resourcesCount);
                             if (resourcesCount > 0)
                             {
-                                // Only two slots are pre-filled whatever the count, so only
-                                // resources 1 and 2 can be stored. A higher index throws
-                                // ArgumentOutOfRangeException.
+                                // One slot is pre-filled per counted resource. An index above
+                                // the count throws ArgumentOutOfRangeException.
                                 resources = new List<GNSSModuleProperties.Resource>(resourcesCount);
-                                resources.Add(new GNSSModuleProperties.Resource());
-                                resources.Add(new GNSSModuleProperties.Resource());
+                                for (int i = 0; i < resourcesCount; i++)
+                                    resources.Add(new GNSSModuleProperties.Resource());
                             }
                         }
                         break;
@@ -75,7 +74,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.WinDesk
             }
 
             if (modulePropertiesResponse != null)
-                modulePropertiesResponse.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources);
+                modulePropertiesResponse.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources ?? new List<GNSSModuleProperties.Resource>());
 
             return modulePropertiesResponse;
         }
