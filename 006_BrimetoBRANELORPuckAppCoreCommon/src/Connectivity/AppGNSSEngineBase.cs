@@ -426,9 +426,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity
         #region Private Members
         void StartPositionTimer()
         {
-            if (_positionTimer != null)
+            if (_positionTimer == null)
             {
-                new System.Threading.Timer(OnPositionExpired, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _positionTimer = new System.Threading.Timer(OnPositionExpired, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             }
         }
 
