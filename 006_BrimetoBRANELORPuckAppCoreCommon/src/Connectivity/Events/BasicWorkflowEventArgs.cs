@@ -19,12 +19,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events
         public ConnectionInfo ConnectionInfo { get; private set; }
 
         /// <summary>
-        /// Reads ConnectionInfo.ConnectionUri, so it throws when the event was raised with a null
+        /// Reads ConnectionInfo.ConnectionUri, and leaves it empty when the event was raised with a null
         /// connection.
         /// </summary>
         public override string ToString()
         {
-            return string.Format("Status: {0}, ConnectionInfo: {1}", Status, ConnectionInfo.ConnectionUri);
+            return string.Format("Status: {0}, ConnectionInfo: {1}", Status, ConnectionInfo != null ? ConnectionInfo.ConnectionUri : null);
         }
     }
 }
