@@ -56,10 +56,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     {
                         return true;
                     }
-                    // A null saved Uri skips the Uri check, so a current Uri added where the saved
-                    // one was null is not reported as a change.
-                    if (_savedConfiguration.InternetSettings.Uri != null &&
-                        !_savedConfiguration.InternetSettings.Uri.Equals(currentConfiguration.InternetSettings.Uri))
+                    // A Uri added or removed relative to the saved settings is reported as a change.
+                    if (!Equals(_savedConfiguration.InternetSettings.Uri, currentConfiguration.InternetSettings.Uri))
                     {
                         return true;
                     }
@@ -79,8 +77,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     {
                         return true;
                     }
-                    if (_savedConfiguration.InternetSettings.Uri != null &&
-                        !_savedConfiguration.InternetSettings.Uri.Equals(currentConfiguration.InternetSettings.Uri))
+                    if (!Equals(_savedConfiguration.InternetSettings.Uri, currentConfiguration.InternetSettings.Uri))
                     {
                         return true;
                     }
