@@ -69,12 +69,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow
         public void Change(CorrectionSettingsWorkflowState newState)
         {
             var oldState = State;                           // Store previous state for future comparison
-            // State is assigned before validation, so after a rejected transition State already
-            // holds the new state although its Change never ran.
-            State = newState;                               // Update to new state 
+            // State is assigned only after validation, so a rejected transition leaves the
+            // current state in place.
             // Passing null leaves the context with no state, and the next change then skips all
             // transition checks.
-            if (newState == null) return;                   // Sanity check
+            if (newState == null) { State = null; return; } // Sanity check
 
 
             if (oldState != null)
@@ -86,6 +85,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow
 
                 oldState.OnChanging(newState);             // Notify state it's leaving
             }
+
+            State = newState;                               // Update to new state 
 
             // The new state's Change runs before listeners are told, so data-model updates made in
             // Change are visible when StateChanged fires.
