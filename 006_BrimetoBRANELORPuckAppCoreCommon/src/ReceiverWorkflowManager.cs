@@ -90,7 +90,7 @@ internal class ReceiverWorkflowManager : IReceiverWorkflowManagerContext, IDispo
         // passed in allStates.
         _stateTransitions = new Dictionary<Type, ReceiverWorkflowManagerStateBase>(allStates.Where(s => s != null).ToDictionary(s => s.GetType()))
         {
-            { initialState.GetType(), initialState }
+            [initialState.GetType()] = initialState
         };
 
         // Every state needs Context before any event or request reaches it.
