@@ -57,8 +57,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
             set
             {
-                UserSettings.UserPreferences =
-                    CheckUserPreferences(value);
+                var oldPreferences = UserSettings.UserPreferences;
+                var checkedPreferences = CheckUserPreferences(value);
+                if (oldPreferences != null)
+                    oldPreferences.PropertyChanged -= OnUserPreferencesPropertyChanged;
+                UserSettings.UserPreferences = checkedPreferences;
+                if (checkedPreferences != null)
+                    checkedPreferences.PropertyChanged += OnUserPreferencesPropertyChanged;
             }
         }
 
@@ -73,8 +78,22 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
             set
             {
-                UserSettings.ReceiverConfiguration =
-                    CheckReceiverConfiguration(value);
+                var oldConfiguration = UserSettings.ReceiverConfiguration;
+                var checkedConfiguration = CheckReceiverConfiguration(value);
+                if (oldConfiguration != null)
+                {
+                    oldConfiguration.PropertyChanged -= OnReceiverConfigurationPropertyChanged;
+                    if (oldConfiguration.ReceiverSettings != null)
+                        oldConfiguration.ReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged;
+                    if (oldConfiguration.RealtimeSettings != null)
+                        oldConfiguration.RealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged;
+                }
+                UserSettings.ReceiverConfiguration = checkedConfiguration;
+                checkedConfiguration.PropertyChanged += OnReceiverConfigurationPropertyChanged;
+                if (checkedConfiguration.ReceiverSettings != null)
+                    checkedConfiguration.ReceiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged;
+                if (checkedConfiguration.RealtimeSettings != null)
+                    checkedConfiguration.RealtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged;
             }
         }
 
@@ -92,8 +111,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             // that case.
             set
             {
-                UserSettings.ReceiverConfiguration.ReceiverSettings =
-                    CheckReceiverSettings(value);
+                var checkedReceiverSettings = CheckReceiverSettings(value);
+                var oldReceiverSettings = UserSettings.ReceiverConfiguration.ReceiverSettings;
+                if (oldReceiverSettings != null)
+                    oldReceiverSettings.PropertyChanged -= OnReceiverSettingsPropertyChanged;
+                UserSettings.ReceiverConfiguration.ReceiverSettings = checkedReceiverSettings;
+                if (checkedReceiverSettings != null)
+                    checkedReceiverSettings.PropertyChanged += OnReceiverSettingsPropertyChanged;
             }
         }
 
@@ -109,8 +133,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
             set
             {
-                UserSettings.ReceiverConfiguration.RealtimeSettings =
-                    CheckRealtimeSettings(value);
+                var checkedRealtimeSettings = CheckRealtimeSettings(value);
+                var oldRealtimeSettings = UserSettings.ReceiverConfiguration.RealtimeSettings;
+                if (oldRealtimeSettings != null)
+                    oldRealtimeSettings.PropertyChanged -= OnRealtimeSettingsPropertyChanged;
+                UserSettings.ReceiverConfiguration.RealtimeSettings = checkedRealtimeSettings;
+                if (checkedRealtimeSettings != null)
+                    checkedRealtimeSettings.PropertyChanged += OnRealtimeSettingsPropertyChanged;
             }
         }
 
