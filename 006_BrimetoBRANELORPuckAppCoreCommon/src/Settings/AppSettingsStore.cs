@@ -250,7 +250,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             string folder = Path.GetDirectoryName(_pathToSettingsFile);
             // GetDirectoryName yields no folder for a bare file name.
-            if (!Directory.Exists(folder))
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
             }
