@@ -355,8 +355,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         private IList<T> GetValuesFromSerializedData<T>(string serializedData)
         {
             // Split on '|' with no escaping, so a stored string that holds '|' comes back as
-            // several items; an empty string gives one empty item, which fails to convert for int
-            // or bool.
+            // several items; an empty string gives an empty list.
+            if (string.IsNullOrEmpty(serializedData))
+            {
+                return new List<T>();
+            }
+
             return serializedData.Split(new char[] { SettingsSeparator })
                 .Select(serializedValue => Convert.ChangeType(serializedValue, typeof(T), CultureInfo.InvariantCulture))
                 .Cast<T>()
