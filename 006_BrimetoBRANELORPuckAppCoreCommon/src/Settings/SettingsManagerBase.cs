@@ -74,7 +74,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 			{
 				// The round-trip "s" pattern in the invariant culture is the only format
 				// GetDateTimeValue parses back, for example 2000-01-02T03:04:05.
-				SetStringValue(name, value.Value.ToString("s", CultureInfo.InvariantCulture));
+				SetStringValue(name, value.Value.ToUniversalTime().ToString("s", CultureInfo.InvariantCulture));
 			}
 			else
 			{
