@@ -25,6 +25,15 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
             set
             {
+                if (_userPreferences != null)
+                {
+                    _userPreferences.PropertyChanged -= base.RaisePropertyChanged;
+                }
+                if (value != null)
+                {
+                    value.PropertyChanged -= base.RaisePropertyChanged;
+                    value.PropertyChanged += base.RaisePropertyChanged;
+                }
                 SetProperty(ref _userPreferences, value, "UserPreferences");
             }
         }
@@ -37,6 +46,15 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
             set
             {
+                if (_receiverConfiguration != null)
+                {
+                    _receiverConfiguration.PropertyChanged -= base.RaisePropertyChanged;
+                }
+                if (value != null)
+                {
+                    value.PropertyChanged -= base.RaisePropertyChanged;
+                    value.PropertyChanged += base.RaisePropertyChanged;
+                }
                 SetProperty(ref _receiverConfiguration, value, "ReceiverConfiguration");
             }
         }
@@ -86,7 +104,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             ReceiverConfiguration = receiverConfiguration;
             // Handlers are attached after the properties are assigned, so filling in the defaults
             // above raises no forwarded notifications.
+            userPreferences.PropertyChanged -= base.RaisePropertyChanged;
             userPreferences.PropertyChanged += base.RaisePropertyChanged;
+            receiverConfiguration.PropertyChanged -= base.RaisePropertyChanged;
             receiverConfiguration.PropertyChanged += base.RaisePropertyChanged;
         }
 
