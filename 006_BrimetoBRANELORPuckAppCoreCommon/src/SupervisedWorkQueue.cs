@@ -43,6 +43,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
         {
             lock (_lockObject)
             {
+                if (_timer == null)
+                    return;
                 // For cleanliness
                 var logger = Log.Instance<SupervisedWorkQueue>(this);
                 var now = _timer.Elapsed;
@@ -211,7 +213,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
 
         private void ReScheduleQueueMonitoring()
         {
-            if (_queuedWork.Any())
+            if (_qmTimer != null && _queuedWork.Any())
             {
                 var earliestItem = _queuedWork.Min(i => i.StartedAt.HasValue ? i.StartedAt.Value + i.Timeout : i.EnqueuedAt + i.TimeToLive);
                 var delay = earliestItem - _timer.Elapsed;
@@ -225,6 +227,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
         private void ProcessNextWorkItem()
         {
             WorkItem workItem;
+            Stopwatch timer;
+            IWorkQueue workQueue;
 
             // Try to get the next requested work item without disturbing the
             // queue in case the require lock is not avaialble at the moment
@@ -232,16 +236,20 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
             {
                 // Peek, not Dequeue. The item leaves the queue only after it has run, so the
                 // monitor still sees it while it is running.
+                timer = _timer;
+                workQueue = _workQueue;
+                if (timer == null || workQueue == null)
+                    return;
                 workItem = _queuedWork.Peek();
             }
-            var processingStartedAt = _timer.Elapsed;
+            var processingStartedAt = timer.Elapsed;
 
             // A busy lock reposts this method instead of blocking the worker. The same head item
             // is retried later, so later items wait behind it.
             if (!Monitor.TryEnter(workItem.LockObject)) // try to lock interested object
             {
                 // reschedule ProcessNextWorkItem on WorkQueue, item will be dequeued later
-                _workQueue.Enqueue(ProcessNextWorkItem);
+                workQueue.Enqueue(ProcessNextWorkItem);
 
                 // Get out of here as quickly as possible so work can be done
                 return;
@@ -258,7 +266,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
 
             // Shows progress, useful when there's a lock with a queue item
             if (logger.IsTraceEnabled)
-                logger.TraceFormat("Starting work on '{0}'", workItem.FormatStatus(_timer.Elapsed));
+                logger.TraceFormat("Starting work on '{0}'", workItem.FormatStatus(timer.Elapsed));
 
             try
             {
@@ -267,7 +275,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
             catch (Exception ex)
             {
                 workItem.Exception = ex;
-                workItem.CompletedAt = _timer.Elapsed;
+                workItem.CompletedAt = timer.Elapsed;
 
                 lock (_lockObject)
                 {
@@ -290,13 +298,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
                 Monitor.Exit(workItem.LockObject);
             }
 
-            workItem.CompletedAt = _timer.Elapsed;
+            workItem.CompletedAt = timer.Elapsed;
 
             lock (_lockObject)
             {
                 // Shows progress is OK
                 if (logger.IsTraceEnabled)
-                    logger.TraceFormat("Completed '{0}'", workItem.FormatStatus(_timer.Elapsed));
+                    logger.TraceFormat("Completed '{0}'", workItem.FormatStatus(timer.Elapsed));
 
                 // Take the work off the queue
                 _queuedWork.Dequeue();
@@ -351,12 +359,14 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common
         {
             if (isDisposing)
             {
-                // The queued work and failed lists are left as they are. The monitor timer is
-                // disposed after the stopwatch is cleared, so a callback that is already running
-                // may find _timer null.
-                _workQueue = null;
-                if (_timer != null) { _timer.Stop(); _timer = null; }
-                if (_qmTimer != null) { _qmTimer.Dispose(); _qmTimer = null; }
+                // The queued work and failed lists are left as they are. Fields are cleared under
+                // _lockObject, and callbacks that find them cleared return without work.
+                lock (_lockObject)
+                {
+                    if (_qmTimer != null) { _qmTimer.Dispose(); _qmTimer = null; }
+                    _workQueue = null;
+                    if (_timer != null) { _timer.Stop(); _timer = null; }
+                }
             }
         }
 
