@@ -349,10 +349,10 @@ namespace Brimeto.GNSSDirect
                     Subscribe(_gnssEngine);
 
                     // Create a Service Locator
+                    DestroyServiceLocator();
                     IGNSSDirectServiceLocator serviceLocator = GNSSDirectServiceLocatorFactory.Create(_context);
                     // A locator is created on every network Connect; the one from an earlier call
-                    // is replaced here without being released, and only DestroyServiceLocator
-                    // releases the current one.
+                    // is released first by DestroyServiceLocator.
                     if (serviceLocator == null)
                         throw new InvalidOperationException("Cannot locate service.");
                     _serviceLocator = serviceLocator;
@@ -439,6 +439,7 @@ namespace Brimeto.GNSSDirect
                 // The field is cleared before disposing so getters and commands called during or
                 // after disposal see null and become no-ops. Event handlers on the engine are not
                 // removed here.
+                DestroyServiceLocator();
                 IGNSSEngineInternalBase gnssEngine = _gnssEngine;
                 _gnssEngine = null;
                 if (gnssEngine != null)
