@@ -163,9 +163,8 @@ namespace Brimeto.GNSSDirect.Internal.Activation
 
         private void OnServiceDisconnected()
         {
-            // Only the reference is dropped; UnbindService then finds nothing and will not call
-            // Context.UnbindService for that connection.
-            _apiServiceConnection = null;
+            // The dead connection is unbound and its events are unsubscribed.
+            UnbindService();
         }
 
         private void OnCompleted(Uri serviceLocation)
@@ -221,10 +220,11 @@ namespace Brimeto.GNSSDirect.Internal.Activation
                 // NOTE: This must match the manifest.xml in the gnss direct service
                 //
                 serviceIntent.SetComponent(new ComponentName("com.brimeto.gnssdirect", "com.brimeto.gnssdirect.GNSSService"));
-                // The returned status is only logged; a failed bind raises neither Located nor
-                // NotLocated.
+                // The returned status is logged; a failed bind raises NotLocated.
                 var status = Context.BindService(serviceIntent, apiServiceConnection, Bind.AutoCreate);
                 Brimeto.Logging.Log.Instance(this).DebugFormat("Bind service returned: {0}", status);
+                if (!status)
+                    OnCompleted(null);
 
 
                 // Watch service completion and disconnection
