@@ -149,8 +149,18 @@ namespace Brimeto.GNSSDirect.Internal
 
         public void Dispose()
         {
-            // Only the reference is dropped; the provider is not stopped and its handlers stay
-            // attached to this instance.
+            // The handlers are detached and the provider is stopped before the reference is dropped.
+            var provider = _locationServicesProvider;
+            if (provider != null)
+            {
+                provider.Connected -= OnLocationServicesConnected;
+                provider.Disconnected -= OnLocationServicesDisconnected;
+                provider.WeekTimeChanged -= OnLocationServicesWeekTimeReceived;
+                provider.PositionChanged -= OnLocationServicesPositionSolutionReceived;
+                provider.TrackingStateChanged -= OnLocationServicesTrackingStateReceived;
+                provider.Stop();
+            }
+
             _locationServicesProvider = null;
 
             GC.SuppressFinalize(this);
