@@ -914,11 +914,13 @@ namespace Brimeto.GNSSDirect.Internal
                     sbasSettings = ToSBASSettings(data, ref frameIndex);
                 }
                         
+                RTCSettingsITRFEpoch itrfEpochSettings = null;
+
                 if (RealtimeSettingsMask.RealtimeSettingsMask_ITRFEpoch == (RealtimeSettingsMask.RealtimeSettingsMask_ITRFEpoch & realtimeSettingsMask))
                 {
                     // This call moves frameIndex past the ITRF epoch block, so any data after the
                     // realtime settings stays aligned.
-                    ToRTCSettingsITRFEpoch(data, ref frameIndex);
+                    itrfEpochSettings = ToRTCSettingsITRFEpoch(data, ref frameIndex);
                 }
 
 
@@ -1001,6 +1003,7 @@ namespace Brimeto.GNSSDirect.Internal
                         }
                 }
 
+                realtimeSettings.ITRFEpochSettings = itrfEpochSettings;
                 realtimeSettings.RTCSettings.Source = rtcSettings.Source;
                 realtimeSettings.RTCSettings.BackupSource = rtcSettings.BackupSource;
                 realtimeSettings.RTCSettings.AntennaType = rtcSettings.AntennaType;
