@@ -110,6 +110,7 @@ namespace Brimeto.GNSSDirect
 			// the whole object.
 			RTCSettings.Source = other.RTCSettings.Source;
 			RTCSettings.BackupSource = other.RTCSettings.BackupSource;
+			RTCSettings.PropertyChanged += RaisePropertyChanged;
 
 			if ( other.InternetSettings != null )
 			{
