@@ -136,9 +136,9 @@ namespace Brimeto.GNSSDirect
 			DualRTXCapable = other.DualRTXCapable;
 			InstallOptionCapable = other.InstallOptionCapable;
 			ConfigurationCapable = other.ConfigurationCapable;
-			// The port is shared with the source, not cloned. ReceiverPorts is not assigned here,
-			// so a copy starts with it null.
+			// The port and the port list are shared with the source, not cloned.
 			ConnectedPort = other.ConnectedPort;
+			ReceiverPorts = other.ReceiverPorts;
 			NMEAPortConfigCapable = other.NMEAPortConfigCapable;
 			SystemConfigCapable = other.SystemConfigCapable;
 		}
