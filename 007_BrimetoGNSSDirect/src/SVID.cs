@@ -155,7 +155,7 @@ namespace Brimeto.GNSSDirect
 		/// <returns>An SVID.</returns>
 		public static SVID GetFromHashCode( int hashCode )
 		{
-			return new SVID( (byte)( hashCode & 0xFF ), (GNSSType)( ( hashCode & 0xFF00 ) >> 8 ) );
+			return new SVID( (byte)( ( hashCode & 0xFF00 ) >> 8 ), (GNSSType)( hashCode & 0xFF ) );
 		}
 
 		/// <summary>
