@@ -64,9 +64,14 @@ namespace Brimeto.GNSSDirect
 				throw new ArgumentNullException();
 			}
 
-			// Only ID and Bands are copied. Elevation, Azimuth and the four state flags start at 0
-			// or false in the copy.
+			// ID, Elevation, Azimuth and the four state flags are copied from the source.
 			ID = other.ID;
+			Elevation = other.Elevation;
+			Azimuth = other.Azimuth;
+			IsTracked = other.IsTracked;
+			IsDisabled = other.IsDisabled;
+			IsUnhealthy = other.IsUnhealthy;
+			IsUsed = other.IsUsed;
 			// This is a new dictionary, so adding or removing bands does not affect the source.
 			// The SVID and SVBandDetails objects are still shared.
 			Bands = new Dictionary<SVBandType, SVBandDetails>( other.Bands );
