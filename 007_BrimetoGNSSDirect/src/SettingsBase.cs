@@ -109,7 +109,8 @@ namespace Brimeto.GNSSDirect
         {
             if (PropertyChanged != null)
             {
-                this.PropertyChanged(this, new PropertyChangedEventArgs(typeof(T).Name) );
+                var member = property.Body as MemberExpression;
+                this.PropertyChanged(this, new PropertyChangedEventArgs(member != null ? member.Member.Name : typeof(T).Name) );
             }
         }
 
