@@ -198,6 +198,7 @@ namespace Brimeto.GNSSDirect
                 // Detaching from the previous engine before switching stops a repeat Connect from
                 // adding a second set of handlers, which would raise each public event twice.
                 Unsubscribe(_gnssEngine);
+                DestroyServiceLocator();
 
                 if (string.Compare(connectionDetails.Scheme, "loc", true) == 0 ||
                     string.Compare(connectionDetails.Scheme, "location", true) == 0)
@@ -290,6 +291,8 @@ namespace Brimeto.GNSSDirect
         {
             try
             {
+                DestroyServiceLocator();
+
                 IGNSSEngineInternalBase gnssEngine = _gnssEngine;
                 _gnssEngine = null;
                 if (gnssEngine != null)
