@@ -77,12 +77,12 @@ namespace Brimeto.GNSSDirect.Internal.Activation
                             // Moves to the text node so Value holds the element content rather
                             // than the empty start tag value.
                             isNextAvailable = xmlReader.Read();
-                            ipv4 = new Uri(xmlReader.Value);
+                            if (isNextAvailable && !string.IsNullOrWhiteSpace(xmlReader.Value)) { ipv4 = new Uri(xmlReader.Value); }
                             break;
                         case "ipv6":
                             if (!isServiceFound) { break; }
                             isNextAvailable = xmlReader.Read();
-                            ipv6 = new Uri(xmlReader.Value);
+                            if (isNextAvailable && !string.IsNullOrWhiteSpace(xmlReader.Value)) { ipv6 = new Uri(xmlReader.Value); }
                             break;
                     }
                 }
