@@ -210,11 +210,19 @@ namespace Brimeto.GNSSDirect.Internal
         }
 
         /// <summary>
-        /// Dispose only drops the provider reference and does not unsubscribe, so handlers still
-        /// attached keep this object reachable from the provider.
+        /// Dispose detaches any handlers still attached to the provider and then drops the
+        /// provider reference.
         /// </summary>
         public void Dispose()
         {
+            if (_locationServicesProvider != null)
+            {
+                _locationServicesProvider.Connected -= OnLocationServicesConnected;
+                _locationServicesProvider.Disconnected -= OnLocationServicesDisconnected;
+                _locationServicesProvider.WeekTimeChanged -= OnLocationServicesWeekTimeReceived;
+                _locationServicesProvider.PositionChanged -= OnLocationServicesPositionSolutionReceived;
+                _locationServicesProvider.TrackingStateChanged -= OnLocationServicesTrackingStateReceived;
+            }
             _locationServicesProvider = null;
             GC.SuppressFinalize(this);
         }
