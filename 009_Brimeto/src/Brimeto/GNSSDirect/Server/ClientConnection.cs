@@ -416,6 +416,7 @@ namespace Brimeto.GNSSDirect.Server
 			{
 				Log.Instance<ClientConnection>(this).TraceFormat(Messages.ayb(24022), ConnectionID);
 
+				bool closeClient = false;
 				lock (timerLock)
 				{
 					// A null timer means the idle timer was stopped after this callback was
@@ -438,6 +439,11 @@ namespace Brimeto.GNSSDirect.Server
 					Log.Instance<ClientConnection>(this).ErrorFormat(Messages.ayb(23913), ConnectionID);
 					// The client stayed silent for the whole idle period after a heart beat, so it
 					// is closed.
+					closeClient = true;
+				}
+
+				if (closeClient)
+				{
 					CloseClient();
 				}
 			}
