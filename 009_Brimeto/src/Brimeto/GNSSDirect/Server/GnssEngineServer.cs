@@ -142,8 +142,8 @@ namespace Brimeto.GNSSDirect.Server
             lock (this._registerLock) {
                 bool isNewConnection = false;
                 // The first client creates the engine. A later client is accepted only when
-                // connection reuse is enabled, and it just updates the parameters of the existing
-                // engine.
+                // connection reuse is enabled, and it updates the parameters of the existing
+                // engine, or creates a new one when a failed connect has cleared it.
                 if (_clients.Count == 0) {
                     isNewConnection = true;
                 }
@@ -158,9 +158,11 @@ namespace Brimeto.GNSSDirect.Server
                 _clients.Add(gnssEngineClient, gnssEngineClient);
                 ClientCount = _clients.Count;
 
-                if (isNewConnection) {
+                if (isNewConnection || _gnssEngine == null) {
                     FriendlyName = _connectionFactory.FriendlyName(uriParameters);
 
+                    FinalizeGNSSEngine();
+                    FinalizeRFConnection();
                     _gnssEngine = _ignssEngineFactory.Create(uriParameters);
 
                     WireConfigurationPolicyApplyChangeEvent();
@@ -415,14 +417,13 @@ namespace Brimeto.GNSSDirect.Server
             // a time. FinalizeRFConnection takes the same lock before closing _rfConnection, so it
             // cannot close it while a connect is in progress.
             lock (connectionLock) {
-                var notify = new ManualResetEvent(false);
-                // Only a second or later client waits here, polling once a second until the first
-                // client's connect finishes, so it shares that connection rather than opening
-                // another. A first client (count of 1) skips the wait and opens the connection
-                // itself. The loop has no upper bound, so it only ends once IsConnected becomes
-                // true or the count drops to one.
-                while (_clients.Count > 1 && !IsConnected) {
-                    notify.WaitOne(1000, false);
+                // A client waits here only while an earlier connect is in progress, polling once a
+                // second and releasing the lock meanwhile, so it shares that connection rather
+                // than opening another. When no connect is in progress the client skips the wait
+                // and opens the connection itself. The loop ends once IsConnected becomes true or
+                // the in-progress connection is released.
+                while (_rfConnection != null && !IsConnected) {
+                    Monitor.Wait(connectionLock, 1000);
                 }
 
                 // The shared connection is already up, so the client is only told about the
