@@ -65,7 +65,7 @@ namespace Brimeto.GNSSDirect.Server
             IShareableWrapper previous = engine;
             if (previous != null)
             {
-                OnConnectFailed(UriConnectFailedReason.Unknown);
+                base.OnConnectFailed(UriConnectFailedReason.Unknown);
                 return;
             }
             // Detaches any handlers still attached to a previous engine before a new one is
