@@ -39,6 +39,8 @@ namespace Brimeto.GNSSDirect.Server
 
         private readonly bool supportsPlatformPermissions;
 
+        private readonly object listenerLock = new object();
+
         #endregion Fields
 
         #region Public Properties
@@ -164,10 +166,15 @@ namespace Brimeto.GNSSDirect.Server
         {
             // The running listener is asked to stop so that Join below can return, and it is
             // detached and disposed only after its thread has ended, so Run never finds its slots
-            // and events disposed under it.
-            listener?.RequestStop();
-            Thread thread = listenerThread;
-            listenerThread = null;
+            // and events disposed under it. The lock keeps the listener thread from putting a new
+            // listener in place meanwhile, and the cleared thread field tells it to end.
+            Thread thread;
+            lock (listenerLock)
+            {
+                listener?.RequestStop();
+                thread = listenerThread;
+                listenerThread = null;
+            }
             if (thread != null)
             {
                 thread.Join();
@@ -221,12 +228,20 @@ namespace Brimeto.GNSSDirect.Server
                 Log.Instance<ShareableAPIHost>(this).Info(Messages.GetString(24413));
                 // The old listener is unhooked and disposed before a fresh one is created, so two
                 // listeners are never hooked at once.
-                DetachListener();
-                ConnectionListener api2 = new ConnectionListener();
-                Hookup(api2);
-                // Published only after Hookup so the next pass never runs a listener whose events
-                // go nowhere.
-                listener = api2;
+                lock (listenerLock)
+                {
+                    // Stop has cleared the thread field and waits for this thread to end.
+                    if (listenerThread != Thread.CurrentThread)
+                    {
+                        break;
+                    }
+                    DetachListener();
+                    ConnectionListener api2 = new ConnectionListener();
+                    Hookup(api2);
+                    // Published only after Hookup so the next pass never runs a listener whose events
+                    // go nowhere.
+                    listener = api2;
+                }
             }
         }
 
