@@ -2478,6 +2478,7 @@ internal class GnssPacketConverter : PacketConverterBase
                         break;
 
                     case UriConnectFailedReason.NotAuthorized:
+                        StreamAccessor.Write(resultStream, (byte)0);
                         break;
 
                     default:
