@@ -253,8 +253,12 @@ namespace Brimeto.LocationService.WinDesk
                     // Pin the buffer so GC cannot move it 
 				    GCHandle hBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 
+				    // Copy the requested slice of the buffer
+				    byte[] slice = new byte[count];
+				    Array.Copy(buffer, offset, slice, 0, count);
+
 				    // Issue the command to send raw bytes from the driver to LocationService
-				    bRC = DeviceIoControl(m_cDriverHandle, (uint)m_cRawDataCTL, buffer, (uint)count, IntPtr.Zero,  0, ref bytesWritten, IntPtr.Zero);
+				    bRC = DeviceIoControl(m_cDriverHandle, (uint)m_cRawDataCTL, slice, (uint)count, IntPtr.Zero,  0, ref bytesWritten, IntPtr.Zero);
 
 				    // Free pinned buffer
 				    hBuffer.Free();
@@ -464,6 +468,11 @@ namespace Brimeto.LocationService.WinDesk
 				m_cDriverHandle = CreateFileW("LSA1:", FileAccess.ReadWrite, FileShare.None, IntPtr.Zero, FileMode.Open, 0, IntPtr.Zero);
 				// CreateFileW returns an invalid handle, not null, on failure.
 				bRC = !m_cDriverHandle.IsInvalid;
+			}
+			else
+			{
+				// Already open; keep the existing connection
+				return this.isDriverOpen;
 			}
 			
 			// Setup the driver ready event if possible
