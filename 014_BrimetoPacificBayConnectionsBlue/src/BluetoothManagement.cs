@@ -431,6 +431,7 @@ namespace Brimeto.PacificBay.Connections.Bluetooth
                         // Hands the set of found devices to the cache setter, which copies it into
                         // a new list.
                         this._cacheSetter(this._devices);
+                        this._devices.Clear();
                         this._fireDiscoveryComplete();
                         break;
                 }
