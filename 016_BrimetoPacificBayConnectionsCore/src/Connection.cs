@@ -265,8 +265,7 @@ namespace Brimeto.PacificBay.Connections.Core
 
 		protected bool ReadData(ref byte[] data)
 		{
-			ReadDataAccounted(ref data);
-			return true;
+			return ReadDataAccounted(ref data);
 		}
 
 		/// <summary>
@@ -292,7 +291,11 @@ namespace Brimeto.PacificBay.Connections.Core
 							waitEvent = Helpers.Dispose(waitEvent);
 							return;
 						}
-						SendDataAccounted(pair.First);
+						// Sent directly so a failing step reaches the catch below and the
+						// transaction is published as failed.
+						int sentByteCount;
+						OnSendData(pair.First, out sentByteCount);
+						TotalBytesWritten += (ulong)sentByteCount;
 						if ((pair.Second > 0) && (waitEvent != null))
 							waitEvent.WaitOne(pair.Second);
 					}
