@@ -94,7 +94,8 @@ namespace Brimeto.PacificBay.Connections.Core.Schemes
 
 		public override bool Equals(object other)
 		{
-			return Equals(other as ConnectionScheme);
+			var otherScheme = other as ConnectionScheme;
+			return otherScheme != null && Equals(otherScheme);
 		}
 
 		/// <summary>
