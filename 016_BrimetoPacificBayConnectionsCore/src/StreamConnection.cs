@@ -17,6 +17,7 @@ namespace Brimeto.PacificBay.Connections.Core
 		private CancellationTokenSource _cancelTokenSource;
 		private CancellationToken _cancelToken;
 		private bool _clientClosed;
+		private Stream _closedStream;
 
 		public Stream Stream { get; private set; }
 
@@ -109,6 +110,20 @@ namespace Brimeto.PacificBay.Connections.Core
 		public override bool Open()
 		{
 			_clientClosed = false;
+
+			// A closed connection gets its stream and cancellation source back when reopened.
+			if ((Stream == null) && (_closedStream != null))
+			{
+				Stream = _closedStream;
+				_closedStream = null;
+				if (_cancelTokenSource == null)
+				{
+					var ctk = new CancellationTokenSource();
+					_cancelToken = ctk.Token;
+					_cancelToken.Register(CloseStreamConnection);
+					_cancelTokenSource = ctk;
+				}
+			}
 
 			if (!base.Open())
 				return false;
@@ -214,6 +229,8 @@ namespace Brimeto.PacificBay.Connections.Core
 			//it is closed only when this connection owns it
 			Stream stream = Stream;
 			Stream = null;
+			if (stream != null)
+				_closedStream = stream;
 			if ((stream != null) && _ownsStream)
 			{
 				stream.Close();
