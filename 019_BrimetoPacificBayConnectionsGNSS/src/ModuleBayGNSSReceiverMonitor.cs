@@ -271,6 +271,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
                 // becomes available again and the count is re-read.
                 ModuleBays = 0;
                 _isAPIAvailable = false;
+                PublishGNSSReceivedChanged(null, 0, null);
                 ModuleManagerUnavailable.Publish();
             }
 			catch (Exception e)
@@ -363,11 +364,11 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
                         return;
                     }
 
-                    for (int ndx = 0; ndx < connectedGNSSReceivers.Count; ndx++)
+                    foreach (KeyValuePair<int, ConnectionInfo> entry in connectedGNSSReceivers)
                     {
-                        if (connectedGNSSReceivers[ndx] != null && connectedGNSSReceivers[ndx].ConnectionType != 0)
+                        if (entry.Value != null && entry.Value.ConnectionType != 0)
                         {
-                            PublishGNSSReceivedChanged(null, (uint)ndx, null);
+                            PublishGNSSReceivedChanged(null, (uint)entry.Key, null);
                         }
                     }
 
@@ -521,10 +522,9 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
             // This compares the entry count with the bay index, not bay ranges. For example, with
             // two entries and bay 1, an existing key with an equal value suppresses the event;
             // with bay 2 the write always goes ahead.
-            if (gnssReceivers.Count > bayIndex)
+            if (gnssReceivers.Count > bayIndex && gnssReceivers.ContainsKey((int)bayIndex))
             {
-                // When the count exceeds the index but this bay has no key yet, the method returns
-                // and the bay is not added.
+                // A bay with no key yet skips this block and is added below.
                 if (!gnssReceivers.ContainsKey((int)bayIndex))
                 {
                     return;
