@@ -247,6 +247,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 			catch (Exception e)
 			{
 				Log.Instance<DeviceResourceManager>(this).Error(e.Message, e);
+				CleanupReceiveThread();
 			}
 
 			return false;
@@ -271,6 +272,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 				Log.Instance<DeviceResourceManager>(this).InfoFormat("Starting service: {0} from package: {1}...", resolveInfo.ServiceInfo.Name, resolveInfo.ServiceInfo.PackageName);
 
 				request = new Intent(IntentActionResourceProperties);
+				request.SetPackage(_context.PackageName);
 				request.SetFlags(ActivityFlags.BroughtToFront);
 				// Each service gets its own request code (0, 1, 2 for three services). Android
 				// treats PendingIntents with the same action and code as the same one, and
@@ -338,11 +340,14 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 		{
 			try
 			{
-				foreach (Intent to in _toIntents)
+				if (_toIntents != null)
 				{
-					// The stored requests are sent again with the reply PendingIntent cleared.
-					to.PutExtra(DeviceResourceReceiver.IntentExtraPendingIntent, (IParcelable)null);
-					_context.StartService(to);
+					foreach (Intent to in _toIntents)
+					{
+						// The stored requests are sent again with the reply PendingIntent cleared.
+						to.PutExtra(DeviceResourceReceiver.IntentExtraPendingIntent, (IParcelable)null);
+						_context.StartService(to);
+					}
 				}
 				_toIntents = null;
 
@@ -351,6 +356,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 				if (handlerThread != null)
 				{
 					Log.Instance<DeviceResourceManager>(this).Info("Disposing handler thread...");
+					handlerThread.QuitSafely();
 					handlerThread.Dispose();
 					handlerThread = null;
 					Log.Instance<DeviceResourceManager>(this).Info("Handler thread disposed.");
@@ -413,6 +419,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 				var dict = _deviceResources;
 				if (dict == null)
 					dict = new Dictionary<string, GNSSProperties>();
+				_deviceResources = dict;
 
 				Log.Instance<DeviceResourceManager>(this).InfoFormat("Adding service: {0}...", productName);
 
@@ -461,8 +468,8 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 						case GNSSProperties.Resource.AvailabilityType.Available:
 							break;
 						case GNSSProperties.Resource.AvailabilityType.InUse:
-							isAllAvailable = true;
-							enumerateInternal = false;
+							isAllAvailable = false;
+							enumerateInternal = true;
 
 							break;
 
