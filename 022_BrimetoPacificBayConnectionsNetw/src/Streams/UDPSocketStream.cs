@@ -187,8 +187,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 		}
 
 		/// <summary>
-		/// The offset argument is not used. The datagram always starts at buffer[0] and is count
-		/// bytes long.
+		/// The datagram starts at buffer[offset] and is count bytes long.
 		/// </summary>
 		override public void Write(byte[] buffer, int offset, int count)
 		{
@@ -212,7 +211,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 						udpClient,
 						remoteEndPoint,
 						buffer,
-						0,
+						offset,
 						count,
 						new AsyncCallback(this.OnSendCompleted),
 						null
@@ -277,7 +276,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 			IPEndPoint localEndPoint	= new IPEndPoint(IPAddress.Any, 0);
 			IPEndPoint remoteEndPoint	= new IPEndPoint(address, port);
 			
-			UdpClient udpClient		= new UdpClient();
+			UdpClient udpClient		= new UdpClient(localEndPoint);
 			
 			this.Socket				= udpClient.Client;
 			
@@ -309,6 +308,13 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 			if (udpClient == null)
 			{
 				throw new ArgumentNullException();
+			}
+
+			if (offset != 0)
+			{
+				byte[] slice = new byte[count];
+				Buffer.BlockCopy(buffer, offset, slice, 0, count);
+				buffer = slice;
 			}
 
 			try
@@ -374,11 +380,15 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 				}
 
 				// A zero-length datagram is treated as the peer closing. If EndReceive failed,
-				// length stays -1, so the Write below gets a negative count and throws.
+				// length stays -1 and nothing is buffered.
 				if (length == 0)
 				{
 					// The connection has been closed.
 					this.CloseClient();
+					return;
+				}
+				if (length < 0)
+				{
 					return;
 				}
 
