@@ -454,8 +454,8 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 			{
 				try
 				{
-					// The reply is read in 64-byte pieces and accumulated until a status line
-					// appears.
+					// The reply is read in 64-byte pieces and accumulated until the blank line
+					// ending the headers appears.
 					bytesReceived = socket.Receive(readBuffer, bufferSize, SocketFlags.None);
 				}
 				catch (Exception e)
@@ -464,6 +464,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 					socket = null;
 					finished = true;
 					Log.Instance<TCPSocketStream>(this).Error(e.Message, e);
+					throw;
 				}
 
 				if (bytesReceived > 0)
@@ -471,7 +472,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 					response += Encoding.UTF8.GetString(readBuffer, 0, bytesReceived);
 
 					// Response is complete
-					if (response.Contains("HTTP/1."))
+					if (response.Contains("\r\n\r\n"))
 					{
 						finished = true;
 						// The status is the second space-separated token, so "HTTP/1.1 200
@@ -499,6 +500,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 					socket.Close();
 					socket = null;
 					finished = true;
+					throw new SocketException((int)System.Net.Sockets.SocketError.ConnectionReset);
 				}
 			}
 		}
@@ -540,12 +542,16 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 			{
 				lock (_dataStreamLock)
 				{
+					if (_dataStream == null || readBuffer == null)
+					{
+						return;
+					}
 					// New data is appended at the end while Read may be part way through earlier
 					// data, and its cursor is left alone.
 					_dataStream.Seek(0, System.IO.SeekOrigin.End);
-					_dataStream.Write(_readBuffer, 0, length);
+					_dataStream.Write(readBuffer, 0, length);
 					// Copy buffer before releasing the lock, otherwise the content may already be clobbered before being copied onwards
-					OnReceivedData(_readBuffer);
+					OnReceivedData(readBuffer);
 				}
 				// The first receive may have used a small caller-sized buffer; later receives use
 				// at least 2048 bytes.
