@@ -83,7 +83,7 @@ namespace Brimeto.PacificBay.Connections.Replay
             {
                 // FileMode.Open throws FileNotFoundException when the file is absent; no file is
                 // ever created.
-                FileStream input_stream = File.Open(ReplayFilePath, FileMode.Open);
+                FileStream input_stream = File.Open(ReplayFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 // Ownership passes to the base, which disposes the FileStream with the connection.
                 SetStream(input_stream, true);
             }
