@@ -175,9 +175,9 @@ namespace Brimeto.PacificBay.Connections.Serial
 		protected virtual void SetSettings(SerialConnectionSettings settings)
 		{
 			var serialPort = SerialPort;
-			// New line settings go to the hardware only while the port is open; otherwise they are
-			// only stored, and the constructor applies stored values at creation.
-			if (serialPort != null && serialPort.IsOpen)
+			// New line settings are applied to the port whether it is open or closed, so a later
+			// Open uses them.
+			if (serialPort != null)
 			{
 				serialPort.BaudRate = settings.BaudRate;
 				serialPort.Parity = settings.Parity;
@@ -186,7 +186,8 @@ namespace Brimeto.PacificBay.Connections.Serial
 				serialPort.DtrEnable = serialPort.RtsEnable = true;
 				// Bytes received at the old baud rate are discarded so they are not parsed as data
 				// at the new rate.
-				serialPort.DiscardInBuffer();
+				if (serialPort.IsOpen)
+					serialPort.DiscardInBuffer();
 			}
 
 			_settings = settings;
