@@ -161,9 +161,8 @@ namespace Brimeto.PacificBay.Connections.Serial
 		protected virtual void SetSettings(SerialPortStreamConnectionSettings settings)
 		{
 			var serialPortStream = SerialPortStream;
-			// New settings reach the hardware only while the port is open; otherwise they are only
-			// stored.
-			if (serialPortStream != null && serialPortStream.IsOpen)
+			// New settings are applied to the port whether it is open or closed.
+			if (serialPortStream != null)
 			{
 				serialPortStream.BaudRate = settings.BaudRate;
 				serialPortStream.Parity = settings.Parity;
@@ -172,7 +171,8 @@ namespace Brimeto.PacificBay.Connections.Serial
 				serialPortStream.DtrEnable = serialPortStream.RtsEnable = true;
 				// Bytes received at the old baud rate are dropped so they are not parsed at the
 				// new one.
-				serialPortStream.DiscardInBuffer();
+				if (serialPortStream.IsOpen)
+					serialPortStream.DiscardInBuffer();
 			}
 
 			_settings = settings;
