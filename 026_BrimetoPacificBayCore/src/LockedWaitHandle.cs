@@ -4,7 +4,7 @@ using System.Threading;
 namespace Brimeto.PacificBay.Core
 {
 	/// <summary>
-	/// Serialises Set, Reset, WaitOne and Close on one lock and swallows every exception, so a
+	/// Serialises Set, Reset, Close and WaitOne's handle lookup on one lock and swallows every exception, so a
 	/// closed or disposed handle never throws to callers.
 	/// </summary>
 	public class LockedWaitHandle : IDisposable
@@ -73,14 +73,15 @@ namespace Brimeto.PacificBay.Core
 		{
 			try
 			{
-				// The wait is held inside the lock, so while one thread waits, Set from another
-				// thread blocks on the lock; a waiter with an infinite timeout can never be
-				// released through Set on this wrapper.
+				// The handle is read inside the lock and the wait runs outside it, so Set from
+				// another thread can release a waiter on this wrapper.
+				EventWaitHandle eventHandle;
 				lock(_eventLock)
 				{
-					if(_eventHandle != null)
-						return _eventHandle.WaitOne(milliseconds, exitContext);
+					eventHandle = _eventHandle;
 				}
+				if(eventHandle != null)
+					return eventHandle.WaitOne(milliseconds, exitContext);
 			}
 			catch(Exception)
 			{
