@@ -78,7 +78,7 @@ namespace Brimeto.PacificBay.Core
 		public void CopyTo(Exception[] array, int arrayIndex)
 		{
 			if(_exceptions == null)
-				throw new ArgumentNullException();
+				return;
 
 			_exceptions.CopyTo(array, arrayIndex);
 		}
@@ -107,10 +107,10 @@ namespace Brimeto.PacificBay.Core
 
 		public IEnumerator<Exception> GetEnumerator()
 		{
-			// Returns null with no list, so foreach over an empty collection throws
-			// NullReferenceException.
+			// Returns an empty enumerator with no list, so foreach over an empty collection
+			// yields nothing.
 			if(_exceptions == null)
-				return null;
+				return ((IEnumerable<Exception>)new Exception[0]).GetEnumerator();
 
 			return _exceptions.GetEnumerator();
 		}
@@ -118,7 +118,7 @@ namespace Brimeto.PacificBay.Core
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			if(_exceptions == null)
-				return null;
+				return GetEnumerator();
 
 			return _exceptions.GetEnumerator();
 		}
