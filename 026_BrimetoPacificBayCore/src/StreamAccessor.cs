@@ -207,10 +207,16 @@ namespace Brimeto.PacificBay.Core
 
 			value = new byte[length];
 			
-			// Only a zero-byte read counts as failure; a short read still returns true with the
-			// unread tail left as zeros, so a caller cannot tell from the result how many bytes
-			// arrived.
-			if (stream.Read(value, 0, length) <= 0)
+			// Reads again until length bytes arrive; the stream ending first counts as failure.
+			int totalRead = 0;
+			while (totalRead < length)
+			{
+				int bytesRead = stream.Read(value, totalRead, length - totalRead);
+				if (bytesRead <= 0)
+					break;
+				totalRead += bytesRead;
+			}
+			if (totalRead <= 0 || totalRead != length)
 			{
 				value = null;
 				return false;
@@ -225,15 +231,20 @@ namespace Brimeto.PacificBay.Core
 			if (stream == null)
 				throw new NullReferenceException();
 
-			// The character is one byte widened to char, while Write(Stream, char) emits
-			// sizeof(char) bytes through BitConverter, so a written char is not read back as one
-			// byte per call.
+			// Reads sizeof(char) bytes through BitConverter, matching what Write(Stream, char)
+			// emits.
 			value = '\0';
-			int charValue = stream.ReadByte();
-			if (charValue == -1)
+			int sizeInBytes = sizeof(char);
+			byte[] data = new byte[sizeInBytes];
+			int bytesRead = stream.Read(data, 0, sizeInBytes);
+			if (bytesRead <= 0)
 				return false;
 			
-			value = (char)charValue;
+			// If we have a bogus value, leave
+			if (bytesRead != sizeInBytes)
+				return false;
+			
+			value = BitConverter.ToChar(data, 0);
 			return true;
 		}
 
