@@ -153,17 +153,20 @@ namespace Brimeto.PacificBay.Core
 				if (Items == null)
 					Items = new Queue<Pair<IWorkQueueItem, EventWaitHandle>>();
 
-				foreach(Pair<IWorkQueueItem, EventWaitHandle> item in items)
+				if (items != null)
 				{
-					Items.Enqueue(item);
-					Count++;
+					foreach(Pair<IWorkQueueItem, EventWaitHandle> item in items)
+					{
+						Items.Enqueue(item);
+						Count++;
+					}
 				}
 				StartQueue();
 			}
         }
 
 		/// <summary>
-		/// Swaps in a fresh queue but leaves Count unchanged and may return null if nothing was
+		/// Swaps in a fresh queue, resets Count to zero and may return null if nothing was
 		/// ever enqueued.
 		/// </summary>
 		public IReadOnlyCollection<Pair<IWorkQueueItem, EventWaitHandle>> RemoveItems()
@@ -174,6 +177,7 @@ namespace Brimeto.PacificBay.Core
 			{
 				queuedItems = Items;
 				Items = new Queue<Pair<IWorkQueueItem, EventWaitHandle>>();
+				Count = 0;
 			}
 			
 			return queuedItems;
@@ -185,6 +189,11 @@ namespace Brimeto.PacificBay.Core
 			{
 				if (Items != null)
 				{
+					foreach(Pair<IWorkQueueItem, EventWaitHandle> pending in Items)
+					{
+						if (pending.Second != null)
+							pending.Second.Set();
+					}
 					Items.Clear();
 					Count = 0;
 				}
