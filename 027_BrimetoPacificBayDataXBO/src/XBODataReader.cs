@@ -168,8 +168,7 @@ namespace Brimeto.PacificBay.Data.XBO
                     // nested EndOfValue means the object was read completely and no further end
                     // token is expected below.
                     actionResult = this.ReadValues(stream, schemaValue.Values, valueObject);
-                    if (actionResult == ResultType.None ||
-                        actionResult == ResultType.EndOfStream)
+                    if (actionResult != ResultType.EndOfValue)
                     {
                         return ResultType.Error;
                     }
