@@ -102,9 +102,8 @@ namespace Brimeto.PacificBay.Data.XBO
         {
             if (_schemaByIndex == null)
             {
-                // An empty schema yields a null enumerator, which makes foreach over it throw
-                // NullReferenceException.
-                return null;
+                // An empty schema yields an empty enumerator.
+                return new List<XBOSchemaValue>().GetEnumerator();
             }
 
             return _schemaByIndex.Values.GetEnumerator();
@@ -114,7 +113,7 @@ namespace Brimeto.PacificBay.Data.XBO
         {
             if (_schemaByIndex == null)
             {
-                return null;
+                return new List<XBOSchemaValue>().GetEnumerator();
             }
 
             return (IEnumerator)_schemaByIndex.Values.GetEnumerator();
