@@ -168,7 +168,8 @@ namespace Brimeto.PacificBay.Data.XBO
                     // no separate end token is read afterwards.
                     actionResult = this.ReadValues(stream, valueSchema);
                     if (actionResult == ResultType.None ||
-                        actionResult == ResultType.EndOfStream)
+                        actionResult == ResultType.EndOfStream ||
+                        actionResult == ResultType.Error)
                     {
                         return ResultType.Error;
                     }
