@@ -171,8 +171,10 @@ namespace Brimeto.PacificBay.Data.XBO
                         StreamAccessor.WriteOneByteCount(stream, name);
                         StreamAccessor.Write(stream, (ushort)valueTypeValue);
 
-                        // The reader is still on an attribute here. IsEmptyElement is false for
-                        // attribute nodes, so this check does not catch an empty element.
+                        // Move back from the attributes to the element, so IsEmptyElement and
+                        // Depth refer to the element itself.
+                        xmlReader.MoveToElement();
+                        int iDepth = xmlReader.Depth;
                         if (xmlReader.IsEmptyElement == true)
                         {
                             // An object element must hold sub values
@@ -182,8 +184,9 @@ namespace Brimeto.PacificBay.Data.XBO
                         }
 
                         bProcess = ReadToNextElement(xmlReader);
-                        if (bProcess == false)
+                        if (bProcess == false || xmlReader.Depth <= iDepth)
                         {
+                            bProcess = false;
                             result = ResultType.XMLFormatError;
                             break;
                         }
@@ -201,9 +204,11 @@ namespace Brimeto.PacificBay.Data.XBO
                         break;
                     case ValueType.ArrayValue:
                         // An array without a valid itemtype writes nothing and uses up no index.
-                        // No error is raised.
+                        // It stops the conversion with ValueTypeError.
                         if (bFoundItemType == false)
                         {
+                            bProcess = false;
+                            result = ResultType.ValueTypeError;
                             break;
                         }
 
