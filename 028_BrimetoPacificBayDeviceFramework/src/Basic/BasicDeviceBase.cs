@@ -218,9 +218,9 @@ namespace Brimeto.PacificBay.Device.Framework.Basic
 		/// </param>
 		protected override void Dispose(Boolean disposing)
 		{
-			// CloseInternal runs only when disposing is false. When disposing is true, only the
+			// CloseInternal runs only when disposing is true. When disposing is false, only the
 			// base disposal runs.
-			if (!disposing)
+			if (disposing)
 				CloseInternal();
 
 			base.Dispose(disposing);
