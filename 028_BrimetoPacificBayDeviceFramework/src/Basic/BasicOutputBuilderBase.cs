@@ -83,7 +83,11 @@ namespace Brimeto.PacificBay.Device.Framework.Basic
 
 			// Do we have a connection, is it open, and can it send data.
 			if (connection == null || !connection.IsOpen || !connection.CanSendData)
+			{
+				if (waitEvent != null)
+					waitEvent.Set();
 				return;
+			}
 
 			// Now construct a framed IBasicSendData object.
 			Frame.IFrameSendData frame = data.ConstructFrame();
@@ -91,7 +95,11 @@ namespace Brimeto.PacificBay.Device.Framework.Basic
 			// If the send is skipped, the wait handle is never passed to the connection, so a
 			// caller waiting on it must not wait forever.
 			if (frame == null || !frame.IsValid)
+			{
+				if (waitEvent != null)
+					waitEvent.Set();
 				return;
+			}
 
 			// Send off the data.
 			connection.SendData(waitEvent, frame.Store);
@@ -126,7 +134,11 @@ namespace Brimeto.PacificBay.Device.Framework.Basic
 
 			// Do we have a connection, is it open, and can it send data.
 			if (connection == null || !connection.IsOpen || !connection.CanSendData)
+			{
+				if (waitEvent != null)
+					waitEvent.Set();
 				return;
+			}
 
 			// Send off the frame store as a transaction.
 			connection.SendData(waitEvent, transaction);
