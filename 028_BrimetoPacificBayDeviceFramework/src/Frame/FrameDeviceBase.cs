@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Authorization.Core;
@@ -19,6 +20,7 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
     public abstract class FrameDeviceBase : IFrameDevice, IDisposable
     {
         private IdleStatus _lastIdleStatus;
+        private readonly List<IFrameInputConverter> _converters = new List<IFrameInputConverter>();
 
         #region Public Interface (IFrameDevice)
 
@@ -80,6 +82,14 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
             connection.TransactionFailed += OnTransactionFailed;
 
             // Start the input process (hooking to its events first)
+            if (InputHandler == null)
+            {
+                InputHandler = new FrameInputHandler();
+                foreach (var installed in _converters)
+                {
+                    InputHandler.InstallConverter(installed);
+                }
+            }
             InputHandler.UnknownDataReceived += OnUnknownDataReceived;
             // The handler starts before the connection opens, so bytes sent as soon as the link is
             // up already reach the decoder.
@@ -126,6 +136,7 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
         {
             // Subscribe the data-received event...
             converter.FrameDataReceived += OnFrameDataReceived;
+            _converters.Add(converter);
 
             // Install the converter...
             if (InputHandler != null)
@@ -340,8 +351,7 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
 
             // Close input manager
             var inputHandler = InputHandler;
-            // InputHandler is only ever created in the constructor; once cleared here it stays
-            // null.
+            // Once cleared here, InputHandler stays null until Open creates a new one.
             InputHandler = null;  // Be reentrant...
 
             if (inputHandler != null)
