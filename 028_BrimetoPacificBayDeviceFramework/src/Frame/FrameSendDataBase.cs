@@ -142,15 +142,15 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
 		/// </param>
 		public virtual void Add(Byte[] data, Int16 length, Boolean reverse)
 		{
-			// Reversal is done on a clone, so the caller's array is never changed. The whole array
-			// is reversed, so with a length shorter than data it is the trailing bytes that get
-			// added, reversed.
+			// Reversal is done on a clone, so the caller's array is never changed. Only the leading
+			// length bytes are reversed, so with a length shorter than data it is the leading bytes
+			// that get added, reversed.
 			Byte[] newData = data;
 
 			if (reverse)
 			{
 				newData = (Byte[])data.Clone();
-				Array.Reverse(newData);
+				Array.Reverse(newData, 0, length);
 			}
 
 			Add(newData, length);
