@@ -78,10 +78,14 @@ namespace Brimeto.GalneNix.GNSS.Antenna
 				throw new ArgumentNullException();
 			}
 
-			// Only these two stores are reset; the name and type-ID stores keep entries from any
-			// earlier Read, and the measurement cache is not cleared.
+			// All stores are reset and the measurement cache is cleared, so no entries from an
+			// earlier Read remain.
 			AntennaStorageBySectionName = null;
+			AntennaStorageByAntennaName = null;
+			AntennaStorageByTypeID = null;
 			ReceiverAntennaStorage = null;
+			_cachedAntennaName = null;
+			_cachedMeasurementMethods = null;
 			ParseAntennaIni(antennaStream);
 			ParseReceiverAntennaIni(receiverAntennaStream);
 		}
@@ -173,8 +177,8 @@ namespace Brimeto.GalneNix.GNSS.Antenna
 		public IReadOnlyCollection<string> GetMeasurementMethodNames(string antennaName)
 		{
 			ReadOnlyDictionary<string, MeasurementMethod> measurementMethods = null;
-			// A one-entry cache keyed on the last antenna name; it is not cleared by Read, so
-			// after reloading files the cached methods for the same name are still returned.
+			// A one-entry cache keyed on the last antenna name; it is cleared by Read, so
+			// after reloading files the methods are read again from the new data.
 			if (object.Equals(_cachedAntennaName, antennaName))
 			{
 				measurementMethods = _cachedMeasurementMethods;
@@ -313,11 +317,10 @@ namespace Brimeto.GalneNix.GNSS.Antenna
 						}
 
 						string[] nameValue = values[3].Split('"');
-						// This assignment replaces the earlier result, so a failed number parse
-						// above is forgotten and the entry is still added with whatever radial,
-						// vertical or tape value TryParse left (zero on failure). The quoted name
+						// This assignment keeps the earlier result, so a failed number parse
+						// above still skips the entry. The quoted name
 						// must be the only quoted text in the fourth field.
-						isParsed = (nameValue.Length == 3);
+						isParsed = isParsed && (nameValue.Length == 3);
 						if (isParsed)
 						{
 							name = nameValue[1];
@@ -478,13 +481,13 @@ namespace Brimeto.GalneNix.GNSS.Antenna
 						values[1] = values[1].Trim();
 						if (isProcessing)
 						{
-							// Reading of the whole file stops at the first key in any section that
-							// does not start with "ant", so later receivers are never loaded.
+							// Keys that do not start with "ant" are skipped, and reading goes on
+							// with the rest of the file.
 							if (!values[0].ToLower().StartsWith(KEY_ANT))
 							{
-								// We've reached the end of the Ant* keys for the receiver, so 
-								// stop reading the file.
-								break;
+								// This is not an Ant* key for the receiver, so 
+								// skip it.
+								continue;
 							}
 
 							// The antenna is looked up by its section name in the antenna file, so
