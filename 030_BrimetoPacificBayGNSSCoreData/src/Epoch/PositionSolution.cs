@@ -260,10 +260,10 @@ namespace Brimeto.PacificBay.GNSS.Core.Data.Epoch
 			{
 				this.DOPInfo = new DOPInfo(other.DOPInfo);
 			}
-			// Copying QAQCInfo recomputes RawCEA and CEA, replacing the values copied above.
+			// QAQCInfo is copied into its field, so RawCEA and CEA keep the values copied above.
 			if (other.QAQCInfo != null)
 			{
-				this.QAQCInfo = new Axis3D(other.QAQCInfo);
+				this._qaqcInfo = new Axis3D(other.QAQCInfo);
 			}
 			if (other.Clock != null)
 			{
