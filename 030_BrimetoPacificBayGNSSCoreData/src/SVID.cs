@@ -227,12 +227,12 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			return new SVID();
 		}
 		/// <summary>
-		/// Reverses the bit layout of GetHashCode: the low byte holds the PRN and bits 8–15 hold
+		/// Reverses the bit layout of GetHashCode: bits 8–15 hold the PRN and the low byte holds
 		/// the system.
 		/// </summary>
 		public static SVID GetFromHashCode(int hashCode)
 		{
-			return new SVID((byte)(hashCode & 255), (GNSSType)((uint)(hashCode & 65280) >> 8));
+			return new SVID((byte)((uint)(hashCode & 65280) >> 8), (GNSSType)(hashCode & 255));
 		}
 		/// <summary>
 		/// QZSS is shown as 1–10 (PRN − 192). Invalid and OmniSTAR throw.
