@@ -406,7 +406,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
             memoryStream.Seek(0, SeekOrigin.Begin);
             // A new reader over the whole buffer each time means a line split across two chunks is
             // read once the rest arrives.
-            string firstLine = new StreamReader(memoryStream).ReadLine();
+            string firstLine = Array.IndexOf(memoryStream.ToArray(), (byte)'\n') >= 0 ? new StreamReader(memoryStream).ReadLine() : null;
 
             memoryStream.Seek(0, SeekOrigin.End);
             if (!string.IsNullOrEmpty(firstLine))
@@ -436,6 +436,7 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                     _memoryStream = null;
                     CloseConnection();
                     CloseMemoryStream(memoryStream);
+                    _isStarted.Reset();
                 }
             }
         }
