@@ -188,6 +188,13 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 var existingConnection = _connection;
                 _connection = null;
 
+                if (existingConnection != null)
+                {
+                    existingConnection.EndOfConnection -= OnEndOfConnection;
+                    existingConnection.StatusChanged -= OnStatusChanged;
+                    existingConnection.DataBufferReceived -= OnDataBufferReceived;
+                }
+
                 // A link left over from an earlier run is closed only if this object opened it.
                 if ((existingConnection != null) && (_weOpened))
                 {
