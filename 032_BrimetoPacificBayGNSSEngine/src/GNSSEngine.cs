@@ -708,12 +708,11 @@ namespace Brimeto.PacificBay.GNSS.Engine
 
         private void DoConnection(IDeviceInfo deviceInfo)
         {
+            IGNSSReceiver receiver = null;
             try
             {
                 // Stop the device detector
                 CloseDetector();
-
-                IGNSSReceiver receiver = null;
 
                 var factories = _gnssProtocols;
                 if ((factories == null) || (factories.Count == 0))
@@ -777,9 +776,15 @@ namespace Brimeto.PacificBay.GNSS.Engine
             }
             catch (Exception exception)
             {
-                // Failures here are only logged: no ConnectFailed is raised from this path, and
-                // the detector is already closed.
+                // Failures here are logged and reported through ConnectFailed; the detector is
+                // already closed. A receiver whose Open failed has closed itself and reported it
+                // through OnReceiverClosed.
                 Log.Instance<GNSSEngine>(this).Error(exception.Message, exception);
+
+                if (receiver == null || receiver.IsOpen)
+                {
+                    ConnectionFailed();
+                }
             }
         }
 
