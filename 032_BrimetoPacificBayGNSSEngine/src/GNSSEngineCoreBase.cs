@@ -399,7 +399,7 @@ namespace Brimeto.PacificBay.GNSS.Engine
             // PublishConnected raises no event.
             IsConnected = true;
             // Release RTXSubscription if the device is not RTX capable.
-            if (!ReceiverCapabilities.RTXCapable)
+            if (ReceiverCapabilities != null && !ReceiverCapabilities.RTXCapable)
             {
                 // Clears a subscription status left from an earlier RTX-capable receiver. No event
                 // is raised for the change, so subscribers keep the last value they were given.
