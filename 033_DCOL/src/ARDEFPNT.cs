@@ -49,8 +49,8 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
                     break;
             }
 
-            // A null here means either an unsupported sub-type or a layout method that failed
-            // before it created its record.
+            // A null here means either an unsupported sub-type or a layout method whose read
+            // failed.
             if (definition == null)
             {
                 // no valid parsed message
@@ -133,10 +133,10 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
         }
         catch (Exception e)
         {
-            // A read can fail partway through. The record is still returned with the fields read
-            // so far and zero for the rest, so the caller gets a non-null payload even after a
-            // failure.
+            // A read can fail partway through. The partly filled record is then discarded, so
+            // the caller gets a null payload after a failure.
             Log.Instance<FrameParser2>(this).Error(e.Message, e);
+            return null;
         }
 
         return kepler;
@@ -144,7 +144,7 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
 
     /// <summary>
     /// Reads the Extended layout sequentially from the current reader position. As with the
-    /// Standard layout, a failure returns a partly filled record rather than null.
+    /// Standard layout, a failure returns null rather than a partly filled record.
     /// </summary>
     private IFrameBody SopGgto(FrameBuffer frame)
     {
@@ -174,6 +174,7 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
         catch (Exception e)
         {
             Log.Instance<FrameParser2>(this).Error(e.Message, e);
+            return null;
         }
 
         return geoPositioningService;
@@ -218,9 +219,10 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
         }
         catch (Exception e)
         {
-            // As with the other layouts, a read failure after creation returns a partly filled
-            // record, not null.
+            // As with the other layouts, a read failure after creation returns null, not a partly
+            // filled record.
             Log.Instance<FrameParser2>(this).Error(e.Message, e);
+            return null;
         }
 
         return sbasPositioning;
