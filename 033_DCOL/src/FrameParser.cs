@@ -109,8 +109,10 @@ internal sealed class FrameParser
         // with this id must start a new sequence at 0.
         if (!ValidateSequence(headerId, sequence, length, HeaderId, Sequence, Length))
         {
-            // The read index is reset but Payload keeps the bytes of the last accepted wrapper.
+            // The read index is reset, Payload is emptied and any half-built frame is dropped.
             m_readIndex = 0;
+            Payload = new byte[0];
+            Builder = null;
             HeaderId = headerId;
             Sequence = -1;
             Length = -1;
@@ -127,7 +129,11 @@ internal sealed class FrameParser
         }
 
         // Each accepted wrapper replaces Payload, and building restarts at its first byte; a
-        // half-built frame stays in Builder and continues across wrappers.
+        // half-built frame stays in Builder and continues across wrappers of the same header id.
+        if (headerId != HeaderId)
+        {
+            Builder = null;
+        }
         m_readIndex = 0;
         HeaderId = headerId;
         Sequence = sequence;
