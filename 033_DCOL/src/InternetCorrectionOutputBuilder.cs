@@ -391,9 +391,10 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 	public void SendPeriodicPoll()
 	{
 		Transaction transaction = new Transaction();
-		if (receiverCapabilities.RTXCapable && statusStopwatch != null && statusStopwatch.ElapsedMilliseconds % RtxStatusPeriod == 0L)
+		if (receiverCapabilities.RTXCapable && statusStopwatch != null && statusStopwatch.ElapsedMilliseconds >= RtxStatusPeriod)
 		{
 			transaction.Enqueue(new SingleValueFrame(2));
+			statusStopwatch.Reset();
 		}
 		transaction.Enqueue(new ExtendedFrame((byte)0));
 		transaction.Enqueue(new ExtendedFrame((byte)4));
@@ -448,8 +449,11 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 			return;
 		}
 		statusQueryTimer = new Timer(OnStatusQueryTimer, null, StatusQueryPeriod, StatusQueryPeriod);
-		// A new stopwatch starts with each timer, and StopStatusTimer clears it.
-		statusStopwatch = new Stopwatch();
+		// The stopwatch is created once and runs while the timer runs. StopStatusTimer pauses it.
+		if (statusStopwatch == null)
+		{
+			statusStopwatch = new Stopwatch();
+		}
 		statusStopwatch.Start();
 	}
 
@@ -464,7 +468,6 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		if (statusStopwatch != null)
 		{
 			statusStopwatch.Stop();
-			statusStopwatch = null;
 		}
 		timer.Dispose();
 	}
@@ -664,8 +667,8 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 	}
 
 	/// <summary>
-	/// This follows the same one-shot pattern. SendPeriodicPoll restarts the status timer and its
-	/// stopwatch.
+	/// This follows the same one-shot pattern. SendPeriodicPoll restarts the status timer and
+	/// resumes its stopwatch.
 	/// </summary>
 	private void OnStatusQueryTimer(object state)
 	{
