@@ -174,6 +174,7 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
                     Reset();
                     result = FrameReceivedState.InvalidData;
                     Log.Instance<FrameAssembler>(this).Error($"DCOL TransmitDecoder Error - Count > MaxLength: Frame.Reset()");
+                    _stateManager = ParseState.Sync;
                     break;
                 }
 
@@ -185,6 +186,7 @@ internal class FrameAssembler : FrameReceivedDataBase, IFrameBuilder2
                 if (Count - PrefixSize == PayloadLength)
                 {
                     Complete();
+                    _stateManager = ParseState.Sync;
                 }
                 break;
 
