@@ -35,6 +35,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
                 short utcWNF = FrameAccessor.GetInt16Value(frame);
                 short utcDN = FrameAccessor.GetInt16Value(frame);
                 short utcLSF = FrameAccessor.GetInt16Value(frame);
+                FrameAccessor.GetInt16Value(frame); // reserved
                 float klobA0 = FrameAccessor.GetSingleValue(frame);
                 float klobA1 = FrameAccessor.GetSingleValue(frame);
                 float klobA2 = FrameAccessor.GetSingleValue(frame);
