@@ -37,8 +37,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
         public static readonly byte MaxSVs = 3;
 
         /// <summary>
-        /// Bit masks for the scanModes2 byte. PRN155 is 0x06, the same bits as PRN153 combined with
-        /// PRN154.
+        /// Bit masks for the scanModes2 byte. PRN155 is 0x08, a bit of its own, as for the other
+        /// PRNs.
         /// </summary>
         [Flags]
         public enum ScanMode2 : byte
@@ -47,7 +47,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
             PRN152 = 0x01,
             PRN153 = 0x02,
             PRN154 = 0x04,
-            PRN155 = 0x06,
+            PRN155 = 0x08,
             PRN156 = 0x10,
             PRN157 = 0x20,
             PRN158 = 0x40
