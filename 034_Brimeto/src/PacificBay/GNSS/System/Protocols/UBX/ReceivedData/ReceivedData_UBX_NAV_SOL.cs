@@ -37,6 +37,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
                 Int32 ecefvelZ = FrameAccessor.GetInt32Value(frame); // ECEF Velocity Z
                 UInt32 spdEstimate = FrameAccessor.GetUInt32Value(frame); // Speed estimate
                 UInt16 pDop = FrameAccessor.GetUInt16Value(frame); // PDOP
+                FrameAccessor.GetValue(frame); // reserved
                 // Any bytes after this count are left unread.
                 Byte posSVCount = FrameAccessor.GetValue(frame); // Number of current satellites used for a position
 
