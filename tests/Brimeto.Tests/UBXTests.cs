@@ -259,8 +259,9 @@ namespace Brimeto.Tests
 		{
 			byte[] store = new SendData_UBX_CFG_NAV5(0x0147, 0, 3, 15, 240).ConstructFrame().Store;
 
+			// 0x40 is the static-hold bit; without the DGPS bit 0x80 the DGPS timeout goes as 0.
 			Assert.Equal(Ubx.Frame(6, 0x24, (ushort)0x0147, (byte)0, (byte)3, 0, 0u, (byte)15, (byte)0,
-				(ushort)10000, (ushort)10000, (ushort)100, (ushort)100, (byte)0, (byte)240, 0u, 0u, 0u), store);
+				(ushort)10000, (ushort)10000, (ushort)100, (ushort)100, (byte)0, (byte)0, 0u, 0u, 0u), store);
 		}
 
 		[Theory]

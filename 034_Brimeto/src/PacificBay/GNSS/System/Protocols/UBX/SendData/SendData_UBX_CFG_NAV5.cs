@@ -45,9 +45,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
 			MinElevation = 0x2,
 			FixMode = 0x4,
 			DRLimit = 0x8,
-			TimeMask = 0x10,
-			StaticHoldMask = 0x20,
-			DGPSMask = 0x40,
+			TimeMask = 0x20,
+			StaticHoldMask = 0x40,
+			DGPSMask = 0x80,
 		}
 
 		private Boolean _pollOnly;
