@@ -202,9 +202,10 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 // Check for enabled UBX-GNSS constellations
                 foreach (var entry in DataCFGGNSS.Data.GNSSConfigDataEntries)
                 {
-                    if ( entry.MaxTrackedChannels >= 0)
+                    // Bit 0 of a block's flags enables its system.
+                    if ((entry.Flags & 0x01) != 0)
                     {
-                        // Each listed system ORs in its constellation and band bit, and duplicates
+                        // Each enabled system ORs in its constellation and band bit, and duplicates
                         // change nothing. For example, SBAS and Galileo entries give SBAS|GALILEO
                         // and L1|E1. System values without a case add nothing.
                         switch ((ReceivedData_UBX_CFG_GNSS.SystemType)entry.System)
