@@ -106,6 +106,11 @@ namespace Brimeto.PacificBay.GNSS.System.Core
                 string[] splitNumbers = split[0].Split('.');
                 Major = int.Parse(splitNumbers[0]);
                 Minor = int.Parse(splitNumbers[1]);
+                if (splitNumbers[1].Length == 1)
+                {
+                    // A single digit after the dot is tenths, so "2.5" reads as Minor 50.
+                    Minor *= 10;
+                }
             }
             if( split.Length > 1 )
             {
