@@ -353,6 +353,9 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
                 // stop the timer first in case it has fired but is waiting to publish
                 context.StopAttemptTimer();
 
+                // detach the context from the recogniser and connection events
+                context.UnsubscribeFromEvents();
+
                 // prevent left over state publishing any transitions
                 context.Change(null, null);
                 context.Dispose();

@@ -205,7 +205,7 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
             ((FrameDeviceBase)data.Detector).Connection.EndOfConnection += OnEndOfConnection;
         }
 
-        private void UnsubscribeFromEvents()
+        internal void UnsubscribeFromEvents()
         {
             if (State == null)
             {
