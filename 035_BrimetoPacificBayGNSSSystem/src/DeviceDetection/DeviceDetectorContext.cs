@@ -14,6 +14,7 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
     public class DeviceDetectorContext : IDeviceDetectorContext, IDisposable
     {
         private Timer _attemptTimer;
+        private readonly Object _syncRoot = new Object();
 
         public event ProtectedEventHandler<IDeviceInfo> Detected;
         public event ProtectedEventHandler<IDeviceInfo> NotDetected;
@@ -36,16 +37,19 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
         {
             // The outgoing state is finished before it is replaced. The new state gets its data
             // before Change(this), so it can read that data on entry.
-            if (State != null)
+            lock (_syncRoot)
             {
-                State.OnFinished();
-            }
+                if (State != null)
+                {
+                    State.OnFinished();
+                }
 
-            State = newState;
-            if (State != null)
-            {
-                State.Param = param;
-                State.Change(this);
+                State = newState;
+                if (State != null)
+                {
+                    State.Param = param;
+                    State.Change(this);
+                }
             }
         }
 
@@ -166,10 +170,13 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
                 return;
             }
 
-            if (_attemptTimer != null)
+            lock (_syncRoot)
             {
-                _attemptTimer.Dispose();
-                _attemptTimer = null;
+                if (_attemptTimer != null)
+                {
+                    _attemptTimer.Dispose();
+                    _attemptTimer = null;
+                }
             }
         }
 
@@ -245,35 +252,44 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
                 return;
             }
 
-            DeviceDetectorState state = State;
-
-            DeviceDetectorStateData param = null;
-
-            // With no current state, the new state receives null data.
-            if (state != null)
+            lock (_syncRoot)
             {
-                param = state.Param;
-            }
+                DeviceDetectorState state = State;
 
-            Change(new UnexpectedEndOfConnectionState(), param);
+                DeviceDetectorStateData param = null;
+
+                // With no current state, the new state receives null data.
+                if (state != null)
+                {
+                    param = state.Param;
+                }
+
+                Change(new UnexpectedEndOfConnectionState(), param);
+            }
         }
 
         // ReSharper disable UnusedMember.Local
         private void OnRecognised(IDeviceInfo deviceInfo)
         // ReSharper restore UnusedMember.Local
         {
-            DeviceDetectorStateData data = State.Param;
-            // The device info is stored on the shared data object, which is handed on to
-            // DetectedState.
-            data.DeviceInfo = deviceInfo;
-            Change(new DetectedState(), State.Param);
+            lock (_syncRoot)
+            {
+                DeviceDetectorStateData data = State.Param;
+                // The device info is stored on the shared data object, which is handed on to
+                // DetectedState.
+                data.DeviceInfo = deviceInfo;
+                Change(new DetectedState(), State.Param);
+            }
         }
 
         // ReSharper disable UnusedMember.Local
         private void OnNotSupported(IDeviceInfo deviceInfo)
         // ReSharper restore UnusedMember.Local
         {
-            Change(new NotSupportedState(), State.Param);
+            lock (_syncRoot)
+            {
+                Change(new NotSupportedState(), State.Param);
+            }
         }
 
         // ReSharper disable UnusedMember.Local
@@ -282,8 +298,17 @@ namespace Brimeto.PacificBay.GNSS.System.DeviceDetection
         {
             // The expired timer is released before the change, leaving the field clear for any
             // timer the next state starts.
-            StopAttemptTimer();
-            Change(new AttemptTimeoutState(), State.Param);
+            lock (_syncRoot)
+            {
+                // A timer already stopped or released, or a machine with no state, has nothing to time out.
+                if (State == null || _attemptTimer == null)
+                {
+                    return;
+                }
+
+                StopAttemptTimer();
+                Change(new AttemptTimeoutState(), State.Param);
+            }
         }
 
         // ReSharper disable UnusedMember.Local
