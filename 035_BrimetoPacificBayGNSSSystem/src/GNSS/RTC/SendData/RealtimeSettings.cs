@@ -143,7 +143,8 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.RTC.SendData
         /// </summary>
         public bool Equals(IRealtimeSettings other)
         {
-            return (Equals(RTCSettings, other.RTCSettings)
+            return !ReferenceEquals(other, null)
+                   && (Equals(RTCSettings, other.RTCSettings)
                     && Equals(InternetSettings, other.InternetSettings)
                     && Equals(OmniSTARSettings, other.OmniSTARSettings)
                     && Equals(SBASSettings, other.SBASSettings)
