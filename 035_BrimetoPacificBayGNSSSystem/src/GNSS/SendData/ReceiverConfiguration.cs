@@ -165,7 +165,7 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
         /// </summary>
         public bool Equals(IReceiverConfiguration other)
         {
-            if (!Equals(this.ReceiverSettings, other.ReceiverSettings))
+            if (ReferenceEquals(other, null) || !Equals(this.ReceiverSettings, other.ReceiverSettings))
             {
                 return false;
             }
