@@ -75,7 +75,8 @@ namespace Brimeto.PacificBay.GNSS.System.GNSS.SendData
         /// </summary>
         public Boolean Equals(IReceiverSettings other)
         {
-            if (PositionFrequency != other.PositionFrequency||
+            if (ReferenceEquals(other, null) ||
+                PositionFrequency != other.PositionFrequency||
                 ElevationMask != other.ElevationMask ||
                 EnableGLONASS != other.EnableGLONASS ||
                 EnableGalileo != other.EnableGalileo ||
