@@ -54,14 +54,16 @@ namespace UIFramework.WinDesk.UserControls
                 {
                     Application.Current.Dispatcher.InvokeAsync((Action)(() =>
                     {
-                        windowFrame.RefreshStoryboard.Begin();
+                        if (windowFrame.RefreshStoryboard != null)
+                            windowFrame.RefreshStoryboard.Begin();
                     }));
                 }
                 else
                 {
                     Application.Current.Dispatcher.InvokeAsync((Action)(() =>
                     {
-                        windowFrame.RefreshStoryboard.Stop();
+                        if (windowFrame.RefreshStoryboard != null)
+                            windowFrame.RefreshStoryboard.Stop();
                     }));
                 }
             }
@@ -884,6 +886,10 @@ namespace UIFramework.WinDesk.UserControls
             // resource must be reachable from this control. RefreshStoryboard stays null until
             // this line runs.
             _refreshStoryboard = (Storyboard)FindResource("RefreshAnimation");
+            if (IsRefreshing)
+            {
+                _refreshStoryboard.Begin();
+            }
             _tabletModeDetector.TabletModeOn += OnTabletModeOn;
             _tabletModeDetector.TabletModeOff += OnTabletModeOff;
             RaisePropertyChanged("IsTabletMode");
