@@ -56,7 +56,8 @@ namespace Brimeto.GNSSDirectServer
 			container.Register(new GNSSProtocolCollection { new UBXProtocol(), new DCOLProtocol() });
 			// The Bluetooth factory finds devices through the catalog, made when first needed; the
 			// service keeps no device names, so it has no metadata.
-			container.Register<IDeviceCatalog>((c, parameters) => new BluetoothManagement(null)).AsSingleton();
+			var catalog = new Lazy<IDeviceCatalog>(() => new BluetoothManagement(null));
+			container.Register<IDeviceCatalog>((c, parameters) => catalog.Value);
 			var mapper = new SchemeFactoryMapper<IConnectionFactory, ILicensedGNSSEngineFactory, bool>(container);
 			Type engines = typeof(LicensedDefaultGNSSEngineFactory);
 			mapper.AddScheme(NetworkConnectionFactory.Scheme, typeof(NetworkConnectionFactory), engines, true);
