@@ -219,9 +219,11 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
         public void Dispose()
         {
-            // Only the pending timer is stopped; a change scheduled within the last 10 ms is
-            // dropped unless it has already been flushed.
+            // A save still waiting on the timer is cancelled and written at once instead.
+            var pendingSave = SaveCacheTimer != null;
             DisposeSaveCacheTimer();
+            if (pendingSave)
+                SaveCache();
             GC.SuppressFinalize(this);
         }
 
