@@ -24,6 +24,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         private readonly WorkQueue saveCacheQueue;
         private Timer saveCacheTimer;
         private UserSettings _userSettings;
+        private bool handlersAttached;
 
         /// <summary>
         /// Occurs when the transient settings have changed.
@@ -132,7 +133,17 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             {
                 // Every assignment runs validation, and realtime validation can raise events. When
                 // the value is null, validation throws NullReferenceException.
+                var oldSettings = _userSettings;
                 _userSettings = this.ValidateUserSettings(value);
+                if (this.handlersAttached)
+                {
+                    oldSettings.PropertyChanged -= this.OnUserSettingsPropertyChanged;
+                    oldSettings.UserPreferences.PropertyChanged -= this.OnUserPreferencesPropertyChanged;
+                    _userSettings.PropertyChanged += this.OnUserSettingsPropertyChanged;
+                    _userSettings.UserPreferences.PropertyChanged += this.OnUserPreferencesPropertyChanged;
+                    this.RewireReceiverConfiguration(oldSettings.ReceiverConfiguration, _userSettings.ReceiverConfiguration);
+                    this.OnUserSettingsPropertyChanged(this, new PropertyChangedEventArgs("UserSettings"));
+                }
             }
         }
 
@@ -150,7 +161,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             {
                 // The setters from here down assume that UserSettings and its receiver
                 // configuration are present, while the getters allow for null.
+                var oldPreferences = this.UserSettings.UserPreferences;
                 this.UserSettings.UserPreferences = this.ValidateUserPreferences(value);
+                if (this.handlersAttached)
+                {
+                    oldPreferences.PropertyChanged -= this.OnUserPreferencesPropertyChanged;
+                    this.UserSettings.UserPreferences.PropertyChanged += this.OnUserPreferencesPropertyChanged;
+                }
             }
         }
 
@@ -166,7 +183,12 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldConfiguration = this.UserSettings.ReceiverConfiguration;
                 this.UserSettings.ReceiverConfiguration = this.ValidateReceiverConfiguration(value);
+                if (this.handlersAttached)
+                {
+                    this.RewireReceiverConfiguration(oldConfiguration, this.UserSettings.ReceiverConfiguration);
+                }
             }
         }
 
@@ -183,7 +205,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldReceiverSettings = this.UserSettings.ReceiverConfiguration.ReceiverSettings;
                 this.UserSettings.ReceiverConfiguration.ReceiverSettings = this.ValidateReceiverSettings(value);
+                if (this.handlersAttached)
+                {
+                    oldReceiverSettings.PropertyChanged -= this.OnReceiverSettingsPropertyChanged;
+                    this.UserSettings.ReceiverConfiguration.ReceiverSettings.PropertyChanged += this.OnReceiverSettingsPropertyChanged;
+                }
             }
         }
 
@@ -201,7 +229,13 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             set
             {
+                var oldRealtimeSettings = this.UserSettings.ReceiverConfiguration.RealtimeSettings;
                 this.UserSettings.ReceiverConfiguration.RealtimeSettings = this.ValidateRealtimeSettings(value);
+                if (this.handlersAttached)
+                {
+                    oldRealtimeSettings.PropertyChanged -= this.OnRealtimeSettingsPropertyChanged;
+                    this.UserSettings.ReceiverConfiguration.RealtimeSettings.PropertyChanged += this.OnRealtimeSettingsPropertyChanged;
+                }
             }
         }
 
@@ -242,6 +276,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             receiverConfiguration.PropertyChanged += this.OnReceiverConfigurationPropertyChanged;
             receiverSettings.PropertyChanged += this.OnReceiverSettingsPropertyChanged;
             realtimeSettings.PropertyChanged += this.OnRealtimeSettingsPropertyChanged;
+            this.handlersAttached = true;
         }
 
         /// <summary>
@@ -258,9 +293,14 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         /// </summary>
         public void Dispose()
         {
-            // Only the pending timer is stopped, so a save that has not run yet is lost. A save
+            // A save still waiting on the timer is cancelled and written at once instead. A save
             // already on the work queue still runs.
+            var pendingSave = this.saveCacheTimer != null;
             this.StopSaveCacheTimer();
+            if (pendingSave)
+            {
+                this.SaveCache();
+            }
             GC.SuppressFinalize(this);
         }
 
@@ -363,7 +403,18 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         {
             this.UserSettingsChanged.Publish(this.UserSettings);
             this.SaveUserXml();
+            this.SaveReceiverConfigurationXml();
             this.QueueForCacheSave();
+        }
+
+        private void RewireReceiverConfiguration(ReceiverConfiguration oldConfiguration, ReceiverConfiguration newConfiguration)
+        {
+            oldConfiguration.PropertyChanged -= this.OnReceiverConfigurationPropertyChanged;
+            oldConfiguration.ReceiverSettings.PropertyChanged -= this.OnReceiverSettingsPropertyChanged;
+            oldConfiguration.RealtimeSettings.PropertyChanged -= this.OnRealtimeSettingsPropertyChanged;
+            newConfiguration.PropertyChanged += this.OnReceiverConfigurationPropertyChanged;
+            newConfiguration.ReceiverSettings.PropertyChanged += this.OnReceiverSettingsPropertyChanged;
+            newConfiguration.RealtimeSettings.PropertyChanged += this.OnRealtimeSettingsPropertyChanged;
         }
 
         private void InitializeSettingStoreDefaults(ISettingsStore store)
