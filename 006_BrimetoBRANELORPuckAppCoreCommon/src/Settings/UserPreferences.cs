@@ -153,12 +153,10 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             RTXSatelliteSettings = new SatelliteSettings();
         }
 
-        /// <summary>
-        /// NMEAOutputPortName and OutputNMEAOnConnect are not copied, so a clone keeps their
-        /// initial values ("" and false).
-        /// </summary>
         public UserPreferences(UserPreferences other)
         {
+            NMEAOutputPortName = other.NMEAOutputPortName;
+            OutputNMEAOnConnect = other.OutputNMEAOnConnect;
             StartupConnection = other.StartupConnection;
             UnitSystem = other.UnitSystem;
             PositionDisplayFormat = other.PositionDisplayFormat;
