@@ -25,8 +25,8 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events
 
         public override string ToString()
         {
-            // Throws when ConnectionInfo is null, because it reads ConnectionUri.
-            return string.Format("Workflow Event: {0}, for device: {1}", Status, ConnectionInfo.ConnectionUri);
+            // The device is left empty when ConnectionInfo is null.
+            return string.Format("Workflow Event: {0}, for device: {1}", Status, ConnectionInfo != null ? ConnectionInfo.ConnectionUri : null);
         }
     }
 }
