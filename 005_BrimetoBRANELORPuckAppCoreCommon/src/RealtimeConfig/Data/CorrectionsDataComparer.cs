@@ -57,14 +57,10 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                             return true;
                         }
 
-                        // A null saved Uri skips the check, so adding a Uri where none was saved
-                        // does not count as a change.
-                        if (_savedConfiguration.InternetSettings.Uri != null)
+                        // A Uri added or removed relative to the saved settings counts as a change.
+                        if (!Equals(_savedConfiguration.InternetSettings.Uri, currentConfiguration.InternetSettings.Uri))
                         {
-                            if (!_savedConfiguration.InternetSettings.Uri.Equals(currentConfiguration.InternetSettings.Uri))
-                            {
-                                return true;
-                            }
+                            return true;
                         }
                         
                         if (!_savedConfiguration.InternetSettings.SourceBase.Equals(currentConfiguration.InternetSettings.SourceBase))
@@ -90,12 +86,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                             return true;
                         }
 
-                        if (_savedConfiguration.InternetSettings.Uri != null)
+                        if (!Equals(_savedConfiguration.InternetSettings.Uri, currentConfiguration.InternetSettings.Uri))
                         {
-                            if (!_savedConfiguration.InternetSettings.Uri.Equals(currentConfiguration.InternetSettings.Uri))
-                            {
-                                return true;
-                            }
+                            return true;
                         }
 
                         if (!_savedConfiguration.InternetSettings.SourceBase.Equals(currentConfiguration.InternetSettings.SourceBase))
