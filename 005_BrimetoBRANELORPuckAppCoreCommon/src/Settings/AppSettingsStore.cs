@@ -250,7 +250,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
 
             var directory = Path.GetDirectoryName(StoreFilePath);
 
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 // The directory may not exist on first launch.
                 Directory.CreateDirectory(directory);
