@@ -252,7 +252,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             }
 
             string settingsFileDirectory = Path.GetDirectoryName(SettingsFilePath);
-            if (!Directory.Exists(settingsFileDirectory))
+            if (!string.IsNullOrEmpty(settingsFileDirectory) && !Directory.Exists(settingsFileDirectory))
             {
                 Directory.CreateDirectory(settingsFileDirectory);
             }
