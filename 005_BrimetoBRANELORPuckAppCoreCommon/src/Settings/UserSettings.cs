@@ -15,13 +15,24 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
         public UserPreferences UserPreferences
         {
             get { return _userPreferences; }
-            set { SetProperty(ref _userPreferences, value); }
+            set
+            {
+                // The old child is no longer forwarded; the new one is forwarded once.
+                if (_userPreferences != null) { _userPreferences.PropertyChanged -= RaisePropertyChanged; }
+                if (value != null) { value.PropertyChanged -= RaisePropertyChanged; value.PropertyChanged += RaisePropertyChanged; }
+                SetProperty(ref _userPreferences, value);
+            }
         }
 
         public ReceiverConfiguration ReceiverConfiguration
         {
             get { return _receiverConfiguration; }
-            set { SetProperty(ref _receiverConfiguration, value); }
+            set
+            {
+                if (_receiverConfiguration != null) { _receiverConfiguration.PropertyChanged -= RaisePropertyChanged; }
+                if (value != null) { value.PropertyChanged -= RaisePropertyChanged; value.PropertyChanged += RaisePropertyChanged; }
+                SetProperty(ref _receiverConfiguration, value);
+            }
         }
 
         /// <summary>
