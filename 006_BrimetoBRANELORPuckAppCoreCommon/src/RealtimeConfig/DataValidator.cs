@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Brimeto.GNSSDirect;
 using Brimeto.PacificBay.Core;
@@ -35,7 +36,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
             // The range check uses the same decimal unit as the input string, so no scaling is
             // applied here. Scaling to a long only happens in ConvertSatelliteFrequency.
             decimal frequencyDecimal;
-            if (decimal.TryParse(frequency, out frequencyDecimal))
+            if (decimal.TryParse(frequency, NumberStyles.Number, CultureInfo.InvariantCulture, out frequencyDecimal))
             {
                 //frequency is valid decimal, check if it is in the valid frequency range
                 if (frequencyDecimal > RTCSettingsOmniSTAR.MAX_SATELLITE_FREQUENCY_DECIMALHZ ||
@@ -49,7 +50,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
                 return true;
             }
             // Reached only if the regex matched but TryParse failed, for example a value too large
-            // for decimal or a culture whose decimal separator is not a point.
+            // for decimal.
             return false;
         }
 
@@ -67,7 +68,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig
             if (string.IsNullOrEmpty(frequencyString)) { return returnFrequency; }
             
             decimal frequencyStringDecimal;
-            if (decimal.TryParse(frequencyString, out frequencyStringDecimal))
+            if (decimal.TryParse(frequencyString, NumberStyles.Number, CultureInfo.InvariantCulture, out frequencyStringDecimal))
             {
                 // The decimal value is scaled by a fixed factor before conversion. Convert.ToInt64
                 // rounds to the nearest integer (banker's rounding) and throws OverflowException
