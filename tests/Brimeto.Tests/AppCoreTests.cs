@@ -291,6 +291,29 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void CorrectionsWorkflowKeepsItsStateWhenAChangeIsRefused()
+		{
+			var paths = NewPaths();
+			var settings = new AppSettingsManager(paths);
+			var client = NewClient();
+			var workflow = new ReceiverWorkflow(paths, new AppGNSSEngine(client), settings);
+			TinyIoCContainer.Current.Register<ReceiverWorkflow>(workflow);
+			try
+			{
+				var corrections = new CorrectionSettingsWorkflow(settings);
+				Assert.Throws<InvalidOperationException>(() => corrections.ChangeToEdit());
+				corrections.ChangeToDisplay();
+				Assert.Equal(CorrectionSettingsWorkflow.CurrentState.Display, corrections.State);
+			}
+			finally
+			{
+				workflow.Dispose();
+				settings.Dispose();
+				client.Dispose();
+			}
+		}
+
+		[Fact]
 		public void NMEAOutputIsSavedAppliedOnConnectAndReportsAppliedAndDenied()
 		{
 			var paths = NewPaths();
