@@ -314,6 +314,13 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void CustomSatelliteFrequencyTakesEitherDecimalSeparator()
+		{
+			Assert.True(DataValidator.IsCustomSatelliteFrequencyValid("1545,5"));
+			Assert.Equal(1545500000, DataValidator.ConvertSatelliteFrequency("1545,5"));
+		}
+
+		[Fact]
 		public void NMEAOutputIsSavedAppliedOnConnectAndReportsAppliedAndDenied()
 		{
 			var paths = NewPaths();
