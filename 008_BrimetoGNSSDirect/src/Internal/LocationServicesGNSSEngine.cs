@@ -210,8 +210,8 @@ namespace Brimeto.GNSSDirect.Internal
         }
 
         /// <summary>
-        /// Dispose detaches any handlers still attached to the provider and then drops the
-        /// provider reference.
+        /// Dispose detaches any handlers still attached to the provider, stops it and then drops
+        /// the provider reference.
         /// </summary>
         public void Dispose()
         {
@@ -222,6 +222,7 @@ namespace Brimeto.GNSSDirect.Internal
                 _locationServicesProvider.WeekTimeChanged -= OnLocationServicesWeekTimeReceived;
                 _locationServicesProvider.PositionChanged -= OnLocationServicesPositionSolutionReceived;
                 _locationServicesProvider.TrackingStateChanged -= OnLocationServicesTrackingStateReceived;
+                _locationServicesProvider.Stop();
             }
             _locationServicesProvider = null;
             GC.SuppressFinalize(this);
