@@ -176,6 +176,7 @@ internal class GnssPacketConverter : PacketConverterBase
             RTCSettingsInternet internetSettings = null;
             RTCSettingsOmniSTAR omnistarSettings = null;
             RTCSettingsSBAS sbasSettings = null;
+            RTCSettingsITRFEpoch itrfEpochSettings = null;
 
             if ((RealtimeFlags.HasInternetSettings == (RealtimeFlags.HasInternetSettings & mask)))
             {
@@ -200,9 +201,7 @@ internal class GnssPacketConverter : PacketConverterBase
 
             if ((RealtimeFlags.HasItrfEpochSettings == (RealtimeFlags.HasItrfEpochSettings & mask)))
             {
-                // This is read so the offset moves past the six-byte epoch section. Its values are
-                // not placed into the returned settings.
-                this.ParseItrfEpochSettings(dataBytes, ref offset);
+                itrfEpochSettings = this.ParseItrfEpochSettings(dataBytes, ref offset);
                 maskBeingUsed &= ~RealtimeFlags.HasItrfEpochSettings;
             }
 
@@ -267,6 +266,8 @@ internal class GnssPacketConverter : PacketConverterBase
                     }
                     break;
             }
+
+            realtimeSettings.ITRFEpochSettings = itrfEpochSettings;
 
             // Source, backup and antenna type are always copied, even when no section was
             // attached.
