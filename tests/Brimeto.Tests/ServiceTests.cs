@@ -212,6 +212,30 @@ namespace Brimeto.Tests
 			}
 		}
 
+		[Fact]
+		public void TwoClientsRegisteredBeforeEitherConnectsShareTheOneConnection()
+		{
+			using (var receiver = new FakeUbxReceiver())
+			{
+				GNSSEngineManager manager = Manager();
+				var uri = new Uri("tcp://127.0.0.1:" + receiver.Port);
+				var first = new TestClient(1);
+				var second = new TestClient(2);
+				IShareableWrapper wrapper = manager.Register(first, uri);
+				Assert.Same(wrapper, manager.Register(second, uri));
+				var acquired = new BlockingCollection<int>();
+				wrapper.ConnectionAcquired += (client, configuration, isConnected) => acquired.Add(client.ConnectionID);
+
+				wrapper.Connect(first);
+				wrapper.Connect(second);
+
+				Assert.True(acquired.TryTake(out _, 10000));
+				Assert.True(acquired.TryTake(out _, 10000));
+				manager.Unregister(first, wrapper);
+				manager.Unregister(second, wrapper);
+			}
+		}
+
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]
