@@ -236,6 +236,22 @@ namespace Brimeto.Tests
 			}
 		}
 
+		[Fact]
+		public void ItrfEpochSettingsKeepThroughTheServiceAndBackToTheClient()
+		{
+			var itrf = new Client.RTCSettingsITRFEpoch { FrameFlag = Client.FrameFlagType.ITRFCurrentEpoch, Epoch = 2020 };
+			var sent = new Client.ReceiverConfiguration();
+			sent.RealtimeSettings.ITRFEpochSettings = itrf;
+			Unframe(PacketConverter.ToPacket(sent), out byte[] request);
+
+			var converter = new GnssPacketConverter();
+			IReceiverConfiguration parsed = converter.ParseReceiverConfiguration(request);
+			Assert.NotNull(parsed.RealtimeSettings.ITRFEpochSettings);
+			Unframe(converter.ToPacket(new ReceiverConfigurationHolder(parsed)), out byte[] reply);
+
+			Assert.Equal(itrf, PacketConverter.ToReceiverConfiguration(reply).RealtimeSettings.ITRFEpochSettings);
+		}
+
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]
