@@ -155,8 +155,8 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
         }
 
         /// <summary>
-        /// Always sends from the start of buffer and ignores offset; each call is one datagram of
-        /// count bytes. Does nothing after the client is closed.
+        /// Each call is one datagram of the count bytes from buffer[offset]. Does nothing after the
+        /// client is closed.
         /// </summary>
         public override void Write(byte[] buffer, int offset, int count)
         {
@@ -176,7 +176,7 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
 
                 try
                 {
-                    _asyncWriteResult = Send(udpClient, remoteEndPoint, buffer, 0, count, OnSendCompleted, null);
+                    _asyncWriteResult = Send(udpClient, remoteEndPoint, buffer, offset, count, OnSendCompleted, null);
                 }
                 catch (SocketException)
                 {
@@ -265,6 +265,13 @@ namespace Brimeto.PacificBay.Connections.Network.Streams
             if (udpClient == null)
             {
                 throw new ArgumentNullException();
+            }
+
+            if (offset != 0)
+            {
+                byte[] slice = new byte[count];
+                Buffer.BlockCopy(buffer, offset, slice, 0, count);
+                buffer = slice;
             }
 
             try
