@@ -193,6 +193,30 @@ namespace Brimeto.Tests
 			}
 		}
 
+		[Fact]
+		public void ReplayPlaysAFileThatIsOpenElsewhere()
+		{
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");
+			using (var writer = new GNSSReplayFileWriter(path))
+				writer.Write(Encoding.ASCII.GetBytes("first"));
+			try
+			{
+				using (File.OpenRead(path))
+				{
+					var connection = new GNSSReplayConnectionFactory().Create(new Uri("replay:///name:" + path + ";rate:fast"));
+					var received = new Received(connection);
+					Assert.True(connection.Open());
+
+					Assert.True(received.Ended.Wait(Timeout));
+					Assert.Equal("first", received.Text);
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
 		/// <summary>
 		/// Opening needs a real serial port: System.IO.Ports raises DTR/RTS on open, which a
 		/// pseudo-terminal refuses, so the port is built but not opened here.
