@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -293,6 +294,36 @@ namespace Brimeto.Tests
 			{
 				manager.SetModuleBays(0);
 				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void ModuleBayListFollowsAModulePutIntoALowerBayAndTheManagerGoingAway()
+		{
+			var manager = ModuleManager.Instance;
+			try
+			{
+				manager.SetModuleBays(2);
+				using (var monitor = new ModuleBayGNSSReceiverMonitor())
+				{
+					monitor.Start();
+					foreach (uint bay in new uint[] { 1, 0 })
+						manager.SetModule(bay, new ModuleUsbDetails { VendorID = 0x09A6, SerialNumber = "5012K" + bay, Model = "GNSS Module" },
+							new Dictionary<string, string>
+							{
+								["Class"] = "GNSS", ["Product"] = "GM1", ["Resources"] = "1",
+								["Resource.1.Type"] = "1", ["Resource.1.State"] = "1", ["Resource.1.Name"] = "Internal",
+								["Resource.1.Uri"] = "127.0.0.1:5018"
+							});
+					Assert.Equal(new[] { "GNSS Module (BAY1)", "GNSS Module (BAY2)" }, monitor.GNSSReceivers.Select(info => info.Name).OrderBy(name => name));
+
+					manager.SetModuleBays(0);
+					Assert.Empty(monitor.GNSSReceivers);
+				}
+			}
+			finally
+			{
+				manager.SetModuleBays(0);
 			}
 		}
 	}
