@@ -104,6 +104,12 @@ namespace Brimeto.PacificBay.GNSS.Corrections
                 var request = _connection;
                 _connection = null;
 
+                if (request != null)
+                {
+                    request.EndOfConnection -= OnEndOfConnection;
+                    request.DataBufferReceived -= OnDataBufferReceived;
+                }
+
                 if (request != null && _weOpened)
                 {
                     request.Close();
