@@ -160,6 +160,36 @@ namespace Brimeto.Tests
 			}
 		}
 
+		[Fact]
+		public void SourceConnectionRequestWaitsForTheRestOfASplitReplyLine()
+		{
+			using (var caster = new Caster())
+			using (var request = new NTRIPSourceConnectionRequest())
+			{
+				Task<string> served = caster.Serve(stream =>
+				{
+					string header = ReadUntil(stream, "\r\n\r\n");
+					// The reply line reaches the client in two pieces.
+					Write(stream, "ICY 2");
+					Thread.Sleep(300);
+					Write(stream, "00 OK\r\n");
+					ReadUntil(stream, "never");
+					return header;
+				});
+				var responses = new BlockingCollection<NTRIPRequestResponse>();
+				request.RequestCompleted += (response, message) => responses.Add(response);
+				INetworkConnection link = new NetworkConnectionFactory().CreateSpecific(caster.Uri, false);
+
+				Assert.True(request.Start(link, "MOUNT", null, null));
+
+				Assert.True(responses.TryTake(out var completed, 5000));
+				Assert.Equal(NTRIPRequestResponse.Success, completed);
+				link.Close();
+				link.Disconnect();
+				Assert.True(served.Wait(5000));
+			}
+		}
+
 		private static PositionSolution Position()
 		{
 			return new PositionSolution
