@@ -60,6 +60,15 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void SchemaConverterRefusesAnObjectWithoutValues()
+        {
+            const string xml = "<product type=\"object\"><server type=\"object\"/><id type=\"uint16\"/></product>";
+
+            Assert.Equal(XMLToXBOSchemaConverter.ResultType.XMLFormatError,
+                new XMLToXBOSchemaConverter().Convert(XmlReader.Create(new StringReader(xml)), new MemoryStream()));
+        }
+
+        [Fact]
         public void DataReaderRefusesTruncatedData()
         {
             XBOSchema schema = ReadSchema();
