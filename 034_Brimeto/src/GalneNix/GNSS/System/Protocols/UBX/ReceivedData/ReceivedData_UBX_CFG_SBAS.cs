@@ -60,8 +60,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
         }
 
         /// <summary>
-        /// Duplicates the sender's masks, including PRN155 = 0x06, which overlaps PRN153 and
-        /// PRN154.
+        /// Duplicates the sender's masks, one bit for each PRN.
         /// </summary>
         [Flags]
         public enum ScanMode2 : byte
@@ -70,7 +69,7 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
             PRN152 = 0x01,
             PRN153 = 0x02,
             PRN154 = 0x04,
-            PRN155 = 0x06,
+            PRN155 = 0x08,
             PRN156 = 0x10,
             PRN157 = 0x20,
             PRN158 = 0x40
