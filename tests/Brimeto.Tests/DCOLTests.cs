@@ -209,6 +209,27 @@ namespace Brimeto.Tests
 			Assert.Equal(2, Assert.Single(rtc).RTCAge);
 		}
 
+		[Fact]
+		public void ATransmissionWithALostPageDoesNotSpillIntoTheNext()
+		{
+			byte[] records = Dcol.Record(1, 345600000u, (ushort)2200, (byte)8, (byte)0, (byte)0x20, (byte)0)
+				.Concat(Dcol.Record(33, (byte)2, (byte)5, (byte)0, (byte)0x40, (byte)0, (byte)12, (byte)2, (byte)0, (byte)0)).ToArray();
+			// Transmission 1 loses its second page inside the first record; transmission 2 comes
+			// whole and transmission 3 closes its epoch.
+			byte[] stream = Dcol.Frame(0x40, new byte[] { 1, 0, 1 }.Concat(records.Take(5)).ToArray())
+				.Concat(Dcol.Frame(0x40, new byte[] { 2, 0, 0 }.Concat(records).ToArray()))
+				.Concat(Dcol.Frame(0x40, new byte[] { 3, 0, 0 }.Concat(records.Take(12)).ToArray())).ToArray();
+			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var tracking = new List<ITrackingState>();
+			factory.TrackingStateReceived += tracking.Add;
+			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[3]) }));
+			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
+
+			Dcol.Decode(stream).ForEach(factory.OnDataReceived);
+
+			Assert.Equal(new[] { new SVID(5, GNSSType.GPS), new SVID(12, GNSSType.GLONASS) }, Assert.Single(tracking).Select(s => s.ID).OrderBy(s => s.PRN));
+		}
+
 		[Theory]
 		[InlineData(false, 0.73, 0.05)]
 		[InlineData(true, 0.64, 0.02)]
