@@ -98,8 +98,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         clientCallbacks = clientConfiguration;
         // The proxy is built and its handlers are attached before mClosedWaitHandle exists. That
         // is why every use of the handle checks it for null.
-        ajl = new ReceiverEngineProxy(this, mEngineManager);
-        RegisterEventHandlers(ajl);
+        engineProxy = new ReceiverEngineProxy(this, mEngineManager);
+        RegisterEventHandlers(engineProxy);
         mClosedWaitHandle = new ManualResetEvent(false);
     }
 
@@ -118,7 +118,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             // Any failure, including a null ConnectionUri hitting the log line above, is logged
             // and swallowed. In that case no connect is attempted and the client gets no reply
             // from here.
-            ajl.ConnectTo(connectRequest.ConnectionUri);
+            engineProxy.ConnectTo(connectRequest.ConnectionUri);
         }
         catch (Exception ex)
         {
@@ -133,14 +133,14 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         {
             case GNSSPacketID.DisconnectRequest:
                 Log.Instance<AuthorizationSession>(this).DebugFormat("PowerUp Request Received: connectionID = {0}", ConnectionID);
-                PowerUp();
+                DisconnectReceiver();
                 break;
             case GNSSPacketID.ResetRequest:
                 Log.Instance<AuthorizationSession>(this).DebugFormat("PowerDown Response Received: connectionID = {0}", ConnectionID);
                 try
                 {
-                    if (ajl != null)
-                        ajl.Reset();
+                    if (engineProxy != null)
+                        engineProxy.Reset();
                 }
                 catch (Exception ex)
                 {
@@ -151,8 +151,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
                 Log.Instance<AuthorizationSession>(this).DebugFormat("PowerDown Request Received: connectionID = {0}", ConnectionID);
                 try
                 {
-                    if (ajl != null)
-                        ajl.PowerDown();
+                    if (engineProxy != null)
+                        engineProxy.PowerDown();
                 }
                 catch (Exception ex)
                 {
@@ -167,8 +167,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         Log.Instance<AuthorizationSession>(this).DebugFormat("Install Option Request Received: connectionID = {0}", ConnectionID);
         try
         {
-            if (ajl != null)
-                ajl.InstallOption(installOptionRequest.OptionKey);
+            if (engineProxy != null)
+                engineProxy.InstallOption(installOptionRequest.OptionKey);
         }
         catch (Exception ex)
         {
@@ -181,8 +181,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         Log.Instance<AuthorizationSession>(this).DebugFormat("ASCII Output Settings Send Request Received: connectionID = {0}", ConnectionID);
         try
         {
-            if (ajl != null)
-                ajl.ApplyNMEAOutputSettings(asciiOutputSettings.NMEASettings);
+            if (engineProxy != null)
+                engineProxy.ApplyNMEAOutputSettings(asciiOutputSettings.NMEASettings);
         }
         catch (Exception ex)
         {
@@ -199,8 +199,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         Log.Instance<AuthorizationSession>(this).DebugFormat("Apply Receiver Configuration Request Received: connectionID = {0}", ConnectionID);
         try
         {
-            if (ajl != null)
-                ajl.ReceiverConfiguration = configuration;
+            if (engineProxy != null)
+                engineProxy.ReceiverConfiguration = configuration;
         }
         catch (Exception ex)
         {
@@ -216,8 +216,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
                 Log.Instance<AuthorizationSession>(this).DebugFormat("Operation Ack Response Received: connectionID = {0}", ConnectionID);
                 try
                 {
-                    if (ajl != null)
-                        ajl.ReleaseOperationHold();
+                    if (engineProxy != null)
+                        engineProxy.ReleaseOperationHold();
                 }
                 catch (Exception ex)
                 {
@@ -229,8 +229,8 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
                 Log.Instance<AuthorizationSession>(this).DebugFormat("Unknown Acknowledge Response Received: connectionID = {0}", ConnectionID);
                 try
                 {
-                    if (ajl != null)
-                        ajl.ReleaseConfigurationHold();
+                    if (engineProxy != null)
+                        engineProxy.ReleaseConfigurationHold();
                 }
                 catch (Exception ex)
                 {
@@ -251,13 +251,13 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
         System.GC.SuppressFinalize(this);
     }
 
-    private void PowerUp()
+    private void DisconnectReceiver()
     {
         try
         {
-            // The field is copied to a local first because Dispose sets ajl to null. Checking and
+            // The field is copied to a local first because Dispose sets engineProxy to null. Checking and
             // calling through the local avoids a null dereference if the two overlap.
-            var engine = ajl;
+            var engine = engineProxy;
             if (engine != null)
                 engine.Disconnect();
         }
@@ -626,9 +626,9 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
                 if (clientCallbacks != null)
                     clientCallbacks.SendRtxStatusUpdate(new RtxStatus(configuration));
             }
-            else if (ajl != null)
+            else if (engineProxy != null)
             {
-                ajl.ReleaseConfigurationHold();
+                engineProxy.ReleaseConfigurationHold();
             }
         }
         catch (Exception ex)
@@ -678,7 +678,7 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             // OperationOccurringAck.
             if (operation.Operation == ReceiverOperationType.InstallOption && !RestrictedAPIEnabled)
             {
-                ajl.ReleaseOperationHold();
+                engineProxy.ReleaseOperationHold();
                 return;
             }
             if (clientCallbacks != null)
@@ -729,10 +729,10 @@ internal partial class AuthorizationSession : IGNSSEngineClient, IDisposable
             if (disposing)
             {
                 var closedWH = mClosedWaitHandle;
-                var client = ajl;
+                var client = engineProxy;
                 // The field is set to null before disconnecting so that handlers running meanwhile
                 // skip the proxy. A second Dispose then finds nothing to do.
-                ajl = null;
+                engineProxy = null;
                 if (client != null)
                 {
                     if (client.IsConnected)

@@ -6,5 +6,5 @@ using Brimeto.GNSSDirect.Server;
 /// </summary>
 internal partial class AuthorizationSession
 {
-    private ReceiverEngineProxy ajl;
+    private ReceiverEngineProxy engineProxy;
 }
