@@ -11,12 +11,12 @@ namespace Brimeto.GNSSDirectUIInvoker
         /// <summary>
         /// Backing field for IsStartupDisplayPortrait.
         /// </summary>
-        private static bool bm;
+        private static bool _isStartupDisplayPortrait;
 
         /// <summary>
         /// Backing field for IsDeviceNaturallyPortrait.
         /// </summary>
-        private static bool bn;
+        private static bool _isDeviceNaturallyPortrait;
 
         /// <summary>
         /// Managed layout of the Win32 DEVMODE structure; field order and the 32-character fixed
@@ -124,11 +124,11 @@ namespace Brimeto.GNSSDirectUIInvoker
         {
             get
             {
-                return bm;
+                return _isStartupDisplayPortrait;
             }
             private set
             {
-                bm = value;
+                _isStartupDisplayPortrait = value;
             }
         }
 
@@ -136,11 +136,11 @@ namespace Brimeto.GNSSDirectUIInvoker
         {
             get
             {
-                return bn;
+                return _isDeviceNaturallyPortrait;
             }
             private set
             {
-                bn = value;
+                _isDeviceNaturallyPortrait = value;
             }
         }
 
