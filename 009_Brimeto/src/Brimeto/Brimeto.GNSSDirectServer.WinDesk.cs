@@ -76,8 +76,8 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
     {
         // EngineCore is read once into a local, so the null check and every subscription use the
         // same engine instance even if the property later returns another one.
-        var ngr = EngineCore;
-        if(ngr == null)
+        var engine = EngineCore;
+        if(engine == null)
         {
             // With no engine there is nothing to follow, and the method returns without
             // subscribing anything.
@@ -86,18 +86,18 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
 
         // Calling this twice attaches every handler twice, so each event then runs its handler
         // twice. Pair each call with one call to unregisterReceiverProxyCallbackHandler.
-        ngr.Connected += OnConnected;
-        ngr.Disconnected += OnDisconnected;
-        ngr.HardwareStatusReceived += OnHardwareStatusReceived;
-        ngr.WeekTimeReceived += OnWeekTimeReceived;
-        ngr.TrackingStateReceived += OnTrackingStateReceived;
-        ngr.PositionSolutionReceived += OnPositionSolutionReceived;
-        ngr.RTCStatusReceived += OnRTCStatusReceived;
-        ngr.InternetStatusReceived += OnInternetStatusReceived;
-        ngr.OmniSTARStatusReceived += OnOmniSTARStatusReceived;
-        ngr.SBASStatusReceived += OnSBASStatusReceived;
-        ngr.ITRFEpochStatusReceived += OnITRFEpochStatusReceived;
-        ngr.RTXSubscriptionStatusReceived += OnRTXSubscriptionStatusReceived;
+        engine.Connected += OnConnected;
+        engine.Disconnected += OnDisconnected;
+        engine.HardwareStatusReceived += OnHardwareStatusReceived;
+        engine.WeekTimeReceived += OnWeekTimeReceived;
+        engine.TrackingStateReceived += OnTrackingStateReceived;
+        engine.PositionSolutionReceived += OnPositionSolutionReceived;
+        engine.RTCStatusReceived += OnRTCStatusReceived;
+        engine.InternetStatusReceived += OnInternetStatusReceived;
+        engine.OmniSTARStatusReceived += OnOmniSTARStatusReceived;
+        engine.SBASStatusReceived += OnSBASStatusReceived;
+        engine.ITRFEpochStatusReceived += OnITRFEpochStatusReceived;
+        engine.RTXSubscriptionStatusReceived += OnRTXSubscriptionStatusReceived;
     }
 
     /// <summary>
@@ -105,8 +105,8 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
     /// </summary>
     protected virtual void unregisterReceiverProxyCallbackHandler()
     {
-        var ngr = EngineCore;
-        if(ngr == null)
+        var engine = EngineCore;
+        if(engine == null)
         {
             // With no engine nothing is removed. Handlers attached to an engine that has since
             // been replaced stay on that engine.
@@ -115,18 +115,18 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
 
         // Handlers are removed in the reverse order of SubscribeEngineEvents. Each removal must
         // name the same handler method that was added, or that subscription stays attached.
-        ngr.RTXSubscriptionStatusReceived -= OnRTXSubscriptionStatusReceived;
-        ngr.ITRFEpochStatusReceived -= OnITRFEpochStatusReceived;
-        ngr.SBASStatusReceived -= OnSBASStatusReceived;
-        ngr.OmniSTARStatusReceived -= OnOmniSTARStatusReceived;
-        ngr.InternetStatusReceived -= OnInternetStatusReceived;
-        ngr.RTCStatusReceived -= OnRTCStatusReceived;
-        ngr.PositionSolutionReceived -= OnPositionSolutionReceived;
-        ngr.TrackingStateReceived -= OnTrackingStateReceived;
-        ngr.WeekTimeReceived -= OnWeekTimeReceived;
-        ngr.HardwareStatusReceived -= OnHardwareStatusReceived;
-        ngr.Disconnected -= OnDisconnected;
-        ngr.Connected -= OnConnected;
+        engine.RTXSubscriptionStatusReceived -= OnRTXSubscriptionStatusReceived;
+        engine.ITRFEpochStatusReceived -= OnITRFEpochStatusReceived;
+        engine.SBASStatusReceived -= OnSBASStatusReceived;
+        engine.OmniSTARStatusReceived -= OnOmniSTARStatusReceived;
+        engine.InternetStatusReceived -= OnInternetStatusReceived;
+        engine.RTCStatusReceived -= OnRTCStatusReceived;
+        engine.PositionSolutionReceived -= OnPositionSolutionReceived;
+        engine.TrackingStateReceived -= OnTrackingStateReceived;
+        engine.WeekTimeReceived -= OnWeekTimeReceived;
+        engine.HardwareStatusReceived -= OnHardwareStatusReceived;
+        engine.Disconnected -= OnDisconnected;
+        engine.Connected -= OnConnected;
     }
 
     /// <summary>
@@ -134,30 +134,30 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
     /// </summary>
     protected virtual void updateReceiverProxyCoreProperties()
     {
-        var ngr = EngineCore;
-        if(ngr == null)
+        var engine = EngineCore;
+        if(engine == null)
         {
             return;
         }
 
         // This is a one-time snapshot of the engine's values. Later changes arrive only through
         // the subscribed event handlers.
-        _receiverConfiguration = ngr.ReceiverConfiguration;
-        IsConnected = ngr.IsConnected;
-        ReceiverInfo = ngr.ReceiverInfo;
-        ReceiverCapabilities = ngr.ReceiverCapabilities;
+        _receiverConfiguration = engine.ReceiverConfiguration;
+        IsConnected = engine.IsConnected;
+        ReceiverInfo = engine.ReceiverInfo;
+        ReceiverCapabilities = engine.ReceiverCapabilities;
 
-        HardwareStatus = ngr.HardwareStatus;
-        WeekTime = ngr.WeekTime;
-        TrackingState = ngr.TrackingState;
-        PositionSolution = ngr.PositionSolution;
+        HardwareStatus = engine.HardwareStatus;
+        WeekTime = engine.WeekTime;
+        TrackingState = engine.TrackingState;
+        PositionSolution = engine.PositionSolution;
 
-        RTCStatus = ngr.RTCStatus;
-        InternetStatus = ngr.InternetStatus;
-        OmniSTARStatus = ngr.OmniSTARStatus;
-        SBASStatus = ngr.SBASStatus;
-        ITRFEpochStatus = ngr.ITRFEpochStatus;
-        RTXSubscriptionStatus = ngr.RTXSubscriptionStatus;
+        RTCStatus = engine.RTCStatus;
+        InternetStatus = engine.InternetStatus;
+        OmniSTARStatus = engine.OmniSTARStatus;
+        SBASStatus = engine.SBASStatus;
+        ITRFEpochStatus = engine.ITRFEpochStatus;
+        RTXSubscriptionStatus = engine.RTXSubscriptionStatus;
     }
 
     /// <summary>
