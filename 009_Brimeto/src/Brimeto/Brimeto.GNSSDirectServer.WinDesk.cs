@@ -164,7 +164,7 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
     /// Called when a new engine is set: takes the engine's current values before its events are
     /// subscribed.
     /// </summary>
-    protected virtual void WireConfigurationPolicyApplyChangeEvent()
+    protected virtual void TakeEngineValues()
     {
         updateReceiverProxyCoreProperties();
     }
@@ -172,7 +172,7 @@ internal abstract class EngineStatusBridge : Brimeto.PacificBay.GNSS.Engine.GNSS
     /// <summary>
     /// Called before the engine is let go: stops following its events.
     /// </summary>
-    protected virtual void UnwireOperationPolicyApplyChangeEvent()
+    protected virtual void UnsubscribeEngineEvents()
     {
         unregisterReceiverProxyCallbackHandler();
     }

@@ -165,7 +165,7 @@ namespace Brimeto.GNSSDirect.Server
                     FinalizeRFConnection();
                     _gnssEngine = _ignssEngineFactory.Create(uriParameters);
 
-                    WireConfigurationPolicyApplyChangeEvent();
+                    TakeEngineValues();
                     SubscribeEngineEvents();
                 }
                 else {
@@ -236,7 +236,7 @@ namespace Brimeto.GNSSDirect.Server
             ((IGNSSEngineConnection)_gnssEngine).ConnectFailed += _gnssEngine_ConnectFailed;
         }
 
-        protected override void UnwireOperationPolicyApplyChangeEvent() {
+        protected override void UnsubscribeEngineEvents() {
             if (ConfigurationPolicy != null) {
                 ConfigurationPolicy.ApplyChange -= ConfigurationPolicyApplyChangeEvent;
             }
@@ -248,7 +248,7 @@ namespace Brimeto.GNSSDirect.Server
             if (engineConnection != null) {
                 engineConnection.ConnectFailed -= _gnssEngine_ConnectFailed;
             }
-            base.UnwireOperationPolicyApplyChangeEvent();
+            base.UnsubscribeEngineEvents();
         }
 
         private void ConfigurationPolicyApplyChangeEvent(IReceiverConfiguration receiverConfiguration) {
@@ -572,7 +572,7 @@ namespace Brimeto.GNSSDirect.Server
         /// </summary>
         private void FinalizeGNSSEngine() {
             try {
-                UnwireOperationPolicyApplyChangeEvent();
+                UnsubscribeEngineEvents();
                 var engine = _gnssEngine;
                 // The field is cleared before Dispose, so no other path reaches the engine while
                 // it is being disposed. A second call finds null and returns.
@@ -619,7 +619,7 @@ namespace Brimeto.GNSSDirect.Server
 
             if (OperationPolicy != null) {
                 // The property is set to null before Dispose, so
-                // UnwireOperationPolicyApplyChangeEvent skips a policy that is being or has been
+                // UnsubscribeEngineEvents skips a policy that is being or has been
                 // disposed.
                 var temp = OperationPolicy;
                 OperationPolicy = null;
