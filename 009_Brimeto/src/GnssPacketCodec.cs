@@ -170,13 +170,13 @@ internal class GnssPacketCodec : PacketConverterBase
         try
         {
             Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings.RTCSettings ret = new Brimeto.PacificBay.GNSS.System.GNSS.RTC.Settings.RTCSettings();
-            var qtmdata = ByteAccessor.GetByte(stream, ref off);
-            var bqtmdb = ByteAccessor.GetByte(stream, ref off);
+            var sourceCode = ByteAccessor.GetByte(stream, ref off);
+            var backupSourceCode = ByteAccessor.GetByte(stream, ref off);
 
             // The wire codes for source types are fixed by AntennaRTCSourceType and can differ
             // from the library enum values, so each value is mapped by name rather than cast
             // directly.
-            switch ((AntennaRTCSourceType)qtmdata)
+            switch ((AntennaRTCSourceType)sourceCode)
             {
                 case AntennaRTCSourceType.None:
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.None;
@@ -198,12 +198,12 @@ internal class GnssPacketCodec : PacketConverterBase
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR_and_Internet;
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCSourceType, qtmdata));
+                    throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCSourceType, sourceCode));
             }
 
             // AntennaRTCBackupSourceType.Reserved, code 1, reaches the default branch and throws,
             // just like any code that is not defined.
-            switch ((AntennaRTCBackupSourceType)bqtmdb)
+            switch ((AntennaRTCBackupSourceType)backupSourceCode)
             {
                 case AntennaRTCBackupSourceType.None:
                     ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.None;
@@ -212,7 +212,7 @@ internal class GnssPacketCodec : PacketConverterBase
                     ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.SBAS;
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCBackupSourceType, bqtmdb));
+                    throw new ArgumentOutOfRangeException(string.Format(Resources.Interpreter_UnexpectedAntennaRTCBackupSourceType, backupSourceCode));
             }
             return ret;
         }
