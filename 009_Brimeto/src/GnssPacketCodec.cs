@@ -185,16 +185,16 @@ internal class GnssPacketCodec : PacketConverterBase
                     // The wire value All is rejected on input, and the writer never produces it,
                     // so a round trip cannot contain it.
                     throw new ArgumentOutOfRangeException(Resources.DataPacket_ToIRTCSettings_RTCSettings_Source_ByteValueAllIsntSupported);
-                case AntennaRTCSourceType.QZSS:
+                case AntennaRTCSourceType.Internet:
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Internet;
                     break;
-                case AntennaRTCSourceType.SBAS:
+                case AntennaRTCSourceType.OmniSTAR:
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR;
                     break;
-                case AntennaRTCSourceType.RTX:
+                case AntennaRTCSourceType.SBAS:
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS;
                     break;
-                case AntennaRTCSourceType.Unknown:
+                case AntennaRTCSourceType.OmniSTAR_and_Internet:
                     ret.Source = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR_and_Internet;
                     break;
                 default:
@@ -208,7 +208,7 @@ internal class GnssPacketCodec : PacketConverterBase
                 case AntennaRTCBackupSourceType.None:
                     ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.None;
                     break;
-                case AntennaRTCBackupSourceType.Internet:
+                case AntennaRTCBackupSourceType.SBAS:
                     ret.BackupSource = Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.SBAS;
                     break;
                 default:
@@ -241,16 +241,16 @@ internal class GnssPacketCodec : PacketConverterBase
 
             switch ((NTRIPServerType)serverT)
             {
-                case NTRIPServerType.NtripV1:
+                case NTRIPServerType.Direct:
                     server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct;
                     break;
-                case NTRIPServerType.NTRIPv2:
+                case NTRIPServerType.NTRIP:
                     server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP;
                     break;
-                case NTRIPServerType.VRS1:
+                case NTRIPServerType.None:
                     server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.None;
                     break;
-                case NTRIPServerType.VRS3:
+                case NTRIPServerType.RTX:
                     server = Brimeto.PacificBay.GNSS.Corrections.InternetServerType.RTX;
                     break;
                 default:
@@ -263,13 +263,13 @@ internal class GnssPacketCodec : PacketConverterBase
 
             switch ((NTRIPSourceBase)sourceBase)
             {
-                case NTRIPSourceBase.None:
+                case NTRIPSourceBase.Auto:
                     sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Auto;
                     break;
-                case NTRIPSourceBase.Generate:
+                case NTRIPSourceBase.SingleBase:
                     sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.SingleBase;
                     break;
-                case NTRIPSourceBase.UseMountpoint:
+                case NTRIPSourceBase.VRS:
                     sb = Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.VRS;
                     break;
                 default:
@@ -278,8 +278,8 @@ internal class GnssPacketCodec : PacketConverterBase
             Uri uri = null;
             Brimeto.PacificBay.GNSS.Corrections.ISettingsNTRIP ntripSettings = null;
 
-            // Only NTRIP servers carry a URI on the wire, and only version 2 also carries
-            // source-table and credential strings. For VRS1 and VRS3 nothing follows the two type
+            // Only Direct and NTRIP servers carry a URI on the wire, and only NTRIP also carries
+            // source-table and credential strings. For None and RTX nothing follows the two type
             // bytes, and Uri and NTRIPSettings stay null.
             switch (server)
             {
@@ -854,16 +854,16 @@ internal class GnssPacketCodec : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.None);
                     break;
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.Internet:
-                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.QZSS);
+                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.Internet);
                     break;
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR:
-                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.SBAS);
+                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.OmniSTAR);
                     break;
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.SBAS:
-                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.RTX);
+                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.SBAS);
                     break;
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCSourceType.OmniSTAR_and_Internet:
-                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.Unknown);
+                    StreamAccessor.Write(stream, (byte)AntennaRTCSourceType.OmniSTAR_and_Internet);
                     break;
                 // Source types the codec does not know are sent as None, so the reader will see no
                 // source instead of an error.
@@ -878,7 +878,7 @@ internal class GnssPacketCodec : PacketConverterBase
                     StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.None);
                     break;
                 case Brimeto.PacificBay.GNSS.System.GNSS.RTC.Types.RTCBackupSourceType.SBAS:
-                    StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.Internet);
+                    StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.SBAS);
                     break;
                 default:
                     StreamAccessor.Write(stream, (byte)AntennaRTCBackupSourceType.None);
@@ -909,16 +909,16 @@ internal class GnssPacketCodec : PacketConverterBase
             switch (dataObject.SourceBase)
             {
                 case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.Auto:
-                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.None);
+                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.Auto);
                     break;
                 case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.SingleBase:
-                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.Generate);
+                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.SingleBase);
                     break;
                 case Brimeto.PacificBay.GNSS.Corrections.SourceBaseType.VRS:
-                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.UseMountpoint);
+                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.VRS);
                     break;
                 default:
-                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.None);
+                    StreamAccessor.Write(stream, (byte)NTRIPSourceBase.Auto);
                     AssertFail(Resources.Interpreter_UnexpectedSourceBaseType, Resources.Interpreter_UnexpectedSourceBaseType_Format, dataObject.SourceBase);
                     break;
             }
@@ -2010,16 +2010,16 @@ internal class GnssPacketCodec : PacketConverterBase
             switch (dataObject)
             {
                 case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.None:
-                    StreamAccessor.Write(stream, (byte)NTRIPServerType.VRS1);
+                    StreamAccessor.Write(stream, (byte)NTRIPServerType.None);
                     break;
                 case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.Direct:
-                    StreamAccessor.Write(stream, (byte)NTRIPServerType.NtripV1);
+                    StreamAccessor.Write(stream, (byte)NTRIPServerType.Direct);
                     break;
                 case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.NTRIP:
-                    StreamAccessor.Write(stream, (byte)NTRIPServerType.NTRIPv2);
+                    StreamAccessor.Write(stream, (byte)NTRIPServerType.NTRIP);
                     break;
                 case Brimeto.PacificBay.GNSS.Corrections.InternetServerType.RTX:
-                    StreamAccessor.Write(stream, (byte)NTRIPServerType.VRS3);
+                    StreamAccessor.Write(stream, (byte)NTRIPServerType.RTX);
                     break;
                 default:
                     StreamAccessor.Write(stream, (byte)0);
@@ -2131,17 +2131,17 @@ internal class GnssPacketCodec : PacketConverterBase
     {
         None = 0,
         All = 1,
-        QZSS = 2,
-        SBAS = 3,
-        RTX = 4,
-        Unknown = 5,
+        Internet = 2,
+        OmniSTAR = 3,
+        SBAS = 4,
+        OmniSTAR_and_Internet = 5,
     }
 
     protected enum AntennaRTCBackupSourceType
     {
         None = 0,
         Reserved = 1,
-        Internet = 2,
+        SBAS = 2,
     }
 
     protected enum DisconnectedReasonType
@@ -2164,17 +2164,17 @@ internal class GnssPacketCodec : PacketConverterBase
 
     protected enum NTRIPServerType
     {
-        VRS1 = 0,
-        NtripV1 = 1,
-        NTRIPv2 = 2,
-        VRS3 = 3,
+        None = 0,
+        Direct = 1,
+        NTRIP = 2,
+        RTX = 3,
     }
 
     protected enum NTRIPSourceBase
     {
-        None = 0,
-        Generate = 1,
-        UseMountpoint = 2,
+        Auto = 0,
+        SingleBase = 1,
+        VRS = 2,
     }
 
     protected enum SatelliteType
