@@ -13,10 +13,6 @@ namespace Brimeto.GNSSDirect.Internal
     {
         private const long _idleTimerInterval = 10000L;
         private const long _pingResponseTimerInterval = 10000L;
-        /// <summary>
-        /// This constant is not read in the code shown. InternalConnect passes -1 directly to
-        /// WaitForResponse.
-        /// </summary>
         private const int _maximumResponseInterval = -1;
         private AuthorizationResponse _authorizationResponse;
         private WorkQueue _dataObjectQueue;
@@ -1004,7 +1000,7 @@ namespace Brimeto.GNSSDirect.Internal
                 Log.Instance<NetworkGNSSEngine>(this).Debug("Waiting for authorization response...");
                 // A wait of -1 means no timeout. When the wait returns because of a release rather
                 // than a response, HasAuthorization is still false, so the denied branch runs.
-                this.WaitForResponse(this._authorizeEvent, -1);
+                this.WaitForResponse(this._authorizeEvent, _maximumResponseInterval);
                 Log.Instance<NetworkGNSSEngine>(this).Debug("Authorization response received...");
                 if (!this.CheckAuthorization())
                 {
@@ -1147,9 +1143,7 @@ namespace Brimeto.GNSSDirect.Internal
             {
                 if (this._idleTimer != null)
                     return;
-                // This duplicates _idleTimerInterval, which is 10000 ms. Changing the constant
-                // alone does not change this delay.
-                this._idleTimer = new Timer(new TimerCallback(this.OnIdleTimerExpired), (object)null, 10000L, -1L);
+                this._idleTimer = new Timer(new TimerCallback(this.OnIdleTimerExpired), (object)null, _idleTimerInterval, -1L);
             }
         }
         private void StopIdleTimer()
@@ -1169,9 +1163,8 @@ namespace Brimeto.GNSSDirect.Internal
             {
                 if (this._pingResponseTimer != null)
                     return;
-                // This duplicates _pingResponseTimerInterval, which is 10000 ms, and the timer
-                // runs once.
-                this._pingResponseTimer = new Timer(new TimerCallback(this.OnPingResponseExpired), (object)null, 10000L, -1L);
+                // The timer runs once.
+                this._pingResponseTimer = new Timer(new TimerCallback(this.OnPingResponseExpired), (object)null, _pingResponseTimerInterval, -1L);
             }
         }
         private void StopPingResponseTimer()
