@@ -108,14 +108,14 @@ namespace Brimeto.GNSSDirect.Internal
             this._pingResponseAccess = new object();
             this._pendingAuthorizationInfo = authorizationInfo;
             this.HasAuthorization = false;
-            this.Framer = (PacketFramer)null;
+            this.Framer = null;
             this._requestedConfiguration = this._cachedConfiguration = new ReceiverConfiguration();
         }
         public void Connect(Uri serviceLocation, Uri connectionDetails)
         {
-            if (serviceLocation == (Uri)null)
+            if (serviceLocation == null)
                 throw new ArgumentNullException("Service location");
-            if (connectionDetails == (Uri)null)
+            if (connectionDetails == null)
                 throw new ArgumentNullException("Connection details");
             if (this._serviceConnection != null)
                 throw new InvalidOperationException("GNSSEngine is already connected");
@@ -411,11 +411,11 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         public virtual void OnDisconnectFromService()
         {
-            IConnection serviceConnection = (IConnection)null;
+            IConnection serviceConnection = null;
             lock (this._disconnectAccess)
             {
                 serviceConnection = this._serviceConnection;
-                this._serviceConnection = (IConnection)null;
+                this._serviceConnection = null;
             }
             if (serviceConnection == null)
                 return;
@@ -429,7 +429,7 @@ namespace Brimeto.GNSSDirect.Internal
             // A blocked InternalConnect is released before the handle is closed. Without this, a
             // disconnect during authorization would leave the connecting thread waiting forever.
             EventWaitHandle authorizeEvent = this._authorizeEvent;
-            this._authorizeEvent = (EventWaitHandle)null;
+            this._authorizeEvent = null;
             if (authorizeEvent != null)
             {
                 authorizeEvent.Set();
@@ -440,9 +440,9 @@ namespace Brimeto.GNSSDirect.Internal
             // Dropping the queue makes HandlePacketData ignore any further GNSS packets. The state
             // is set to Disconnected last, so the OnDisconnected and OnConnectFailed guards treat
             // the engine as in transition until teardown ends.
-            this._dataObjectQueue = (WorkQueue)null;
+            this._dataObjectQueue = null;
             PacketFramer framer = this.Framer;
-            this.Framer = (PacketFramer)null;
+            this.Framer = null;
             if (framer != null)
                 framer.Dispose();
             Log.Instance<NetworkGNSSEngine>(this).Debug("Disconnected from the service.");
@@ -452,7 +452,7 @@ namespace Brimeto.GNSSDirect.Internal
         {
             Log.Instance<NetworkGNSSEngine>(this).Trace("[NetworkGNSSEngine] Dispose called");
             this.Dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
         [SuppressMessage("Microsoft.Design", "CA1063:ImplementIDisposableCorrectly")]
         protected virtual void Dispose(bool disposing)
@@ -465,9 +465,9 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         internal void Connect(Uri serviceLocation, Uri connectionDetails, IConnection serviceConnection)
         {
-            if (serviceLocation == (Uri)null)
+            if (serviceLocation == null)
                 throw new ArgumentNullException("Service location");
-            if (connectionDetails == (Uri)null)
+            if (connectionDetails == null)
                 throw new ArgumentNullException("Connection details");
             if (serviceConnection == null)
                 throw new ArgumentNullException("Service connection");
@@ -515,7 +515,7 @@ namespace Brimeto.GNSSDirect.Internal
         {
             try
             {
-                Log.Instance<NetworkGNSSEngine>(this).TraceFormat("HandlePacketData called packet id: {0} (System) {1} (GNSS)", (object)(SystemPacketID)this.Framer.PacketID, (object)(GNSSPacketID)this.Framer.PacketID);
+                Log.Instance<NetworkGNSSEngine>(this).TraceFormat("HandlePacketData called packet id: {0} (System) {1} (GNSS)", (SystemPacketID)this.Framer.PacketID, (GNSSPacketID)this.Framer.PacketID);
                 // The flag is set when packetID matches a system id. In that case the GNSS switch
                 // is skipped, so any id that both enums share is always treated as a system
                 // packet.
@@ -610,7 +610,7 @@ namespace Brimeto.GNSSDirect.Internal
                         this._dataObjectQueue.Enqueue((Action)(() => this.OnRTXSubscriptionStatusReceived(PacketConverter.ToRTXSubscriptionStatus(packetData))));
                         break;
                     default:
-                        Log.Instance<NetworkGNSSEngine>(this).ErrorFormat("Unknown packet id: {0}", (object)this.Framer.PacketID);
+                        Log.Instance<NetworkGNSSEngine>(this).ErrorFormat("Unknown packet id: {0}", this.Framer.PacketID);
                         break;
                 }
             }
@@ -704,7 +704,7 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         private void OnConfigurationChanging(ReceiverConfigurationChanging destination)
         {
-            if (this.IsConnected && Equals((object)this._cachedConfiguration, (object)destination.Attempted))
+            if (this.IsConnected && Equals(this._cachedConfiguration, destination.Attempted))
                 return;
             this.PublishConfigurationChanging(destination);
         }
@@ -715,16 +715,16 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         private void OnConfigurationChanged(ReceiverConfigurationChanged changed)
         {
-            this._receivedConfiguration = (ReceiverConfiguration)null;
+            this._receivedConfiguration = null;
             this._receivedConfigurationChanges = ReceiverConfigurationChangeset.None;
-            if (this.IsConnected && Equals((object)this._cachedConfiguration, (object)changed.Current))
+            if (this.IsConnected && Equals(this._cachedConfiguration, changed.Current))
                 return;
             this._requestedConfiguration = this._cachedConfiguration = changed.Current;
             this.PublishConfigurationChanged(changed);
         }
         private void OnConfigurationChangeDenied(ReceiverConfigurationDenied denial)
         {
-            this._receivedConfiguration = (ReceiverConfiguration)null;
+            this._receivedConfiguration = null;
             this._receivedConfigurationChanges = ReceiverConfigurationChangeset.None;
             this.PublishConfigurationChangeDenied(denial);
         }
@@ -744,7 +744,7 @@ namespace Brimeto.GNSSDirect.Internal
         {
             try
             {
-                byte[] Data = (byte[])null;
+                byte[] Data = null;
                 ushort PacketID = 0;
                 byte PacketVersion = 0;
                 PacketFramer framer = this.Framer;
@@ -759,17 +759,17 @@ namespace Brimeto.GNSSDirect.Internal
         }
         private void ResetDataForConnect()
         {
-            this.Details = (ReceiverDetails)null;
-            this.HardwareStatus = (HardwareStatus)null;
-            this.WeekTime = (WeekTime)null;
-            this.TrackingState = (TrackingState)null;
-            this.PositionSolution = (PositionSolution)null;
-            this.RTCStatus = (RTCStatus)null;
-            this.OmniSTARStatus = (RTCStatusOmniSTAR)null;
-            this.InternetStatus = (RTCStatusInternet)null;
-            this.SBASStatus = (RTCStatusSBAS)null;
-            this.ITRFEpochStatus = (RTCStatusITRFEpoch)null;
-            this.RTXSubscriptionStatus = (RTXSubscriptionStatus)null;
+            this.Details = null;
+            this.HardwareStatus = null;
+            this.WeekTime = null;
+            this.TrackingState = null;
+            this.PositionSolution = null;
+            this.RTCStatus = null;
+            this.OmniSTARStatus = null;
+            this.InternetStatus = null;
+            this.SBASStatus = null;
+            this.ITRFEpochStatus = null;
+            this.RTXSubscriptionStatus = null;
         }
         /// <summary>
         /// The response goes out directly on the receive thread, so data queued for subscribers
@@ -882,7 +882,7 @@ namespace Brimeto.GNSSDirect.Internal
         {
             try
             {
-                if (configuration == (ReceiverConfiguration)null)
+                if (configuration == null)
                     return;
                 Log.Instance<NetworkGNSSEngine>(this).Debug("[OnConfigurationChanging] Received.");
                 this._receivedConfiguration = configuration;
@@ -950,7 +950,7 @@ namespace Brimeto.GNSSDirect.Internal
                         // A denial is reported against the last requested configuration, not the
                         // received one, with the mask computed relative to the cache.
                         ReceiverConfiguration receivedConfiguration = this._requestedConfiguration;
-                        if (receivedConfiguration != (ReceiverConfiguration)null)
+                        if (receivedConfiguration != null)
                         {
                             ReceiverConfigurationChangeset changes = this.DetermineChanges(receivedConfiguration, this._cachedConfiguration);
                             this.OnConfigurationChangeDenied(new ReceiverConfigurationDenied(receivedConfiguration, changes));
@@ -972,7 +972,7 @@ namespace Brimeto.GNSSDirect.Internal
         {
             try
             {
-                Log.Instance<NetworkGNSSEngine>(this).TraceFormat("Attempting service connection to: {0} and requesting receiver connection to: {1}", (object)serviceLocation.ToString(), (object)connectionDetails.ToString());
+                Log.Instance<NetworkGNSSEngine>(this).TraceFormat("Attempting service connection to: {0} and requesting receiver connection to: {1}", serviceLocation.ToString(), connectionDetails.ToString());
                 this.HasAuthorization = false;
                 Log.Instance<NetworkGNSSEngine>(this).Debug("Connecting to service...");
                 this._receiverConnectionState = NetworkGNSSEngine.ConnectionState.Connecting;
@@ -1015,13 +1015,13 @@ namespace Brimeto.GNSSDirect.Internal
                     // The constructor sets it to a new instance, so on the first connect it is
                     // never null.
                     ReceiverConfiguration pendingConfiguration = this._requestedConfiguration;
-                    if (pendingConfiguration != (ReceiverConfiguration)null)
+                    if (pendingConfiguration != null)
                         serviceConnection.SendData(PacketConverter.ToPacket(pendingConfiguration));
                     // Status values from any earlier receiver are cleared before the new receiver
                     // connection is requested. This keeps stale values from showing as current
                     // until fresh packets arrive.
                     this.ResetDataForConnect();
-                    Log.Instance<NetworkGNSSEngine>(this).TraceFormat("Requesting connection to receiver: {0}", (object)connectionDetails.ToString());
+                    Log.Instance<NetworkGNSSEngine>(this).TraceFormat("Requesting connection to receiver: {0}", connectionDetails.ToString());
                     Log.Instance<NetworkGNSSEngine>(this).Debug("Connecting to receiver...");
                     serviceConnection.SendData(PacketConverter.ToPacket(new ConnectRequest(connectionDetails)));
                 }
@@ -1143,7 +1143,7 @@ namespace Brimeto.GNSSDirect.Internal
             {
                 if (this._idleTimer != null)
                     return;
-                this._idleTimer = new Timer(new TimerCallback(this.OnIdleTimerExpired), (object)null, _idleTimerInterval, -1L);
+                this._idleTimer = new Timer(new TimerCallback(this.OnIdleTimerExpired), null, _idleTimerInterval, -1L);
             }
         }
         private void StopIdleTimer()
@@ -1151,7 +1151,7 @@ namespace Brimeto.GNSSDirect.Internal
             lock (this._idleAccess)
             {
                 Timer idleTimer = this._idleTimer;
-                this._idleTimer = (Timer)null;
+                this._idleTimer = null;
                 if (idleTimer == null)
                     return;
                 idleTimer.Dispose();
@@ -1164,7 +1164,7 @@ namespace Brimeto.GNSSDirect.Internal
                 if (this._pingResponseTimer != null)
                     return;
                 // The timer runs once.
-                this._pingResponseTimer = new Timer(new TimerCallback(this.OnPingResponseExpired), (object)null, _pingResponseTimerInterval, -1L);
+                this._pingResponseTimer = new Timer(new TimerCallback(this.OnPingResponseExpired), null, _pingResponseTimerInterval, -1L);
             }
         }
         private void StopPingResponseTimer()
@@ -1172,7 +1172,7 @@ namespace Brimeto.GNSSDirect.Internal
             lock (this._pingResponseAccess)
             {
                 Timer pingResponseTimer = this._pingResponseTimer;
-                this._pingResponseTimer = (Timer)null;
+                this._pingResponseTimer = null;
                 if (pingResponseTimer == null)
                     return;
                 pingResponseTimer.Dispose();
@@ -1184,7 +1184,7 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         private void OnEndOfConnection(bool unexpected)
         {
-            Log.Instance<NetworkGNSSEngine>(this).TraceFormat("[GNSSEngine] OnEndOfConnection called. Unexpected: {0}", (object)unexpected);
+            Log.Instance<NetworkGNSSEngine>(this).TraceFormat("[GNSSEngine] OnEndOfConnection called. Unexpected: {0}", unexpected);
             this.ReleaseWaitingResponses();
             if (!unexpected)
                 return;
@@ -1209,7 +1209,7 @@ namespace Brimeto.GNSSDirect.Internal
             }
             else
             {
-                Log.Instance<NetworkGNSSEngine>(this).DebugFormat("A service error occurred, Error Type: {0}", (object)errorType);
+                Log.Instance<NetworkGNSSEngine>(this).DebugFormat("A service error occurred, Error Type: {0}", errorType);
                 this.PublishServiceErrorOccurred(new ServiceError(errorType));
                 switch (this._receiverConnectionState)
                 {
@@ -1238,22 +1238,21 @@ namespace Brimeto.GNSSDirect.Internal
         /// </summary>
         private ReceiverConfigurationChangeset DetermineChanges(ReceiverConfiguration first, ReceiverConfiguration second)
         {
-            ReceiverSettings receiverSettings1 = (ReceiverSettings)null;
-            RealtimeSettings realtimeSettings1 = (RealtimeSettings)null;
-            ReceiverSettings receiverSettings2 = (ReceiverSettings)null;
-            RealtimeSettings realtimeSettings2 = (RealtimeSettings)null;
-            int num = 0;
-            if (first != (ReceiverConfiguration)null)
+            ReceiverSettings receiverSettings1 = null;
+            RealtimeSettings realtimeSettings1 = null;
+            ReceiverSettings receiverSettings2 = null;
+            RealtimeSettings realtimeSettings2 = null;
+            if (first != null)
             {
                 receiverSettings1 = first.ReceiverSettings;
                 realtimeSettings1 = first.RealtimeSettings;
             }
-            if (second != (ReceiverConfiguration)null)
+            if (second != null)
             {
                 receiverSettings2 = second.ReceiverSettings;
                 realtimeSettings2 = second.RealtimeSettings;
             }
-            return (ReceiverConfigurationChangeset)(num | (!Equals((object)receiverSettings1, (object)receiverSettings2) ? 1 : 0) | (!Equals((object)realtimeSettings1, (object)realtimeSettings2) ? 2 : 0));
+            return (ReceiverConfigurationChangeset)((!Equals(receiverSettings1, receiverSettings2) ? 1 : 0) | (!Equals(realtimeSettings1, realtimeSettings2) ? 2 : 0));
         }
         /// <summary>
         /// The states move through Connecting, then Connected, then Disconnecting, and finish at
