@@ -223,7 +223,7 @@ namespace Brimeto.GNSSDirect.Server
         /// </summary>
         public void Dispose()
         {
-            Internal__Dispose(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
@@ -255,7 +255,7 @@ namespace Brimeto.GNSSDirect.Server
                 subscription.OperationPolicy.Resolved += OperationRequestResolved;
                 subscription.OperationPolicy.ChangeHeld += OperationRequestHeld;
                 subscription.OperationPolicy.Changed += OperationRequestChanged;
-                subscription.ConnectionAcquired += Internal__OnConnectionAcquired;
+                subscription.ConnectionAcquired += OnConnectionAcquired;
             }
             catch (Exception caught)
             {
@@ -276,7 +276,7 @@ namespace Brimeto.GNSSDirect.Server
                 }
                 // Handlers are detached in the reverse order of SubscribeEvents, and the base
                 // handlers last.
-                subscription.ConnectionAcquired -= Internal__OnConnectionAcquired;
+                subscription.ConnectionAcquired -= OnConnectionAcquired;
                 subscription.OperationPolicy.Changed -= OperationRequestChanged;
                 subscription.OperationPolicy.ChangeHeld -= OperationRequestHeld;
                 subscription.OperationPolicy.Resolved -= OperationRequestResolved;
@@ -598,7 +598,7 @@ namespace Brimeto.GNSSDirect.Server
         /// Releases the internal resources
         /// </summary>
         /// <param name="managed">A <see cref="bool"/> indicating if managed resources should be destroyed</param>
-        private void Internal__Dispose(bool managed)
+        private void Dispose(bool managed)
         {
             // The finalizer path does nothing, because the engine and client are managed objects.
             if (!managed)
@@ -811,7 +811,7 @@ namespace Brimeto.GNSSDirect.Server
         /// <param name="client">The <see cref="IGNSSEngineClient"/> that sent the event</param>
         /// <param name="config">An <see cref="SendData.IReceiverConfiguration"/> instance representing the <see cref="IGNSSEngineClient"/> configuration</param>
         /// <param name="claimOperation">A <see cref="bool"/> indicating if the client should claim operation control</param>
-        private void Internal__OnConnectionAcquired(IGNSSEngineClient client, SendData.IReceiverConfiguration config, bool claimOperation)
+        private void OnConnectionAcquired(IGNSSEngineClient client, SendData.IReceiverConfiguration config, bool claimOperation)
         {
             try
             {
