@@ -706,22 +706,22 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
                 CreateITRFEpochElement(real.ITRFEpochSettings));
         }
 
-        private XElement CreateSourceElement(RTCSettings sett1)
+        private XElement CreateSourceElement(RTCSettings rtcSettings)
         {
             return new XElement(
                 Constants.SettingsSourceElement,
-                new XElement(Constants.SettingsRTCSourceElement, sett1.Source),
-                new XElement(Constants.SettingsRTCBackupSourceElement, sett1.BackupSource));
+                new XElement(Constants.SettingsRTCSourceElement, rtcSettings.Source),
+                new XElement(Constants.SettingsRTCBackupSourceElement, rtcSettings.BackupSource));
         }
 
-        private XElement CreateInternetElement(RTCSettingsInternet sett2)
+        private XElement CreateInternetElement(RTCSettingsInternet internetSettings)
         {
             return new XElement(
                     Constants.SettingsInternetElement,
-                    new XElement(Constants.SettingsRTCInternetServerElement, sett2.Server),
-                    new XElement(Constants.SettingsRTCInternetSourceBaseElement, sett2.SourceBase),
-                    new XElement(Constants.SettingsRTCInternetUrlElement, sett2.Uri),
-                    CreateNTRIPElement(sett2.NTRIPSettings));
+                    new XElement(Constants.SettingsRTCInternetServerElement, internetSettings.Server),
+                    new XElement(Constants.SettingsRTCInternetSourceBaseElement, internetSettings.SourceBase),
+                    new XElement(Constants.SettingsRTCInternetUrlElement, internetSettings.Uri),
+                    CreateNTRIPElement(internetSettings.NTRIPSettings));
         }
 
         private XElement CreateNTRIPElement(SettingsNTRIP nTRIPSettings)
