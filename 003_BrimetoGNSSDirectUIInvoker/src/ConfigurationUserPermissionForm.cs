@@ -20,7 +20,7 @@ namespace Brimeto.GNSSDirectUIInvoker
         /// </summary>
         private bool denied = true;
 
-        public object WarningIcon => System.Windows.Application.Current.FindResource((object)"warnIcon");
+        public object WarningIcon => System.Windows.Application.Current.FindResource("warnIcon");
 
         public string Prompt => Vernacular.Catalog.GetString("UHhyHN2Jh+fGxtlkUqMLtw==");
 

@@ -72,7 +72,7 @@ namespace Brimeto.GNSSDirectUIInvoker
         {
         }
 
-        protected virtual void SetDialogWidth(double height)
+        protected virtual void SetDialogWidth(double width)
         {
         }
 
