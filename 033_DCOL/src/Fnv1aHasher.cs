@@ -8,9 +8,8 @@ internal sealed class Fnv1aHasher
 		uint hash = 0U;
 		if (value != null)
 		{
-			// The offset basis 2166136261 written as a signed int.
-			int offsetBasis = -2128831035;
-			hash = (uint)offsetBasis;
+			// The FNV offset basis.
+			hash = 2166136261U;
 			int i = 0;
 			while (i < value.Length)
 			{
