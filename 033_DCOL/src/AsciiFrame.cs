@@ -38,73 +38,33 @@ internal sealed class AsciiFrame : DcolReceivedDataBase
             // Reordering or resizing any read shifts every later field. The widths
             // 8+8+5+5+5+8+2+2+2+10+31+31+31 add up to 148 characters in total.
             byte[] token = FrameAccessor.GetValue(frame, 8);
-
-            {
-                {
-                    var tsdate = token;
-                    // Encoding.ASCII turns any byte above 0x7F into '?', so fields keep their byte
-                    // length but not non-ASCII content.
-                    content.SourceId = Encoding.ASCII.GetString(tsdate, 0, tsdate.Length);
-                    token = FrameAccessor.GetValue(frame, 8);
-                }
-
-                var gpgga = token;
-                content.TargetId = Encoding.ASCII.GetString(gpgga, 0, gpgga.Length);
-                token = FrameAccessor.GetValue(frame, 5);
-            }
-
-            var plat = token;
-            content.CodeA = Encoding.ASCII.GetString(plat, 0, plat.Length);
-            token = FrameAccessor.GetValue(frame, 5);
-
-            {
-                var north = token;
-                content.CodeB = Encoding.ASCII.GetString(north, 0, north.Length);
-                token = FrameAccessor.GetValue(frame, 5);
-            }
-
-            var plon = token;
-            content.CodeC = Encoding.ASCII.GetString(plon, 0, plon.Length);
+            // Encoding.ASCII turns any byte above 0x7F into '?', so fields keep their byte
+            // length but not non-ASCII content.
+            content.SourceId = Encoding.ASCII.GetString(token, 0, token.Length);
             token = FrameAccessor.GetValue(frame, 8);
-
-            {
-                var ew = token;
-                content.Date = Encoding.ASCII.GetString(ew, 0, ew.Length);
-                token = FrameAccessor.GetValue(frame, 2);
-            }
-
-            var extqual = token;
-            content.FlagsA = Encoding.ASCII.GetString(extqual, 0, extqual.Length);
+            content.TargetId = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 5);
+            content.CodeA = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 5);
+            content.CodeB = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 5);
+            content.CodeC = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 8);
+            content.Date = Encoding.ASCII.GetString(token, 0, token.Length);
             token = FrameAccessor.GetValue(frame, 2);
-
-            {
-                var nstat = token;
-                content.FlagsB = Encoding.ASCII.GetString(nstat, 0, nstat.Length);
-                token = FrameAccessor.GetValue(frame, 2);
-            }
-
-            var hdop = token;
-            content.Checksum = Encoding.ASCII.GetString(hdop, 0, hdop.Length);
+            content.FlagsA = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 2);
+            content.FlagsB = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 2);
+            content.Checksum = Encoding.ASCII.GetString(token, 0, token.Length);
             token = FrameAccessor.GetValue(frame, 10);
-
-            {
-                var alt = token;
-                content.Reserved = Encoding.ASCII.GetString(alt, 0, alt.Length);
-                token = FrameAccessor.GetValue(frame, 31);
-            }
-
-            var geoid = token;
-            content.Description = Encoding.ASCII.GetString(geoid, 0, geoid.Length);
+            content.Reserved = Encoding.ASCII.GetString(token, 0, token.Length);
             token = FrameAccessor.GetValue(frame, 31);
-
-            {
-                var aod = token;
-                content.Remarks = Encoding.ASCII.GetString(aod, 0, aod.Length);
-                token = FrameAccessor.GetValue(frame, 31);
-            }
-
-            var sid = token;
-            content.Trailer = Encoding.ASCII.GetString(sid, 0, sid.Length);
+            content.Description = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 31);
+            content.Remarks = Encoding.ASCII.GetString(token, 0, token.Length);
+            token = FrameAccessor.GetValue(frame, 31);
+            content.Trailer = Encoding.ASCII.GetString(token, 0, token.Length);
 
             // Payload is assigned only after all thirteen fields are decoded, so it is never
             // exposed half-filled.
