@@ -2,68 +2,68 @@ using System;
 
 internal sealed class IndexResolver
 {
-    private string Signalling { get; set; }
-    private int BaudRate { get; set; }
+    private string AntennaName { get; set; }
+    private int AntennaType { get; set; }
 
 
     public IndexResolver()
     {
-        this.Signalling = string.Empty;
-        this.BaudRate = -1;
+        this.AntennaName = string.Empty;
+        this.AntennaType = -1;
     }
 
     public int Resolve()
     {
         // A set index of 0 reads the same as "no index", so the lookup still runs; any other
         // value, including negatives other than -1, is returned as is.
-        int baudSize = this.GetBaudRateSizeInternal();
-        if (baudSize != 0)
-            return baudSize;
+        int antennaType = this.GetConfiguredAntennaType();
+        if (antennaType != 0)
+            return antennaType;
 
-        return this.GetPortSettingsSize();
+        return this.LookUpAntennaType();
     }
     
-    public void SetKey(string signalling)
+    public void SetKey(string antennaName)
     {
-        this.Signalling = signalling;
+        this.AntennaName = antennaName;
     }
 
     public int PeekIndex()
     {
-        return this.GetBaudRateSizeInternal();
+        return this.GetConfiguredAntennaType();
     }
 
-    public void SetIndex(int baudRate)
+    public void SetIndex(int antennaType)
     {
-        this.BaudRate = baudRate;
+        this.AntennaType = antennaType;
     }
 
-    private int GetBaudRateSizeInternal()
+    private int GetConfiguredAntennaType()
     {
-        int size = 0;
+        int antennaType = 0;
 
         // -1 is the unset marker from the constructor; it maps to 0.
-        if (this.BaudRate != -1)
+        if (this.AntennaType != -1)
         {
-            size = this.BaudRate;
+            antennaType = this.AntennaType;
         }
         
-        return size;
+        return antennaType;
     }
 
-    private int GetPortSettingsSize()
+    private int LookUpAntennaType()
     {
-        int size = 0;
+        int antennaType = 0;
 
-        if (String.IsNullOrEmpty(this.Signalling) == false)
+        if (String.IsNullOrEmpty(this.AntennaName) == false)
         {
-            // TryGetValue leaves size at 0 on a miss; the reset keeps that explicit.
-            if (SatelliteIdConverter.dxg.TryGetValue(this.Signalling, out size) == false)
+            // TryGetValue leaves antennaType at 0 on a miss; the reset keeps that explicit.
+            if (SatelliteIdConverter.AntennaTypes.TryGetValue(this.AntennaName, out antennaType) == false)
             {
-                size = 0;
+                antennaType = 0;
             }
         }
 
-        return size;
+        return antennaType;
     }
 }

@@ -31,7 +31,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 	private const long RtxStatusPeriod = 15000L;
 	private const int NmeaCapableFlag = 2;
 
-	private IndexResolver _Receiver;
+	private IndexResolver _Resolver;
 	private EventWaitHandle _ReadyHandle;
 	private Queue<IGNSSSendData> _SendQueue;
 	private object _sendLock = new object();
@@ -56,15 +56,15 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 
 	public event ProtectedEventHandler<IRTCStatusInternet> RtcStatusReceived;
 
-	private IndexResolver Receiver
+	private IndexResolver Resolver
 	{
 		get
 		{
-			return _Receiver;
+			return _Resolver;
 		}
 		set
 		{
-			_Receiver = value;
+			_Resolver = value;
 		}
 	}
 	private EventWaitHandle ReadyHandle
@@ -211,7 +211,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		}
 	}
 
-	public InternetCorrectionOutputBuilder(IConnection connection, ICorrectionEngine correctionEngine, IndexResolver receiver)
+	public InternetCorrectionOutputBuilder(IConnection connection, ICorrectionEngine correctionEngine, IndexResolver resolver)
 		: base(connection)
 	{
 		// Only an InternetCorrectionEngine is accepted. Any other engine, or null, throws here, so
@@ -221,7 +221,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		{
 			throw new ArgumentException(ResourceText.GetString(18024));
 		}
-		this.Receiver = receiver;
+		this.Resolver = resolver;
 		this.internetEngine = engine;
 		// Handlers are attached in the constructor and removed in Dispose, so the engine can raise
 		// events as soon as it is configured.
@@ -479,7 +479,7 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		{
 			this.lastAsciiFrame = message as AsciiFrame;
 			// The ASCII payload text is handed to the resolver as its key.
-			Receiver.SetKey(lastAsciiFrame.Payload.Description);
+			Resolver.SetKey(lastAsciiFrame.Payload.Description);
 			return;
 		}
 		if (type != FrameType.Status)
@@ -1199,8 +1199,8 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 				return;
 			}
 			// The antenna type is set here before the source branches, so the later ITRF frame
-			// resolves its plate from it.
-			Receiver.SetIndex(realtimeSettings.RTCSettings.AntennaType);
+			// carries it.
+			Resolver.SetIndex(realtimeSettings.RTCSettings.AntennaType);
 			Log.Instance<InternetCorrectionOutputBuilder>(this).Debug(ResourceText.GetString(18317));
 			switch (realtimeSettings.RTCSettings.Source)
 			{
@@ -1471,9 +1471,9 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 				// always sent.
 				epochSettings = new RTCSettingsITRFEpoch();
 			}
-			// GetTectonicPlate depends on the index set through Receiver.SetIndex in
+			// GetAntennaType depends on the antenna type set through Resolver.SetIndex in
 			// ApplyRealtimeSettings.
-			trans.Enqueue(new CompositeFrame(2, (short)GetTectonicPlate(), 8, (byte)epochSettings.FrameFlag, epochSettings.Epoch, (byte)epochSettings.TectonicPlate, (ushort)epochSettings.ApplyFlag));
+			trans.Enqueue(new CompositeFrame(2, (short)GetAntennaType(), 8, (byte)epochSettings.FrameFlag, epochSettings.Epoch, (byte)epochSettings.TectonicPlate, (ushort)epochSettings.ApplyFlag));
 		}
 		catch (Exception ex)
 		{
@@ -1562,9 +1562,9 @@ internal sealed class InternetCorrectionOutputBuilder : GNSSOutputBuilderBase, I
 		trans.Enqueue(new SingleValueFrame(2));
 	}
 
-	private int GetTectonicPlate()
+	private int GetAntennaType()
 	{
-		return Receiver.Resolve();
+		return Resolver.Resolve();
 	}
 
 	/// <summary>

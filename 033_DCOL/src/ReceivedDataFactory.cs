@@ -32,10 +32,10 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// position, correction statuses and subscriptions into it, and later frames read some of them
   /// back.
   /// </summary>
-  public ReceivedDataFactory(GNSSDataFactoryStateData state, IndexResolver auxState)
+  public ReceivedDataFactory(GNSSDataFactoryStateData state, IndexResolver indexResolver)
   {
     this.stateData = state;
-    this.indexResolver = auxState;
+    this.indexResolver = indexResolver;
     this.lastHeading = (Heading) null;
     this.realtimeSettings = (IRealtimeSettings) null;
   }

@@ -71,7 +71,7 @@ internal static class SatelliteIdConverter
     /// <summary>
     /// Antenna type ids by the antenna name a receiver reports.
     /// </summary>
-    public static readonly Dictionary<string, int> dxg = new Dictionary<string, int>();
+    public static readonly Dictionary<string, int> AntennaTypes = new Dictionary<string, int>();
 
     /// <summary>
     /// Codes with no system give <see cref="GNSSType.Invalid"/>.
