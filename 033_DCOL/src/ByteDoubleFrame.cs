@@ -10,9 +10,9 @@ internal sealed class ByteDoubleFrame : ReceivedFrame
     public struct ByteDoubleData
     {
         private byte m_bKind;
-        private double m_dFirstValue;
-        private double m_dSecondValue;
-        private double m_dThirdValue;
+        private double m_dSpeed;
+        private double m_dCourse;
+        private double m_dVerticalSpeed;
         public byte Kind
         {
            get { return m_bKind; }
@@ -20,18 +20,18 @@ internal sealed class ByteDoubleFrame : ReceivedFrame
         }
         public double Speed
         {
-           get { return m_dFirstValue; }
-           set { m_dFirstValue = value; }
+           get { return m_dSpeed; }
+           set { m_dSpeed = value; }
         }
         public double Course
         {
-           get { return m_dSecondValue; }
-           set { m_dSecondValue = value; }
+           get { return m_dCourse; }
+           set { m_dCourse = value; }
         }
         public double VerticalSpeed
         {
-           get { return m_dThirdValue; }
-           set { m_dThirdValue = value; }
+           get { return m_dVerticalSpeed; }
+           set { m_dVerticalSpeed = value; }
         }
     }
 

@@ -384,18 +384,18 @@ internal sealed partial class FrameDecoder : DcolReceivedDataBase
 
     public class RtcItrfEpochMessage : FrameBase
     {
-        private byte sensor;
-        private short reading;
-        private byte unit;
-        private double minimum;
-        private double maximum;
-        private double average;
+        private byte frameFlag;
+        private short epoch;
+        private byte tectonicPlate;
+        private double velocityX;
+        private double velocityY;
+        private double velocityZ;
 
-        public byte FrameFlag { get { return this.sensor; } set { this.sensor = value; } }
-        public short Epoch { get { return this.reading; } set { this.reading = value; } }
-        public byte TectonicPlate { get { return this.unit; } set { this.unit = value; } }
-        public double VelocityX { get { return this.minimum; } set { this.minimum = value; } }
-        public double VelocityY { get { return this.maximum; } set { this.maximum = value; } }
-        public double VelocityZ { get { return this.average; } set { this.average = value; } }
+        public byte FrameFlag { get { return this.frameFlag; } set { this.frameFlag = value; } }
+        public short Epoch { get { return this.epoch; } set { this.epoch = value; } }
+        public byte TectonicPlate { get { return this.tectonicPlate; } set { this.tectonicPlate = value; } }
+        public double VelocityX { get { return this.velocityX; } set { this.velocityX = value; } }
+        public double VelocityY { get { return this.velocityY; } set { this.velocityY = value; } }
+        public double VelocityZ { get { return this.velocityZ; } set { this.velocityZ = value; } }
     }
 }

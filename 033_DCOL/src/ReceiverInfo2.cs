@@ -388,11 +388,11 @@ internal sealed class ReceiverInfo2
 		{
 			get
 			{
-				return this.majorCode;
+				return this.portIndex;
 			}
 			set
 			{
-				this.majorCode = value;
+				this.portIndex = value;
 			}
 		}
 
@@ -472,7 +472,7 @@ internal sealed class ReceiverInfo2
 		{
 		}
 
-		private int majorCode;
+		private int portIndex;
 
 		private int minorCode;
 

@@ -9,29 +9,29 @@ internal sealed class SingleValueQuadFrame : ReceivedFrame
 {
     public struct SingleValueQuad
     {
-        private double m_dFirstValue;
-        private double m_dSecondValue;
-        private double m_dThirdValue;
-        private double m_dFourthValue;
+        private double m_dPdop;
+        private double m_dHdop;
+        private double m_dVdop;
+        private double m_dTdop;
         public double Pdop
         {
-           get { return m_dFirstValue; }
-           set { m_dFirstValue = value; }
+           get { return m_dPdop; }
+           set { m_dPdop = value; }
         }
         public double Hdop
         {
-           get { return m_dSecondValue; }
-           set { m_dSecondValue = value; }
+           get { return m_dHdop; }
+           set { m_dHdop = value; }
         }
         public double Vdop
         {
-           get { return m_dThirdValue; }
-           set { m_dThirdValue = value; }
+           get { return m_dVdop; }
+           set { m_dVdop = value; }
         }
         public double Tdop
         {
-           get { return m_dFourthValue; }
-           set { m_dFourthValue = value; }
+           get { return m_dTdop; }
+           set { m_dTdop = value; }
         }
     }
 
