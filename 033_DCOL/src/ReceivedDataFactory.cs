@@ -206,34 +206,34 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     switch (report.FrameKind)
     {
       case ReceiverCapability.ByteDouble: //8
-        this.ProcessSBASStatus((ByteDoubleFrame) report);
+        this.BufferVelocityFrame((ByteDoubleFrame) report);
         break;
       case ReceiverCapability.SingleValueQuad: //9
-        this.ProcessRTKContinuityStatus((SingleValueQuadFrame) report);
+        this.BufferDopFrame((SingleValueQuadFrame) report);
         break;
       case ReceiverCapability.MultiChannel: //12
-        this.ProcessRTKRTXSBASContinuityStatus((MultiChannelFrame) report);
+        this.BufferQualityFrame((MultiChannelFrame) report);
         break;
       case ReceiverCapability.Measurement: //16
-        this.ProcessRTXRDGNSSRTKCorrectionsReceivedStatus((MeasurementFrame) report);
+        this.BufferMeasurementFrame((MeasurementFrame) report);
         break;
       case ReceiverCapability.Header: //1
-        this.ProcessVRSCorrectionsStatus((HeaderFrame) report);
+        this.BufferHeaderFrame((HeaderFrame) report);
         break;
       case ReceiverCapability.DoubleValueTriple: //2
-        this.ProcessDRTKCorrectionsStatus((DoubleValueTripleFrame) report);
+        this.BufferPositionFrame((DoubleValueTripleFrame) report);
         break;
       case ReceiverCapability.EntryList: //33
-        this.ProcessTerrestarStatus((EntryListFrame) report);
+        this.BufferEntryListFrame((EntryListFrame) report);
         break;
       case ReceiverCapability.RecordList: //34
-        this.ProcessGLONASSL1L2CodeBiasStatus((RecordListFrame) report);
+        this.BufferRecordListFrame((RecordListFrame) report);
         break;
       case ReceiverCapability.ConditionalPayload: //38
-        this.ProcessRTKServiceStatus((ConditionalPayloadFrame) report);
+        this.BufferCorrectionsFrame((ConditionalPayloadFrame) report);
         break;
       case ReceiverCapability.ItemBlock: //48
-        this.ProcessL1NonGPSSatelliteL2BandVisibilityStatus((ItemBlockFrame) report);
+        this.AddSbasBatchPage((ItemBlockFrame) report);
         break;
     }
   }
@@ -243,7 +243,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// first, and then this frame becomes the first entry of the new cycle. The same pattern is
   /// repeated in each of the handlers below.
   /// </summary>
-  private void ProcessVRSCorrectionsStatus(HeaderFrame report)
+  private void BufferHeaderFrame(HeaderFrame report)
   {
     // Within one cycle, only the arrival of a repeated frame kind triggers the flush. A cycle in
     // which every kind arrives exactly once is not published until the following cycle begins.
@@ -253,7 +253,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.headerFrame = report;
   }
 
-  private void ProcessDRTKCorrectionsStatus(DoubleValueTripleFrame report)
+  private void BufferPositionFrame(DoubleValueTripleFrame report)
   {
     DoubleValueTripleFrame previous = this.positionFrame;
     if (previous != null)
@@ -261,7 +261,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.positionFrame = report;
   }
 
-  private void ProcessSBASStatus(ByteDoubleFrame report)
+  private void BufferVelocityFrame(ByteDoubleFrame report)
   {
     ByteDoubleFrame previous = this.velocityFrame;
     if (previous != null)
@@ -269,7 +269,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.velocityFrame = report;
   }
 
-  private void ProcessRTKContinuityStatus(SingleValueQuadFrame report)
+  private void BufferDopFrame(SingleValueQuadFrame report)
   {
     SingleValueQuadFrame previous = this.dopFrame;
     if (previous != null)
@@ -277,7 +277,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.dopFrame = report;
   }
 
-  private void ProcessRTKRTXSBASContinuityStatus(MultiChannelFrame report)
+  private void BufferQualityFrame(MultiChannelFrame report)
   {
     MultiChannelFrame previous = this.qualityFrame;
     if (previous != null)
@@ -285,7 +285,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.qualityFrame = report;
   }
 
-  private void ProcessRTXRDGNSSRTKCorrectionsReceivedStatus(MeasurementFrame report)
+  private void BufferMeasurementFrame(MeasurementFrame report)
   {
     MeasurementFrame previous = this.measurementFrame;
     if (previous != null)
@@ -293,7 +293,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.measurementFrame = report;
   }
 
-  private void ProcessRTKServiceStatus(ConditionalPayloadFrame report)
+  private void BufferCorrectionsFrame(ConditionalPayloadFrame report)
   {
     ConditionalPayloadFrame previous = this.correctionsFrame;
     if (previous != null)
@@ -301,7 +301,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.correctionsFrame = report;
   }
 
-  private void ProcessTerrestarStatus(EntryListFrame report)
+  private void BufferEntryListFrame(EntryListFrame report)
   {
     EntryListFrame previous = this.entryListFrame;
     if (previous != null)
@@ -309,7 +309,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     this.entryListFrame = report;
   }
 
-  private void ProcessGLONASSL1L2CodeBiasStatus(RecordListFrame report)
+  private void BufferRecordListFrame(RecordListFrame report)
   {
     RecordListFrame previous = this.recordListFrame;
     if (previous != null)
@@ -322,7 +322,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// low three bits. For example, Tag 0x23 means page 2 of 3, and Tag 0x33 means page 3 of 3, which
   /// completes the batch.
   /// </summary>
-  private void ProcessL1NonGPSSatelliteL2BandVisibilityStatus(ItemBlockFrame report)
+  private void AddSbasBatchPage(ItemBlockFrame report)
   {
     // A completed batch is flushed before the next page is examined. This means the first page of
     // a new batch triggers publication of the previous batch.
@@ -403,9 +403,9 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     // All three satellite sources write to the same references. When more than one is buffered,
     // the last one that runs supplies the tracking and SBAS state: the SBAS batch beats the record
     // list, which beats the entry list.
-    this.ProcessOmniSTARStatus(ref _state, ref _sbasStatus);
-    this.ProcessRTCMGLONASSStatus(ref _state, ref _sbasStatus);
-    this.ProcessRTCM3GLONASSStatus(ref _state, ref _sbasStatus);
+    this.ProcessEntryListSatellites(ref _state, ref _sbasStatus);
+    this.ProcessRecordListSatellites(ref _state, ref _sbasStatus);
+    this.ProcessSbasBatchSatellites(ref _state, ref _sbasStatus);
     if (_state != null)
       this.PublishTrackingState(_state);
     IPositionSolution data = (IPositionSolution) null;
@@ -1166,7 +1166,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// 0x08 is set. Bits 0x10 and 0x20 mark L1 and L2 as tracked at the base, and bit 0x40 marks the
   /// satellite as used.
   /// </summary>
-  private void ProcessOmniSTARStatus(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
+  private void ProcessEntryListSatellites(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
   {
     if (this.entryListFrame == null)
       return;
@@ -1286,7 +1286,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// and each band is added only when its SNR byte is non-zero, in quarter-dB steps (a raw 180 is
   /// 45.0).
   /// </summary>
-  private void ProcessRTCMGLONASSStatus(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
+  private void ProcessRecordListSatellites(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
   {
     if (this.recordListFrame == null)
       return;
@@ -1434,14 +1434,14 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// <summary>
   /// Merges every page of the assembled batch into one tracking state and one SBAS list.
   /// </summary>
-  private void ProcessRTCM3GLONASSStatus(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
+  private void ProcessSbasBatchSatellites(ref ITrackingState state, ref IRTCStatusSBAS sbasStatus)
   {
     if (this.sbasBatch == null)
       return;
     List<SatelliteDetails> satelliteDetailsList = new List<SatelliteDetails>();
     state = (ITrackingState) new TrackingState();
     foreach (ItemBlockFrame message in this.sbasBatch.Messages)
-      this.HandleGLONASSMessage(state, message, satelliteDetailsList);
+      this.ProcessItemBlockSatellites(state, message, satelliteDetailsList);
     sbasStatus = (IRTCStatusSBAS) new RTCStatusSBAS(satelliteDetailsList.OrderByDescending<SatelliteDetails, double>((Func<SatelliteDetails, double>) (_item => _item.Bands[SVBandType.L1].SNR)).ToArray());
   }
 
@@ -1449,7 +1449,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
   /// Same decoding as the record list. The difference is Galileo's third band: bit 0x02 of Fourth
   /// files it as E5A and bit 0x04 as E5B, and if neither bit is set the band is dropped.
   /// </summary>
-  private void HandleGLONASSMessage(ITrackingState state, ItemBlockFrame _data, List<SatelliteDetails> satelliteDetails)
+  private void ProcessItemBlockSatellites(ITrackingState state, ItemBlockFrame _data, List<SatelliteDetails> satelliteDetails)
   {
     if (state == null || _data == null || satelliteDetails == null)
       return;
