@@ -21,21 +21,21 @@ internal static class DeviceNameMap
         alias = null;
         // A marker is taken from the first to the last '#', both included; for example "ab#9801#c"
         // yields "#9801#".
-        int num = name.IndexOf('#');
-        int num2 = name.LastIndexOf('#');
-        if (num >= 0) {
-            string key = name.Substring(num, (num2 - num) + 1);
+        int firstMarker = name.IndexOf('#');
+        int lastMarker = name.LastIndexOf('#');
+        if (firstMarker >= 0) {
+            string key = name.Substring(firstMarker, (lastMarker - firstMarker) + 1);
             if (aliases.TryGetValue(key, out alias)) {
                 return true;
             }
         }
         // If there is no marker, or the marker is not in the table, fall back to matching known
         // names within the text.
-        string str2 = null;
-        if (!TryFindKnownName(name, out str2)) {
+        string knownName = null;
+        if (!TryFindKnownName(name, out knownName)) {
             return false;
         }
-        return aliases.TryGetValue(str2, out alias);
+        return aliases.TryGetValue(knownName, out alias);
     }
 
     public static ReadOnlyCollection<string> ValidNames

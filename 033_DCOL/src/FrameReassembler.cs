@@ -77,7 +77,7 @@ internal sealed class FrameReassembler
 
     public IExtendedReceivedMessage ReadFrame(FrameBuffer frame)
     {
-        IExtendedReceivedMessage obj = null;
+        IExtendedReceivedMessage message = null;
         try
         {
             // Header bytes are read from offset 4: message type, packed part info, then sequence
@@ -104,9 +104,9 @@ internal sealed class FrameReassembler
                 this.Payload = new ReceivedFrameData();
             // The first part of a multi-part frame carries one more non-payload byte, so it copies
             // PayloadLength - 3 bytes, and other parts copy PayloadLength - 2.
-            int num1 = partIndex == 1 && partCount > 1 ? 1 : 0;
-            int num2 = num1 != 0 ? frame.PayloadLength - 3 : frame.PayloadLength - 2;
-            for (int i = 0; i < num2; ++i)
+            int extraByte = partIndex == 1 && partCount > 1 ? 1 : 0;
+            int byteCount = extraByte != 0 ? frame.PayloadLength - 3 : frame.PayloadLength - 2;
+            for (int i = 0; i < byteCount; ++i)
                 this.Payload.Add(frame.GetValue());
             // The frame completes on the last part of the tracked sequence, or on a single-part
             // frame (part 1 of 1).
@@ -115,7 +115,7 @@ internal sealed class FrameReassembler
                 // The message type is appended after the data before the factory builds the
                 // message.
                 this.Payload.WriteByte(messageType);
-                obj = this.Factory.CreateReceivedData(this.Payload);
+                message = this.Factory.CreateReceivedData(this.Payload);
                 this.FrameId = -1;
                 this.PartIndex = -1;
                 this.PartCount = -1;
@@ -134,7 +134,7 @@ internal sealed class FrameReassembler
             // the failure.
             Log.Instance<FrameReassembler>(this).Error(ex.Message, ex);
         }
-        return obj;
+        return message;
     }
 
     /// <summary>

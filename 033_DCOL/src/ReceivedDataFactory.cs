@@ -1179,12 +1179,12 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       // the list.
       try
       {
-        SatelliteDetails satelliteDetails2 = new SatelliteDetails(new SVID(entry.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) entry.Second)));
-        satelliteDetails2.Elevation = 0.0;
-        satelliteDetails2.Azimuth = 0.0;
+        SatelliteDetails satellite = new SatelliteDetails(new SVID(entry.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) entry.Second)));
+        satellite.Elevation = 0.0;
+        satellite.Azimuth = 0.0;
         bool _used = ((int) entry.Third & 64) == 64;
-        satelliteDetails2.IsUsed = _used;
-        switch (satelliteDetails2.ID.System)
+        satellite.IsUsed = _used;
+        switch (satellite.ID.System)
         {
           case GNSSType.GPS:
           case GNSSType.SBAS:
@@ -1194,18 +1194,18 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L1, svBandDetails);
+            satellite.SetBand(SVBandType.L1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.L2, svBandDetails);
+            satellite.SetBand(SVBandType.L2, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
+            satellite.SetBand(SVBandType.L5, svBandDetails);
             break;
           case GNSSType.GLONASS:
             svBandDetails = new SVBandDetails();
@@ -1213,18 +1213,18 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
+            satellite.SetBand(SVBandType.G1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
+            satellite.SetBand(SVBandType.G2, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
+            satellite.SetBand(SVBandType.G3, svBandDetails);
             break;
           case GNSSType.Galileo:
             svBandDetails = new SVBandDetails();
@@ -1232,18 +1232,18 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.E1, svBandDetails);
+            satellite.SetBand(SVBandType.E1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.E6, svBandDetails);
+            satellite.SetBand(SVBandType.E6, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.E5A, svBandDetails);
+            satellite.SetBand(SVBandType.E5A, svBandDetails);
             break;
           case GNSSType.BeiDou:
             svBandDetails = new SVBandDetails();
@@ -1251,25 +1251,25 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 16) == 16)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
+            satellite.SetBand(SVBandType.B1, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             svBandDetails.IsTracking = true;
             if (((int) entry.Third & 32) == 32)
               svBandDetails.IsTrackingAtBase = true;
-            satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
+            satellite.SetBand(SVBandType.B3, svBandDetails);
             svBandDetails = new SVBandDetails();
             svBandDetails.SNR = 0.0;
             if (((int) entry.Third & 8) == 8)
               svBandDetails.IsTracking = true;
-            satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
+            satellite.SetBand(SVBandType.B2, svBandDetails);
             break;
         }
-        state.SetDetails(satelliteDetails2);
+        state.SetDetails(satellite);
         // SBAS satellites are collected for the SBAS status. A QZSS satellite is included only
         // when bit 0x04 of Fourth is set.
-        if (SVID.IsSBASID(satelliteDetails2.ID) && (satelliteDetails2.ID.System != GNSSType.QZSS || satelliteDetails2.ID.System == GNSSType.QZSS && ((int) entry.Fourth & 4) == 4))
-          satelliteDetailsList.Add(satelliteDetails2);
+        if (SVID.IsSBASID(satellite.ID) && (satellite.ID.System != GNSSType.QZSS || satellite.ID.System == GNSSType.QZSS && ((int) entry.Fourth & 4) == 4))
+          satelliteDetailsList.Add(satellite);
       }
       catch (Exception ex)
       {
@@ -1293,133 +1293,133 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     SVBandDetails svBandDetails = (SVBandDetails) null;
     List<SatelliteDetails> satelliteDetailsList = new List<SatelliteDetails>();
     state = (ITrackingState) new TrackingState();
-    foreach (RecordListFrame.RecordEntry ie in this.recordListFrame.Entries)
+    foreach (RecordListFrame.RecordEntry entry in this.recordListFrame.Entries)
     {
       try
       {
-        SatelliteDetails satelliteDetails2 = new SatelliteDetails(new SVID(ie.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) ie.Second)));
-        satelliteDetails2.Elevation = (double) ie.Signed * (Math.PI / 180.0);
-        satelliteDetails2.Azimuth = (double) ie.Word * (Math.PI / 180.0);
-        bool _used = ((int) ie.Third & 64) == 64;
-        satelliteDetails2.IsUsed = _used;
-        switch (satelliteDetails2.ID.System)
+        SatelliteDetails satellite = new SatelliteDetails(new SVID(entry.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) entry.Second)));
+        satellite.Elevation = (double) entry.Signed * (Math.PI / 180.0);
+        satellite.Azimuth = (double) entry.Word * (Math.PI / 180.0);
+        bool _used = ((int) entry.Third & 64) == 64;
+        satellite.IsUsed = _used;
+        switch (satellite.ID.System)
         {
           case GNSSType.GPS:
           case GNSSType.SBAS:
           case GNSSType.QZSS:
             // A zero SNR byte means the band is absent. The band is not added rather than being
             // stored with SNR 0.
-            if ((int) ie.Fifth != 0)
+            if ((int) entry.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Fifth / 4.0;
+              svBandDetails.SNR = (double) entry.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 16) == 16)
+              if (((int) entry.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1, svBandDetails);
+              satellite.SetBand(SVBandType.L1, svBandDetails);
             }
-            if ((int) ie.Sixth != 0)
+            if ((int) entry.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Sixth / 4.0;
+              svBandDetails.SNR = (double) entry.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 32) == 32)
+              if (((int) entry.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2, svBandDetails);
+              satellite.SetBand(SVBandType.L2, svBandDetails);
             }
-            if ((int) ie.Seventh != 0)
+            if ((int) entry.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Seventh / 4.0;
+              svBandDetails.SNR = (double) entry.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
+              satellite.SetBand(SVBandType.L5, svBandDetails);
             }
             break;
           case GNSSType.GLONASS:
-            if ((int) ie.Fifth != 0)
+            if ((int) entry.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Fifth / 4.0;
+              svBandDetails.SNR = (double) entry.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 16) == 16)
+              if (((int) entry.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
+              satellite.SetBand(SVBandType.G1, svBandDetails);
             }
-            if ((int) ie.Sixth != 0)
+            if ((int) entry.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Sixth / 4.0;
+              svBandDetails.SNR = (double) entry.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 32) == 32)
+              if (((int) entry.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
+              satellite.SetBand(SVBandType.G2, svBandDetails);
             }
-            if ((int) ie.Seventh != 0)
+            if ((int) entry.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Seventh / 4.0;
+              svBandDetails.SNR = (double) entry.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
+              satellite.SetBand(SVBandType.G3, svBandDetails);
             }
             break;
           case GNSSType.Galileo:
-            if ((int) ie.Fifth != 0)
+            if ((int) entry.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Fifth / 4.0;
+              svBandDetails.SNR = (double) entry.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 16) == 16)
+              if (((int) entry.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.E1, svBandDetails);
+              satellite.SetBand(SVBandType.E1, svBandDetails);
             }
-            if ((int) ie.Sixth != 0)
+            if ((int) entry.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Sixth / 4.0;
+              svBandDetails.SNR = (double) entry.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 32) == 32)
+              if (((int) entry.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.E6, svBandDetails);
+              satellite.SetBand(SVBandType.E6, svBandDetails);
             }
-            if ((int) ie.Seventh != 0)
+            if ((int) entry.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Seventh / 4.0;
+              svBandDetails.SNR = (double) entry.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.E5A, svBandDetails);
+              satellite.SetBand(SVBandType.E5A, svBandDetails);
             }
             break;
           case GNSSType.BeiDou:
-            if ((int) ie.Fifth != 0)
+            if ((int) entry.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Fifth / 4.0;
+              svBandDetails.SNR = (double) entry.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 16) == 16)
+              if (((int) entry.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
+              satellite.SetBand(SVBandType.B1, svBandDetails);
             }
-            if ((int) ie.Sixth != 0)
+            if ((int) entry.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Sixth / 4.0;
+              svBandDetails.SNR = (double) entry.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ie.Third & 32) == 32)
+              if (((int) entry.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
+              satellite.SetBand(SVBandType.B3, svBandDetails);
             }
-            if ((int) ie.Seventh != 0)
+            if ((int) entry.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ie.Seventh / 4.0;
+              svBandDetails.SNR = (double) entry.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
+              satellite.SetBand(SVBandType.B2, svBandDetails);
             }
             break;
         }
-        state.SetDetails(satelliteDetails2);
-        if (SVID.IsSBASID(satelliteDetails2.ID) && (satelliteDetails2.ID.System != GNSSType.QZSS || satelliteDetails2.ID.System == GNSSType.QZSS && ((int) ie.Fourth & 4) == 4))
-          satelliteDetailsList.Add(satelliteDetails2);
+        state.SetDetails(satellite);
+        if (SVID.IsSBASID(satellite.ID) && (satellite.ID.System != GNSSType.QZSS || satellite.ID.System == GNSSType.QZSS && ((int) entry.Fourth & 4) == 4))
+          satelliteDetailsList.Add(satellite);
       }
       catch (Exception ex)
       {
@@ -1454,134 +1454,134 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     if (state == null || _data == null || satelliteDetails == null)
       return;
     SVBandDetails svBandDetails = (SVBandDetails) null;
-    foreach (ItemBlockFrame.ItemEntry ij in _data.Block.Items)
+    foreach (ItemBlockFrame.ItemEntry item in _data.Block.Items)
     {
       try
       {
-        SatelliteDetails satelliteDetails2 = new SatelliteDetails(new SVID(ij.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) ij.Second)));
-        satelliteDetails2.Elevation = (double) ij.Signed * (Math.PI / 180.0);
-        satelliteDetails2.Azimuth = (double) ij.Word * (Math.PI / 180.0);
-        bool _used = ((int) ij.Third & 64) == 64;
-        satelliteDetails2.IsUsed = _used;
-        switch (satelliteDetails2.ID.System)
+        SatelliteDetails satellite = new SatelliteDetails(new SVID(item.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) item.Second)));
+        satellite.Elevation = (double) item.Signed * (Math.PI / 180.0);
+        satellite.Azimuth = (double) item.Word * (Math.PI / 180.0);
+        bool _used = ((int) item.Third & 64) == 64;
+        satellite.IsUsed = _used;
+        switch (satellite.ID.System)
         {
           case GNSSType.GPS:
           case GNSSType.SBAS:
           case GNSSType.QZSS:
-            if ((int) ij.Fifth != 0)
+            if ((int) item.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Fifth / 4.0;
+              svBandDetails.SNR = (double) item.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 16) == 16)
+              if (((int) item.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L1, svBandDetails);
+              satellite.SetBand(SVBandType.L1, svBandDetails);
             }
-            if ((int) ij.Sixth != 0)
+            if ((int) item.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Sixth / 4.0;
+              svBandDetails.SNR = (double) item.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 32) == 32)
+              if (((int) item.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.L2, svBandDetails);
+              satellite.SetBand(SVBandType.L2, svBandDetails);
             }
-            if ((int) ij.Seventh != 0)
+            if ((int) item.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Seventh / 4.0;
+              svBandDetails.SNR = (double) item.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.L5, svBandDetails);
+              satellite.SetBand(SVBandType.L5, svBandDetails);
             }
             break;
           case GNSSType.GLONASS:
-            if ((int) ij.Fifth != 0)
+            if ((int) item.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Fifth / 4.0;
+              svBandDetails.SNR = (double) item.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 16) == 16)
+              if (((int) item.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.G1, svBandDetails);
+              satellite.SetBand(SVBandType.G1, svBandDetails);
             }
-            if ((int) ij.Sixth != 0)
+            if ((int) item.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Sixth / 4.0;
+              svBandDetails.SNR = (double) item.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 32) == 32)
+              if (((int) item.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.G2, svBandDetails);
+              satellite.SetBand(SVBandType.G2, svBandDetails);
             }
-            if ((int) ij.Seventh != 0)
+            if ((int) item.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Seventh / 4.0;
+              svBandDetails.SNR = (double) item.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.G3, svBandDetails);
+              satellite.SetBand(SVBandType.G3, svBandDetails);
             }
             break;
           case GNSSType.Galileo:
-            if ((int) ij.Fifth != 0)
+            if ((int) item.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Fifth / 4.0;
+              svBandDetails.SNR = (double) item.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 16) == 16)
+              if (((int) item.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.E1, svBandDetails);
+              satellite.SetBand(SVBandType.E1, svBandDetails);
             }
-            if ((int) ij.Sixth != 0)
+            if ((int) item.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Sixth / 4.0;
+              svBandDetails.SNR = (double) item.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 32) == 32)
+              if (((int) item.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.E6, svBandDetails);
+              satellite.SetBand(SVBandType.E6, svBandDetails);
             }
-            if ((int) ij.Seventh != 0)
+            if ((int) item.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Seventh / 4.0;
+              svBandDetails.SNR = (double) item.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Fourth & 2) == 2)
-                satelliteDetails2.SetBand(SVBandType.E5A, svBandDetails);
-              else if (((int) ij.Fourth & 4) == 4)
-                satelliteDetails2.SetBand(SVBandType.E5B, svBandDetails);
+              if (((int) item.Fourth & 2) == 2)
+                satellite.SetBand(SVBandType.E5A, svBandDetails);
+              else if (((int) item.Fourth & 4) == 4)
+                satellite.SetBand(SVBandType.E5B, svBandDetails);
             }
             break;
           case GNSSType.BeiDou:
-            if ((int) ij.Fifth != 0)
+            if ((int) item.Fifth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Fifth / 4.0;
+              svBandDetails.SNR = (double) item.Fifth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 16) == 16)
+              if (((int) item.Third & 16) == 16)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.B1, svBandDetails);
+              satellite.SetBand(SVBandType.B1, svBandDetails);
             }
-            if ((int) ij.Sixth != 0)
+            if ((int) item.Sixth != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Sixth / 4.0;
+              svBandDetails.SNR = (double) item.Sixth / 4.0;
               svBandDetails.IsTracking = true;
-              if (((int) ij.Third & 32) == 32)
+              if (((int) item.Third & 32) == 32)
                 svBandDetails.IsTrackingAtBase = true;
-              satelliteDetails2.SetBand(SVBandType.B3, svBandDetails);
+              satellite.SetBand(SVBandType.B3, svBandDetails);
             }
-            if ((int) ij.Seventh != 0)
+            if ((int) item.Seventh != 0)
             {
               svBandDetails = new SVBandDetails();
-              svBandDetails.SNR = (double) ij.Seventh / 4.0;
+              svBandDetails.SNR = (double) item.Seventh / 4.0;
               svBandDetails.IsTracking = true;
-              satelliteDetails2.SetBand(SVBandType.B2, svBandDetails);
+              satellite.SetBand(SVBandType.B2, svBandDetails);
             }
             break;
         }
-        state.SetDetails(satelliteDetails2);
-        if (SVID.IsSBASID(satelliteDetails2.ID) && (satelliteDetails2.ID.System != GNSSType.QZSS || satelliteDetails2.ID.System == GNSSType.QZSS && ((int) ij.Fourth & 4) == 4))
-          satelliteDetails.Add(satelliteDetails2);
+        state.SetDetails(satellite);
+        if (SVID.IsSBASID(satellite.ID) && (satellite.ID.System != GNSSType.QZSS || satellite.ID.System == GNSSType.QZSS && ((int) item.Fourth & 4) == 4))
+          satelliteDetails.Add(satellite);
       }
       catch (Exception ex)
       {
