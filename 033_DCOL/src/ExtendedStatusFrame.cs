@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using Brimeto.Logging;
 using Brimeto.PacificBay.Core;
 using Brimeto.PacificBay.Core.Framing;
+using Brimeto.PacificBay.GNSS.Core.Algorithms;
 
 /// <summary>
 /// Input message: header, position and optional sections
@@ -282,8 +283,8 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
         // Raw latitude is in units of 2^-40 degrees and longitude in units of 2^-39 degrees,
         // converted to radians. For example, a raw latitude of 2^40 gives 1 degree, or about
         // 0.01745 rad.
-        double lat = Details.Position.Latitude / Math.Pow(2, 40) * (Math.PI / 180.0);
-        double lon = Details.Position.Longitude / Math.Pow(2, 39) * (Math.PI / 180.0);
+        double lat = Details.Position.Latitude / Math.Pow(2, 40) * GNSSAlgorithms.DegreesToRadians;
+        double lon = Details.Position.Longitude / Math.Pow(2, 39) * GNSSAlgorithms.DegreesToRadians;
         // Altitude is in units of 2^-12 m, so a raw 4096 gives 1 m.
         double height = (double)Details.Position.Altitude / Math.Pow(2, 12);
         Log.Instance<ExtendedStatusFrame>(this).DebugFormat("Lat: {0} rad, Lon: {1} rad, Height: {2} m", lat, lon, height);

@@ -991,8 +991,8 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       return;
     // Fixed-point degrees: latitude is scaled by 2^40 and longitude by 2^39, then converted to
     // radians. For example, a raw latitude of 2^40 × 45 gives 45° = 0.785 rad.
-    double latitude = report.Details.Position.Latitude / Math.Pow(2.0, 40.0) * (Math.PI / 180.0);
-    double longitude = report.Details.Position.Longitude / Math.Pow(2.0, 39.0) * (Math.PI / 180.0);
+    double latitude = report.Details.Position.Latitude / Math.Pow(2.0, 40.0) * GNSSAlgorithms.DegreesToRadians;
+    double longitude = report.Details.Position.Longitude / Math.Pow(2.0, 39.0) * GNSSAlgorithms.DegreesToRadians;
     // Height and velocities are fixed-point values with 12 and 21 fractional bits. For example, a
     // raw height of 8192 is 2.0.
     double height = (double) report.Details.Position.Altitude / Math.Pow(2.0, 12.0);
@@ -1298,8 +1298,8 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       try
       {
         SatelliteDetails satellite = new SatelliteDetails(new SVID(entry.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) entry.Second)));
-        satellite.Elevation = (double) entry.Signed * (Math.PI / 180.0);
-        satellite.Azimuth = (double) entry.Word * (Math.PI / 180.0);
+        satellite.Elevation = (double) entry.Signed * GNSSAlgorithms.DegreesToRadians;
+        satellite.Azimuth = (double) entry.Word * GNSSAlgorithms.DegreesToRadians;
         bool _used = ((int) entry.Third & 64) == 64;
         satellite.IsUsed = _used;
         switch (satellite.ID.System)
@@ -1459,8 +1459,8 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
       try
       {
         SatelliteDetails satellite = new SatelliteDetails(new SVID(item.First, SatelliteIdConverter.FromSystemCodeA((SatelliteIdConverter.SystemCodeA) item.Second)));
-        satellite.Elevation = (double) item.Signed * (Math.PI / 180.0);
-        satellite.Azimuth = (double) item.Word * (Math.PI / 180.0);
+        satellite.Elevation = (double) item.Signed * GNSSAlgorithms.DegreesToRadians;
+        satellite.Azimuth = (double) item.Word * GNSSAlgorithms.DegreesToRadians;
         bool _used = ((int) item.Third & 64) == 64;
         satellite.IsUsed = _used;
         switch (satellite.ID.System)
