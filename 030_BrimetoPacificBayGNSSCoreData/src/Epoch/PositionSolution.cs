@@ -132,39 +132,39 @@ namespace Brimeto.PacificBay.GNSS.Core.Data.Epoch
 			}
 			// Radians are converted to ddmm.mmmmm. For example, 0.6 rad = 34.377° gives
 			// "3422.61869".
-			double num = Math.Abs(positionSolution.Position.Latitude * 57.295779513082323);
-			int num2 = (int)Math.Floor(num);
-			double num3 = (num - (double)num2) * 60.0;
-			string text = (positionSolution.Position.Latitude < 0.0) ? "S" : "N";
-			string text2 = string.Format(CultureInfo.InvariantCulture, "{0:00}{1:00.#####},{2}", new object[]
+			double latitudeDegrees = Math.Abs(positionSolution.Position.Latitude * 57.295779513082323);
+			int latitudeWholeDegrees = (int)Math.Floor(latitudeDegrees);
+			double latitudeMinutes = (latitudeDegrees - (double)latitudeWholeDegrees) * 60.0;
+			string northSouth = (positionSolution.Position.Latitude < 0.0) ? "S" : "N";
+			string latitudeField = string.Format(CultureInfo.InvariantCulture, "{0:00}{1:00.#####},{2}", new object[]
 			{
-				num2,
-				num3,
-				text
+				latitudeWholeDegrees,
+				latitudeMinutes,
+				northSouth
 			});
-			double num4 = Math.Abs(positionSolution.Position.Longitude * 57.295779513082323);
-			int num5 = (int)Math.Floor(num4);
-			double num6 = (num4 - (double)num5) * 60.0;
-			string text3 = (positionSolution.Position.Longitude < 0.0) ? "W" : "E";
-			string text4 = string.Format(CultureInfo.InvariantCulture, "{0:000}{1:00.#####},{2}", new object[]
+			double longitudeDegrees = Math.Abs(positionSolution.Position.Longitude * 57.295779513082323);
+			int longitudeWholeDegrees = (int)Math.Floor(longitudeDegrees);
+			double longitudeMinutes = (longitudeDegrees - (double)longitudeWholeDegrees) * 60.0;
+			string eastWest = (positionSolution.Position.Longitude < 0.0) ? "W" : "E";
+			string longitudeField = string.Format(CultureInfo.InvariantCulture, "{0:000}{1:00.#####},{2}", new object[]
 			{
-				num5,
-				num6,
-				text3
+				longitudeWholeDegrees,
+				longitudeMinutes,
+				eastWest
 			});
 			// Quality codes: 1 is uncorrected, 2 is code-corrected, 4 is float and 5 is fixed. A
 			// carrier solution with engine None stays at 1, and Unknown or SBAS engines give 2.
-			string text5 = "1";
+			string quality = "1";
 			if (positionSolution.Augmentation != null)
 			{
 				Augmentation.SolutionType solution = positionSolution.Augmentation.Solution;
 				switch (solution)
 				{
 				case Augmentation.SolutionType.Uncorrected:
-					text5 = "1";
+					quality = "1";
 					break;
 				case Augmentation.SolutionType.CodeCorrected:
-					text5 = "2";
+					quality = "2";
 					break;
 				case Augmentation.SolutionType.CarrierFixed:
 				case Augmentation.SolutionType.CarrierFloat:
@@ -176,48 +176,48 @@ namespace Brimeto.PacificBay.GNSS.Core.Data.Epoch
 					case Augmentation.EngineType.OmniSTAR:
 					case Augmentation.EngineType.RTK:
 					case Augmentation.EngineType.WARTK:
-						text5 = (solution == Augmentation.SolutionType.CarrierFixed) ? "5" : "4";
+						quality = (solution == Augmentation.SolutionType.CarrierFixed) ? "5" : "4";
 						break;
 					default:
-						text5 = "2";
+						quality = "2";
 						break;
 					}
 					break;
 				}
 			}
-			string text6 = string.Format(CultureInfo.InvariantCulture, "{0:F01}", new object[]
+			string hdop = string.Format(CultureInfo.InvariantCulture, "{0:F01}", new object[]
 			{
 				positionSolution.DOPInfo.HDOP
 			});
-			string text7 = string.Format(CultureInfo.InvariantCulture, "{0:F03}", new object[]
+			string altitude = string.Format(CultureInfo.InvariantCulture, "{0:F03}", new object[]
 			{
 				positionSolution.Position.Altitude
 			});
 			// The time field is rounded down to whole seconds, and the geoid separation is written
 			// as 0.
-			string text8 = string.Concat(new object[]
+			string body = string.Concat(new object[]
 			{
 				"GPGGA,",
 				positionSolution.WeekTime.ToUTC().ToString("HHmmss"),
 				".0,",
-				text2,
+				latitudeField,
 				",",
-				text4,
+				longitudeField,
 				",",
-				text5,
+				quality,
 				",",
 				positionSolution.Satellites.Length,
 				",",
-				text6,
+				hdop,
 				",",
-				text7,
+				altitude,
 				",M,0,M,,"
 			});
 			// The checksum is the XOR of the ASCII bytes between "$" and "*", written as two hex
 			// digits.
-			return "$" + text8 + string.Format(CultureInfo.InvariantCulture, "*{0:X02}\r\n", new object[]
+			return "$" + body + string.Format(CultureInfo.InvariantCulture, "*{0:X02}\r\n", new object[]
 			{
-				Checksums.SimpleXORByte(Encoding.ASCII.GetBytes(text8))
+				Checksums.SimpleXORByte(Encoding.ASCII.GetBytes(body))
 			});
 		}
 		private PositionSolution(PositionSolution other)
