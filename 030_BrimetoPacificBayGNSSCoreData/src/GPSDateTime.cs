@@ -94,11 +94,11 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 
 			// For 10 days: 10 / 7 = 1.428…, so Week is 1. The remainder rounds to 3 days, giving
 			// 259,200,000 ms.
-			double num = (double)daysSince6Jan1980 / 7.0;
-			this.Week = (ushort)num;
-			num -= (double)this.Week;
-			double num2 = Math.Round(num * 7.0);
-			this.TimeOfWeekMS = (uint)(num2 * 86400000.0);
+			double weeks = (double)daysSince6Jan1980 / 7.0;
+			this.Week = (ushort)weeks;
+			weeks -= (double)this.Week;
+			double dayOfWeek = Math.Round(weeks * 7.0);
+			this.TimeOfWeekMS = (uint)(dayOfWeek * 86400000.0);
 			this.UTCOffsetSecs = 18;
 		}
 		/// <summary>
@@ -108,20 +108,19 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		/// </summary>
 		public GPSDateTime(ushort gpsWeek, uint gpsTimeOfWeekMS, ushort utcOffset, ushort glonassDay)
 		{
-			uint num = 0u;
-			num = GPSDateTime.CalculateLastLeapYear((uint)gpsWeek * 7u + gpsTimeOfWeekMS / 86400000u);
-			uint num2 = 0u;
+			uint lastLeapYear = GPSDateTime.CalculateLastLeapYear((uint)gpsWeek * 7u + gpsTimeOfWeekMS / 86400000u);
+			uint totalDays = 0u;
 			// Adds up the days in every year from 1980 up to, but not including, the last leap
 			// year found.
-			for (uint num3 = 1980u; num3 < num; num3 += 1u)
+			for (uint year = 1980u; year < lastLeapYear; year += 1u)
 			{
-				if (DateTime.IsLeapYear((int)num3))
+				if (DateTime.IsLeapYear((int)year))
 				{
-					num2 += 366u;
+					totalDays += 366u;
 				}
 				else
 				{
-					num2 += 365u;
+					totalDays += 365u;
 				}
 			}
 			// Converts the 1-based day to a 0-based offset. A day of 0 is left at 0.
@@ -129,10 +128,10 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			{
 				glonassDay -= 1;
 			}
-			num2 += (uint)glonassDay;
-			uint num4 = num2 % 7u;
-			this.Week = (ushort)(num2 / 7u);
-			this.TimeOfWeekMS = num4 * 86400000u;
+			totalDays += (uint)glonassDay;
+			uint dayOfWeek = totalDays % 7u;
+			this.Week = (ushort)(totalDays / 7u);
+			this.TimeOfWeekMS = dayOfWeek * 86400000u;
 		}
 		/// <summary>
 		/// Local kinds throw. UTC kinds are shifted 18 s forward to GPS time. Unspecified kinds are
@@ -156,9 +155,9 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			TimeSpan timeSpan = dateTime - GPSDateTime.GPSStartDate;
 			// The time span is broken into days mod 7 and then hours, minutes, seconds and ms. For
 			// example, 9 d 02:00:00 gives week 1 and 2 × 86,400,000 + 7,200,000 ms.
-			double num = (double)timeSpan.Days % 7.0;
-			uint num2 = (uint)(86400000.0 * num);
-			this.FromGPSInternal((ushort)(timeSpan.Days / 7), num2 + (uint)((long)timeSpan.Hours * 3600000L) + (uint)((long)timeSpan.Minutes * 60000L) + (uint)((long)timeSpan.Seconds * 1000L) + (uint)timeSpan.Milliseconds, 18);
+			double dayOfWeek = (double)timeSpan.Days % 7.0;
+			uint wholeDaysMS = (uint)(86400000.0 * dayOfWeek);
+			this.FromGPSInternal((ushort)(timeSpan.Days / 7), wholeDaysMS + (uint)((long)timeSpan.Hours * 3600000L) + (uint)((long)timeSpan.Minutes * 60000L) + (uint)((long)timeSpan.Seconds * 1000L) + (uint)timeSpan.Milliseconds, 18);
 		}
 		public GPSDateTime(GPSDateTime weekTime)
 		{
@@ -206,13 +205,12 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		/// </summary>
 		public static GPSDateTime FromNMEAUTC(double utcTimeOfDay, byte utcDay, byte utcMonth, ushort utcYear)
 		{
-			double num = utcTimeOfDay;
-			byte hhUTC = (byte)(num / 10000.0);
-			double num2 = num - (double)hhUTC * 10000.0;
-			byte mmUTC = (byte)(num2 / 100.0);
-			double num3 = num2 - (double)mmUTC * 100.0;
-			byte ssUTC = (byte)num3;
-			ushort fracUTCsecs = (ushort)((num3 - (double)ssUTC) * 1000.0);
+			byte hhUTC = (byte)(utcTimeOfDay / 10000.0);
+			double minutesAndSeconds = utcTimeOfDay - (double)hhUTC * 10000.0;
+			byte mmUTC = (byte)(minutesAndSeconds / 100.0);
+			double seconds = minutesAndSeconds - (double)mmUTC * 100.0;
+			byte ssUTC = (byte)seconds;
+			ushort fracUTCsecs = (ushort)((seconds - (double)ssUTC) * 1000.0);
 			return GPSDateTime.FromUTC(new DateTime((int)utcYear, (int)utcMonth, (int)utcDay, (int)hhUTC, (int)mmUTC, (int)ssUTC, (int)fracUTCsecs, DateTimeKind.Utc));
 		}
 		/// <summary>
@@ -221,8 +219,8 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		public static GPSDateTime FromSystemUTC()
 		{
 			TimeSpan timeSpan = DateTime.UtcNow - GPSDateTime.GPSStartDateUTC;
-			double num = (double)timeSpan.Days % 7.0;
-			uint timeOfWeekMS = (uint)(86400000.0 * num);
+			double dayOfWeek = (double)timeSpan.Days % 7.0;
+			uint timeOfWeekMS = (uint)(86400000.0 * dayOfWeek);
 			return new GPSDateTime((ushort)(timeSpan.Days / 7), timeOfWeekMS + (uint)((long)timeSpan.Hours * 3600000L) + (uint)((long)timeSpan.Minutes * 60000L) + (uint)((long)timeSpan.Seconds * 1000L) + (uint)timeSpan.Milliseconds, 18);
 		}
 		/// <summary>
@@ -232,33 +230,33 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		private static uint CalculateLastLeapYear(uint gpsDays)
 		{
 			uint result = 0u;
-			uint num = 1980u;
-			uint num2 = gpsDays;
-			while (num2 != 0u)
+			uint year = 1980u;
+			uint daysLeft = gpsDays;
+			while (daysLeft != 0u)
 			{
-				if (DateTime.IsLeapYear((int)num))
+				if (DateTime.IsLeapYear((int)year))
 				{
-					if (366u <= num2)
+					if (366u <= daysLeft)
 					{
-						num2 -= 366u;
-						result = num;
-						num += 1u;
+						daysLeft -= 366u;
+						result = year;
+						year += 1u;
 					}
 					else
 					{
-						num2 = 0u;
+						daysLeft = 0u;
 					}
 				}
 				else
 				{
-					if (365u <= num2)
+					if (365u <= daysLeft)
 					{
-						num2 -= 365u;
-						num += 1u;
+						daysLeft -= 365u;
+						year += 1u;
 					}
 					else
 					{
-						num2 = 0u;
+						daysLeft = 0u;
 					}
 				}
 			}
