@@ -63,7 +63,7 @@ internal sealed class FrameParser2 : DcolReceivedDataBase
 
             // The timestamp is set only after a payload was assigned, so a message without a
             // payload also carries no timestamp from this source.
-            this.SetTimestamp(((IPublishable)rawdcol).Timestamp);
+            this.SetTimestamp(rawdcol.Timestamp);
         }
         catch (Exception e)
         {

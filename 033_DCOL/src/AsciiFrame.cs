@@ -70,7 +70,7 @@ internal sealed class AsciiFrame : DcolReceivedDataBase
             // exposed half-filled.
             this.Payload = content;
             // The frame's own publish timestamp is used rather than the current time.
-            SetTimestamp(((IPublishable)frame).Timestamp);
+            SetTimestamp(frame.Timestamp);
         }
         catch (Exception ex)
         {

@@ -279,7 +279,7 @@ internal sealed class ExtendedStatusFrame : ReceivedFrameBase
         }
 
         Details = input;
-        SetTimestamp(((IPublishable)frame).Timestamp);
+        SetTimestamp(frame.Timestamp);
         // Raw latitude is in units of 2^-40 degrees and longitude in units of 2^-39 degrees,
         // converted to radians. For example, a raw latitude of 2^40 gives 1 degree, or about
         // 0.01745 rad.

@@ -25,6 +25,6 @@ internal sealed class ProbeFrame : ReceivedFrameBase
         }
 
         // Validity mirrors the frame, even if reading the count threw and was only logged.
-        this.IsValid = ((IPublishable)frame).IsValid;
+        this.IsValid = frame.IsValid;
     }
 }

@@ -17,7 +17,7 @@ internal abstract class ReceivedFrameBase : FrameDecoderBase, IExtendedReceivedM
       ExpectedId2 = input_id;
 
       // Invalid frames abort construction, so the factory's catch turns them into a null result.
-      if (false == ((IPublishable)frame).IsValid)
+      if (false == frame.IsValid)
       {
           throw new System.Exception("Data invalid for this class");
       }

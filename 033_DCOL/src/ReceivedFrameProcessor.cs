@@ -16,7 +16,7 @@ sealed class ReceivedFrameProcessor : DcolReceivedDataBase
         // timestamp is then left unset.
         try
         {
-            SetTimestamp(((IPublishable)data).Timestamp);
+            SetTimestamp(data.Timestamp);
         }
         catch (Exception ex)
         {

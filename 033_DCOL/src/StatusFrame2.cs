@@ -120,7 +120,7 @@ internal sealed class StatusFrame2 : DcolReceivedDataBase
 
             // The timestamp is copied from the frame only when decoding did not throw; on an
             // exception it is left unset.
-            SetTimestamp(((IPublishable)frame).Timestamp);
+            SetTimestamp(frame.Timestamp);
         }
         catch (Exception ex)
         {
