@@ -521,15 +521,9 @@ namespace Brimeto.PacificBay.Connections.GNSS.Empower
 
             // This compares the entry count with the bay index, not bay ranges. For example, with
             // two entries and bay 1, an existing key with an equal value suppresses the event;
-            // with bay 2 the write always goes ahead.
+            // with bay 2 the write always goes ahead. A bay with no key yet is added below.
             if (gnssReceivers.Count > bayIndex && gnssReceivers.ContainsKey((int)bayIndex))
             {
-                // A bay with no key yet skips this block and is added below.
-                if (!gnssReceivers.ContainsKey((int)bayIndex))
-                {
-                    return;
-                }
-
                 ConnectionInfo value;
                 if (!gnssReceivers.TryGetValue((int)bayIndex, out value))
                 {
