@@ -102,12 +102,6 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.Settings
             receiverConfiguration.RealtimeSettings = realtimeSettings;
             UserPreferences = userPreferences;
             ReceiverConfiguration = receiverConfiguration;
-            // Handlers are attached after the properties are assigned, so filling in the defaults
-            // above raises no forwarded notifications.
-            userPreferences.PropertyChanged -= base.RaisePropertyChanged;
-            userPreferences.PropertyChanged += base.RaisePropertyChanged;
-            receiverConfiguration.PropertyChanged -= base.RaisePropertyChanged;
-            receiverConfiguration.PropertyChanged += base.RaisePropertyChanged;
         }
 
         /// <summary>
