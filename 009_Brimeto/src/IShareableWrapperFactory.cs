@@ -11,7 +11,7 @@ internal interface IShareableWrapperFactory
 	/// </summary>
 	IShareableWrapper	Create(IConnectionFactory				connectionFactory,
 							   ILicensedGNSSEngineFactory		engineFactory,
-							   bool								enabled,
+							   bool								enableConnectionReuse,
 							   IPolicy<IReceiverConfiguration>	configurationPolicy,
 							   IPolicy<IReceiverOperation>		operationPolicy);
 }

@@ -13,16 +13,15 @@ internal class ShareableWrapperFactory : IShareableWrapperFactory
     /// </summary>
     /// <param name="connectionFactory">Connection factory</param>
     /// <param name="engineFactory">Licensed GNSS engine factory</param>
-    /// <param name="flag">Option passed on to the server</param>
+    /// <param name="enableConnectionReuse">Whether a later client may share the first client's receiver connection</param>
     /// <param name="configurationPolicy">Policy for receiver configurations</param>
     /// <param name="operationPolicy">Policy for receiver operations</param>
     /// <returns>The created server</returns>
-    public IShareableWrapper Create(IConnectionFactory connectionFactory, ILicensedGNSSEngineFactory engineFactory, bool flag,
+    public IShareableWrapper Create(IConnectionFactory connectionFactory, ILicensedGNSSEngineFactory engineFactory, bool enableConnectionReuse,
         IPolicy<IReceiverConfiguration> configurationPolicy, IPolicy<IReceiverOperation> operationPolicy)
     {
-        // Every argument is passed through unchanged; the flag's meaning is decided by
-        // GnssEngineServer, not here. The policies govern receiver configurations and operations
-        // for the clients the server serves.
-        return new GnssEngineServer(connectionFactory, engineFactory, flag, configurationPolicy, operationPolicy);
+        // Every argument is passed through unchanged. The policies govern receiver configurations
+        // and operations for the clients the server serves.
+        return new GnssEngineServer(connectionFactory, engineFactory, enableConnectionReuse, configurationPolicy, operationPolicy);
     }
 }

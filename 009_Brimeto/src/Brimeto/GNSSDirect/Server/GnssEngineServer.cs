@@ -92,7 +92,7 @@ namespace Brimeto.GNSSDirect.Server
         private IReceiverConfiguration _lastReceiverConfiguration;
         private readonly IConnectionFactory _connectionFactory;
         private readonly ILicensedGNSSEngineFactory _ignssEngineFactory;
-        private readonly bool _enableConnnectionReuse;
+        private readonly bool _enableConnectionReuse;
         private IConnection _rfConnection;
 
         /// <summary>
@@ -106,8 +106,8 @@ namespace Brimeto.GNSSDirect.Server
         private readonly object _operationLock = new object();
         private readonly object _statisticsLock = new object();
 
-        public GnssEngineServer(IConnectionFactory rfc, ILicensedGNSSEngineFactory gnssEngineFactory, bool enableConnnectionReuse, IPolicy<IReceiverConfiguration> configurationPolicy, IPolicy<IReceiverOperation> operationPolicy) {
-            if (rfc == null) {
+        public GnssEngineServer(IConnectionFactory connectionFactory, ILicensedGNSSEngineFactory gnssEngineFactory, bool enableConnectionReuse, IPolicy<IReceiverConfiguration> configurationPolicy, IPolicy<IReceiverOperation> operationPolicy) {
+            if (connectionFactory == null) {
                 throw new ArgumentNullException(PBMethodBase.GetCurrentMethod());
             }
             if (gnssEngineFactory == null) {
@@ -122,9 +122,9 @@ namespace Brimeto.GNSSDirect.Server
 
             ClientCount = 0;
 
-            _connectionFactory = rfc;
+            _connectionFactory = connectionFactory;
             _ignssEngineFactory = gnssEngineFactory;
-            _enableConnnectionReuse = enableConnnectionReuse;
+            _enableConnectionReuse = enableConnectionReuse;
             ConfigurationPolicy = configurationPolicy;
             OperationPolicy = operationPolicy;
         }
@@ -148,7 +148,7 @@ namespace Brimeto.GNSSDirect.Server
                     isNewConnection = true;
                 }
                 else {
-                    if (!_enableConnnectionReuse) {
+                    if (!_enableConnectionReuse) {
                         return false;
                     }
                 }
