@@ -279,10 +279,9 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		public static string GetName(GNSSType system)
 		{
 			string result = string.Empty;
-			SVID.GNSSSystemMapping[] array = SVID.mappings;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < SVID.mappings.Length; i++)
 			{
-				SVID.GNSSSystemMapping gnssSystemMapping = array[i];
+				SVID.GNSSSystemMapping gnssSystemMapping = SVID.mappings[i];
 				if (gnssSystemMapping.System == system)
 				{
 					result = gnssSystemMapping.Name;
@@ -293,10 +292,9 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 		public static string GetPrefix(GNSSType system)
 		{
 			string result = string.Empty;
-			SVID.GNSSSystemMapping[] array = SVID.mappings;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < SVID.mappings.Length; i++)
 			{
-				SVID.GNSSSystemMapping gnssSystemMapping = array[i];
+				SVID.GNSSSystemMapping gnssSystemMapping = SVID.mappings[i];
 				if (gnssSystemMapping.System == system)
 				{
 					result = gnssSystemMapping.Prefix;

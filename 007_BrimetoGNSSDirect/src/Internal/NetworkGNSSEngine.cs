@@ -516,10 +516,10 @@ namespace Brimeto.GNSSDirect.Internal
             try
             {
                 Log.Instance<NetworkGNSSEngine>(this).TraceFormat("HandlePacketData called packet id: {0} (System) {1} (GNSS)", (SystemPacketID)this.Framer.PacketID, (GNSSPacketID)this.Framer.PacketID);
-                // The flag is set when packetID matches a system id. In that case the GNSS switch
+                // isSystemPacket is set when packetID matches a system id. In that case the GNSS switch
                 // is skipped, so any id that both enums share is always treated as a system
                 // packet.
-                bool flag = true;
+                bool isSystemPacket = true;
                 switch ((SystemPacketID)packetID)
                 {
                     case SystemPacketID.Ping:
@@ -537,12 +537,12 @@ namespace Brimeto.GNSSDirect.Internal
                     case SystemPacketID.None:
                         break;
                     default:
-                        flag = false;
+                        isSystemPacket = false;
                         break;
                 }
                 // Once OnDisconnectFromService has cleared the queue, GNSS packets that arrive
                 // late are dropped silently and are not logged.
-                if (flag || this._dataObjectQueue == null)
+                if (isSystemPacket || this._dataObjectQueue == null)
                     return;
                 switch ((GNSSPacketID)packetID)
                 {
