@@ -250,12 +250,12 @@ namespace Brimeto.LocationService.WinDesk
 				    // Setup variables
 				    uint bytesWritten = 0;
 
-                    // Pin the buffer so GC cannot move it 
-				    GCHandle hBuffer = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-
 				    // Copy the requested slice of the buffer
 				    byte[] slice = new byte[count];
 				    Array.Copy(buffer, offset, slice, 0, count);
+
+                    // Pin the slice so GC cannot move it 
+				    GCHandle hBuffer = GCHandle.Alloc(slice, GCHandleType.Pinned);
 
 				    // Issue the command to send raw bytes from the driver to LocationService
 				    bRC = DeviceIoControl(m_cDriverHandle, (uint)m_cRawDataCTL, slice, (uint)count, IntPtr.Zero,  0, ref bytesWritten, IntPtr.Zero);
