@@ -266,11 +266,11 @@ namespace Brimeto.Logging
             var existingLength = 0;
             var numLines = 0;
             var continueLoop = true;
+            // Only lines already in the queue are drained. Once they are all taken, they have been
+            // joined into one buffer, in order; lines queued meanwhile wait for the next write.
+            numLines = _logQueue.Count;
             while (continueLoop)
             {
-                // Only lines already in the queue are drained. When it is found empty, every
-                // queued line has been joined into one buffer, in order.
-                numLines = _logQueue.Count;
                 if (numLines > 0)
                 {
                     if (!_logQueue.TryDequeue(out lineBytes)) continue;
@@ -290,6 +290,7 @@ namespace Brimeto.Logging
                         Buffer.BlockCopy(existingBytes, 0, newBytes, 0, existingBytes.Length);
                     Buffer.BlockCopy(lineBytes, 0, newBytes, existingLength, lineBytes.Length);
                     existingBytes = newBytes;
+                    numLines--;
                 }
             }
 
