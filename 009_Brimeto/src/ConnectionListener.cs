@@ -353,6 +353,10 @@ internal class ConnectionListener : IDisposable
                 clientInstance.Dispose();
                 clientInstance = null;
             }
+            // A failed accept frees and signals the slot too, so Run queues the next accept for
+            // this listener; once stopping, Run has left its loop and queues none.
+            listenerInstance.IsBusy = false;
+            listenerInstance.Signal();
         }
         catch (Exception ex)
         {
