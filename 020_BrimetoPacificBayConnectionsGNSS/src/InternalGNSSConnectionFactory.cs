@@ -127,7 +127,7 @@ namespace Brimeto.PacificBay.Connections.GNSS.Internal
 					int curIndex = 0;
 					foreach (KeyValuePair<ConnectionInfo, Uri> result in results)
 					{
-						if (result.Key.ConnectionType == ConnectionType.InternalGNSS)
+						if (result.Key.ConnectionType == ConnectionType.Internal)
 						{
 							friendlyName = string.Format("Internal GNSS (Device#{0})", ++curIndex);
 							// A match needs both the position among internal receivers and the
