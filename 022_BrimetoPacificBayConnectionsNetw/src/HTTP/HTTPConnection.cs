@@ -139,18 +139,20 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
 		}
 
 		/// <summary>
-		/// Returns false while the connection can still send data and has no error. Otherwise it
-		/// marks the connection ended, publishes that, and returns true.
+		/// Returns false while the connection can still send data, has no error and the body has
+		/// not ended. Otherwise it marks the connection ended, stops the read loop, publishes the
+		/// end (unexpected only after an error), and returns true.
 		/// </summary>
 		protected virtual bool HandleEOS()
 		{
-			if (this.CanSendData && (this.ConnectionStatus.ErrorStatus == ErrorStatus.None))
+			if (this.CanSendData && (this.ConnectionStatus.ErrorStatus == ErrorStatus.None) && !this.IsEndOfConnection)
 			{
 				return false;
 			}
 
 			this.IsEndOfConnection = true;
-			this.PublishEndOfConnection(true);
+			this.IsInterrupted = true;
+			this.PublishEndOfConnection(this.ConnectionStatus.ErrorStatus != ErrorStatus.None);
 			return true;
 		}
 
@@ -204,7 +206,9 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
 			}
 			if (bytesRead == 0)
 			{
+				// The reader blocks until data arrives, so an empty read is the end of the body.
 				connectionData				= null;
+				this.IsEndOfConnection		= true;
 				return false;
 			}
 
@@ -348,13 +352,11 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
 				{
 					Log.Instance<HTTPConnection>(this).Error(ex.Message, ex);
 				}
-
-				// This runs at the end of every loop pass, not only after the loop exits. The wait
-				// handle is disposed and the connection closed after the first chunk is handled.
-				waitEvent				= Helpers.Dispose(waitEvent);
-				this.Close();
 			}
 
+			// Runs once the loop has ended, at the end of the body or after an error.
+			waitEvent				= Helpers.Dispose(waitEvent);
+			this.Close();
 		}
 
 		protected void PublishDataBytes(byte[] data)
