@@ -160,6 +160,44 @@ namespace Brimeto.Tests
 			}
 		}
 
+		[Fact]
+		public void HttpConnectionReportsAnErrorStatus()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var server = Task.Run(() =>
+			{
+				using (var client = listener.AcceptTcpClient())
+				{
+					var stream = client.GetStream();
+					var request = "";
+					var buffer = new byte[1024];
+					int count;
+					while (!request.Contains("\r\n\r\n") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
+						request += Encoding.ASCII.GetString(buffer, 0, count);
+					stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+				}
+			});
+			try
+			{
+				var connection = new HTTPConnection(new Uri($"http://127.0.0.1:{PortOf(listener)}/missing"));
+				var status = (HttpStatusCode)0;
+				connection.ResponseReceived += code => status = code;
+				var received = new Received(connection);
+				Assert.True(connection.Open());
+
+				Assert.True(received.Ended.Wait(Timeout));
+				Assert.True(received.Unexpected);
+				Assert.Equal(HttpStatusCode.NotFound, status);
+				Assert.Equal(HttpStatusCode.NotFound, connection.LastStatusCode);
+				server.Wait(Timeout);
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
 		[Theory]
 		[InlineData("", true)]
 		[InlineData(";rate:fast", false)]

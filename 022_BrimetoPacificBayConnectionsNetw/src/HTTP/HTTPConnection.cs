@@ -268,6 +268,16 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
 			catch (Exception ex)
 			{
 				Log.Instance<HTTPConnection>(this).Error(ex.Message, ex);
+				// A 4xx or 5xx reply makes GetResponse throw; its status is still recorded and
+				// published.
+				using (var errorResponse = (ex as WebException)?.Response as HttpWebResponse)
+				{
+					if (errorResponse != null)
+					{
+						this.LastStatusCode	= errorResponse.StatusCode;
+						ResponseReceived.Publish<HttpStatusCode, HttpStatusCode>(this.LastStatusCode);
+					}
+				}
 				this.PublishEndOfConnection(true);
 			}
 		}

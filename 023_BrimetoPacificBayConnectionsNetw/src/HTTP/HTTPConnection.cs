@@ -225,6 +225,18 @@ namespace Brimeto.PacificBay.Connections.Network.HTTP
             catch (Exception exception)
             {
                 this.Instance().Error(exception.Message, exception);
+
+                // A 4xx or 5xx reply makes GetResponse throw; its status is still recorded and
+                // published.
+                using (HttpWebResponse errorResponse = (exception as WebException)?.Response as HttpWebResponse)
+                {
+                    if (errorResponse != null)
+                    {
+                        LastStatusCode = errorResponse.StatusCode;
+                        ResponseReceived.Publish(LastStatusCode);
+                    }
+                }
+
                 PublishEndOfConnection(true);
             }
         }
