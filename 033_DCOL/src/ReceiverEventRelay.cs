@@ -64,13 +64,15 @@ internal sealed class ReceiverEventRelay
 	}
 
 	/// <summary>
-	/// Safe to call repeatedly or before Start; detaches in reverse order of attachment, then drops
+	/// Safe to call repeatedly or before Start; resets the current handshake state, which releases
+	/// its reply handler and one-shot timer, detaches in reverse order of attachment, then drops
 	/// the manager so later calls do nothing.
 	/// </summary>
 	public void Stop()
 	{
 		if (ConnectionManager != null)
 		{
+			ConnectionManager.Context.Reset();
 			ConnectionManager.Disconnected2 -= OnDisconnected;
 			ConnectionManager.ReceiverInfoChanged -= OnReceiverInfoChanged;
 			ConnectionManager.Reset2 -= OnReset;

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Brimeto.PacificBay.Connections.Core;
@@ -252,6 +253,25 @@ namespace Brimeto.Tests
 			Assert.Equal(dead, status.BatteryDeadPercent, 6);
 			Assert.True(status.IsCharging);
 			Assert.True(status.ExternalAntenna);
+		}
+
+		[Fact]
+		public void StoppingTheHandshakeMidwayReleasesItsStateAndTimerAndStartBeginsItAgain()
+		{
+			var relay = new ReceiverEventRelay();
+			int pings = 0;
+			relay.Connected += () => pings++;
+			relay.Start(true);
+			object manager = typeof(ReceiverEventRelay).GetProperty("ConnectionManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(relay);
+
+			relay.Stop();
+
+			// No state still waits for a reply, and no retry timer is left to restart the handshake.
+			Assert.Null(typeof(ReceiverEventRelay).GetField("MessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(relay));
+			Assert.Null(typeof(ReceiverConnectionManager).GetField("mLogTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager));
+			relay.Start(true);
+			Assert.Equal(2, pings);
+			relay.Stop();
 		}
 
 		[Fact]
