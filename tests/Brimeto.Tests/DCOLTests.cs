@@ -231,6 +231,40 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS), new SVID(12, GNSSType.GLONASS) }, Assert.Single(tracking).Select(s => s.ID).OrderBy(s => s.PRN));
 		}
 
+		/// <summary>
+		/// A single-part position report (type 87, report 7) in fixed mode with the given north and
+		/// east velocity in units of 2^-21 m/s.
+		/// </summary>
+		private static byte[] PositionReport(byte sequence, int north, int east)
+		{
+			byte[] header = Dcol.Values((byte)0, (short)2200, 345600, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0,
+				(byte)ExtendedStatusFrame.FrameHeader.HeaderPhase.Fixed, (byte)ExtendedStatusFrame.FrameHeader.ModeCode.RtkFixed, (byte)3);
+			// Length, zero latitude and longitude (six bytes each), height, velocity north, east and
+			// up, clock bias and drift, then eight zero sigmas, DOPs and precisions.
+			byte[] position = new byte[13].Concat(Dcol.Values(0, north, east, 0, 0, 0)).Concat(new byte[16]).ToArray();
+			return Dcol.Frame(87, new byte[] { 7, 0x11, sequence, 0 }.Concat(header).Concat(position).Concat(new byte[] { 0 }).ToArray());
+		}
+
+		[Fact]
+		public void APositionReportBelowTheLockSpeedKeepsTheLastLockedHeading()
+		{
+			// One used GPS satellite, in its own transmission each time.
+			Func<byte, byte[]> satellites = id => Dcol.Frame(0x40, new byte[] { id, 0, 0 }.Concat(Dcol.Record(33, (byte)1, (byte)5, (byte)0, (byte)0x40, (byte)0)).ToArray());
+			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var positions = new List<IPositionSolution>();
+			factory.PositionSolutionReceived += positions.Add;
+			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[] { 128, 0, 0 }) }));
+			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
+
+			// 2 m/s north, then 0.25 m/s east; each report is published when the next one arrives.
+			Dcol.Decode(satellites(1).Concat(PositionReport(1, 1 << 22, 0)).Concat(satellites(2)).Concat(PositionReport(2, 0, 1 << 19))
+				.Concat(satellites(3)).Concat(PositionReport(3, 0, 0)).ToArray()).ForEach(factory.OnDataReceived);
+
+			Heading heading = positions.Last().Heading;
+			Assert.Equal(Math.PI / 2, heading.Unlocked, 6);
+			Assert.Equal(0.0, heading.Locked, 6);
+		}
+
 		[Theory]
 		[InlineData(false, 0.73, 0.05)]
 		[InlineData(true, 0.64, 0.02)]
