@@ -124,7 +124,9 @@ namespace Brimeto.PacificBay.Data.XBO
                 }
                 else
                 {
-                    bProcess = ReadToNextElement(xmlReader);
+                    // After an empty element the Read above may already stand on the next
+                    // sibling's start tag, which must not be read past.
+                    bProcess = (bEmpty && xmlReader.NodeType == XmlNodeType.Element) || ReadToNextElement(xmlReader);
                 }
             }
 

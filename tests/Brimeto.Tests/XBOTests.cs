@@ -51,6 +51,20 @@ namespace Brimeto.Tests
             Assert.Equal(-90000, server.ValueByName("minutes").ToSpecifcValue<int>());
         }
 
+        [Fact]
+        public void DataConverterKeepsTheSiblingRightAfterAnEmptyElement()
+        {
+            XBOSchema schema = ReadSchema();
+            var stream = new MemoryStream();
+            Assert.Equal(XMLToXBODataConverter.ResultType.Success, ConvertData("<product><name/><id>4660</id></product>", schema, stream));
+            stream.Position = 0;
+
+            Assert.True(new XBODataReader().Read(stream, schema, out XBODataSet values));
+            XBODataSet product = values.ValueByName("product").Values;
+            Assert.Equal(2, product.Count);
+            Assert.Equal((ushort)4660, product.ValueByName("id").ToSpecifcValue<ushort>());
+        }
+
         [Theory]
         [InlineData("<product><id>70000</id></product>")]
         [InlineData("<product><server><demo>yes</demo></server></product>")]
