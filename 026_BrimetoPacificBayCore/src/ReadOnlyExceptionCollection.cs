@@ -87,9 +87,8 @@ namespace Brimeto.PacificBay.Core
 		{
 			get	
 			{
-				// Returns -1, not 0, when no list exists, so loops on Count must handle that case.
 				if(_exceptions == null)
-					return -1;
+					return 0;
 
 				return _exceptions.Count;
 			}

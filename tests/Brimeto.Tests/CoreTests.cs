@@ -72,5 +72,11 @@ namespace Brimeto.Tests
 			// At the end of the stream a read reports failure instead of a value.
 			Assert.False(stream.Get(out int _));
 		}
+
+		[Fact]
+		public void EmptyExceptionCollectionCopiesIntoAList()
+		{
+			Assert.Empty(new System.Collections.Generic.List<Exception>(new ReadOnlyExceptionCollection()));
+		}
 	}
 }
