@@ -63,8 +63,6 @@ internal class ReceivedFrameData : FrameReceivedDataBase, IFrameHandler, IFrameR
         }
         else
         {
-            // The payload length is copied explicitly because the base copy does not carry it
-            // here.
             PayloadLength = other.PayloadLength;
         }
 

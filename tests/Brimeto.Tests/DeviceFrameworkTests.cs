@@ -25,6 +25,10 @@ namespace Brimeto.Tests
 		{
 		}
 
+		public TestFrame(TestFrame other) : base(other)
+		{
+		}
+
 		public override FrameReceivedState Build(byte data)
 		{
 			if (Count == 0 && data != 0x02)
@@ -106,6 +110,19 @@ namespace Brimeto.Tests
 			Assert.Equal((UInt16)expected16, frame.GetUInt16Value());
 			Assert.Equal(expected32, frame.GetInt32Value());
 			Assert.Equal(6, frame.Index);
+		}
+
+		[Fact]
+		public void CopiedFrameKeepsItsIdAndPayload()
+		{
+			var frame = new TestFrame();
+			foreach (byte b in TestFrame.Encode('A', "hi"))
+				frame.Build(b);
+
+			var copy = new TestFrame(frame);
+
+			Assert.Equal((int)'A', copy.ID);
+			Assert.Equal("hi", new TestData(copy).Text);
 		}
 
 		[Fact]

@@ -478,6 +478,9 @@ namespace Brimeto.PacificBay.Device.Framework.Frame
 			if (other == null)
 				throw new ArgumentNullException("other");
 
+			ID = other.ID;
+			PayloadStartIndex = other.PayloadStartIndex;
+			PayloadLength = other.PayloadLength;
 			CompletedFramesCount = other.CompletedFramesCount;
 			// The copy shares the same Timestamp instance as the original.
 			Timestamp = other.Timestamp;
