@@ -253,8 +253,8 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			throw new NotSupportedException();
 		}
 		/// <summary>
-		/// Gives a zero-based index within each system. For example, SBAS 120 maps to 0 and GPS 1
-		/// maps to 0.
+		/// Gives a zero-based index within each system. For example, SBAS 120, QZSS 193 and GPS 1
+		/// map to 0.
 		/// </summary>
 		public static uint GetBitmap(SVID svID)
 		{
@@ -265,9 +265,9 @@ namespace Brimeto.PacificBay.GNSS.Core.Data
 			switch (svID.System)
 			{
 			case GNSSType.SBAS:
-				return (uint)(svID.PRN - 119);
+				return (uint)(svID.PRN - 120);
 			case GNSSType.QZSS:
-				return (uint)(svID.PRN - 192);
+				return (uint)(svID.PRN - 193);
 			case GNSSType.Invalid:
 				throw new NotSupportedException();
 			}

@@ -79,5 +79,14 @@ namespace Brimeto.Tests
 			Assert.Equal(systemPRN, id.PRN);
 			Assert.Equal(system != GNSSType.Invalid, id.IsValid);
 		}
+
+		[Theory]
+		[InlineData(1, GNSSType.GPS)]
+		[InlineData(120, GNSSType.SBAS)]
+		[InlineData(193, GNSSType.QZSS)]
+		public void SVIDBitmapIndexStartsAtZeroInEachSystem(byte prn, GNSSType system)
+		{
+			Assert.Equal(0u, SVID.GetBitmap(new SVID(prn, system)));
+		}
 	}
 }
