@@ -323,17 +323,17 @@ namespace Brimeto.Logging
         }
 
         /// <summary>
-        /// Returns the number of characters read, including the '\n', and that number is used as a
-        /// byte count.
+        /// Returns the number of bytes read, including the '\n'. Bytes are read one at a time, so
+        /// a character of several bytes counts each of them.
         /// </summary>
-        private int ReadLine(BinaryReader binaryReader)  // Assume character length = 1 byte
+        private int ReadLine(BinaryReader binaryReader)
         {
             int chars = 0;
             char c = '\0';
             bool loop = true;
             while (loop)
             {
-                c = binaryReader.ReadChar();
+                c = (char)binaryReader.ReadByte();
                 if (c == '\n')
                 {
                     loop = false;

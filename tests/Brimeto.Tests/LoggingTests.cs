@@ -51,12 +51,15 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { "INFO info line", "TRACE trace 7", "ERROR error a b" }, lines);
 		}
 
-		[Fact]
-		public void RollingFileDropsOldestLinesToStayUnderLimit()
+		[Theory]
+		[InlineData('x')]
+		// A character of two bytes in UTF-8: the lines trimmed away are counted in bytes.
+		[InlineData('\u00e9')]
+		public void RollingFileDropsOldestLinesToStayUnderLimit(char pad)
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "log.txt");
 			ILogger log = Log.Instance<RolledOverLimit>();
-			string padding = new string('x', 90);
+			string padding = new string(pad, 90);
 			// The second run appends to the file the first one left, as a restarted program does.
 			for (int run = 0; run < 2; run++)
 			{
@@ -71,7 +74,7 @@ namespace Brimeto.Tests
 			string[] lines = File.ReadAllLines(file);
 			Assert.StartsWith("INFO 017999 ", lines.Last());
 			// Whole lines only: the oldest were cut at a line boundary.
-			Assert.All(lines, l => Assert.Matches(@"^INFO \d{6} x{90}$", l));
+			Assert.All(lines, l => Assert.Matches($@"^INFO \d{{6}} {pad}{{90}}$", l));
 			// No line is lost between the runs: the file holds the newest lines in order, from the
 			// first run's tail, without the oldest.
 			int[] numbers = lines.Select(l => int.Parse(l.Substring(5, 6))).ToArray();
