@@ -130,7 +130,7 @@ namespace Brimeto.BRANELOR.PuckApp.UI.WinDesk.Utilities
         {
             try
             {
-                string keyName = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+                string keyName = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
                 var key = Registry.LocalMachine.OpenSubKey(keyName);
                 // A missing EditionID yields null and ToString throws, which the catch below turns
                 // into an empty string.
