@@ -10,6 +10,7 @@ using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Connectivity.Events;
 using Brimeto.BRANELOR.PuckApp.Core.Common.NMEA;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig;
+using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data;
 using Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Workflow;
 using Brimeto.BRANELOR.PuckApp.Core.Common.Settings;
 using Brimeto.GNSSDirect;
@@ -310,6 +311,29 @@ namespace Brimeto.Tests
 				workflow.Dispose();
 				settings.Dispose();
 				client.Dispose();
+			}
+		}
+
+		[Fact]
+		public void CorrectionFilterKeepsRTXSatelliteWithoutInternetSettingsOnAReceiverWithoutRTXInternet()
+		{
+			var paths = NewPaths();
+			var settings = new AppSettingsManager(paths);
+			var receiver = Receiver.Create(new ReceiverCapabilities { RTXCapable = true, RTXSatelliteCapable = true });
+			var workflow = new ReceiverWorkflow(paths, new AppGNSSEngine(receiver.Engine), settings);
+			TinyIoCContainer.Current.Register<ReceiverWorkflow>(workflow);
+			try
+			{
+				workflow.EstablishControl(new ConnectionInfo(ConnectionType.Serial, "COM1", new Uri("serial://COM1")));
+				Next(receiver.Connects);
+				var rtx = new RealtimeSettings { OmniSTARSettings = new RTCSettingsOmniSTAR() };
+				rtx.RTCSettings.Source = RTCSourceType.OmniSTAR;
+				Assert.Equal(RTCSourceType.OmniSTAR, CorrectionSettingsFilter.FilterRealtimeSettings(rtx).RTCSettings.Source);
+			}
+			finally
+			{
+				workflow.Dispose();
+				settings.Dispose();
 			}
 		}
 

@@ -225,7 +225,7 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     {
                         SwitchToSBAS(ref filteredRealtimeSettings);
                     }
-                    else if (!capabilities.RTXInternetCapable &&
+                    else if (!capabilities.RTXInternetCapable && realtimeSettings.InternetSettings != null &&
                            (realtimeSettings.InternetSettings.Server == InternetServerType.RTX))
                     {
                         SwitchToSBAS(ref filteredRealtimeSettings);
