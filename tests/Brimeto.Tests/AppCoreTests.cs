@@ -338,6 +338,16 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void SanitizingSBASWithoutSBASSettingsGivesTheSBASDefaults()
+		{
+			var sbas = new RealtimeSettings();
+			sbas.RTCSettings.Source = RTCSourceType.SBAS;
+			var sanitized = CorrectionSettingsFilter.SanitizeRealtimeSettings(sbas);
+			Assert.Equal(RTCSourceType.SBAS, sanitized.RTCSettings.Source);
+			Assert.True(sanitized.SBASSettings.AllowTestMode);
+		}
+
+		[Fact]
 		public void CustomSatelliteFrequencyTakesEitherDecimalSeparator()
 		{
 			Assert.True(DataValidator.IsCustomSatelliteFrequencyValid("1545,5"));

@@ -68,9 +68,9 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
         }
         break;
       case RTCSourceType.SBAS:
-        // SBASSettings is dereferenced without a null check, so an SBAS primary requires the input
-        // to carry SBAS settings.
-        sanitized.SBASSettings = new RTCSettingsSBAS(realtimeSettings.SBASSettings.AllowTestMode);
+        // Missing SBAS settings give the defaults, as for the other sources.
+        if (realtimeSettings.SBASSettings == null) ClearToDefaults (ref sanitized);
+        else sanitized.SBASSettings = new RTCSettingsSBAS(realtimeSettings.SBASSettings.AllowTestMode);
         break;
       // None and RTCM_Satellite keep only the copied sources and carry no sub-settings.
       case RTCSourceType.None:

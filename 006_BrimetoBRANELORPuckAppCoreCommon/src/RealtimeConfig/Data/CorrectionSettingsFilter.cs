@@ -76,10 +76,16 @@ namespace Brimeto.BRANELOR.PuckApp.Core.Common.RealtimeConfig.Data
                     }
                     break;
                 case RTCSourceType.SBAS:
-                    // SBASSettings is read without a null check, so an SBAS source expects SBAS
-                    // settings to be present.
-                    sanitizedRealtimeSettings.SBASSettings = new RTCSettingsSBAS(
-                        realtimeSettings.SBASSettings.AllowTestMode);
+                    // Missing SBAS settings give the SBAS defaults, as for the other sources.
+                    if (realtimeSettings.SBASSettings == null)
+                    {
+                        DefaultToSBAS(ref sanitizedRealtimeSettings);
+                    }
+                    else
+                    {
+                        sanitizedRealtimeSettings.SBASSettings = new RTCSettingsSBAS(
+                            realtimeSettings.SBASSettings.AllowTestMode);
+                    }
                     break;
                 case RTCSourceType.None:
                 default:
