@@ -43,8 +43,6 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Droid.Views
             }
 
             _ntripTableEntries = FindViewById<ListView>(Resource.Id.ntripTableEntries);
-            // This scroll handler is what limits pull-to-refresh to the top of the list.
-            _ntripTableEntries.Scroll += OnNtripListScrolled;
 
             _refreshLayout = FindViewById<BrimetoSwipeRefreshLayout>(Resource.Id.refresh);
             _refreshLayout.SetColorSchemeResources(Resource.Color.orange,
@@ -91,6 +89,9 @@ namespace Brimeto.BRANELOR.PuckApp.UI.Droid.Views
             // The handler is subscribed before base.OnStart, so property changes raised during the
             // base start reach it.
             Model.PropertyChanged += OnViewModelPropertyChanged;
+            // This scroll handler is what limits pull-to-refresh to the top of the list. It is
+            // subscribed on every start because OnStop removes it.
+            _ntripTableEntries.Scroll += OnNtripListScrolled;
             base.OnStart();
         }
 
