@@ -17,6 +17,7 @@ using Brimeto.PacificBay.GNSS.System.DeviceDetection;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.Device;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX;
+using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData;
 using Xunit;
 using V2 = Brimeto.PacificBay.Authorization.v2;
@@ -42,6 +43,8 @@ namespace Brimeto.Tests
 					case ushort u: writer.Write(u); break;
 					case int i: writer.Write(i); break;
 					case uint u: writer.Write(u); break;
+					case float f: writer.Write(f); break;
+					case double d: writer.Write(d); break;
 					case string text: writer.Write(Encoding.ASCII.GetBytes(text)); break;
 				}
 			}
@@ -252,6 +255,23 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS) }, position.Satellites);
 			Assert.Equal(2200, position.WeekTime.Week);
 			Assert.Equal(100000u, position.WeekTime.TimeOfWeekMS);
+		}
+
+		[Fact]
+		public void RawMeasurementsKeepPseudorangeAndCarrierPhaseApart()
+		{
+			var converter = new UBXInputConverter(new UBXBasicReceivedDataFactory());
+			var received = new List<IUBXReceivedData>();
+			converter.UBXDataReceived += received.Add;
+
+			// RXM-RAWX with one block: pseudorange 21000000.25 m, carrier phase 110000000.5 cycles.
+			foreach (byte b in Ubx.Frame(2, 0x15, 100000.5, (ushort)2200, (sbyte)18, (byte)1, (byte)1, (byte)0, (byte)0, (byte)0,
+				21000000.25, 110000000.5, -1200.5f, (byte)0, (byte)5, (byte)0, (byte)0, (ushort)1000, (byte)45, (byte)2, (byte)3, (byte)4, (byte)3, (byte)0))
+				converter.Process(b);
+
+			var entry = ((ReceivedData_UBX_RXM_RAWX)Assert.Single(received)).Data.RawDataEntries.Single();
+			Assert.Equal(21000000.25, entry.PseudoRange);
+			Assert.Equal(110000000.5, entry.CarrierPhase);
 		}
 
 		[Fact]

@@ -161,8 +161,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
                 // UInt16 and six bytes.
                 for (byte i = 0; i < numSVs; i++)
                 {
-                   carrierPhase = FrameAccessor.GetDoubleValue(frame);
                    pseudoRange = FrameAccessor.GetDoubleValue(frame);
+                   carrierPhase = FrameAccessor.GetDoubleValue(frame);
                    doppler = FrameAccessor.GetSingleValue(frame);
                    system = FrameAccessor.GetValue(frame);
                    PRN = FrameAccessor.GetValue(frame);
@@ -179,8 +179,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData
                    // Consumes the trailing byte of the block so the next iteration starts on the
                    // next block's first field.
                    dummy = FrameAccessor.GetValue(frame);
-                   // The constructor takes pseudorange before carrier phase, which is the reverse
-                   // of the order the two values were read.
+                   // The block holds pseudorange before carrier phase, the order the constructor
+                   // takes them.
                    svData.Add(new RawData.RawDataEntry(pseudoRange, carrierPhase, doppler, system, PRN,
                     glonassFrequencyId, snr, pseudoRangeStDev, carrierPhaseStDev, dopplerStDev, trackingStatus));
                 }
