@@ -16,6 +16,7 @@ using Brimeto.PacificBay.GNSS.System.Core;
 using Brimeto.PacificBay.GNSS.System.DeviceDetection;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.Device;
+using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData;
@@ -255,6 +256,38 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS) }, position.Satellites);
 			Assert.Equal(2200, position.WeekTime.Week);
 			Assert.Equal(100000u, position.WeekTime.TimeOfWeekMS);
+		}
+
+		[Theory]
+		// Satellite 122 gives the corrections but is not tracked; NAV-SBAS lists no satellites, or the tracked ones.
+		[InlineData(122, new[] { 5, 124 }, new[] { 45, 40 }, false, new[] { 124 })]
+		[InlineData(122, new[] { 5, 124 }, new[] { 45, 40 }, true, new[] { 124 })]
+		public void SBASStatusPutsTheCorrectionSatelliteFirstAndTheRestBySignal(int geo, int[] prns, int[] snrs, bool listed, int[] expected)
+		{
+			var factory = new UBXGNSSReceivedDataFactory(new GNSSDataFactoryStateData());
+			var converter = new UBXInputConverter(new UBXBasicReceivedDataFactory());
+			var statuses = new List<IRTCStatusSBAS>();
+			converter.UBXDataReceived += factory.OnDataReceived;
+			factory.SBASStatusReceived += statuses.Add;
+			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
+				new UBXReceiverCapabilities());
+
+			byte[][] epoch = Ubx.Epoch(100000);
+			var channels = new List<object> { 100000u, (byte)prns.Length, (byte)0, (ushort)0 };
+			for (int i = 0; i < prns.Length; i++)
+				channels.AddRange(new object[] { (byte)i, (byte)prns[i], (byte)0x0D, (byte)4, (byte)snrs[i], (sbyte)45, (short)120, 0 });
+			epoch[1] = Ubx.Frame(1, 0x30, channels.ToArray());
+			int[] sbas = listed ? prns.Where(prn => prn >= 120).ToArray() : new int[0];
+			var corrections = new List<object> { 100000u, (byte)geo, (byte)1, (sbyte)0, (byte)3, (byte)sbas.Length, (byte)0, (byte)0, (byte)0 };
+			foreach (int prn in sbas)
+				corrections.AddRange(new object[] { (byte)prn, (byte)0, (byte)0, (sbyte)0, (byte)0, (byte)0, (short)0, (ushort)0, (short)0 });
+			epoch[8] = Ubx.Frame(1, 0x32, corrections.ToArray());
+			// A NAV-DGPS with no channels ends the epoch, and the next epoch's NAV-SOL closes it.
+			byte[] dgps = Ubx.Frame(1, 0x31, 100000u, 0, (short)0, (short)0, (byte)0, (byte)0, (ushort)0);
+			foreach (byte b in epoch.Append(dgps).Append(Ubx.Epoch(101000)[0]).SelectMany(f => f))
+				converter.Process(b);
+
+			Assert.Equal(expected, Assert.Single(statuses).Satellites.Select(sv => (int)sv.ID.PRN));
 		}
 
 		[Fact]

@@ -910,13 +910,12 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                 // Publish the one satellite we get from the PRN Geo
                 if (trackingState != null)
                 {
-                    // Single() throws unless the tracking state contains this SBAS satellite
-                    // exactly once.
-                    List<CoreData.SatelliteDetails> svInfo = new List<CoreData.SatelliteDetails>(new[] {
+                    // The correction satellite leads the list only if the tracking state holds it.
+                    List<CoreData.SatelliteDetails> svInfo = new List<CoreData.SatelliteDetails>(
                         ( from svDetails in trackingState
                           where(CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID == correctionSVID)
-                          select svDetails).Single()
-                    });
+                          select svDetails).Take(1)
+                    );
                     // The rest are ordered by L1CA SNR. The indexer assumes every SBAS satellite
                     // has an L1CA band, which ProcessTrackingState adds only when SNR is nonzero.
                     svInfo.AddRange((from svDetails in trackingState
@@ -970,10 +969,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 
                     // Add the one satellite we get from the PRN Geo if we have it in the tracking list
                     List<CoreData.SatelliteDetails> svInfo = new List<CoreData.SatelliteDetails>();
-                    // A non-empty tracking state is not enough: Single() still throws if the
-                    // correction satellite is not in it.
                     if (trackingState.Count > 0)
-                        svInfo.Add(( from svDetails in trackingState where(CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID == correctionSVID) select svDetails).Single());
+                        svInfo.AddRange(( from svDetails in trackingState where(CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID == correctionSVID) select svDetails).Take(1));
 
                     if (targetSVInfo.Count == 1)
                         svInfo.Add(targetSVInfo.First());
