@@ -262,6 +262,8 @@ namespace Brimeto.Tests
 		// Satellite 122 gives the corrections but is not tracked; NAV-SBAS lists no satellites, or the tracked ones.
 		[InlineData(122, new[] { 5, 124 }, new[] { 45, 40 }, false, new[] { 124 })]
 		[InlineData(122, new[] { 5, 124 }, new[] { 45, 40 }, true, new[] { 124 })]
+		// Satellite 120 has no signal, so it has no band to sort on.
+		[InlineData(124, new[] { 5, 120, 124, 126 }, new[] { 45, 0, 40, 30 }, false, new[] { 124, 126, 120 })]
 		public void SBASStatusPutsTheCorrectionSatelliteFirstAndTheRestBySignal(int geo, int[] prns, int[] snrs, bool listed, int[] expected)
 		{
 			var factory = new UBXGNSSReceivedDataFactory(new GNSSDataFactoryStateData());

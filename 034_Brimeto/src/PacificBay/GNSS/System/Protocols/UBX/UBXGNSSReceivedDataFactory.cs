@@ -916,11 +916,11 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
                           where(CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID == correctionSVID)
                           select svDetails).Take(1)
                     );
-                    // The rest are ordered by L1CA SNR. The indexer assumes every SBAS satellite
-                    // has an L1CA band, which ProcessTrackingState adds only when SNR is nonzero.
+                    // The rest are ordered by L1CA SNR. ProcessTrackingState adds that band only
+                    // when SNR is nonzero, so a satellite without bands sorts as SNR 0.
                     svInfo.AddRange((from svDetails in trackingState
                                      where (CoreSVID.IsSBASID(svDetails.ID) && svDetails.ID != correctionSVID)
-                                     orderby svDetails.Bands[CoreData.SVBandType.L1].SNR descending
+                                     orderby (svDetails.Bands == null ? 0 : svDetails.Bands[CoreData.SVBandType.L1].SNR) descending
                                      select svDetails).ToList());
                     newSBASStatus = new RTCStatusSBAS(svInfo.ToArray());
                 }
