@@ -16,6 +16,7 @@ using Brimeto.PacificBay.GNSS.System.Core;
 using Brimeto.PacificBay.GNSS.System.DeviceDetection;
 using Brimeto.PacificBay.GNSS.System.GNSS.Data;
 using Brimeto.PacificBay.GNSS.System.GNSS.Device;
+using Brimeto.PacificBay.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.PacificBay.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX;
 using Brimeto.PacificBay.GNSS.System.Protocols.UBX.ReceivedData;
@@ -256,6 +257,19 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS) }, position.Satellites);
 			Assert.Equal(2200, position.WeekTime.Week);
 			Assert.Equal(100000u, position.WeekTime.TimeOfWeekMS);
+		}
+
+		[Fact]
+		public void BootCompletePublishesTheHardwareStatus()
+		{
+			var factory = new UBXGNSSReceivedDataFactory(new GNSSDataFactoryStateData());
+			var statuses = new List<IHardwareStatus>();
+			factory.HardwareStatusReceived += statuses.Add;
+
+			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
+				new UBXReceiverCapabilities());
+
+			Assert.True(Assert.Single(statuses).AntennaConnected);
 		}
 
 		[Theory]

@@ -417,7 +417,6 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
             status.AntennaConnected = true;
             status.ExternalAntenna = false;
             status.PowerPercent = 1;
-            PublishHardwareStatus(status);
 
             // An empty tracking state is published before ReceiverCapabilities is set. The publish
             // methods return early while it is null, so this only seeds StateData without raising
@@ -426,6 +425,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 
             ReceiverInfo = info;
             ReceiverCapabilities = capabilities;
+            // Published once the capabilities are set, so the event is raised.
+            PublishHardwareStatus(status);
         }
 
         /// <summary>
