@@ -333,6 +333,18 @@ namespace Brimeto.Tests
 				(ushort)10000, (ushort)10000, (ushort)100, (ushort)100, (byte)0, (byte)0, 0u, 0u, 0u), store);
 		}
 
+		[Fact]
+		public void UartPortSetupWritesTheDataBitsParityAndStopBitsOfTheModeWord()
+		{
+			// The defaults are 8 data bits (0x0C0), no parity (0x800) and one stop bit.
+			Assert.Equal(Ubx.Frame(6, 0x00, (byte)1, (byte)0, (ushort)0, 0x08C0u, 38400u, (ushort)7, (ushort)3, (ushort)0, (ushort)0),
+				new SendData_UBX_CFG_PRT(1, 38400, 7, 3).ConstructFrame().Store);
+			// 7 data bits are 0x080.
+			Assert.Equal(Ubx.Frame(6, 0x00, (byte)1, (byte)0, (ushort)0, 0x0880u, 9600u, (ushort)7, (ushort)3, (ushort)0, (ushort)0),
+				new SendData_UBX_CFG_PRT(1, 9600, (ushort)SendData_UBX_CFG_PRT.Parity.ParityNone, (ushort)SendData_UBX_CFG_PRT.DataSize.Seven,
+					(ushort)SendData_UBX_CFG_PRT.StopBits.One, 7, 3).ConstructFrame().Store);
+		}
+
 		[Theory]
 		[InlineData("6.02 (36023)", false, DeviceDetectionResult.Detected, "NEO-6P")]
 		[InlineData("7.03 (45969)", true, DeviceDetectionResult.Detected, "NEO-7T")]

@@ -36,8 +36,8 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
         {
             None = 0x0000,
             Five = 0x0000,
-            Six = 0x0004,
-            Seven = 0x0008,
+            Six = 0x0040,
+            Seven = 0x0080,
             Eight = 0x00c0,
         }
         
@@ -136,10 +136,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX.SendData
             _action = Action.Configure;
             _portID = portID;
             _baudRate = baudRate;
-            _parity = 0;
-            // This stores the plain number 8, not DataSize.Eight, and it is added unchanged into
-            // the UART mode word.
-            _dataSize = 8;
+            // 8 data bits, no parity, one stop bit.
+            _parity = (ushort)Parity.ParityNone;
+            _dataSize = (ushort)DataSize.Eight;
             _stopBits = 0;
             _inputProtocols = inputProtocols;
             _outputProtocols = outputProtocols;
