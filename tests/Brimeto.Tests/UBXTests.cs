@@ -260,6 +260,21 @@ namespace Brimeto.Tests
 		}
 
 		[Fact]
+		public void StoppingTheBootManagerFinishesItsCurrentState()
+		{
+			var manager = new UBXBootManager();
+			manager.Start(true);
+
+			manager.Stop();
+
+			// The start state had subscribed to the manager's data; finishing it unsubscribes it.
+			Assert.Null(typeof(UBXBootManager).GetField("DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager));
+			// The dropped context's finalizer still reads its state.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+		}
+
+		[Fact]
 		public void BootCompletePublishesTheHardwareStatus()
 		{
 			var factory = new UBXGNSSReceivedDataFactory(new GNSSDataFactoryStateData());

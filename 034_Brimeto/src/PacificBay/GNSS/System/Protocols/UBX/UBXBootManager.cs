@@ -104,8 +104,10 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 				return;
 			}
 
-			// Detaching the handlers silences any late state change or timer callback after Stop;
-			// the current state itself is not finished here.
+			// The current state is finished, which stops its timer and its DataReceived
+			// subscription; it stays current, as the context's finalizer reads it. Detaching the
+			// handlers silences anything that still runs.
+			Context.State.OnFinished();
 			Context.BootFailed -= OnBootFailed;
 			Context.BootComplete -= OnBootComplete;
 			Context.BootPhase1 -= OnBootPhase1;
