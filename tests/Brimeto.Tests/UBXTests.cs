@@ -348,6 +348,20 @@ namespace Brimeto.Tests
 				(ushort)10000, (ushort)10000, (ushort)100, (ushort)100, (byte)0, (byte)0, 0u, 0u, 0u), store);
 		}
 
+		private sealed class DerivedSendFrame : UBXSendFrame
+		{
+		}
+
+		[Fact]
+		public void GenericFrameBuilderFillsAFrameOfTheTypeAsked()
+		{
+			var data = new SendData_UBX_CFG_NAV5(0x0147, 0, 3, 15, 240);
+
+			DerivedSendFrame frame = data.ConstructFrame<DerivedSendFrame>();
+
+			Assert.Equal(data.ConstructFrame().Store, frame.Store);
+		}
+
 		[Fact]
 		public void UartPortSetupWritesTheDataBitsParityAndStopBitsOfTheModeWord()
 		{

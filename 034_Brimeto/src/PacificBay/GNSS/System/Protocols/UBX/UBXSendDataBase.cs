@@ -61,11 +61,9 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 
 		public T ConstructFrame<T>() where T : UBXSendFrame, new()
 		{
-			var result = new UBXSendFrame(this.ID);
+			var result = new T { SendID = this.ID };
 			this.BuildFrame(result);
-			// The frame is always created as a UBXSendFrame, so casting it to a derived T fails at
-			// run time.
-			return (T)result;
+			return result;
 		}
 	}
 }

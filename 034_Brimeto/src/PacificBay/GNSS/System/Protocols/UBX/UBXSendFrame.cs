@@ -19,10 +19,19 @@ namespace Brimeto.PacificBay.GNSS.System.Protocols.UBX
 		private UBXSendDataID _sendID;
 
 		/// <summary>
+		/// The id that Initialise writes; a frame made with the parameterless constructor gets it here.
+		/// </summary>
+		internal UBXSendDataID SendID
+		{
+			get { return _sendID; }
+			set { _sendID = value; }
+		}
+
+		/// <summary>
 		/// Initialises a new instance of the <see cref="UBXSendFrame"/> class.
 		/// </summary>
 		public UBXSendFrame()
-			: base()
+			: base(ByteOrderType.LittleEndian)
 		{
 		}
 
