@@ -119,13 +119,13 @@ namespace Brimeto.Tests
 			}
 		}
 
-		[Fact]
-		public void HttpConnectionGetsTheWholeBodyAndEnds()
+		/// <summary>
+		/// Serves one client of the listener: reads the request up to its blank line, writes the
+		/// reply and returns the request.
+		/// </summary>
+		private static Task<string> ServeOnce(TcpListener listener, string reply)
 		{
-			var body = new string('x', 5000) + "end";
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var server = Task.Run(() =>
+			return Task.Run(() =>
 			{
 				using (var client = listener.AcceptTcpClient())
 				{
@@ -135,10 +135,19 @@ namespace Brimeto.Tests
 					int count;
 					while (!request.Contains("\r\n\r\n") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
 						request += Encoding.ASCII.GetString(buffer, 0, count);
-					stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}"));
+					stream.Write(Encoding.ASCII.GetBytes(reply));
 					return request;
 				}
 			});
+		}
+
+		[Fact]
+		public void HttpConnectionGetsTheWholeBodyAndEnds()
+		{
+			var body = new string('x', 5000) + "end";
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var server = ServeOnce(listener, $"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
 			try
 			{
 				var connection = new HTTPConnection(new Uri($"http://127.0.0.1:{PortOf(listener)}/table"));
@@ -165,19 +174,7 @@ namespace Brimeto.Tests
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			var server = Task.Run(() =>
-			{
-				using (var client = listener.AcceptTcpClient())
-				{
-					var stream = client.GetStream();
-					var request = "";
-					var buffer = new byte[1024];
-					int count;
-					while (!request.Contains("\r\n\r\n") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
-						request += Encoding.ASCII.GetString(buffer, 0, count);
-					stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
-				}
-			});
+			var server = ServeOnce(listener, "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
 			try
 			{
 				var connection = new HTTPConnection(new Uri($"http://127.0.0.1:{PortOf(listener)}/missing"));

@@ -221,6 +221,15 @@ namespace Brimeto.Tests
 	[Collection("AuthorizationManager")]
 	public class UBXTests
 	{
+		/// <summary>
+		/// Ends the factory's boot as a NEO-6P does, with its handlers already attached.
+		/// </summary>
+		private static void Boot(UBXGNSSReceivedDataFactory factory)
+		{
+			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
+				new UBXReceiverCapabilities());
+		}
+
 		[Fact]
 		public void ConverterAndFactoryDecodeAnEpochAndDropABadChecksum()
 		{
@@ -231,8 +240,7 @@ namespace Brimeto.Tests
 			converter.UBXDataReceived += data => ids.Add((int)data.ID);
 			converter.UBXDataReceived += factory.OnDataReceived;
 			factory.PositionSolutionReceived += positions.Add;
-			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
-				new UBXReceiverCapabilities());
+			Boot(factory);
 
 			// A NAV-SOL with a broken checksum inside the epoch would end it early if it got through.
 			byte[] corrupt = Ubx.Epoch(100000)[0];
@@ -281,8 +289,7 @@ namespace Brimeto.Tests
 			var statuses = new List<IHardwareStatus>();
 			factory.HardwareStatusReceived += statuses.Add;
 
-			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
-				new UBXReceiverCapabilities());
+			Boot(factory);
 
 			Assert.True(Assert.Single(statuses).AntennaConnected);
 		}
@@ -300,8 +307,7 @@ namespace Brimeto.Tests
 			var statuses = new List<IRTCStatusSBAS>();
 			converter.UBXDataReceived += factory.OnDataReceived;
 			factory.SBASStatusReceived += statuses.Add;
-			factory.OnBootComplete(new ReceiverInfo { DeviceID = "NEO-6P", Chipset = "u-blox 6", Protocol = "UBX", ProductVersion = new VersionInfo(6, 2) },
-				new UBXReceiverCapabilities());
+			Boot(factory);
 
 			byte[][] epoch = Ubx.Epoch(100000);
 			var channels = new List<object> { 100000u, (byte)prns.Length, (byte)0, (ushort)0 };
