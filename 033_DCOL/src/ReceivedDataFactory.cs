@@ -1426,9 +1426,8 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
         Log.Instance<ReceivedDataFactory>(this).Error((object) ex.Message, ex);
       }
     }
-    // The sort reads the L1 band of every collected satellite. An SBAS satellite without an L1
-    // entry would make this lookup fail outside the per-entry try block.
-    sbasStatus = (IRTCStatusSBAS) new RTCStatusSBAS(satelliteDetailsList.OrderByDescending<SatelliteDetails, double>((Func<SatelliteDetails, double>) (_item => _item.Bands[SVBandType.L1].SNR)).ToArray());
+    // Sorted by L1 SNR, strongest first. A satellite tracked without an L1 band sorts as SNR 0.
+    sbasStatus = (IRTCStatusSBAS) new RTCStatusSBAS(satelliteDetailsList.OrderByDescending<SatelliteDetails, double>((Func<SatelliteDetails, double>) (_item => _item.Bands != null && _item.Bands.ContainsKey(SVBandType.L1) ? _item.Bands[SVBandType.L1].SNR : 0.0)).ToArray());
   }
 
   /// <summary>
@@ -1442,7 +1441,7 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
     state = (ITrackingState) new TrackingState();
     foreach (ItemBlockFrame message in this.sbasBatch.Messages)
       this.ProcessItemBlockSatellites(state, message, satelliteDetailsList);
-    sbasStatus = (IRTCStatusSBAS) new RTCStatusSBAS(satelliteDetailsList.OrderByDescending<SatelliteDetails, double>((Func<SatelliteDetails, double>) (_item => _item.Bands[SVBandType.L1].SNR)).ToArray());
+    sbasStatus = (IRTCStatusSBAS) new RTCStatusSBAS(satelliteDetailsList.OrderByDescending<SatelliteDetails, double>((Func<SatelliteDetails, double>) (_item => _item.Bands != null && _item.Bands.ContainsKey(SVBandType.L1) ? _item.Bands[SVBandType.L1].SNR : 0.0)).ToArray());
   }
 
   /// <summary>

@@ -231,6 +231,30 @@ namespace Brimeto.Tests
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS), new SVID(12, GNSSType.GLONASS) }, Assert.Single(tracking).Select(s => s.ID).OrderBy(s => s.PRN));
 		}
 
+		[Fact]
+		public void ARecordListSBASSatelliteWithoutAnL1SignalIsStillPublished()
+		{
+			// GPS 5 and SBAS 138 with L1, and SBAS 133 heard on L5 alone: its L1 SNR byte is 0.
+			byte[] records = Dcol.Record(1, 345600000u, (ushort)2200, (byte)8, (byte)0, (byte)0, (byte)0)
+				.Concat(Dcol.Record(34, (byte)3, (byte)5, (byte)0, (byte)0x40, (byte)0, (byte)40, (ushort)90, (byte)180, (byte)0, (byte)0,
+					(byte)133, (byte)1, (byte)0, (byte)0, (byte)30, (ushort)200, (byte)0, (byte)0, (byte)160,
+					(byte)138, (byte)1, (byte)0, (byte)0, (byte)30, (ushort)180, (byte)150, (byte)0, (byte)0)).ToArray();
+			byte[] stream = Dcol.Frame(0x40, new byte[] { 1, 0, 0 }.Concat(records).ToArray())
+				.Concat(Dcol.Frame(0x40, new byte[] { 2, 0, 0 }.Concat(records.Take(12)).ToArray())).ToArray();
+			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var tracking = new List<ITrackingState>();
+			var sbas = new List<IRTCStatusSBAS>();
+			factory.TrackingStateReceived += tracking.Add;
+			factory.SBASStatusReceived += sbas.Add;
+			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[3]) }));
+			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
+
+			Dcol.Decode(stream).ForEach(factory.OnDataReceived);
+
+			Assert.Equal(3, Assert.Single(tracking).Count());
+			Assert.Equal(new[] { new SVID(138, GNSSType.SBAS), new SVID(133, GNSSType.SBAS) }, Assert.Single(sbas).Satellites.Select(s => s.ID));
+		}
+
 		/// <summary>
 		/// A single-part position report (type 87, report 7) in fixed mode with the given north and
 		/// east velocity in units of 2^-21 m/s.
