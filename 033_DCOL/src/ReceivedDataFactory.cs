@@ -611,12 +611,11 @@ internal sealed class ReceivedDataFactory : GNSSReceivedDataFactoryBase<DcolFram
         break;
       case ConditionalPayloadFrame.PayloadCode.RtkFixed:
       case ConditionalPayloadFrame.PayloadCode.RtkFixedHeld:
-        // For fixed codes, the bit 0x20 test selects the opposite engines from the float branch
-        // above: a set bit chooses primary (RTK) and a clear bit chooses secondary (VRS).
+        // The same bit selects the engine as for the float codes above.
         if ((this.headerFrame.Data.ThirdByte & 32) == 32)
-          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFixed);
-        else
           this.ApplySecondaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFixed);
+        else
+          this.ApplyPrimaryEngineAugmentation(position, Augmentation.SolutionType.CarrierFixed);
         break;
       case ConditionalPayloadFrame.PayloadCode.OmniStarHp:
       case ConditionalPayloadFrame.PayloadCode.OmniStarHpFloat:

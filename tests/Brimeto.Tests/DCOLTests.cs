@@ -205,7 +205,8 @@ namespace Brimeto.Tests
 			Assert.Equal(2.5, position.Velocity2D.Horizontal, 6);
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS) }, position.Satellites);
 			Assert.Equal(Augmentation.SolutionType.CarrierFixed, position.Augmentation.Solution);
-			Assert.Equal(Augmentation.EngineType.RTK, position.Augmentation.Engine);
+			// Bit 0x20 of the header's third flags byte picks the secondary engine, for a fixed as for a float solution.
+			Assert.Equal(Augmentation.EngineType.VRS, position.Augmentation.Engine);
 			Assert.Equal(new[] { new SVID(5, GNSSType.GPS), new SVID(12, GNSSType.GLONASS) }, tracking.Last().Select(s => s.ID).OrderBy(s => s.PRN));
 			Assert.Equal(2, Assert.Single(rtc).RTCAge);
 		}
