@@ -758,9 +758,10 @@ namespace Brimeto.PacificBay.Core
 			if (!String.IsNullOrEmpty(data))
 			{
 				dataString = Encoding.UTF8.GetBytes(data);
-				// The cast keeps only the low 8 bits of the UTF-8 byte count: 300 bytes writes a
-				// count of 44 followed by 44 bytes, and the rest of the string is dropped. Count
-				// is in bytes, not characters, so multi-byte characters reach the limit sooner.
+				// The count is in UTF-8 bytes, not characters. A string the one-byte count can't
+				// hold is refused rather than cut short.
+				if (dataString.Length > byte.MaxValue)
+					throw new ArgumentOutOfRangeException("data");
 				length = (byte)dataString.Length;
 			}
 

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Brimeto.PacificBay.Data.XBO;
@@ -71,6 +73,14 @@ namespace Brimeto.Tests
         public void DataConverterRejectsValueThatDoesNotFitItsType(string xml)
         {
             Assert.Equal(XMLToXBODataConverter.ResultType.ValueFormatError, ConvertData(xml, ReadSchema(), new MemoryStream()));
+        }
+
+        [Fact]
+        public void DataConverterRefusesAStringLongerThanItsOneByteCount()
+        {
+            string xml = "<product><name>" + new string('x', 256) + "</name></product>";
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => ConvertData(xml, ReadSchema(), new MemoryStream()));
         }
 
         [Fact]
