@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -301,7 +302,7 @@ namespace Brimeto.PacificBay.Data.XBO
         {
             // Parse value as Int16
             short shortVal = 0;
-            // The numeric TryParse calls below follow the current culture and reject values out of
+            // The integer TryParse calls below follow the current culture and reject values out of
             // range. For example, "40000" fails for Int16 but fits UInt16. Byte order follows
             // BitConverter, which is little-endian on Windows.
             bool bRet = short.TryParse(value, out shortVal);
@@ -400,9 +401,9 @@ namespace Brimeto.PacificBay.Data.XBO
         {
             // Parse value as Float
             float fVal = 0.0f;
-            // Float and double parsing use the current culture, so the decimal separator depends
-            // on the machine that runs the conversion.
-            bool bRet = float.TryParse(value, out fVal);
+            // XML writes numbers with a dot, so float and double are parsed in the invariant
+            // culture, whatever the machine's decimal separator.
+            bool bRet = float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fVal);
             if (bRet == false)
             {
                 return ResultType.ValueFormatError;
@@ -418,7 +419,7 @@ namespace Brimeto.PacificBay.Data.XBO
         {
             // Parse value as Double
             double dVal = 0.0f;
-            bool bRet = double.TryParse(value, out dVal);
+            bool bRet = double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dVal);
             if (bRet == false)
             {
                 return ResultType.ValueFormatError;

@@ -11,7 +11,7 @@ namespace Brimeto.Tests
     {
         private const string SchemaXml =
             "<product type=\"object\">" +
-            "<id type=\"uint16\"/><offset type=\"int8\"/><name type=\"string\"/>" +
+            "<id type=\"uint16\"/><offset type=\"int8\"/><name type=\"string\"/><ratio type=\"double\"/>" +
             "<server type=\"object\"><demo type=\"bool\"/><minutes type=\"int32\"/></server>" +
             "</product>";
 
@@ -37,17 +37,28 @@ namespace Brimeto.Tests
             Assert.Equal(XBOSchema.ValueType.Int8Value, schema.ValueByName("product").Values.ValueByName("offset").Type);
 
             var stream = new MemoryStream();
-            Assert.Equal(XMLToXBODataConverter.ResultType.Success, ConvertData(
-                "<product><id>4660</id><offset>-5</offset><name>rover</name><unknown>1</unknown>" +
-                "<server><demo>True</demo><minutes>-90000</minutes></server></product>", schema, stream));
+            // A machine whose decimal separator is a comma still reads XML's dot.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(XMLToXBODataConverter.ResultType.Success, ConvertData(
+                    "<product><id>4660</id><offset>-5</offset><name>rover</name><ratio>2.5</ratio><unknown>1</unknown>" +
+                    "<server><demo>True</demo><minutes>-90000</minutes></server></product>", schema, stream));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             stream.Position = 0;
 
             Assert.True(new XBODataReader().Read(stream, schema, out XBODataSet values));
             XBODataSet product = values.ValueByName("product").Values;
-            Assert.Equal(4, product.Count);
+            Assert.Equal(5, product.Count);
             Assert.Equal((ushort)4660, product.ValueByName("id").ToSpecifcValue<ushort>());
             Assert.Equal((sbyte)-5, product.ValueByName("offset").ToSpecifcValue<sbyte>());
             Assert.Equal("rover", product.ValueByName("name").ToSpecifcValue<string>());
+            Assert.Equal(2.5, product.ValueByName("ratio").ToSpecifcValue<double>());
             XBODataSet server = product.ValueByName("server").Values;
             Assert.True(server.ValueByName("demo").ToSpecifcValue<bool>());
             Assert.Equal(-90000, server.ValueByName("minutes").ToSpecifcValue<int>());
