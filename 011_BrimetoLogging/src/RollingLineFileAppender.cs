@@ -157,7 +157,8 @@ namespace Brimeto.Logging
             try
             {
                 var directory = Path.GetDirectoryName(File);
-                if (!Directory.Exists(directory))
+                // A bare file name has no directory part; it is opened in the current directory.
+                if (directory != String.Empty && !Directory.Exists(directory))
                     Directory.CreateDirectory(directory);
                 FileStream logStreamRead = null;
                 FileStream logStreamWrite = null;

@@ -35,10 +35,14 @@ namespace Brimeto.Tests
 			return appender;
 		}
 
-		[Fact]
-		public void LogInstanceWritesEveryLevelThroughLog4Net()
+		[Theory]
+		[InlineData(false)]
+		// A file named without a directory goes in the current directory.
+		[InlineData(true)]
+		public void LogInstanceWritesEveryLevelThroughLog4Net(bool bareFileName)
 		{
-			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "log.txt");
+			string name = Guid.NewGuid().ToString("N") + ".txt";
+			string file = bareFileName ? name : Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
 			var appender = AttachAppender(typeof(LoggedThroughRollingFile), file);
 
 			ILogger log = Log.Instance(typeof(LoggedThroughRollingFile));
@@ -48,6 +52,8 @@ namespace Brimeto.Tests
 			appender.Close();
 
 			string[] lines = File.ReadAllLines(file);
+			if (bareFileName)
+				File.Delete(file);
 			Assert.Equal(new[] { "INFO info line", "TRACE trace 7", "ERROR error a b" }, lines);
 		}
 
