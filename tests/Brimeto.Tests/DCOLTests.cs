@@ -144,6 +144,18 @@ namespace Brimeto.Tests
 	[Collection("AuthorizationManager")]
 	public class DCOLTests
 	{
+		/// <summary>
+		/// A data factory as the handshake leaves it before any data is decoded: given the receiver's
+		/// flags (these samples), then configured.
+		/// </summary>
+		private static ReceivedDataFactory ConfiguredFactory(params uint[] samples)
+		{
+			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(samples) }));
+			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
+			return factory;
+		}
+
 		[Fact]
 		public void CommandFramesCarryTypeLengthPayloadAndChecksum()
 		{
@@ -184,16 +196,13 @@ namespace Brimeto.Tests
 			byte[] stream = Dcol.Frame(0x40, new byte[] { 1, 0, 1 }.Concat(records.Take(50)).ToArray())
 				.Concat(Dcol.Frame(0x40, new byte[] { 1, 1, 1 }.Concat(records.Skip(50)).ToArray()))
 				.Concat(Dcol.Frame(0x40, new byte[] { 2, 0, 0 }.Concat(records.Take(12)).ToArray())).ToArray();
-			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var factory = ConfiguredFactory(0, 0, 0);
 			var positions = new List<IPositionSolution>();
 			var tracking = new List<ITrackingState>();
 			var rtc = new List<IRTCStatus>();
 			factory.PositionSolutionReceived += positions.Add;
 			factory.TrackingStateReceived += tracking.Add;
 			factory.RTCStatusReceived += rtc.Add;
-			// The handshake hands these on before any data is decoded.
-			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[3]) }));
-			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
 
 			Dcol.Decode(stream).ForEach(factory.OnDataReceived);
 
@@ -221,11 +230,9 @@ namespace Brimeto.Tests
 			byte[] stream = Dcol.Frame(0x40, new byte[] { 1, 0, 1 }.Concat(records.Take(5)).ToArray())
 				.Concat(Dcol.Frame(0x40, new byte[] { 2, 0, 0 }.Concat(records).ToArray()))
 				.Concat(Dcol.Frame(0x40, new byte[] { 3, 0, 0 }.Concat(records.Take(12)).ToArray())).ToArray();
-			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var factory = ConfiguredFactory(0, 0, 0);
 			var tracking = new List<ITrackingState>();
 			factory.TrackingStateReceived += tracking.Add;
-			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[3]) }));
-			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
 
 			Dcol.Decode(stream).ForEach(factory.OnDataReceived);
 
@@ -242,13 +249,11 @@ namespace Brimeto.Tests
 					(byte)138, (byte)1, (byte)0, (byte)0, (byte)30, (ushort)180, (byte)150, (byte)0, (byte)0)).ToArray();
 			byte[] stream = Dcol.Frame(0x40, new byte[] { 1, 0, 0 }.Concat(records).ToArray())
 				.Concat(Dcol.Frame(0x40, new byte[] { 2, 0, 0 }.Concat(records.Take(12)).ToArray())).ToArray();
-			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var factory = ConfiguredFactory(0, 0, 0);
 			var tracking = new List<ITrackingState>();
 			var sbas = new List<IRTCStatusSBAS>();
 			factory.TrackingStateReceived += tracking.Add;
 			factory.SBASStatusReceived += sbas.Add;
-			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[3]) }));
-			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
 
 			Dcol.Decode(stream).ForEach(factory.OnDataReceived);
 
@@ -275,11 +280,9 @@ namespace Brimeto.Tests
 		{
 			// One used GPS satellite, in its own transmission each time.
 			Func<byte, byte[]> satellites = id => Dcol.Frame(0x40, new byte[] { id, 0, 0 }.Concat(Dcol.Record(33, (byte)1, (byte)5, (byte)0, (byte)0x40, (byte)0)).ToArray());
-			var factory = new ReceivedDataFactory(new GNSSDataFactoryStateData(), new IndexResolver());
+			var factory = ConfiguredFactory(128, 0, 0);
 			var positions = new List<IPositionSolution>();
 			factory.PositionSolutionReceived += positions.Add;
-			factory.SetReceiverFlags(new ReceiverFeatures(new FrameParser2.ExtendedFrame { Samples = new ReadOnlyCollection<uint>(new uint[] { 128, 0, 0 }) }));
-			factory.Configure(new ReceiverInfo(), new ReceiverCapabilities());
 
 			// 2 m/s north, then 0.25 m/s east; each report is published when the next one arrives.
 			Dcol.Decode(satellites(1).Concat(PositionReport(1, 1 << 22, 0)).Concat(satellites(2)).Concat(PositionReport(2, 0, 1 << 19))
